@@ -1,0 +1,596 @@
+using System;
+using FreeSql.DataAnnotations;
+using Jalvanor.Erp.Models.Common.Enums;
+using Jalvanor.Erp.Models.Common.Interfaces;
+using Jalvanor.Erp.Models.Dtos.Base;
+using System.ComponentModel;
+
+namespace Jalvanor.Erp.Models.Dtos
+{
+    /// <summary>
+    /// 商品 数据传输对象
+    /// </summary>
+    [Table(DisableSyncStructure = true)]
+    public class GoodsBatchRecordDto : BaseDto, IOrderDetailEntity
+    {
+        /// <summary>
+        /// 主键Id
+        /// </summary>
+        [Description("主键ID")]
+        public override Guid Id { get; set; } = Guid.NewGuid();
+
+        /// <summary>
+        /// 商品编码
+        /// </summary>
+        public string GoodCode { get; set; }
+
+        /// <summary>
+        /// 商品名称
+        /// </summary>
+        [Description("商品名称")]
+        public string GoodName { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 商品通用名
+        /// </summary>
+        [Description("通用名")]
+        public string ProductName { get; set; } = string.Empty;
+
+        #region 商品多品规/器械核心 属性
+        /// <summary>
+        /// 商品标准类型(多品规、器械使用)
+        /// </summary>
+        [Description("商品标准类型")]
+        public GoodsType? GoodType { get; set; } 
+
+        /// <summary>
+        /// 药品/器械分类（设置商品默认时效期参考等）
+        /// </summary>
+        [Description("药品/器械分类")]
+        public int DrugType { get; set; }
+        #endregion
+
+        /// <summary>
+        /// 条形码
+        /// </summary>
+        [Description("条形码")]
+        public string GoodBarCode { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 生产厂家
+        /// </summary>
+        [Description("生产厂家")]
+        public string Factory { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 生产地址
+        /// </summary>
+        [Description("生产地址")]
+        public string FactoryAddress { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 助记码
+        /// </summary>
+        [Description("助记码")]
+        public string DoCode { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 剂型
+        /// </summary>
+        [Description("剂型")]
+        public string Dosform { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 品牌
+        /// </summary>
+        [Description("品牌")]
+        public string Brand { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 规格
+        /// </summary>
+        [Description("规格")]
+        public string Spec { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 最小制剂单位
+        /// </summary>
+        [Description("最小制剂单位")]
+        public string MinPrepUnit { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 包装规格
+        /// </summary>
+        [Description("包装规格")]
+        public string PackageSpec { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 批准文号
+        /// </summary>
+        [Description("批准文号")]
+        public string Aprvno { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 上市许可持有人
+        /// </summary>
+        [Description("上市许可持有人")]
+        public string Holder { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 包装数量
+        /// </summary>
+        [Description("包装数量")]
+        public int? PackageQty { get; set; }
+        /// <summary>
+        /// 商品库存数量
+        /// </summary>
+        [Description("商品库存数量")]
+        public int StockQuantity { get; set; }
+
+        /// <summary>
+        /// 商品拆零库存数量
+        /// </summary>
+        [Description("商品拆零库存数量")]
+        public int ChaiLingStockQuantity { get; set; }
+
+        /// <summary>
+        /// 商品价格
+        /// </summary>
+        [Description("商品价格")]
+        public decimal SalePrice { get; set; }
+
+        /// <summary>
+        /// 会员价
+        /// </summary>
+        [Description("会员价")]
+        public decimal? MemberPrice { get; set; }
+
+        /// <summary>
+        /// 商品最低售价
+        /// </summary>
+        [Description("最低售价")]
+        public decimal? MinSalePrice { get; set; }
+
+        /// <summary>
+        /// 最新（含税）进价
+        /// </summary>
+        [Description("最新进价")]
+        public decimal? LastBuyinPrice { get; set; }
+
+        /// <summary>
+        /// 商品最新拆零进价
+        /// </summary>
+        [Description("最新拆零进价")]
+        public decimal? LastChaiLingBuyinPrice { get; set; }
+
+        /// <summary>
+        /// 商品拆零售价
+        /// </summary>
+        [Description("商品拆零售价")]
+        public decimal ChaiLingSalePrice { get; set; }
+
+        /// <summary>
+        /// 是否拆零
+        /// </summary>
+        [Description("是否允许拆零")]
+        public bool IsAllowChaiLing { get; set; }
+
+        /// <summary>
+        /// 拆零转换比
+        /// </summary>
+        [Description("拆零转换比")]
+        public int? ChaiLingRate { get; set; }
+
+        /// <summary>
+        /// 限购数量
+        /// </summary>
+        [Description("限购数量")]
+        public int? LimitQuantity { get; set; }
+
+        /// <summary>
+        /// 库存预警数量
+        /// </summary>
+        [Description("预警库存数量")]
+        public int? WarningStockQuantity { get; set; }
+
+        /// <summary>
+        /// 首营登记
+        /// </summary>
+        [Description("是否完成首营登记")]
+        public bool IsFirstApvRegistered { get; set; } = false;
+
+        /// <summary>
+        /// 是否允许销售时临时调整价格
+        /// </summary>
+        [Description("是否允许销售时临时调整价格")]
+        public bool? IsAllowPosEditSalePrice { get; set; }
+        /// <summary>
+        /// 是否允许销售时调整打折比例
+        /// </summary>
+        [Description("是否允许销售时调整打折比例")]
+        public bool? IsAllowPosEditDiscount { get; set; }
+
+        /// <summary>
+        /// 是否进口药品
+        /// </summary>
+        [Description("是否进口药品")]
+        public bool? IsImportedDrug { get; set; }
+
+        /// <summary>
+        /// 积分系数（购买1员的*积分系数=可得到积分）
+        /// </summary>
+        [Description("积分系数")]
+        public decimal? PointRate { get; set; }
+
+        /// <summary>
+        /// 是否启用提成
+        /// </summary>
+        [Description("是否启用提成")]
+        public bool? IsUseCommission { get; set; }
+
+        /// <summary>
+        /// 提成方式类别
+        /// </summary>
+        [Description("提成方式类别")]
+        public CommissionType? CommissionType { get; set; }
+        /// <summary>
+        /// 固定提成金额值
+        /// </summary>
+        [Description("固定提成金额值")]
+        public decimal? CommissionFixedAmount { get; set; }
+        /// <summary>
+        /// 按销售价格提成比例值（0~1）
+        /// </summary>
+        [Description("按销售价格提成比例值")]
+        public decimal? CommissionSalesPriceRate { get; set; }
+        /// <summary>
+        /// 按销售利润提成比例值（0~1）
+        /// </summary>
+        [Description("按销售利润提成比例值")]
+        public decimal? CommissionProfitRate { get; set; }
+
+        /// <summary>
+        /// 批准文号有效期至期
+        /// </summary>
+        [Description("批准文号有效期至")]
+        public DateTime? AprvnoExpiryDate { get; set; }
+
+        /// <summary>
+        /// 最大库存数
+        /// </summary>
+        [Description("最大库存数量")]
+        public int? MaxStockQuantity { get; set; }
+
+        /// <summary>
+        /// 最小库存数
+        /// </summary>
+        [Description("最小库存数量")]
+        public int? MinStockQuantity { get; set; }
+
+        /// <summary>
+        /// 是否完成医保对码
+        /// </summary>
+        [Description("是否完成医保对码")]
+        public bool? IsMedicalInsuranceMapped { get; set; }
+
+        /// <summary>
+        /// 是否四类药
+        /// </summary>
+        [Description("是否四类药")]
+        public bool? IsFourCategoryDrug { get; set; }
+
+        /// <summary>
+        /// 是否限制性用药
+        /// </summary>
+        [Description("是否限制性用药")]
+        public bool? IsRestrictedDrug { get; set; }
+
+        /// <summary>
+        /// 是否为标准信息
+        /// </summary>
+        [Description("是否为标准信息")]
+        public bool? IsStandardInfo { get; set; }
+
+        /// <summary>
+        /// 单据编号
+        /// </summary>
+        [Description("单据编号")]
+        public string OrderNo { get; set; }
+
+        /// <summary>
+        /// 生产批号
+        /// </summary>
+        [Description("批号")]
+        public string BatchNo { get; set; }
+
+        /// <summary>
+        /// 供应商Id
+        /// </summary>
+        [Description("供应商Id")]
+        public string SupplierId { get; set; }
+        
+        /// <summary>
+        /// Supplier name shown alongside SupplierId above. It starts as an empty string, but
+        /// SupplierId has no initializer and starts as null, so a newly built record has a null id
+        /// with an empty name; check the id, not the name, to tell whether a supplier has been set.
+        /// </summary>
+        public string SupplierName { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 是否支持拆零
+        /// </summary>
+        [Description("是否拆零")]
+        public bool IsChaiLing { get; set; }
+        /// <summary>
+        /// 商品数量
+        /// </summary>
+        [Description("数量")]
+        public int Quantity { get; set; }
+
+        /// <summary>
+        /// 商品单价
+        /// </summary>
+        [Description("单价")]
+        public decimal Price { get; set; }
+
+        /// <summary>
+        /// 商品合计金额
+        /// </summary>
+        [Description("合计金额")]
+        public decimal TotalAmt { get; set; }
+
+        /// <summary>
+        /// 商品成本单价
+        /// </summary>
+        [Description("成本价格")]
+        public decimal CostPrice { get; set; }
+        /// <summary>
+        /// 生产日期
+        /// </summary>
+        [Description("生产日期")]
+        public string MftDateEx { get; set; }
+
+        /// <summary>
+        /// 有效期至
+        /// </summary>
+        [Description("有效期")]
+        public string UsefulDateEx { get; set; }
+
+        /// <summary>
+        /// 商品单位
+        /// </summary>
+        [Description("商品单位")]
+        public string Unit { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 商品拆零单位
+        /// </summary>
+        [Description("商品拆零单位")]
+        public string ChaiLingUnit { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 商品单位
+        /// </summary>
+        public string GoodsUnit { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 商品ABC分类
+        /// </summary>
+        [Description("商品ABC分类")]
+        public string AbcClsfication { get; set; } = string.Empty;
+        /// <summary>
+        /// 单据行号
+        /// </summary>
+        [Description("行号")]
+        public int Index { get; set; }
+
+        #region 变更操作接口
+        /// <summary>
+        /// 操作订单类型
+        /// </summary>
+        [Description("订单类型")]
+        public OrderType OrderType { get; set; }
+        /// <summary>
+        /// 变更订单明细Id
+        /// </summary>
+        [Description("订单明细Id")]
+        public Guid OrderListId { get; set; }
+        /// <summary>
+        /// 变更前数量
+        /// </summary>
+        [Description("变更前数量")]
+        public int PreQuantity { get; set; }
+        /// <summary>
+        /// 变更后数量
+        /// </summary>
+        [Description("变更后数量")]
+        public int AfterQuantity { get; set; }
+
+        /// <summary>
+        /// 变更前成本单价
+        /// </summary>
+        [Description("变更前成本单价")]
+        public virtual decimal PreCostPrice { get; set; }
+
+        /// <summary>
+        /// 变更后成本单价
+        /// </summary>
+        [Description("变更后成本单价")]
+        public virtual decimal AfterCostPrice { get; set; }
+
+        /// <summary>
+        /// 变更前成本合计金额
+        /// </summary>
+        [Description("变更前成本合计金额")]
+        public virtual decimal PreCostTotalAmt { get; set; }
+
+        /// <summary>
+        /// 变更后成本合计金额
+        /// </summary>
+        [Description("变更后成本合计金额")]
+        public virtual decimal AfterCostTotalAmt { get; set; }
+        #endregion
+
+        /// <summary>
+        /// 有效期时长(默认36)
+        /// </summary>
+        [Description("有效期时长")]
+        public int UsefulTimeLen { get; set; } = 36;
+
+        /// <summary>
+        /// 有效期时间单位(默认 '月')
+        /// </summary>
+        [Description("有效期时间单位")]
+        public string UsefulTimeUnit { get; set; } = "月";
+
+        /// <summary>
+        /// 有效期和生产日期时间精度（如到月 到年 到日）
+        /// </summary>
+        [Description("时间精度")]
+        public string UsefulAndMftTimeAccuracy { get; set; } = "日";
+
+        /// <summary>
+        /// 所属经营范围
+        /// </summary>
+        [Description("所属经营范围")]
+        public string BusinessScope { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 储存条件
+        /// </summary>
+        [Description("储存条件")]
+        public string StorageCondition { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 生产企业许可证号
+        /// </summary>
+        [Description("生产企业许可证号")]
+        public string ManufacturerLicenseNo { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 养护方式
+        /// </summary>
+        [Description("养护方式")]
+        public string MaintenanceMethod { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 本位码
+        /// </summary>
+        [Description("本位码")]
+        public string GbCode { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 标准码
+        /// </summary>
+        [Description("标准码")]
+        public string StdCode { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 追溯标识码
+        /// </summary>
+        [Description("追溯标识码")]
+        public string DICode { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 检测报告编号
+        /// </summary>
+        [Description("检测报告编号")]
+        public string QualityReportNo { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 医保标准代码
+        /// </summary>
+        [Description("医保标准代码")]
+        public string MedicalInsuranceCode { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 医保品名
+        /// </summary>
+        [Description("医保品名")]
+        public string MedicalInsuranceName { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 医保生产厂家名
+        /// </summary>
+        [Description("医保生产厂家名")]
+        public string MedicalInsuranceFactory { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 医保处方用药分类
+        /// </summary>
+        [Description("医保处方用药分类")]
+        public string MedicalInsurancePrescriptionCategory { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 医保药品分类
+        /// </summary>
+        [Description("医保药品分类")]
+        public string MedicalInsuranceDrugCategory { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 已完成对照上传的医保代码
+        /// </summary>
+        [Description("已完成对照上传的医保代码")]
+        public string ProjectCode { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 用法用量
+        /// </summary>
+        [Description("用法用量")]
+        public string EachDos { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 适应症
+        /// </summary>
+        [Description("适应症")]
+        public string EfccAtd { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 禁忌药品
+        /// </summary>
+        [Description("禁忌药品")]
+        public string ContraindicatedDrugs { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 注意事项
+        /// </summary>
+        [Description("注意事项")]
+        public string Precautions { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 特殊商品类型
+        /// </summary>
+        [Description("特殊商品类型")]
+        public string SpecialGoodsType { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 商品状态
+        /// </summary>
+        [Description("状态")]
+        public GoodsStatus? GoodsState { get; set; } = GoodsStatus.Normal;
+
+        /// <summary>
+        /// 购进/销售单位
+        /// </summary>
+        [Description("购进/销售单位")]
+        public string TradingUnit { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 生产日期
+        /// </summary>
+        [Description("生产日期")]
+        public DateTime MftDate { get; set; } = DateTime.Now.Date;
+
+        /// <summary>
+        /// 有效期至
+        /// </summary>
+        [Description("有效期")]
+        public DateTime UsefulDate { get; set; } = DateTime.Now.Date;
+
+        /// <summary>
+        /// 上级订单时间
+        /// </summary>
+        [Description("订单时间")]
+        public DateTime OrderTime { get; set; } = DateTime.MinValue;
+    }
+}

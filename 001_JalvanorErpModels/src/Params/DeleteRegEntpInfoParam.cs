@@ -1,0 +1,11 @@
+using Jalvanor.Erp.Models.Params.Common;
+
+namespace Jalvanor.Erp.Models.Params
+{
+    /// <summary>
+    /// Uses the base delete fields without additions.
+    /// </summary>
+    public class DeleteRegEntpInfoParam : BaseDeleteParam
+    {
+    }
+}

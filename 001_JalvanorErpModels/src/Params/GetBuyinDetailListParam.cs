@@ -1,0 +1,26 @@
+using Jalvanor.Erp.Models.Common.Enums;
+using Jalvanor.Erp.Models.Params.Common;
+
+namespace Jalvanor.Erp.Models.Params
+{
+    /// <summary>
+    /// Query filter for buy-in detail lines, same fields as the main query.
+    /// </summary>
+    public class GetBuyinDetailListParam : BaseGetParam
+    {
+        /// <summary>
+        /// 单据编号
+        /// </summary>
+        public string OrderNo { get; set; }
+
+        /// <summary>
+        /// 供应商ID
+        /// </summary>
+        public string SupplierId { get; set; }
+
+        /// <summary>
+        /// 审核状态
+        /// </summary>
+        public AuditStatus AuditStatus { get; set; } = AuditStatus.All;
+    }
+}

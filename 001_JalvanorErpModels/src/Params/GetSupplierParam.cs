@@ -1,0 +1,12 @@
+using Jalvanor.Erp.Models.Params.Common;
+
+namespace Jalvanor.Erp.Models.Params
+{
+    /// <summary>
+    /// The class name differs from its file name. SupplierId is a nullable string.
+    /// </summary>
+    public class GetSupplierParam : BaseGetParam
+    {
+        public string? SupplierId { get; set; }
+    }
+}

@@ -1,0 +1,5 @@
+using Jalvanor.Erp.Models.Params.Common;
+
+namespace Jalvanor.Erp.Models.Params
+{
+}

@@ -1,0 +1,38 @@
+namespace Jalvanor.Erp.Models.YiBao.SdkDto
+{
+    /// <summary>
+    /// Same identity fields as the payment-certificate request, without the amount or the
+    /// transaction serial number.
+    /// </summary>
+    public class DtoParam_OneCodeSignedQuery
+    {
+        /// <summary>
+        /// 支付token
+        /// </summary>
+        public string token { get; set; }
+        /// <summary>
+        /// 医药机构统一社会信用代码 
+        /// </summary>
+        public string orgCodg { get; set; }
+        /// <summary>
+        /// 医药机构名称 
+        /// </summary>
+        public string orgName { get; set; }
+        /// <summary>
+        /// 医药机构收费员编码 
+        /// </summary>
+        public string opterId { get; set; }
+        /// <summary>
+        /// 医药机构收费员姓名 
+        /// </summary>
+        public string opterName { get; set; }
+        /// <summary>
+        /// 终端编号 
+        /// </summary>
+        public string devId { get; set; }
+        /// <summary>
+        ///  终端IP 
+        /// </summary>
+        public string devIP { get; set; }
+    }
+}

@@ -1,0 +1,34 @@
+using Microsoft.AspNetCore.Components;
+
+namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality;
+
+[Route("/management/quality/edit/drug-maintenance/{Id?}")]
+[Route("/management/quality/edit/device-maintenance/{Id?}")]
+[Route("/management/quality/edit/cleaning-qingdou/{Id?}")]
+[Route("/management/quality/edit/cleaning-zhuangdou/{Id?}")]
+[Route("/management/quality/edit/sanitation/{Id?}")]
+[Route("/management/quality/edit/temp-humidity/{Id?}")]
+[Route("/management/quality/edit/display-plan/{Id?}")]
+[Route("/management/quality/display/edit/{Id?}")]
+[Route("/management/quality/edit/staff-training/{Id?}")]
+[Route("/management/quality/edit/staff-exam/{Id?}")]
+[Route("/management/quality/staff-medical/edit/{Id?}")]
+[Route("/management/quality/edit/batch-prohibition/{Id?}")]
+[Route("/management/quality/edit/receiving-record/{Id?}")]
+[Route("/management/quality/edit/defective-drug/{Id?}")]
+[Route("/management/quality/edit/quality-file/{Id?}")]
+[Route("/management/quality/edit/after-sales/{Id?}")]
+public partial class QualityExtendedEdit : ComponentBase
+{
+    /// <summary>
+    /// One component serves every quality route, so these maintenance dates exist even when the
+    /// record is not a maintenance entry. They stay null until a value is set, and null means no
+    /// date.
+    /// </summary>
+    private System.Nullable<System.DateTime> vMaintFactoryDate;
+    /// <summary>
+    /// Nullable like the factory date, so an unset purchase date stays null instead of defaulting
+    /// to DateTime.MinValue.
+    /// </summary>
+    private System.Nullable<System.DateTime> vMaintPurchaseDate;
+}

@@ -1,0 +1,421 @@
+using AntDesign;
+using Jalvanor.Erp.Dals;
+using Jalvanor.Erp.Models.Common.Interfaces;
+using Jalvanor.Erp.Windows.Service.Services;
+using Jalvanor.Erp.Windows.Service.Shared;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+
+namespace Jalvanor.Erp.Windows.Service.Pages.Management.Settings;
+
+[Route("/management/settings/medical-insurance")]
+public class MedicalInsuranceSettings : ComponentBase
+{
+    [Inject] private ICurrentUser CurrentUser { get; set; }
+    [Inject] private DatalibDal DatalibDal { get; set; }
+    [Inject] private DataParamDal DataParamDal { get; set; }
+    [Inject] private AppMessageService Message { get; set; }
+
+    private MedicalInsuranceForm form = new();
+    private List<Models.Entites.DatalibEntity> areaOptions = new();
+
+    static readonly Dictionary<string, string> FieldParamMap = new()
+    {
+        [nameof(MedicalInsuranceForm.MedicalInstitutionID)] = "Yb.MedicalInstitutionID",
+        [nameof(MedicalInsuranceForm.IsUseCountryYb)] = "Yb.IsUseCountryYb",
+        [nameof(MedicalInsuranceForm.YbAreaName)] = "Yb.AreaName",
+        [nameof(MedicalInsuranceForm.IsUseMixedSettle)] = "Yb.IsUseMixedSettle",
+        [nameof(MedicalInsuranceForm.CountryYbUrl)] = "Yb.CountryUrl",
+        [nameof(MedicalInsuranceForm.CountryYbAppKey)] = "Yb.CountryAppKey",
+        [nameof(MedicalInsuranceForm.CountryYbAppSecret)] = "Yb.CountryAppSecret",
+        [nameof(MedicalInsuranceForm.CountryMdtrtareaAdmvs)] = "Yb.CountryMdtrtareaAdmvs",
+        [nameof(MedicalInsuranceForm.CountryYbMedicalInstitutionName)] = "Yb.CountryMedicalInstitutionName",
+        [nameof(MedicalInsuranceForm.CountryInfver)] = "Yb.CountryInfver",
+        [nameof(MedicalInsuranceForm.CountryCardUrl)] = "Yb.CountryCardUrl",
+        [nameof(MedicalInsuranceForm.CountryCardUser)] = "Yb.CountryCardUser",
+        [nameof(MedicalInsuranceForm.CountryQrCodeUrl)] = "Yb.CountryQrCodeUrl",
+        [nameof(MedicalInsuranceForm.ServiceCode)] = "Yb.ServiceCode",
+        [nameof(MedicalInsuranceForm.ServiceSign)] = "Yb.ServiceSign",
+        [nameof(MedicalInsuranceForm.IsYtMedicalInstitution)] = "Yb.IsYtMedicalInstitution",
+        [nameof(MedicalInsuranceForm.IsSbMedicalInstitution)] = "Yb.IsSbMedicalInstitution",
+        [nameof(MedicalInsuranceForm.IsTlMedicalInstitution)] = "Yb.IsTlMedicalInstitution",
+        [nameof(MedicalInsuranceForm.Isbcydz_2103)] = "Yb.Isbcydz_2103"
+    };
+
+    protected override async Task OnInitializedAsync()
+    {
+        await OnLoad();
+    }
+
+    private async Task OnLoad()
+    {
+        await BindingDataSource();
+    }
+
+    private async Task BindingDataSource()
+    {
+        try
+        {
+            // Areas load before settings, so the select has its options when the saved area is
+            // applied. LoadAreas and LoadSettings each catch their own errors, so a failed area
+            // lookup still lets the settings load.
+            await LoadAreas();
+            await LoadSettings();
+        }
+        catch (Exception ex)
+        {
+            await Message.Error("加载数据失败: " + ex.Message);
+        }
+    }
+
+    private async Task LoadAreas()
+    {
+        try
+        {
+            // The data access call is synchronous, so it runs on the thread pool instead of
+            // blocking the circuit while it waits.
+            var areas = await Task.Run(() => DatalibDal.GetDatalibByType(CurrentUser.TenantId, "YbArea"));
+            // A null result becomes an empty list, so the options loop never sees null.
+            areaOptions = areas ?? new();
+        }
+        catch (Exception ex)
+        {
+            areaOptions = new();
+            await Message.Error("加载医保区域失败: " + ex.Message);
+        }
+    }
+
+    private async Task LoadSettings()
+    {
+        try
+        {
+            // The codes requested come from FieldParamMap's values, but the assignments below and
+            // the save dictionary use their own literal codes. Adding a field therefore needs a
+            // map entry, a load line and a save entry, all with the same code string.
+            var paramCodes = FieldParamMap.Values.ToArray();
+            // A missing parameter simply falls back to the default given below, and a null stored
+            // value becomes an empty string. ToDictionary throws if two rows share a Code. The
+            // catch then shows the error, and the form keeps whatever values it held before.
+            var paramDict = (await Task.Run(() => DataParamDal.GetDataParamsByCodes(CurrentUser.TenantId, paramCodes)))
+                .ToDictionary(x => x.Code, x => x.Value ?? "");
+
+            form.MedicalInstitutionID = paramDict.GetValueOrDefault("Yb.MedicalInstitutionID", "");
+            // Only the exact lowercase string "true" reads as checked, so a stored "True" or "1"
+            // loads as false. The save method writes "true" or "false", so values this page saved
+            // load back the same way.
+            form.IsUseCountryYb = paramDict.GetValueOrDefault("Yb.IsUseCountryYb", "false") == "true";
+            form.YbAreaName = paramDict.GetValueOrDefault("Yb.AreaName", "");
+            form.IsUseMixedSettle = paramDict.GetValueOrDefault("Yb.IsUseMixedSettle", "false") == "true";
+            form.CountryYbUrl = paramDict.GetValueOrDefault("Yb.CountryUrl", "");
+            form.CountryYbAppKey = paramDict.GetValueOrDefault("Yb.CountryAppKey", "");
+            form.CountryYbAppSecret = paramDict.GetValueOrDefault("Yb.CountryAppSecret", "");
+            form.CountryMdtrtareaAdmvs = paramDict.GetValueOrDefault("Yb.CountryMdtrtareaAdmvs", "");
+            form.CountryYbMedicalInstitutionName = paramDict.GetValueOrDefault("Yb.CountryMedicalInstitutionName", "");
+            form.CountryInfver = paramDict.GetValueOrDefault("Yb.CountryInfver", "");
+            form.CountryCardUrl = paramDict.GetValueOrDefault("Yb.CountryCardUrl", "");
+            form.CountryCardUser = paramDict.GetValueOrDefault("Yb.CountryCardUser", "");
+            form.CountryQrCodeUrl = paramDict.GetValueOrDefault("Yb.CountryQrCodeUrl", "");
+            form.ServiceCode = paramDict.GetValueOrDefault("Yb.ServiceCode", "");
+            form.ServiceSign = paramDict.GetValueOrDefault("Yb.ServiceSign", "");
+            form.IsYtMedicalInstitution = paramDict.GetValueOrDefault("Yb.IsYtMedicalInstitution", "false") == "true";
+            form.IsSbMedicalInstitution = paramDict.GetValueOrDefault("Yb.IsSbMedicalInstitution", "false") == "true";
+            form.IsTlMedicalInstitution = paramDict.GetValueOrDefault("Yb.IsTlMedicalInstitution", "false") == "true";
+            form.Isbcydz_2103 = paramDict.GetValueOrDefault("Yb.Isbcydz_2103", "false") == "true";
+        }
+        catch (Exception ex)
+        {
+            await Message.Error("加载配置失败: " + ex.Message);
+        }
+    }
+
+    private async Task OnSaveClick()
+    {
+        try
+        {
+            // Every code is written on each save, including empty strings, so clearing a field
+            // overwrites the stored value rather than leaving the old one.
+            var values = new Dictionary<string, string>
+            {
+                ["Yb.MedicalInstitutionID"] = form.MedicalInstitutionID,
+                ["Yb.IsUseCountryYb"] = form.IsUseCountryYb ? "true" : "false",
+                ["Yb.AreaName"] = form.YbAreaName,
+                ["Yb.IsUseMixedSettle"] = form.IsUseMixedSettle ? "true" : "false",
+                ["Yb.CountryUrl"] = form.CountryYbUrl,
+                ["Yb.CountryAppKey"] = form.CountryYbAppKey,
+                ["Yb.CountryAppSecret"] = form.CountryYbAppSecret,
+                ["Yb.CountryMdtrtareaAdmvs"] = form.CountryMdtrtareaAdmvs,
+                ["Yb.CountryMedicalInstitutionName"] = form.CountryYbMedicalInstitutionName,
+                ["Yb.CountryInfver"] = form.CountryInfver,
+                ["Yb.CountryCardUrl"] = form.CountryCardUrl,
+                ["Yb.CountryCardUser"] = form.CountryCardUser,
+                ["Yb.CountryQrCodeUrl"] = form.CountryQrCodeUrl,
+                ["Yb.ServiceCode"] = form.ServiceCode,
+                ["Yb.ServiceSign"] = form.ServiceSign,
+                ["Yb.IsYtMedicalInstitution"] = form.IsYtMedicalInstitution ? "true" : "false",
+                ["Yb.IsSbMedicalInstitution"] = form.IsSbMedicalInstitution ? "true" : "false",
+                ["Yb.IsTlMedicalInstitution"] = form.IsTlMedicalInstitution ? "true" : "false",
+                ["Yb.Isbcydz_2103"] = form.Isbcydz_2103 ? "true" : "false"
+            };
+
+            // All codes go to the store in one call for the current tenant. The success message is
+            // shown only if that call returns without throwing.
+            await Task.Run(() => DataParamDal.BatchSaveDataParams(CurrentUser.TenantId, values));
+            await Message.Success("保存成功");
+        }
+        catch (Exception ex)
+        {
+            await Message.Error("保存失败: " + ex.Message);
+        }
+    }
+
+    private async Task OnResetClick()
+    {
+        try
+        {
+            // Reset reloads the stored values and drops unsaved edits. LoadSettings reports its
+            // own failures, so this catch only sees errors that escape its handler.
+            await LoadSettings();
+        }
+        catch (Exception ex)
+        {
+            await Message.Error("重置失败: " + ex.Message);
+        }
+    }
+
+    /// <summary>
+    /// The page is built in code rather than markup, inside FrameContainer, with BuildPage as its
+    /// content.
+    /// </summary>
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<FrameContainer>(0);
+        builder.AddAttribute(1, "Title", "医保设置");
+        builder.AddAttribute(2, "ChildContent", (RenderFragment)BuildPage);
+        builder.CloseComponent();
+    }
+
+    private void BuildPage(RenderTreeBuilder builder)
+    {
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "p-6");
+        builder.AddMarkupContent(2, "<h2 class=\"text-xl font-bold mb-6\">医保服务设置</h2>");
+        builder.OpenComponent<Form<MedicalInsuranceForm>>(3);
+        builder.AddAttribute(4, "Model", form);
+        builder.AddAttribute(5, "Layout", FormLayout.Vertical);
+        // The context argument goes unused. Every field binds to the form field directly, which is
+        // the same object passed as Model.
+        builder.AddAttribute(6, "ChildContent", (RenderFragment<MedicalInsuranceForm>)(context => BuildFormContent));
+        builder.CloseComponent();
+        builder.CloseElement();
+    }
+
+    private void BuildFormContent(RenderTreeBuilder builder)
+    {
+        AddSection(builder, 0, "基础配置", "grid grid-cols-2 gap-4", fields =>
+        {
+            AddTextInput(fields, 0, "医疗机构代码", "请输入医疗机构代码", form.MedicalInstitutionID, v => form.MedicalInstitutionID = v, () => form.MedicalInstitutionID);
+            AddCheckbox(fields, 1, "启用医保", form.IsUseCountryYb, v => form.IsUseCountryYb = v, () => form.IsUseCountryYb);
+            AddAreaSelect(fields, 2);
+            AddCheckbox(fields, 3, "启用一卡通", form.IsUseMixedSettle, v => form.IsUseMixedSettle = v, () => form.IsUseMixedSettle);
+        });
+
+        AddSection(builder, 1, "国医保配置", "grid grid-cols-2 gap-4", fields =>
+        {
+            AddTextInput(fields, 0, "国医保URL", "请输入国医保URL", form.CountryYbUrl, v => form.CountryYbUrl = v, () => form.CountryYbUrl);
+            AddTextInput(fields, 1, "AppKey", "请输入AppKey", form.CountryYbAppKey, v => form.CountryYbAppKey = v, () => form.CountryYbAppKey);
+            // isPassword masks the input on screen. The value is still loaded and saved as plain
+            // text like the other fields.
+            AddTextInput(fields, 2, "AppSecret", "请输入AppSecret", form.CountryYbAppSecret, v => form.CountryYbAppSecret = v, () => form.CountryYbAppSecret, isPassword: true);
+            AddTextInput(fields, 3, "统筹区编码", "请输入统筹区编码", form.CountryMdtrtareaAdmvs, v => form.CountryMdtrtareaAdmvs = v, () => form.CountryMdtrtareaAdmvs);
+            AddTextInput(fields, 4, "医疗机构名称", "请输入医疗机构名称", form.CountryYbMedicalInstitutionName, v => form.CountryYbMedicalInstitutionName = v, () => form.CountryYbMedicalInstitutionName);
+            AddTextInput(fields, 5, "信息版本号", "请输入信息版本号", form.CountryInfver, v => form.CountryInfver = v, () => form.CountryInfver);
+        });
+
+        AddSection(builder, 2, "医保卡配置", "grid grid-cols-2 gap-4", fields =>
+        {
+            AddTextInput(fields, 0, "医保卡URL", "请输入医保卡URL", form.CountryCardUrl, v => form.CountryCardUrl = v, () => form.CountryCardUrl);
+            AddTextInput(fields, 1, "医保卡用户名", "请输入医保卡用户名", form.CountryCardUser, v => form.CountryCardUser = v, () => form.CountryCardUser);
+            AddTextInput(fields, 2, "二维码URL", "请输入二维码URL", form.CountryQrCodeUrl, v => form.CountryQrCodeUrl = v, () => form.CountryQrCodeUrl);
+        });
+
+        AddSection(builder, 3, "服务配置", "grid grid-cols-2 gap-4", fields =>
+        {
+            AddTextInput(fields, 0, "服务编号", "请输入服务编号", form.ServiceCode, v => form.ServiceCode = v, () => form.ServiceCode);
+            AddTextInput(fields, 1, "服务签名", "请输入服务签名", form.ServiceSign, v => form.ServiceSign = v, () => form.ServiceSign, isPassword: true);
+        });
+
+        AddSection(builder, 4, "医疗机构类型", "grid grid-cols-3 gap-4", fields =>
+        {
+            AddCheckbox(fields, 0, "定点零售药店", form.IsYtMedicalInstitution, v => form.IsYtMedicalInstitution = v, () => form.IsYtMedicalInstitution);
+            AddCheckbox(fields, 1, "定点医疗机构", form.IsSbMedicalInstitution, v => form.IsSbMedicalInstitution = v, () => form.IsSbMedicalInstitution);
+            AddCheckbox(fields, 2, "铁路医保", form.IsTlMedicalInstitution, v => form.IsTlMedicalInstitution = v, () => form.IsTlMedicalInstitution);
+            AddCheckbox(fields, 3, "门诊统筹", form.Isbcydz_2103, v => form.Isbcydz_2103 = v, () => form.Isbcydz_2103);
+        });
+
+        builder.OpenElement(5, "div");
+        builder.AddAttribute(6, "class", "flex justify-center gap-4");
+        builder.OpenComponent<Button>(7);
+        builder.AddAttribute(8, "Type", "primary");
+        builder.AddAttribute(9, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnSaveClick));
+        builder.AddAttribute(10, "ChildContent", (RenderFragment)(b => b.AddContent(0, "保存")));
+        builder.CloseComponent();
+        builder.OpenComponent<Button>(11);
+        builder.AddAttribute(12, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnResetClick));
+        builder.AddAttribute(13, "ChildContent", (RenderFragment)(b => b.AddContent(0, "重置")));
+        builder.CloseComponent();
+        builder.CloseElement();
+    }
+
+    /// <summary>
+    /// This renders a titled card with a grid, using the given class, that holds the section's
+    /// fields.
+    /// </summary>
+    private static void AddSection(RenderTreeBuilder builder, int sequence, string title, string gridClass, RenderFragment fields)
+    {
+        // The region gives each helper call its own sequence space, so the 0-based numbers inside
+        // don't clash between sections. Each caller must pass a distinct sequence for its sibling
+        // regions.
+        builder.OpenRegion(sequence);
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "bg-white rounded-lg border border-slate-200 p-6 mb-6");
+        builder.OpenElement(2, "h3");
+        builder.AddAttribute(3, "class", "text-lg font-semibold mb-4");
+        builder.AddContent(4, title);
+        builder.CloseElement();
+        builder.OpenElement(5, "div");
+        builder.AddAttribute(6, "class", gridClass);
+        builder.AddContent(7, fields);
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseRegion();
+    }
+
+    private void AddTextInput(RenderTreeBuilder builder, int sequence, string label, string placeholder, string value,
+        Action<string> setValue, Expression<Func<string>> valueExpression, bool isPassword = false)
+    {
+        builder.OpenRegion(sequence);
+        builder.OpenElement(0, "div");
+        builder.OpenComponent<FormItem>(1);
+        builder.AddAttribute(2, "Label", label);
+        builder.AddAttribute(3, "ChildContent", (RenderFragment)(b =>
+        {
+            // The two branches use different sequence numbers, 0 and 1. When isPassword differs,
+            // the diff then sees a different component instead of trying to reuse one type as the
+            // other.
+            if (isPassword)
+            {
+                b.OpenComponent<InputPassword>(0);
+            }
+            else
+            {
+                b.OpenComponent<Input<string>>(1);
+            }
+            b.AddAttribute(2, "Placeholder", placeholder);
+            // The value is captured when the fragment is built. Edits flow back through setValue,
+            // and the component re-renders with the new value.
+            b.AddAttribute(3, "Value", value);
+            b.AddAttribute(4, "ValueChanged", EventCallback.Factory.Create<string>(this, setValue));
+            // ValueExpression tells the form which model property this input stands for.
+            b.AddAttribute(5, "ValueExpression", valueExpression);
+            b.CloseComponent();
+        }));
+        builder.CloseComponent();
+        builder.CloseElement();
+        builder.CloseRegion();
+    }
+
+    /// <summary>
+    /// Each checkbox is wrapped in its own region so that callers can number their fields from 0 in
+    /// every section.
+    /// </summary>
+    private void AddCheckbox(RenderTreeBuilder builder, int sequence, string text, bool value,
+        Action<bool> setValue, Expression<Func<bool>> valueExpression)
+    {
+        builder.OpenRegion(sequence);
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "flex items-center");
+        builder.OpenComponent<Checkbox>(2);
+        builder.AddAttribute(3, "Value", (object)value);
+        builder.AddAttribute(4, "ValueChanged", EventCallback.Factory.Create<bool>(this, setValue));
+        builder.AddAttribute(5, "ValueExpression", valueExpression);
+        builder.AddAttribute(6, "ChildContent", (RenderFragment)(b => b.AddContent(0, text)));
+        builder.CloseComponent();
+        builder.CloseElement();
+        builder.CloseRegion();
+    }
+
+    /// <summary>
+    /// The options come from areaOptions, which is filled by LoadAreas from the tenant's "YbArea"
+    /// data.
+    /// </summary>
+    private void AddAreaSelect(RenderTreeBuilder builder, int sequence)
+    {
+        builder.OpenRegion(sequence);
+        builder.OpenElement(0, "div");
+        builder.OpenComponent<FormItem>(1);
+        builder.AddAttribute(2, "Label", "医保区域");
+        builder.AddAttribute(3, "ChildContent", (RenderFragment)(b =>
+        {
+            b.OpenComponent<Select<string, string>>(0);
+            b.AddAttribute(1, "Placeholder", "请选择");
+            b.AddAttribute(2, "Style", "width: 100%;");
+            // The value bound here is an option's Code, not its display text. So Yb.AreaName
+            // stores the area code even though the property is named as a name.
+            b.AddAttribute(3, "Value", form.YbAreaName);
+            b.AddAttribute(4, "ValueChanged", EventCallback.Factory.Create<string>(this, v => form.YbAreaName = v));
+            b.AddAttribute(5, "ValueExpression", (Expression<Func<string>>)(() => form.YbAreaName));
+            b.AddAttribute(6, "SelectOptions", (RenderFragment)(options =>
+            {
+                // With an empty areaOptions the select renders no options. A stored code with no
+                // matching option then has nothing to show.
+                foreach (var area in areaOptions)
+                {
+                    options.OpenComponent<SelectOption<string, string>>(0);
+                    // The same sequence numbers repeat on every loop pass. This is expected for
+                    // content built in a loop, and without a key the options are matched by
+                    // position.
+                    options.AddAttribute(1, "Value", area.Code);
+                    options.AddAttribute(2, "Label", area.Value);
+                    options.CloseComponent();
+                }
+            }));
+            b.CloseComponent();
+        }));
+        builder.CloseComponent();
+        builder.CloseElement();
+        builder.CloseRegion();
+    }
+
+    /// <summary>
+    /// This is a plain holder for the page's bound values. Strings start empty, so the inputs never
+    /// get null before or after loading, and booleans start false.
+    /// </summary>
+    class MedicalInsuranceForm
+    {
+        public bool IsUseCountryYb { get; set; }
+        public string MedicalInstitutionID { get; set; } = "";
+        public string CountryYbUrl { get; set; } = "";
+        public string CountryYbAppKey { get; set; } = "";
+        public string CountryYbAppSecret { get; set; } = "";
+        public string CountryYbMedicalInstitutionName { get; set; } = "";
+        public string CountryMdtrtareaAdmvs { get; set; } = "";
+        public string CountryInfver { get; set; } = "";
+        public string CountryCardUrl { get; set; } = "";
+        public string CountryCardUser { get; set; } = "";
+        public string CountryQrCodeUrl { get; set; } = "";
+        public string ServiceCode { get; set; } = "";
+        public string ServiceSign { get; set; } = "";
+        public bool IsYtMedicalInstitution { get; set; }
+        public bool IsSbMedicalInstitution { get; set; }
+        public bool IsTlMedicalInstitution { get; set; }
+        public bool IsUseMixedSettle { get; set; }
+        public bool Isbcydz_2103 { get; set; }
+        public string YbAreaName { get; set; } = "";
+    }
+}

@@ -1,0 +1,14 @@
+using FreeSql;
+using Jalvanor.Erp.Models.Dtos;
+using Jalvanor.Erp.Models.Entites;
+
+namespace Jalvanor.Erp.Dals
+{
+    /// <summary>
+    /// Built without a repository, unlike PurchaseAgreementDal.
+    /// </summary>
+    public class PurchaseAnalyticsDal : BaseDal
+    {
+        public PurchaseAnalyticsDal() { }
+    }
+}

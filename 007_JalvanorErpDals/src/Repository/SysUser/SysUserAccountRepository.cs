@@ -1,0 +1,21 @@
+using FreeSql;
+using Jalvanor.Erp.Models.Entites;
+
+namespace Jalvanor.Erp.Dals.Repository.SysUser
+{
+    /// <inheritdoc cref="ISysUserAccountRepository"/>
+    public class SysUserAccountRepository : RepositoryBase<UserAccountEntity>, ISysUserAccountRepository
+    {
+        #region 构造函数
+
+        /// <summary>
+        /// 构造函数
+        /// </summary>
+        /// <param name="fsql">ORM工厂</param>
+        /// <param name="jalvanorUow">统一工作单元</param>
+        public SysUserAccountRepository(IFreeSql fsql, IJalvanorUnitOfWork jalvanorUow)
+            : base(fsql, jalvanorUow) { }
+
+        #endregion
+    }
+}

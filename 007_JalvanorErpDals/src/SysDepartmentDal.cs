@@ -1,0 +1,9 @@
+namespace Jalvanor.Erp.Dals
+{
+    /// <summary>
+    /// Has no members beyond those of BaseDal.
+    /// </summary>
+    public class SysDepartmentDal : BaseDal
+    {
+    }
+}
