@@ -1,10 +1,8 @@
 using Jalvanor.Erp.Models.Common.Interfaces;
-using Jalvanor.Erp.Models.Common.Meta.Common.Entities;
 using FreeSql.DataAnnotations;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Table = FreeSql.DataAnnotations.TableAttribute;
 using Jalvanor.Erp.Models.Entites;
 
 namespace Jalvanor.Erp.Models.Dtos

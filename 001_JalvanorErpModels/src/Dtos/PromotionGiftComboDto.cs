@@ -1,6 +1,4 @@
 using FreeSql.DataAnnotations;
-using Table = FreeSql.DataAnnotations.TableAttribute;
-
 namespace Jalvanor.Erp.Models.Dtos
 {
     /// <summary>

@@ -4,8 +4,6 @@ using FreeSql.DataAnnotations;
 using System;
 using System.ComponentModel;
 using Jalvanor.Erp.Models.Dtos.Base;
-using Table = FreeSql.DataAnnotations.TableAttribute;
-
 namespace Jalvanor.Erp.Models.Dtos
 {
     ///<summary>

@@ -3,7 +3,6 @@ using Jalvanor.Erp.Models.Entites;
 using FreeSql.DataAnnotations;
 using System;
 using System.ComponentModel;
-using Table = FreeSql.DataAnnotations.TableAttribute;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos.Base;
 

@@ -2,8 +2,6 @@ using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Entites;
 using FreeSql.DataAnnotations;
 using Jalvanor.Erp.Models.Dtos.Base;
-using Table = FreeSql.DataAnnotations.TableAttribute;
-
 namespace Jalvanor.Erp.Models.Dtos
 {
     ///<summary>

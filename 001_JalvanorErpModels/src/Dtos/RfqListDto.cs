@@ -1,6 +1,5 @@
 using FreeSql.DataAnnotations;
 using Jalvanor.Erp.Models.Common.Enums;
-using Jalvanor.Erp.Models.Common.Generic;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos.Base;
 using System;

@@ -1,8 +1,6 @@
-using Jalvanor.Erp.Models.Common.Default;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Entites.Base;
-using Jalvanor.Erp.Util;
 using System;
 using System.ComponentModel;
 using System.Linq;

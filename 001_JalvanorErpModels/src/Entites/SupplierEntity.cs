@@ -1,4 +1,3 @@
-using Jalvanor.Erp.Models.Common.DataPermissions.Enums;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Entites.Base;

@@ -3,7 +3,6 @@ using FreeSql.DataAnnotations;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Entites.Base;
-using Jalvanor.Erp.Models.Entites.Traces;
 using System;
 using System.ComponentModel;
 

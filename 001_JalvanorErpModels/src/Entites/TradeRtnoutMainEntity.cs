@@ -2,7 +2,6 @@ using FreeSql.DataAnnotations;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Entites.Base;
-using Jalvanor.Erp.Models.Entites.Workflows;
 using System.ComponentModel;
 
 namespace Jalvanor.Erp.Models.Entites

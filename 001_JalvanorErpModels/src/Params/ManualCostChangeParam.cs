@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using Jalvanor.Erp.Models.Common.Helper;
 using Jalvanor.Erp.Models.Params.Common;
 
 namespace Jalvanor.Erp.Models.Params

@@ -1,5 +1,4 @@
 using FreeSql.DataAnnotations;
-using FreeSql.DatabaseModel;
 using Jalvanor.Erp.Models.Entites.Base;
 using System;
 using System.Xml.Serialization;

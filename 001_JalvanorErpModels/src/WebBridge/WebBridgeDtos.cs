@@ -503,6 +503,17 @@ namespace Jalvanor.Erp.Models.WebBridge
         public string TraceCodesText { get; set; } = string.Empty;
     }
 
+    /// <summary>退货小票退款方式</summary>
+    public class ReturnReceiptRefundDto
+    {
+        /// <summary>退款方式名称</summary>
+        [JsonProperty("name")]
+        public string Name { get; set; }
+        /// <summary>退款金额</summary>
+        [JsonProperty("amount")]
+        public decimal Amount { get; set; }
+    }
+
     /// <summary>退货小票明细行</summary>
     public class ReturnReceiptItemDto
     {

@@ -17,7 +17,7 @@ public static class MenuPermissionCatalog
     /// </summary>
     private static IReadOnlyList<MenuGroupDef> BuildGroups() => new List<MenuGroupDef>
     {
-        new("Dashboard", "工作台", "dashboard", Path: "/dashboard"),
+        new("Dashboard", "工作台", "dashboard", path: "/dashboard", pages: null),
 
         new("Goods", "基础资料", "dataset", null,
         [

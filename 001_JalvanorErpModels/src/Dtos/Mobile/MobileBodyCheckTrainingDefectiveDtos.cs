@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Jalvanor.Erp.Models.WebBridge;
-using Jalvanor.Erp.Models.Entities;
-
 namespace Jalvanor.Erp.Models.Dtos.Mobile;
 
 #region 在岗体检

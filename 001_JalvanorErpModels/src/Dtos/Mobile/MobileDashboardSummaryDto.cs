@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Jalvanor.Erp.Models.Api;
-
 namespace Jalvanor.Erp.Models.Dtos.Mobile
 {
     /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Jalvanor.Erp.Models.Api;
-
 namespace Jalvanor.Erp.Models.Dtos.Mobile
 {
     // ========================== 列表 / 详情 ==========================

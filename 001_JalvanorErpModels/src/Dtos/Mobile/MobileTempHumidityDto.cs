@@ -1,5 +1,4 @@
 using System;
-using Jalvanor.Erp.Models.Api;
 using Jalvanor.Erp.Models.WebBridge;
 
 namespace Jalvanor.Erp.Models.Dtos.Mobile

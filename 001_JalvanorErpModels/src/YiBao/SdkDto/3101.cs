@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using Jalvanor.Erp.Models.YiBao.SdkDtoAttribution;
 using Newtonsoft.Json;
 
 namespace Jalvanor.Erp.Models.YiBao.SdkDto

@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using Jalvanor.Erp.Models.YiBao.SdkDtoAttribution;
 using Newtonsoft.Json;
 
 namespace Jalvanor.Erp.Models.YiBao.SdkDto

@@ -1,4 +1,11 @@
 using Jalvanor.Erp.Models.YiBao.SdkDto;
+using Yb1304 = Jalvanor.Erp.Models.YiBao.SdkDto.Yb1304;
+using Yb1312 = Jalvanor.Erp.Models.YiBao.SdkDto.Yb1312;
+using Yb1316 = Jalvanor.Erp.Models.YiBao.SdkDto.Yb1316;
+using Yb1317 = Jalvanor.Erp.Models.YiBao.SdkDto.Yb1317;
+using Yb1318 = Jalvanor.Erp.Models.YiBao.SdkDto.Yb1318;
+using Yb1319 = Jalvanor.Erp.Models.YiBao.SdkDto.Yb1319;
+using Yb5205 = Jalvanor.Erp.Models.YiBao.SdkDto.Yb5205;
 using System;
 using System.Collections.Generic;
 
