@@ -10,6 +10,8 @@ namespace Jalvanor.Erp.Models.Common.DataPort
         /// <summary>覆盖已有数据</summary>
         Overwrite = 1,
         /// <summary>出现冲突则整批中止</summary>
-        AbortAll = 2
+        AbortAll = 2,
+        /// <summary>出现冲突则整批中止（同 AbortAll）</summary>
+        Abort = AbortAll
     }
 }

@@ -20,6 +20,10 @@ namespace Jalvanor.Erp.Models.Common.Enums
         /// <summary>
         /// 失败
         /// </summary>
-        Failed = 3
+        Failed = 3,
+        /// <summary>
+        /// 已同步（同 Synced）
+        /// </summary>
+        Success = Synced
     }
 }

@@ -98,7 +98,34 @@ namespace Jalvanor.Erp.Models.Common.Enums
         /// entries start above 21.
         /// </summary>
         SY = 20,
-    DR = 21
+    DR = 21,
+
+        /// <summary>采购订单（同 CG，单号前缀 CG）</summary>
+        Purchase = CG,
+        /// <summary>采购验收单（同 SH，单号前缀 SH）</summary>
+        Takeover = SH,
+        /// <summary>采购入库单（同 RK，单号前缀 RK）</summary>
+        Buyin = RK,
+        /// <summary>采购退出单（同 TC，单号前缀 TC）</summary>
+        Allin = TC,
+        /// <summary>销售单（同 XS，单号前缀 XS）</summary>
+        Saleout = XS,
+        /// <summary>销售退入单（同 TR，单号前缀 TR）</summary>
+        Rtnin = TR,
+        /// <summary>销毁出库单（同 XH，单号前缀 XH）</summary>
+        Transfer = XH,
+        /// <summary>发货单（同 FH，单号前缀 FH）</summary>
+        Distout = FH,
+        /// <summary>促销单（同 CX，单号前缀 CX）</summary>
+        ST0013 = CX,
+        /// <summary>中药养护单（同 YH，单号前缀 YH）</summary>
+        ST0014 = YH,
+        /// <summary>盘点单（同 PD，单号前缀 PD）</summary>
+        Inventory = PD,
+        /// <summary>调价单（同 TJD，单号前缀 TJD）</summary>
+        TradeJiagonghetong = TJD,
+        /// <summary>拆零单（同 CHL，单号前缀 CHL）</summary>
+        TradeChenghuolv = CHL
     }
 
     /// <summary>

@@ -342,6 +342,10 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
     /// </summary>
     public class YBDictionary
     {
+        /// <summary>字典值</summary>
+        public string value { get; set; }
+        /// <summary>字典标签</summary>
+        public string label { get; set; }
     }
 
     /// <summary>

@@ -1,0 +1,30 @@
+using System.Text;
+
+namespace Jalvanor.Erp.CommonUtils
+{
+    /// <summary>
+    /// 字符串扩展
+    /// </summary>
+    public static class StringExtension
+    {
+        /// <summary>
+        /// 去掉 BMP 以外的字符（如 emoji），utf8 字符集的列存不下这些四字节字符
+        /// </summary>
+        public static string RemoveNonBmpChars(this string value)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return value;
+            }
+            var sb = new StringBuilder(value.Length);
+            foreach (var c in value)
+            {
+                if (!char.IsSurrogate(c))
+                {
+                    sb.Append(c);
+                }
+            }
+            return sb.ToString();
+        }
+    }
+}
