@@ -166,7 +166,7 @@ namespace FreeSql
                 else
                     foreach (var c in m.Cols.Where(c => !have.Contains(c.Name))) db.Execute($"ALTER TABLE `{m.Name}` ADD COLUMN `{c.Name}` {Ddl(m, c)}");
                 var indexes = db.Query<string>("SELECT DISTINCT INDEX_NAME FROM information_schema.STATISTICS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = @t", tp).ToHashSet(StringComparer.OrdinalIgnoreCase);
-                foreach (var ix in t.GetCustomAttributes<IndexAttribute>(true))
+                foreach (var ix in t.GetCustomAttributes<IndexAttribute>(true).DistinctBy(i => i.Name))
                 {
                     var name = ix.Name.Replace("{tablename}", m.Name);
                     if (indexes.Contains(name)) continue;
@@ -190,7 +190,7 @@ namespace FreeSql
             t = Nullable.GetUnderlyingType(t) ?? t;
             var e = new ConfigEntityPropertyEventArgs { EntityType = m.Type, Property = c.P, ModifyResult = new ColumnAttribute() };
             S.Aop.ConfigEntityProperty?.Invoke(this, e);
-            var type = a.DbType ?? e.ModifyResult.DbType
+            var type = (string.IsNullOrEmpty(a.DbType) ? null : a.DbType) ?? e.ModifyResult.DbType
                 ?? (t == typeof(string) ? (a.StringLength < 0 ? "longtext" : $"varchar({(a.StringLength > 0 ? a.StringLength : 255)})")
                 : t == typeof(decimal) ? $"decimal({(a.Precision > 0 ? a.Precision : 10)},{(a.Precision > 0 ? a.Scale : 2)})"
                 : t.IsEnum ? "varchar(64)" : DdlTypes.GetValueOrDefault(t, "varchar(255)"));
@@ -309,6 +309,7 @@ namespace FreeSql
                 .Select(p => (p, a: p.GetCustomAttribute<ColumnAttribute>(true)))
                 .Where(x => x.a?.IsIgnore != true && IsScalar(x.p.PropertyType))
                 .Select(x => new ColMeta { P = x.p, A = x.a ?? new ColumnAttribute(), Name = string.IsNullOrEmpty(x.a?.Name) ? x.p.Name : x.a.Name })
+                .GroupBy(c => c.Name, StringComparer.OrdinalIgnoreCase).Select(g => g.FirstOrDefault(c => c.A.IsPrimary) ?? g.First()) // "ID" beside an inherited "Id": one column
                 .ToList();
             m.Keys = m.Cols.Where(c => c.A.IsPrimary).ToList();
             if (m.Keys.Count == 0) m.Keys = m.Cols.Where(c => c.A._isPrimary == null && c.P.Name.Equals("Id", StringComparison.OrdinalIgnoreCase)).ToList();
