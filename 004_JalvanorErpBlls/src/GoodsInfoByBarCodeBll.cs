@@ -1,4 +1,3 @@
-using Jalvanor.Erp.Models.Constants;
 using Jalvanor.Erp.Models.Dtos;
 using Newtonsoft.Json;
 using RestSharp;
@@ -14,7 +13,8 @@ namespace Jalvanor.Erp.Blls
         public GoodBarCodeApiResult GetGoodsInfoByBarCode(string barcode)
         {
             // A new client is built on every call, so repeated lookups do not share a connection.
-            var options = new RestClientOptions("https://admin.barcode-lookup.example/");
+            // QWX_BARCODE_LOOKUP_URL, when set, replaces the service address.
+            var options = new RestClientOptions(Environment.GetEnvironmentVariable("QWX_BARCODE_LOOKUP_URL") ?? "https://admin.barcode-lookup.example/");
             var  client = new RestClient(options);
             var  request = new RestRequest("GoodBarCode/GetGoodsInfo?code="+ barcode);
             var response = client.Execute(request);

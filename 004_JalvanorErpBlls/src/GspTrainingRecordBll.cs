@@ -1,5 +1,4 @@
 using Jalvanor.Erp.Dals;
-using Jalvanor.Erp.Models.Constants;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Params;

@@ -11,9 +11,9 @@ namespace Jalvanor.Erp.Blls
 
         /// <summary>
         /// Shared by all four calls; endpoint paths below are relative to it, so it keeps its
-        /// trailing slash.
+        /// trailing slash. The environment variable QWX_ADMIN_SERVICE_URL overrides it.
         /// </summary>
-        private string BaseUrl = "https://admin.service.example/";
+        private string BaseUrl = Environment.GetEnvironmentVariable("QWX_ADMIN_SERVICE_URL") ?? "https://admin.service.example/";
 
         public string RegEntpInfo(RegEntpInfoDto input)
         {

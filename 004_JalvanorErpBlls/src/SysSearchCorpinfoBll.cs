@@ -4,7 +4,6 @@ using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Top;
 using Jalvanor.Erp.Dals;
 using Newtonsoft.Json.Linq;
-using Jalvanor.Erp.Models.JsonObjs.TaoBao;
 using Newtonsoft.Json;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Blls.CustomRestClient;
@@ -19,9 +18,9 @@ namespace Jalvanor.Erp.Blls
     {
 
         /// <summary>
-        /// Same base URL as SysRegEntpInfoBll, held in a separate field here.
+        /// Same base URL as SysRegEntpInfoBll (and the same QWX_ADMIN_SERVICE_URL override), held in a separate field here.
         /// </summary>
-        private string BaseUrl = "https://admin.service.example/";
+        private string BaseUrl = Environment.GetEnvironmentVariable("QWX_ADMIN_SERVICE_URL") ?? "https://admin.service.example/";
         public MedicalEnterpriseLicenseRequestResultDtoJ SearchByLicense(BaseGetParam input)
     {
         // A null input skips the remote call and returns null.

@@ -8,8 +8,6 @@ using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.InputParams;
 using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Models.Params.Common;
-using Jalvanor.Erp.Models.Params.Weixin;
-using Jalvanor.Erp.Models.Utilities;
 using Newtonsoft.Json;
 namespace Jalvanor.Erp.Blls
 

@@ -1,4 +1,3 @@
-using AspectCore.Extensions.Reflection;
 using Jalvanor.Erp.CommonUtils;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;

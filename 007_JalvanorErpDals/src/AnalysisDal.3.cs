@@ -11,8 +11,6 @@ namespace Jalvanor.Erp.Dals;
 /// </summary>
 public partial class AnalysisDal : BaseDal
 {
-    private readonly ICurrentUser CurrentUser;
-
     /// <summary>
     /// 查询销售业绩指标：订单数/销售额/退货额/净销售额/毛利
     /// </summary>

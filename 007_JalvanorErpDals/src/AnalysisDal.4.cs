@@ -5,14 +5,12 @@ using FreeSql;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
-using Jalvanor.Erp.Models.Jalvanor.Erp.Models.Enums;
+using Jalvanor.Erp.Models.Enums;
 
 namespace Jalvanor.Erp.Dals
 {
     public partial class AnalysisDal : BaseDal
     {
-        private readonly ICurrentUser CurrentUser;
-
         /// <summary>
         /// 滞销品预警列表（最近N天无销售但有库存的商品），分页统计
         /// </summary>

@@ -2,14 +2,11 @@ using System;
 using System.Linq;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Common.Interfaces;
-using Jalvanor.Erp.Models.Views;
 
 namespace Jalvanor.Erp.Dals
 {
     public partial class AnalysisDal : BaseDal
     {
-        private readonly ICurrentUser CurrentUser;
-
         /// <summary>
         /// 获取拆零销售明细
         /// </summary>

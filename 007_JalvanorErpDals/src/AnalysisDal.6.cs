@@ -1,5 +1,4 @@
 using Jalvanor.Erp.Models;
-using Jalvanor.Erp.Models.Base;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Entites;
 using System;
@@ -10,8 +9,6 @@ namespace Jalvanor.Erp.Dals
 {
     public partial class AnalysisDal : BaseDal
     {
-        private readonly ICurrentUser CurrentUser;
-
         public (int Count, List<object> Items) GetShiftHandoverList(string keyword, DateTime? startTime, DateTime? endTime, int pageIndex, int pageSize, string posCode = "")
         {
             long total = 0;

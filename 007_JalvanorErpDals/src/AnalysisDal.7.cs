@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Jalvanor.Erp.Dals;
-using Jalvanor.Erp.Dals.Utils;
 using Jalvanor.Erp.Models.Common.Interfaces;
-using Jalvanor.Erp.Models.Entites.Common;
 using System.Linq.Expressions;
 
 using Jalvanor.Erp.Models.Entites;
@@ -13,7 +11,6 @@ namespace Jalvanor.Erp.Dals
 {
     public partial class AnalysisDal:BaseDal
     {
-        private readonly ICurrentUser CurrentUser;
         public (int, List<object>) GetMemberSaleList(string keyword, DateTime? startTime, DateTime? endTime, int pageIndex, int pageSize)
         {
             long count = 0;

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using FreeSql;
 using Jalvanor.Erp.CommonUtils;
-using Jalvanor.Erp.CommonUtils.Utils;
-using Jalvanor.Erp.Dals.Logger;
-using Jalvanor.Erp.Models.Basic.Base;
 using Jalvanor.Erp.Models.Common;
+using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Entites;
-using Jalvanor.Erp.Models.Entites.StatisticsEntities;
-using Jalvanor.Erp.Models.Results;
 using System.Data;
 
 namespace Jalvanor.Erp.Dals
@@ -200,11 +196,6 @@ namespace Jalvanor.Erp.Dals
             public decimal TotalGrossProfit { get; set; }
         }
         #endregion 按日统计
-
-        /// <summary>
-        /// Supplies the tenant that scopes every query, so results never mix tenants.
-        /// </summary>
-        private readonly ICurrentUser CurrentUser;
 
         #endregion
     }

@@ -1,4 +1,3 @@
-using Jalvanor.Erp.CommonUtils.IoC;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Params;

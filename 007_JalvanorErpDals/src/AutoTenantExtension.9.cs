@@ -1,5 +1,4 @@
 using FreeSql;
-using Jalvanor.Erp.Models.Common.Dtos.Requests;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using System.Linq.Expressions;
 

@@ -35,14 +35,13 @@ namespace Jalvanor.Erp.Dals
             // types pass through with no condition.
             if (tenantType.IsAssignableFrom(entityType))
             {
-                IDelete<T1> @delete = delete;
                 // The lambda is built by hand because T1 is only known as a generic type. That
                 // means t1.TenantId cannot be written directly in source.
                 ParameterExpression param1 = Expression.Parameter(typeof(T1), "t1");
                 // Casting t1 to ITenant lets the getter be taken from the interface, so it works
                 // for any implementing type. Wrapping the tenant in an object's field gives the
                 // expression the same shape as a captured local in t1 => t1.TenantId == tenant.
-                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param1, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Field(Expression.Constant(new
+                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param1, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Property(Expression.Constant(new
                 {
                     value = tenant
                 }), "value"));
@@ -78,7 +77,7 @@ namespace Jalvanor.Erp.Dals
                 ParameterExpression param1 = Expression.Parameter(typeof(T1), "t1");
                 // The interface cast makes TenantId reachable on a generic T1. The field access
                 // stands in for a captured variable.
-                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param1, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Field(Expression.Constant(new
+                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param1, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Property(Expression.Constant(new
                 {
                     value = tenant
                 }), "value"));
@@ -109,7 +108,7 @@ namespace Jalvanor.Erp.Dals
                 ISelect<T1> @delete = select;
                 ParameterExpression param1 = Expression.Parameter(typeof(T1), "t1");
                 // Builds t1 => ((ITenant)t1).TenantId == tenant for the generic T1.
-                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param1, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Field(Expression.Constant(new
+                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param1, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Property(Expression.Constant(new
                 {
                     value = tenant
                 }), "value"));
@@ -143,7 +142,7 @@ namespace Jalvanor.Erp.Dals
                 // match Func<T1, T2, bool>.
                 ParameterExpression param1 = Expression.Parameter(typeof(T1), "t1");
                 ParameterExpression param2 = Expression.Parameter(typeof(T2), "t2");
-                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param1, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Field(Expression.Constant(new
+                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param1, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Property(Expression.Constant(new
                 {
                     value = tenant
                 }), "value"));
@@ -164,7 +163,7 @@ namespace Jalvanor.Erp.Dals
                 ParameterExpression param1 = Expression.Parameter(typeof(T1), "t1");
                 ParameterExpression param2 = Expression.Parameter(typeof(T2), "t2");
                 // Same comparison, but against t2.
-                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param2, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Field(Expression.Constant(new
+                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param2, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Property(Expression.Constant(new
                 {
                     value = tenant
                 }), "value"));
@@ -198,7 +197,7 @@ namespace Jalvanor.Erp.Dals
                 ParameterExpression param1 = Expression.Parameter(typeof(T1), "t1");
                 ParameterExpression param2 = Expression.Parameter(typeof(T2), "t2");
                 ParameterExpression param3 = Expression.Parameter(typeof(T3), "t3");
-                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param1, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Field(Expression.Constant(new
+                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param1, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Property(Expression.Constant(new
                 {
                     value = tenant
                 }), "value"));
@@ -218,7 +217,7 @@ namespace Jalvanor.Erp.Dals
                 ParameterExpression param2 = Expression.Parameter(typeof(T2), "t2");
                 ParameterExpression param3 = Expression.Parameter(typeof(T3), "t3");
                 // The comparison targets t2. The other parameters only fill the lambda signature.
-                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param2, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Field(Expression.Constant(new
+                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param2, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Property(Expression.Constant(new
                 {
                     value = tenant
                 }), "value"));
@@ -239,7 +238,7 @@ namespace Jalvanor.Erp.Dals
                 ParameterExpression param2 = Expression.Parameter(typeof(T2), "t2");
                 ParameterExpression param3 = Expression.Parameter(typeof(T3), "t3");
                 // The comparison targets t3.
-                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param3, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Field(Expression.Constant(new
+                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param3, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Property(Expression.Constant(new
                 {
                     value = tenant
                 }), "value"));
@@ -275,7 +274,7 @@ namespace Jalvanor.Erp.Dals
                 ParameterExpression param2 = Expression.Parameter(typeof(T2), "t2");
                 ParameterExpression param3 = Expression.Parameter(typeof(T3), "t3");
                 ParameterExpression param4 = Expression.Parameter(typeof(T4), "t4");
-                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param1, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Field(Expression.Constant(new
+                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param1, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Property(Expression.Constant(new
                 {
                     value = tenant
                 }), "value"));
@@ -297,7 +296,7 @@ namespace Jalvanor.Erp.Dals
                 ParameterExpression param3 = Expression.Parameter(typeof(T3), "t3");
                 ParameterExpression param4 = Expression.Parameter(typeof(T4), "t4");
                 // The comparison targets t2.
-                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param2, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Field(Expression.Constant(new
+                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param2, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Property(Expression.Constant(new
                 {
                     value = tenant
                 }), "value"));
@@ -319,7 +318,7 @@ namespace Jalvanor.Erp.Dals
                 ParameterExpression param3 = Expression.Parameter(typeof(T3), "t3");
                 ParameterExpression param4 = Expression.Parameter(typeof(T4), "t4");
                 // The comparison targets t3.
-                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param3, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Field(Expression.Constant(new
+                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param3, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Property(Expression.Constant(new
                 {
                     value = tenant
                 }), "value"));
@@ -342,7 +341,7 @@ namespace Jalvanor.Erp.Dals
                 ParameterExpression param4 = Expression.Parameter(typeof(T4), "t4");
                 // The comparison targets t4. Its position in the parameter list must stay fourth
                 // to line up with T4.
-                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param4, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Field(Expression.Constant(new
+                BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param4, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Property(Expression.Constant(new
                 {
                     value = tenant
                 }), "value"));

@@ -211,7 +211,7 @@ namespace Jalvanor.Erp.Dals
             {
                 var lowerAudit = uow.Orm.Select<TradeBuyinMainEntity>().UseTenant(input)
                     .Where(it => it.OrderNo == buyinOrderNo)
-                    .ToOne(it => it.AuditStatus);
+                    .ToOne(it => (AuditStatus?)it.AuditStatus);
                 // A missing document yields null and does not block; only an explicit approved
                 // status does.
                 if (lowerAudit.HasValue && lowerAudit.Value == AuditStatus.Y)
@@ -222,7 +222,7 @@ namespace Jalvanor.Erp.Dals
             {
                 var upperAudit = uow.Orm.Select<TradeTakeoverMainEntity>().UseTenant(input)
                     .Where(it => it.OrderNo == takeoverOrderNo)
-                    .ToOne(it => it.AuditStatus);
+                    .ToOne(it => (AuditStatus?)it.AuditStatus);
                 if (upperAudit.HasValue && upperAudit.Value == AuditStatus.Y)
                     blocked.Add($"收货单【{takeoverOrderNo}】");
             }
@@ -231,7 +231,7 @@ namespace Jalvanor.Erp.Dals
             {
                 var upperAudit = uow.Orm.Select<TradeRtnoutMainEntity>().UseTenant(input)
                     .Where(it => it.OrderNo == rtnoutOrderNo)
-                    .ToOne(it => it.AuditStatus);
+                    .ToOne(it => (AuditStatus?)it.AuditStatus);
                 if (upperAudit.HasValue && upperAudit.Value == AuditStatus.Y)
                     blocked.Add($"退货单【{rtnoutOrderNo}】");
             }

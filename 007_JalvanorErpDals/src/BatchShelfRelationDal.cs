@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Dtos;
-using Jalvanor.Erp.Models.Common.Consts;
 using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Models.Params.Common;
 
@@ -12,7 +11,7 @@ namespace Jalvanor.Erp.Dals
     /// <summary>
     /// 批次上架关系数据访问层
     /// </summary>
-    public class BatchShelfRelationDal : Commons.BaseDal
+    public class BatchShelfRelationDal : BaseDal
     {
         /// <summary>
         /// 获取批次上架分页列表

@@ -3,11 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Jalvanor.Erp.Models.Entites;
-using Jalvanor.Erp.Models.Entites.Dtos.Yl.Trades;
-using Jalvanor.Erp.Models.Entites.Dtos.CommonDtoParams.Trades;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Utility;
-using Jalvanor.Erp.Models.Entites.Dtos.CommonDtoParams;
 using Jalvanor.Erp.Models.Params.Common;
 
 namespace Jalvanor.Erp.Dals

@@ -3,10 +3,7 @@ using System.Linq;
 using FreeSql;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Entites.Base;
-using Jalvanor.Erp.Models.Entites.Dtos.Ipcs.Purchase;
 using Jalvanor.Erp.Models.Common.Interfaces;
-using Jalvanor.Erp.Models.Entites.Dtos.CommonDtoParams.Trades;
-using Jalvanor.Erp.Models.Entites.Dtos.Sc.Sales;
 
 namespace Jalvanor.Erp.Dals
 {

@@ -1,11 +1,10 @@
-using Jalvanor.Erp.Models.CommonUtils;
 using Jalvanor.Erp.Models.Entites;
 using System;
 using System.Collections.Generic;
 
 namespace Jalvanor.Erp.Dals
 {
-    public class DataImportDal : Commons.BaseDal
+    public class DataImportDal : BaseDal
     {
         public int ImportGoodsBaseinfo(List<GoodsBaseinfoEntity> list)
         {

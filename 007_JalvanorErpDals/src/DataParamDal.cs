@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using Jalvanor.Erp.CommonUtils.Extensions;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;

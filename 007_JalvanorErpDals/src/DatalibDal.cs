@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using Jalvanor.Erp.Models.CommonUtils;
-using Jalvanor.Erp.Models.Common.Consts;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Params;
@@ -12,7 +10,7 @@ using Mapster;
 
 namespace Jalvanor.Erp.Dals
 {
-    public class DatalibDal : Commons.BaseCommonDal<DatalibEntity>
+    public class DatalibDal : BaseCommonDal<DatalibEntity>
     {
         public PageList<DatalibDto> GetDatalibList(BaseGetParam input)
         {

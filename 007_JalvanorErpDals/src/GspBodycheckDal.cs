@@ -4,7 +4,6 @@ using Jalvanor.Erp.Models.Dtos;
 using FreeSql;
 using System.Linq;
 using Jalvanor.Erp.Models.Params.Common;
-using Jalvanor.Erp.Models.Params.Gsp.GspBodycheck;
 
 namespace Jalvanor.Erp.Dals
 {

@@ -16,7 +16,7 @@ namespace Jalvanor.Erp.Dals
                 .UsePage(input, out totalCount)
                 .OrderByDescending(x => x.PlanTime)
                 .OrderByDescending(x => x.CreationTime)
-                .ToList<GspTrainingPlanDto>(), null)
+                .ToList<GspTrainingPlanDto>())
             {
                 TotalCount = totalCount,
             };

@@ -16,7 +16,7 @@ namespace Jalvanor.Erp.Dals
                 .UsePage(input, out totalCount)
                 .OrderByDescending(x => x.TrainingDate)
                 .OrderByDescending(x => x.CreationTime)
-                .ToList<GspTrainingRecordDto>(), null)
+                .ToList<GspTrainingRecordDto>())
             {
                 TotalCount = totalCount,
             };

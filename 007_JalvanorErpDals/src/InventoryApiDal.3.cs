@@ -10,7 +10,7 @@ namespace Jalvanor.Erp.Dals
     /// <summary>
     /// 库存预警数据访问层
     /// </summary>
-    public class InventoryApiDal : BaseDal<GoodsBatchEntity>
+    public partial class InventoryApiDal : BaseDal<GoodsBatchEntity>
     {
         /// <summary>
         /// 获取预警列表

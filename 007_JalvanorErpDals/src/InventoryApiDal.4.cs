@@ -7,7 +7,6 @@ using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Entites.Base;
-using Jalvanor.Erp.Models.Parameters;
 
 namespace Jalvanor.Erp.Dals
 {

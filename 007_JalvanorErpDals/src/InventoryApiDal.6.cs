@@ -1,11 +1,7 @@
-using Jalvanor.Erp.CommonUtils.Module.Products.ValueObjects;
 using Jalvanor.Erp.Models.Common;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Entites.Base;
-using Jalvanor.Erp.Models.ValueObjects;
-using Jalvanor.Erp.Models.ViewModels;
-using Jalvanor.Erp.Models.ViewModels.Steps.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,10 +1,7 @@
 using Jalvanor.Erp.Dals.Repository.Trade;
 using Jalvanor.Erp.Models.Common.Interfaces;
-using Jalvanor.Erp.Models.Consts;
 using Jalvanor.Erp.Models.Entites;
-using Jalvanor.Erp.Models.Forms;
 using Jalvanor.Erp.CommonUtils;
-using Jalvanor.Erp.Models.Views;
 using Jalvanor.Erp.Dals.Repository.Inventory;
 using Jalvanor.Erp.Dals.Repository;
 using Jalvanor.Erp.Models.Dtos;

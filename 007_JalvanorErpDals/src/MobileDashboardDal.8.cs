@@ -1,5 +1,4 @@
 using FreeSql;
-using Jalvanor.Erp.Models.Beans;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos.Mobile;

@@ -1,7 +1,6 @@
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos.Mobile;
 using Jalvanor.Erp.Models.Entites;
-using Jalvanor.Erp.Models.Responses;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
-using Jalvanor.Erp.Models.Dtos.Common;
 using Jalvanor.Erp.Models.Dtos.Mobile;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.CommonUtils;

@@ -1,4 +1,3 @@
-using Jalvanor.Erp.Dals.Db;
 using Jalvanor.Erp.Models.Entites;
 using System;
 using System.Collections.Generic;

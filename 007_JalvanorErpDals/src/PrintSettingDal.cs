@@ -1,4 +1,3 @@
-using Jalvanor.Erp.Dals.Db;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;

@@ -4,6 +4,7 @@ using FreeSql;
 using FreeSql.DataAnnotations;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Models.Common.Enums;
 
 namespace Jalvanor.Erp.Dals
 {

@@ -23,7 +23,7 @@ namespace Jalvanor.Erp.Dals
     public partial class ReplenishmentDal : BaseDal
     {
         /// <summary>
-        /// Not referenced in this part of the class. The lead time arrives as a parameter instead.
+        /// Used by GetReplenishmentSuggestions when the lead time passed in is not positive.
         /// </summary>
         private const int DefaultLeadTimeDays = 3;   // 默认提前期 3 天
         private const int SalesDaysRange = 30;        // 最近 30 天销售统计
@@ -203,6 +203,96 @@ namespace Jalvanor.Erp.Dals
                 CreatedCount = orderNos.Count,
                 OrderNos = orderNos
             };
+        }
+
+        /// <summary>
+        /// 补货建议：每个使用中商品按近 SalesDaysRange 天销量算日均销量，
+        /// 再订购点 = 日均销量 × 提前期 + 安全库存（设有最低库存取最低库存，否则取提前期内销量）；
+        /// 当前库存 + 在途（未入库采购单的采购数量）不高于再订购点时，建议补到最高库存
+        /// （未设最高库存时补到再订购点 + 一个统计周期的销量）。
+        /// 紧急程度：缺货且有销量或可销售天数不足提前期为 Critical，需补货或低于预警库存为 Warning，其余 Normal。
+        /// </summary>
+        private IEnumerable<ReplenishmentSuggestionDto> GetReplenishmentSuggestions(string tenantId, bool onlyNeedOrder, int leadTimeDays)
+        {
+            int lead = leadTimeDays > 0 ? leadTimeDays : DefaultLeadTimeDays;
+            var since = DateTime.Now.Date.AddDays(-SalesDaysRange);
+
+            var goods = Uow.Orm.Select<GoodsBaseinfoEntity>()
+                .Where(g => g.TenantId == tenantId && g.IsDeleted == false && g.State == GoodsStatus.Normal)
+                .ToList();
+
+            var saleOrderNos = Uow.Orm.Select<TradeSaleMainEntity>()
+                .Where(m => m.TenantId == tenantId && m.OrderTime >= since)
+                .ToList(m => m.OrderNo);
+            var sold = saleOrderNos.Count == 0 ? new Dictionary<string, int>() : Uow.Orm.Select<TradeSaleListEntity>()
+                .Where(d => d.TenantId == tenantId && saleOrderNos.Contains(d.OrderNo))
+                .ToList(d => new { d.GoodCode, d.Quantity })
+                .GroupBy(d => d.GoodCode ?? string.Empty)
+                .ToDictionary(g => g.Key, g => g.Sum(d => d.Quantity));
+
+            var openPurchaseNos = Uow.Orm.Select<TradePurchaseMainEntity>()
+                .Where(m => m.TenantId == tenantId && (m.BuyinOrderNo == null || m.BuyinOrderNo == ""))
+                .ToList(m => m.OrderNo);
+            var inTransit = openPurchaseNos.Count == 0 ? new Dictionary<string, int>() : Uow.Orm.Select<TradePurchaseListEntity>()
+                .Where(d => d.TenantId == tenantId && openPurchaseNos.Contains(d.OrderNo))
+                .ToList(d => new { d.GoodCode, d.PurchaseQuantity })
+                .GroupBy(d => d.GoodCode ?? string.Empty)
+                .ToDictionary(g => g.Key, g => g.Sum(d => d.PurchaseQuantity));
+
+            // 最近一次进货的批次给出供货商
+            var lastSupplier = Uow.Orm.Select<GoodsBatchEntity>()
+                .Where(b => b.TenantId == tenantId && b.IsDeleted == false && b.LastBuyinTime != null)
+                .ToList(b => new { b.GoodCode, b.SupplierId, b.SupplierName, b.LastBuyinTime })
+                .GroupBy(b => b.GoodCode ?? string.Empty)
+                .ToDictionary(g => g.Key, g => g.OrderByDescending(b => b.LastBuyinTime).First());
+
+            var result = new List<ReplenishmentSuggestionDto>();
+            foreach (var g in goods)
+            {
+                var code = g.GoodCode ?? string.Empty;
+                sold.TryGetValue(code, out var soldQty);
+                inTransit.TryGetValue(code, out var transitQty);
+                lastSupplier.TryGetValue(code, out var supplier);
+
+                decimal avg = Math.Round((decimal)soldQty / SalesDaysRange, 2);
+                int leadDemand = (int)Math.Ceiling(avg * lead);
+                int safety = g.MinStockQuantity > 0 ? g.MinStockQuantity : leadDemand;
+                int reorderPoint = leadDemand + safety;
+                int available = g.StockQuantity + transitQty;
+                int target = g.MaxStockQuantity > 0 ? g.MaxStockQuantity : reorderPoint + (int)Math.Ceiling(avg * SalesDaysRange);
+                int suggested = available <= reorderPoint ? Math.Max(0, target - available) : 0;
+                decimal daysOfSupply = avg > 0 ? Math.Round(g.StockQuantity / avg, 1) : 0m;
+
+                string urgency = "Normal";
+                if ((g.StockQuantity <= 0 && soldQty > 0) || (avg > 0 && daysOfSupply < lead)) urgency = "Critical";
+                else if (suggested > 0 || (g.WarningStockQuantity > 0 && g.StockQuantity < g.WarningStockQuantity)) urgency = "Warning";
+
+                result.Add(new ReplenishmentSuggestionDto
+                {
+                    GoodCode = g.GoodCode,
+                    GoodName = g.GoodName,
+                    Spec = g.Spec,
+                    Factory = g.Factory,
+                    Unit = g.Unit,
+                    CurrentStock = g.StockQuantity,
+                    WarningStock = g.WarningStockQuantity,
+                    MinStock = g.MinStockQuantity,
+                    MaxStock = g.MaxStockQuantity,
+                    SalesLast30Days = soldQty,
+                    AvgDailySales = avg,
+                    DaysOfSupply = daysOfSupply,
+                    InTransitQty = transitQty,
+                    SafetyStock = safety,
+                    ReorderPoint = reorderPoint,
+                    SuggestedOrderQty = suggested,
+                    LastBuyinPrice = g.LastBuyinPrice,
+                    EstimatedCost = suggested * g.LastBuyinPrice,
+                    Urgency = urgency,
+                    LastSupplierId = supplier?.SupplierId,
+                    LastSupplierName = supplier?.SupplierName,
+                });
+            }
+            return onlyNeedOrder ? result.Where(d => d.SuggestedOrderQty > 0) : result;
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using FreeSql.DataAnnotations;
 using Jalvanor.Erp.Dals.Repository;
 using Jalvanor.Erp.Dals.Repository.Supplier;
 using Jalvanor.Erp.Models.Common.Enums;
-using Jalvanor.Erp.Models.Common.Exceptions;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;

@@ -5,7 +5,6 @@ using System.Linq;
 using FreeSql;
 using Jalvanor.Erp.Dals.Repository;
 using Jalvanor.Erp.Dals.Repository.SysUser;
-using Jalvanor.Erp.Models.Common.Common;
 using Jalvanor.Erp.Models.Common.Definitions;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;

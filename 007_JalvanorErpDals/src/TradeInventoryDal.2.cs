@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace Jalvanor.Erp.Dals
 {
-	public class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
+	public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
 	{
 		public PageList<InventoryMainDto> GetInventoryMainList(BaseGetOrderMainParam input)
 		{

@@ -16,13 +16,8 @@ using System.Threading.Tasks;
 
 namespace Jalvanor.Erp.Dals
 {
-    public class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
+    public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
     {
-        private readonly IInventorySnapshotRepository SnapshotRepo;
-        private readonly IInventorySuspectQuery SuspectQuery;
-        
-        private readonly IJalvanorUnitOfWork Uow;
-
         /// <summary>
         /// 复盘子单完成后回写父单：父单等待子单数减一，全部完成时父单置为盘点完成。
         /// 使用单一 IFreeSql，各步操作共用同一工作单元。

@@ -13,7 +13,7 @@ using Jalvanor.Erp.Models.Params;
 
 namespace Jalvanor.Erp.Dals;
 
-public class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
+public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
 {
     public async Task<InventoryInfoDto> AuditInventoryAsync(AuditInventoryParam input)
     {
@@ -424,5 +424,24 @@ public class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
         }));
 
         return new InventoryMainDto { Id = input.Id };
+    }
+
+    /// <summary>
+    /// Runs work inside this DAL's unit of work: begins (or nests in) its transaction, commits
+    /// when work returns and rolls back when it throws, as [Transaction] does.
+    /// </summary>
+    private async Task WrapUowAsync(Action<FreeSql.IUnitOfWork> work)
+    {
+        await Uow.BeginTransactionAsync();
+        try
+        {
+            work(Uow.FreeSqlUnitOfWork);
+            await Uow.CommitAsync();
+        }
+        catch
+        {
+            await Uow.RollbackAsync();
+            throw;
+        }
     }
 }

@@ -1,15 +1,8 @@
-using AspectCore.Extensions.Reflection;
-using Jalvanor.Erp.CommonUtils.Utils;
-using Jalvanor.Erp.Dals.Interceptors.Log;
-using Jalvanor.Erp.Dals.Interceptors.PrintLog;
 using Jalvanor.Erp.Models.Common.Enums;
-using Jalvanor.Erp.Models.Common.Services;
 using Jalvanor.Erp.Models.Dtos;
-using Jalvanor.Erp.Models.Dtos.Inputs;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Entites.Base;
 using Jalvanor.Erp.Models.Params;
-using Jalvanor.Erp.Models.Results;
 using FreeSql;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Mapster;

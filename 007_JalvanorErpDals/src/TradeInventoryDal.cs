@@ -1,12 +1,8 @@
 using Jalvanor.Erp.Models.Common.Enums;
-using Jalvanor.Erp.Models.Common.Filters;
 using Jalvanor.Erp.Models.Entites;
-using Jalvanor.Erp.Models.Entites.Trade;
 using Jalvanor.Erp.Models.Params;
-using Jalvanor.Erp.CommonUtils.ToolHelper;
 using Jalvanor.Erp.Dals.Repository;
 using Jalvanor.Erp.Models.Dtos;
-using Jalvanor.Erp.Models.Response;
 using Mapster;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +12,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using System.Runtime.InteropServices;
 using Jalvanor.Erp.Models.Common.Interfaces;
-using Jalvanor.Erp.Models.Context;
 using Newtonsoft.Json;
 
 namespace Jalvanor.Erp.Dals
@@ -451,6 +446,44 @@ namespace Jalvanor.Erp.Dals
         {
             // This blocks the calling thread until the async approval finishes.
             return AuditInventoryMainAsync(input).GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// Posts one batch of counted lines in its own unit of work: writes the approval held on
+        /// mainEntity onto the sheet, enters each line in the batch ledger as
+        /// AuditInventoryAsync does, stamps the batches' check time and commits. A
+        /// failure rolls back this batch only; batches already committed stay.
+        /// </summary>
+        private async Task ProcessBatchAudit(FreeSql.IUnitOfWork uow, FreeSql.IAdo ado, TradeInventoryMainEntity mainEntity, AuditInventoryParam input, List<TradeInventoryDetailEntity> details, string orderNo)
+        {
+            try
+            {
+                await uow.Orm.Update<TradeInventoryMainEntity>().UseTenant(input)
+                    .Set(it => it.AuditStatus, mainEntity.AuditStatus)
+                    .Set(it => it.AuditorId, mainEntity.AuditorId)
+                    .Set(it => it.AuditorName, mainEntity.AuditorName)
+                    .Set(it => it.AuditTime, mainEntity.AuditTime)
+                    .Where(it => it.OrderNo == orderNo)
+                    .ExecuteAffrowsAsync();
+                foreach (var detail in details)
+                {
+                    GoodsBatchRepo.CreateGoodsBatchRecord(uow, input, mainEntity, detail, OrderType.InventoryCert, mainEntity.AuditStatus);
+                }
+                var dtNow = DateTime.Now;
+                foreach (var bk in details.Select(d => new { d.GoodCode, BatchNo = d.BatchNo ?? string.Empty, d.IsChaiLing }).Distinct().ToList())
+                {
+                    await uow.Orm.Update<GoodsBatchEntity>().UseTenant(input)
+                        .Set(b => b.LatelyChkTime, dtNow)
+                        .Where(b => b.GoodCode == bk.GoodCode && b.BatchNo == bk.BatchNo && b.IsChaiLing == bk.IsChaiLing)
+                        .ExecuteAffrowsAsync();
+                }
+                uow.Commit();
+            }
+            catch
+            {
+                uow.Rollback();
+                throw;
+            }
         }
     }
 }

@@ -1,7 +1,6 @@
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
-using Jalvanor.Erp.Models.Enums;
 using Jalvanor.Erp.Models.Params;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,9 +1,6 @@
 using FreeSql;
-using Jalvanor.Erp.Models.Common.Const;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
-using Jalvanor.Erp.Models.Constant;
-using Jalvanor.Erp.Models.Dal.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Params;

@@ -1,5 +1,4 @@
 using Jalvanor.Erp.CommonUtils;
-using Jalvanor.Erp.Models.Common.Consts;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;

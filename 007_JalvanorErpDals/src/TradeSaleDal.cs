@@ -1,4 +1,3 @@
-using AspectCore.Abstractions;
 using Jalvanor.Erp.Dals.Repository.Member;
 using Jalvanor.Erp.Dals.Repository.Trade;
 using Jalvanor.Erp.Models.Common.Definitions;
@@ -201,6 +200,47 @@ namespace Jalvanor.Erp.Dals
                 }
             }
             return input.SaleInfo;
+        }
+
+        /// <summary>
+        /// Saves the codes scanned on each sale line as approved sale codes of this order,
+        /// replacing any stored for it; returns look them up by order, goods and batch (see
+        /// SaveReturnMoncodes).
+        /// </summary>
+        private void SaveSaleMoncodes(FreeSql.IUnitOfWork uow, CreateSaleinfoParam input, TradeSaleMainEntity main, List<SaleListDto> details)
+        {
+            var monCodes = new List<TradeMoncodeEntity>();
+            foreach (var detail in details)
+            {
+                if (detail?.MonCodeList == null) continue;
+                foreach (var item in detail.MonCodeList)
+                {
+                    if (item == null || string.IsNullOrEmpty(item.MonCode)) continue;
+                    if (item.Id == Guid.Empty) item.Id = Guid.NewGuid();
+                    item.TenantId = input.TenantId;
+                    item.OrderNo = main.OrderNo;
+                    item.OrderType = OrderType.Sale;
+                    item.OrderTime = main.OrderTime;
+                    // The code links to its sale line by the line Id in string form.
+                    item.ListId = detail.Id.ToString();
+                    item.GoodCode = detail.GoodCode;
+                    item.BatchNo = detail.BatchNo;
+                    item.IsChaiLing = detail.IsChaiLing;
+                    monCodes.Add(item);
+                }
+            }
+            if (monCodes.Count == 0) return;
+            MoncodeRepoService.Save(uow, monCodes, new MoncodeSaveOptions
+            {
+                TenantId = input.TenantId,
+                OrderNo = main.OrderNo,
+                OrderType = OrderType.Sale,
+                OperationTime = main.OrderTime,
+                DeleteMode = MoncodeDeleteMode.ByOrderAndType,
+                WriteMap = false,
+                ForceAuditStatus = AuditStatus.Approved,
+                SyncStatus = true,
+            });
         }
 
 

@@ -1,5 +1,4 @@
 using FreeSql;
-using Jalvanor.Erp.Models.Common.Attributes;
 using Jalvanor.Erp.Models.Common.Exceptions;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Dtos.Base;
@@ -37,7 +36,7 @@ namespace Jalvanor.Erp.Dals
             var discountPromotionEntities = Orm.Select<PromotionOrderDiscountDetailEntity, PromotionMainEntity>()
                 .UseTenant(input)
                 .LeftJoin((detail, main) => Guid.Parse(detail.PromotionId) == main.Id || detail.OrderNo == main.OrderNo)
-                .Where((detail, main) => main.PromotionType == (int)EnumPromotionType.BodyDiscount)
+                .Where((detail, main) => main.PromotionType == EnumPromotionType.BodyDiscount)
                 .ToList((detail, main) => new PromotionOrderDiscountDetailDto
                 {
                     Id = detail.Id,
@@ -58,7 +57,7 @@ namespace Jalvanor.Erp.Dals
                 .UseTenant(input)
                 .LeftJoin((detail, main, gift) => Guid.Parse(detail.PromotionId) == main.Id || detail.OrderNo == main.OrderNo)
                 .LeftJoin((detail, main, gift) => detail.GiftGoodCode == gift.GoodCode)
-                .Where((detail, main, gift) => main.PromotionType == (int)EnumPromotionType.BodyContainGift)
+                .Where((detail, main, gift) => main.PromotionType == EnumPromotionType.BodyContainGift)
                 .ToList((detail, main, gift) => new PromotionOrderGiftDetailDto
                 {
                     Id = detail.Id,

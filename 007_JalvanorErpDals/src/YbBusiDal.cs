@@ -1,6 +1,5 @@
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
-using Jalvanor.Erp.Models.Enums;
 using Jalvanor.Erp.Models.Params;
 
 namespace Jalvanor.Erp.Dals;

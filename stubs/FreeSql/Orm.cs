@@ -131,6 +131,9 @@ namespace FreeSql
             foreach (var c in Meta.Of(entity.GetType()).Cols)
             {
                 if (type == AuditValueType.Insert ? !c.A.CanInsert : type == AuditValueType.Update && (!c.A.CanUpdate || c.Pk)) continue;
+                // like FreeSql: an empty Guid primary key gets a new Guid on insert
+                if (type == AuditValueType.Insert && c.Pk && c.P.PropertyType == typeof(Guid) && (Guid)c.P.GetValue(entity) == Guid.Empty)
+                    c.P.SetValue(entity, Guid.NewGuid());
                 if (c.A.ServerTime != DateTimeKind.Unspecified && (Nullable.GetUnderlyingType(c.P.PropertyType) ?? c.P.PropertyType) == typeof(DateTime))
                     c.P.SetValue(entity, c.A.ServerTime == DateTimeKind.Utc ? DateTime.UtcNow : DateTime.Now);
                 if (S.Aop.AuditValue == null) continue;

@@ -60,3 +60,14 @@ public class PosSellableBatchDto
     /// </summary>
     public bool IsChaiLing { get; set; }
 }
+
+/// <summary>
+/// 批号查询零结果的原因（前端原样显示）
+/// </summary>
+public static class PosBatchNoResultReason
+{
+    /// <summary>没有可销售的库存批次</summary>
+    public const string NoSellableStock = "当前没有可销售的库存批次";
+    /// <summary>有库存，但关键词/条码未匹配</summary>
+    public const string BarcodeNotFound = "未找到匹配的商品";
+}

@@ -177,5 +177,63 @@ namespace Jalvanor.Erp.Models.Entites
         [Column(DbType = "varchar(36)", IsNullable = true)]
         [Description("签名链Id")]
         public string SignatureChainId { get; set; }
+
+        // ============ 复盘子单沿用的行信息 ============
+
+        [Column(DbType = "varchar(36)", IsNullable = true)]
+        [Description("库存信息Id")]
+        public string StockInfoId { get; set; }
+
+        [Column(DbType = "varchar(64)", IsNullable = true)]
+        [Description("货位Id")]
+        public string WarehouseLocationId { get; set; }
+
+        [Column(DbType = "varchar(36)", IsNullable = true)]
+        [Description("规格Id")]
+        public string SpecificationsId { get; set; }
+
+        [Column(IsNullable = true)]
+        [Description("失效时间")]
+        public DateTime? ExpirationTime { get; set; }
+
+        [Column(IsNullable = true)]
+        [Description("是否冻结")]
+        public bool IsFreeze { get; set; }
+
+        [Column(IsNullable = true)]
+        [Description("冻结时间")]
+        public DateTime? FreezeTime { get; set; }
+
+        [Column(DbType = "varchar(36)", IsNullable = true)]
+        [Description("项目Id")]
+        public string ProID { get; set; }
+
+        [Column(DbType = "varchar(64)", IsNullable = true)]
+        [Description("原物料编码")]
+        public string PreMaterialCode { get; set; }
+
+        [Column(DbType = "decimal(26,4)", IsNullable = true)]
+        [Description("预计成本价")]
+        public decimal ExpectedCostPrice { get; set; }
+
+        [Column(DbType = "decimal(26,4)", IsNullable = true)]
+        [Description("预计成本金额")]
+        public decimal ExpectedCostAmount { get; set; }
+
+        [Column(IsNullable = true)]
+        [Description("成本计算状态")]
+        public int CostCalcStatus { get; set; }
+
+        [Column(IsNullable = true)]
+        [Description("实际出库时间")]
+        public DateTime? ActualSaleOutTime { get; set; }
+
+        [Column(IsNullable = true)]
+        [Description("出库时间戳")]
+        public DateTime? SaleOutTs { get; set; }
+
+        [Column(IsNullable = true)]
+        [Description("分配日期")]
+        public DateTime? AssignmentDate { get; set; }
     }
 }

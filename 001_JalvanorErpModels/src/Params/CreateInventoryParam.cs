@@ -21,6 +21,19 @@ namespace Jalvanor.Erp.Models.Params
     {
         [Description("审核状态")]
         public AuditStatus AuditStatus { get; set; }
+
+        // The caller puts the sheet's number and the auditor (current user, time) on Info.Main.
+        [Description("单据编号")]
+        public string OrderNo => Info?.Main?.OrderNo;
+
+        [Description("审核人Id")]
+        public string LoginStaffId => Info?.Main?.AuditorId;
+
+        [Description("审核人")]
+        public string LoginStaffName => Info?.Main?.AuditorName;
+
+        [Description("审核时间")]
+        public DateTime AuditTime => Info?.Main?.AuditTime ?? DateTime.Now;
     }
     /// <summary>
     /// 盘点核心版 · 扩 Stock 参数

@@ -43,6 +43,12 @@ namespace Jalvanor.Erp.Models.Params
     /// </summary>
     public class RecountOptions : BaseParam
     {
+        [Description("盘点单Id")]
+        public Guid Id { get; set; }
+
+        [Description("操作人Id")]
+        public Guid? UserId { get; set; }
+
         [Description("父单Id")]
         public Guid ParentId { get; set; }
 

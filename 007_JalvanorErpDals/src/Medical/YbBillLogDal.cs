@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FreeSql;
-using Jalvanor.Erp.CommonUtils.Extensions;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.YiBao;

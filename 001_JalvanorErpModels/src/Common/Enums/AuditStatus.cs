@@ -49,6 +49,45 @@ namespace Jalvanor.Erp.Models.Common.Enums
         /// <summary>审核失败（同 AuditFailed）</summary>
         Rejected = AuditFailed,
         /// <summary>全部（同 All）</summary>
-        全部 = All
+        全部 = All,
+        /// <summary>已审核（同 AuditSuccessed）</summary>
+        Y = AuditSuccessed,
+        /// <summary>已审核、生效的追溯码记录（同 AuditSuccessed）</summary>
+        SYS = AuditSuccessed,
+        /// <summary>待审核：重新盘点后的盘点单（同 UnAudit）</summary>
+        Normal = UnAudit,
+        /// <summary>待审核（同 UnAudit）</summary>
+        Auditing = UnAudit,
+        /// <summary>待审核（同 UnAudit）</summary>
+        审核中 = UnAudit,
+        /// <summary>审核通过（同 AuditSuccessed）</summary>
+        Passed = AuditSuccessed,
+
+        /// <summary>同 UnAudit</summary>
+        NoAudit = UnAudit,
+        /// <summary>同 UnAudit</summary>
+        UnAudited = UnAudit,
+        /// <summary>同 UnAudit</summary>
+        Wait = UnAudit,
+        /// <summary>同 UnAudit</summary>
+        待审 = UnAudit,
+        /// <summary>同 UnAudit</summary>
+        NonAuditStatus = UnAudit,
+        /// <summary>同 AuditSuccessed</summary>
+        Ok = AuditSuccessed,
+        /// <summary>同 AuditSuccessed</summary>
+        通过 = AuditSuccessed,
+        /// <summary>同 AuditFailed</summary>
+        AuditedFail = AuditFailed,
+        /// <summary>同 AuditFailed</summary>
+        NoPass = AuditFailed,
+        /// <summary>同 AuditFailed</summary>
+        NotPass = AuditFailed,
+        /// <summary>同 AuditFailed</summary>
+        UnPass = AuditFailed,
+        /// <summary>同 AuditFailed</summary>
+        NonPassStatus = AuditFailed,
+        /// <summary>同 All</summary>
+        AllStatus = All
     }
 }

@@ -23,6 +23,24 @@ namespace Jalvanor.Erp.Models.Common.Enums
         /// <summary>
         /// 系统
         /// </summary>
-        System = 3
+        System = 3,
+
+        /// <summary>
+        /// 会员兑换（积分兑换余额等）
+        /// </summary>
+        会员兑换 = 4,
+
+        /// <summary>同 Charging</summary>
+        Recharge = Charging,
+        /// <summary>同 Shopping</summary>
+        Consume = Shopping,
+        /// <summary>同 Modify</summary>
+        Manual = Modify,
+        /// <summary>同 Modify</summary>
+        Adjust = Modify,
+        /// <summary>同 Modify</summary>
+        Adjustment = Modify,
+        /// <summary>同 Shopping</summary>
+        销售积分 = Shopping
     }
 }

@@ -1,5 +1,4 @@
 using Jalvanor.Erp.Dals.Repository;
-using Jalvanor.Erp.Dals.Repository.Option;
 using Jalvanor.Erp.Dals.Repository.Trade;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Common.DataPort;

@@ -118,6 +118,22 @@ namespace Jalvanor.Erp.Dals.Repository.Inventory
             public int Count { get; set; }
         }
 
+        /// <summary>
+        /// Stock total and batch count per goods code over the tenant's enabled, undeleted batches
+        /// of one kind (normal or chai-ling): only enabled batches count toward the goods' stock,
+        /// see GoodsBatchRepositoryService.SyncBaseinfoOnBatchToggle.
+        /// </summary>
+        private async Task<List<BatchAggSlice>> QueryBatchAggregateAsync(string tenantId, List<string> codes, bool hasFilter, bool isChaiLing)
+        {
+            var batches = await Uow.Orm.Select<GoodsBatchEntity>()
+                .Where(x => x.TenantId == tenantId && x.IsDeleted == false && x.Status == true && x.IsChaiLing == isChaiLing)
+                .WhereIf(hasFilter, x => codes.Contains(x.GoodCode))
+                .ToListAsync(x => new { x.GoodCode, x.StockQuantity });
+            return batches.GroupBy(x => x.GoodCode ?? string.Empty)
+                .Select(g => new BatchAggSlice { GoodCode = g.Key, Sum = g.Sum(x => x.StockQuantity), Count = g.Count() })
+                .ToList();
+        }
+
         #endregion
 
         #region 应用

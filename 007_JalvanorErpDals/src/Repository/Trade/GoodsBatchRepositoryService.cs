@@ -44,7 +44,7 @@ namespace Jalvanor.Erp.Dals.Repository.Trade
                 // Only goods with State 1 count. The code must resolve to exactly one such record,
                 // or it throws.
                 var glist = uow.Orm.Select<GoodsBaseinfoEntity>().UseTenant(input)
-                    .Where(x => x.GoodCode == detail.GoodCode && x.State == 1).ToList();
+                    .Where(x => x.GoodCode == detail.GoodCode && (int)x.State == 1).ToList();
                 if (glist == null || glist.Count == 0)
                 {
                     throw new Exception($"Error:CreateGoodsBatchRecord 【记录商品进出记录失败！无效商品（商品编码不存在或商品资料状态非可用），商品编号：{detail.GoodCode}】");

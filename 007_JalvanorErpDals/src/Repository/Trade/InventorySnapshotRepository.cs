@@ -1,5 +1,4 @@
 using FreeSql;
-using Jalvanor.Erp.Models.Common.Const;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Params;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Jalvanor.Erp.Dals.Repository.Base;
 using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Params.Common;
