@@ -74,7 +74,10 @@ namespace Jalvanor.Erp.Dals
                 tenantId = string.IsNullOrWhiteSpace(preferredTenantId) ? Guid.NewGuid().ToString() : preferredTenantId;
                 if (info == null)
                 {
-                    Orm.Insert(new SystemInfoEntity { Id = Guid.Empty, TenantId = tenantId, CreationTime = DateTime.Now }).ExecuteAffrows();
+                    // the ORM gives an empty Guid key a new value on insert, so the row is keyed afterwards
+                    var row = new SystemInfoEntity { TenantId = tenantId, CreationTime = DateTime.Now };
+                    Orm.Insert(row).ExecuteAffrows();
+                    Orm.Update<SystemInfoEntity>().Set(it => it.Id, Guid.Empty).Where(it => it.Id == row.Id).ExecuteAffrows();
                 }
                 else
                 {

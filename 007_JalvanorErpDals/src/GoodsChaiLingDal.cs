@@ -32,13 +32,14 @@ namespace Jalvanor.Erp.Dals
             int page, int pageSize)
         {
             var end = endDate?.Date.AddDays(1);
-            var query = Orm.Select<GoodsChaiLingHistoryEntity>()
-                .Where(x => x.TenantId == TenantId)
-                .WhereIf(!string.IsNullOrWhiteSpace(keyword), x => x.OrderNo.Contains(keyword) || x.GoodCode.Contains(keyword)
-                    || x.GoodName.Contains(keyword) || x.BatchNo.Contains(keyword))
-                .WhereIf(startDate.HasValue, x => x.OrderTime >= startDate.Value.Date)
-                .WhereIf(end.HasValue, x => x.OrderTime < end.Value)
-                .OrderByDescending(x => x.OrderTime)
+            var query = Orm.Select<GoodsChaiLingHistoryEntity, GoodsBaseinfoEntity>()
+                .LeftJoin((x, g) => x.GoodCode == g.GoodCode && x.TenantId == g.TenantId)
+                .Where((x, g) => x.TenantId == TenantId)
+                .WhereIf(!string.IsNullOrWhiteSpace(keyword), (x, g) => x.OrderNo.Contains(keyword) || x.GoodCode.Contains(keyword)
+                    || g.GoodName.Contains(keyword) || x.BatchNo.Contains(keyword))
+                .WhereIf(startDate.HasValue, (x, g) => x.OrderTime >= startDate.Value.Date)
+                .WhereIf(end.HasValue, (x, g) => x.OrderTime < end.Value)
+                .OrderByDescending((x, g) => x.OrderTime)
                 .Count(out var total);
             return (query.Page(page, pageSize).ToList(), total);
         }

@@ -15,7 +15,7 @@ namespace Jalvanor.Erp.Dals
     /// <summary>
     /// 零售首页Dal
     /// </summary>
-    public class TradeHomeDal : BaseDal
+    public partial class TradeHomeDal : BaseDal
     {
 
         #region 属性集合

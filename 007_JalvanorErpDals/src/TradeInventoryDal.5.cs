@@ -167,7 +167,7 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
          var get_goodscode =orm.Select<GoodsBatchEntity>()
             .UseTenant(input)
             .GroupBy(g => new { g.GoodCode, g.BatchNo })
-            .Having(g => Sql.Sum(g.Value.Quantity) >1 && Sql.Count(g.Key.BatchNo) >1)
+            .Having(g => Sql.Sum(g.Value.StockQuantity) >1 && Sql.Count(g.Key.BatchNo) >1)
             .OrderBy(g => g.Key.GoodCode)
             .ToList(g => g.Key.GoodCode);
         
@@ -193,11 +193,11 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                     .UseTenant(input)
                     .Where(it => it.GoodCode == detail_old.GoodCode)
                     .GroupBy(g => new { g.GoodCode, g.BatchNo })
-                    .Having(g => Sql.Sum(g.Value.Quantity) >1 && Sql.Count(g.Key.BatchNo) > 1)
+                    .Having(g => Sql.Sum(g.Value.StockQuantity) >1 && Sql.Count(g.Key.BatchNo) > 1)
                     .OrderBy(g => g.Key.BatchNo)
                     .ToList(g => g.Key.BatchNo);
 
-                    var updatevalue = detail_old.CountQty;
+                    var updatevalue = detail_old.AfterQuantity;
 
                     foreach (var batchNo in get_batchNo)
                     {
@@ -220,9 +220,9 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                                 Id = b.Id,
                                 GoodCode = b.GoodCode,
                                 BatchNo = b.BatchNo,
-                                Quantity = b.Quantity,
-                                StockPrice = b.StockPrice,
-                                MarketPrice = b.MarketPrice,
+                                StockQuantity = b.StockQuantity,
+                                CostPrice = b.CostPrice,
+                                LastSalePrice = b.LastSalePrice,
                                 AvgDailySales = b.AvgDailySales,
                                 LatelyChkTime = b.LatelyChkTime
                             });
@@ -231,13 +231,13 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                              .Where(b => b.GoodCode == detail_old.GoodCode)
                             .Select(batch =>
                             {
-                                var calQty = batch.Quantity;
+                                var calQty = batch.StockQuantity;
                                 // When updatevalue is non-negative the batch is zeroed by writing
                                 // minus its own quantity; when negative the written value also
                                 // subtracts updatevalue. Example: calQty 5, updatevalue 3 writes
                                 // -5 and leaves updatevalue -2; calQty 5, updatevalue -2 writes -3
                                 // and leaves 0.
-                                batch.Quantity = updatevalue >= 0 ?  -1* calQty : -1 * calQty - updatevalue;
+                                batch.StockQuantity = updatevalue >= 0 ?  -1* calQty : -1 * calQty - updatevalue;
                                 // Only the first batch from the list is taken by FirstOrDefault,
                                 // so this runs at most once per batch number and updatevalue
                                 // carries over to the next batch number.
@@ -255,7 +255,7 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                             .SetSource(batch)
                             .UpdateColumns(m => new
                             {
-                                m.Quantity
+                                m.StockQuantity
                             })
                             .ExecuteAffrows();
                         // Blocks on the journal call so that it finishes inside the synchronous
@@ -289,7 +289,7 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                    .Where(it => it.OrderNo == main_old.OrderNo && it.GoodFatherCode == detail_old.GoodCode && (get_goodFatherCode.Contains(it.GoodCode)==false))
                    .Distinct()
                    .ToList(it => it.GoodCode);
-                var father_updatevalue = detail_old.CountQty;
+                var father_updatevalue = detail_old.AfterQuantity;
                 var father_thisloss = orm.Select<GoodsBatchEntity, GoodsDictEntity>()
                    .InnerJoin((b, d) => b.GoodCode == d.Code)
                    .UseTenant(input)
@@ -301,17 +301,17 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                        Id = b.Id,
                        GoodCode = b.GoodCode,
                        BatchNo = b.BatchNo,
-                       Quantity = b.Quantity,
-                       StockPrice = b.StockPrice,
-                       MarketPrice = b.MarketPrice,
+                       StockQuantity = b.StockQuantity,
+                       CostPrice = b.CostPrice,
+                       LastSalePrice = b.LastSalePrice,
                        AvgDailySales = b.AvgDailySales,
                        LatelyChkTime = b.LatelyChkTime
-                   }).Sum(it => it.Quantity) - (detail_old.StockQty - detail_old.OtherCalc - detail_old.CountQty);
+                   }).Sum(it => it.StockQuantity) - (detail_old.PreQuantity - detail_old.OtherCalc - detail_old.AfterQuantity);
                 var father_batchNo = orm.Select<GoodsBatchEntity>()
                              .UseTenant(input)
                             .Where(it => it.GoodCode == detail_old.GoodCode && get_goodfathercode.Contains(it.GoodCode)==false)
                             .GroupBy(g => new { g.GoodCode, g.BatchNo })
-                            .Having(g => Sql.Sum(g.Value.Quantity) >1 && Sql.Count(g.Key.GoodCode) > 1 && Sql.Count(g.Key.BatchNo) > 1)
+                            .Having(g => Sql.Sum(g.Value.StockQuantity) >1 && Sql.Count(g.Key.GoodCode) > 1 && Sql.Count(g.Key.BatchNo) > 1)
                             .OrderBy(g => g.Key.GoodCode)
                             .ThenBy(g => g.Key.BatchNo)
                             .ToList(g => g.Key.GoodCode);
@@ -335,9 +335,9 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                                             Id = b.Id,
                                             GoodCode = b.GoodCode,
                                             BatchNo = b.BatchNo,
-                                            Quantity = b.Quantity,
-                                            StockPrice = b.StockPrice,
-                                            MarketPrice = b.MarketPrice,
+                                            StockQuantity = b.StockQuantity,
+                                            CostPrice = b.CostPrice,
+                                            LastSalePrice = b.LastSalePrice,
                                             AvgDailySales = b.AvgDailySales,
                                             LatelyChkTime = b.LatelyChkTime
                                         });
@@ -346,8 +346,8 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                         .Where(b => b.GoodCode == father_batchNo[0])
                         .Select(batch =>
                         {
-                            var calQty = batch.Quantity;
-                            batch.Quantity = father_updatevalue >= 0 ? -1 * calQty : -1 * calQty - father_updatevalue;
+                            var calQty = batch.StockQuantity;
+                            batch.StockQuantity = father_updatevalue >= 0 ? -1 * calQty : -1 * calQty - father_updatevalue;
                             father_updatevalue = father_updatevalue >= 0 ? father_updatevalue - calQty : 0;
                             return batch;
                         }).FirstOrDefault();
@@ -357,7 +357,7 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                             .SetSource(batch)
                             .UpdateColumns(m => new
                             {
-                                m.Quantity
+                                m.StockQuantity
                             })
                             .ExecuteAffrows();
                 
@@ -404,7 +404,7 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                 _ = orm.Update<TradeInventoryDetailEntity>()
                     .UseTenant(input)
                     .Set(it => it.CountStatus, CountStatus.Normal)
-                    .Set(it => it.CountQty, father_thisloss)
+                    .Set(it => it.AfterQuantity, father_thisloss)
                     .Set(it => it.BreakageQty, father_thisloss)
                     .Where(it => it.Id == detail_old.Id)
                     .ExecuteAffrows();

@@ -461,7 +461,6 @@ namespace Jalvanor.Erp.Dals
                 await uow.Orm.Update<TradeInventoryMainEntity>().UseTenant(input)
                     .Set(it => it.AuditStatus, mainEntity.AuditStatus)
                     .Set(it => it.AuditorId, mainEntity.AuditorId)
-                    .Set(it => it.AuditorName, mainEntity.AuditorName)
                     .Set(it => it.AuditTime, mainEntity.AuditTime)
                     .Where(it => it.OrderNo == orderNo)
                     .ExecuteAffrowsAsync();

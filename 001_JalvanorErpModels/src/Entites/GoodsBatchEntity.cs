@@ -143,6 +143,13 @@ namespace Jalvanor.Erp.Models.Entites
         public DateTime? LatelyChkTime { get; set; }
 
         /// <summary>
+        /// 日均销量
+        /// </summary>
+        [Column(DbType = "decimal(12,4)", IsNullable = true)]
+        [Description("日均销量")]
+        public decimal AvgDailySales { get; set; }
+
+        /// <summary>
         /// 库存数量
         /// </summary>
         [Description("库存数量")]

@@ -235,5 +235,19 @@ namespace Jalvanor.Erp.Models.Entites
         [Column(IsNullable = true)]
         [Description("分配日期")]
         public DateTime? AssignmentDate { get; set; }
+
+        // ============ 复核重算（RecountActual）用 ============
+
+        [Column(DbType = "varchar(36)", IsNullable = true)]
+        [Description("父级商品编码")]
+        public string GoodFatherCode { get; set; }
+
+        [Column(IsNullable = true)]
+        [Description("报损数量")]
+        public int BreakageQty { get; set; }
+
+        [Column(IsNullable = true)]
+        [Description("其他计算数量")]
+        public int OtherCalc { get; set; }
     }
 }

@@ -152,5 +152,10 @@ namespace Jalvanor.Erp.Models.YiBao
         public string wltpay_amt { get; set; }
         [Column(DbType = "varchar(64)", IsNullable = true)]
         public string hosp_part_amt { get; set; }
+        /// <summary>
+        /// 中心结算ID（setl_id），按它把本地刷卡记录与中心结算记录对应；不另存列。
+        /// </summary>
+        [Column(IsIgnore = true)]
+        public string MedicalRecordNumber => setl_id;
     }
 }

@@ -118,6 +118,19 @@ namespace Jalvanor.Erp.Tests.FreeSql
         }
 
         [Fact]
+        public void Dto_projection_over_a_join_takes_same_named_columns_from_the_main_table_plus_the_listed_ones()
+        {
+            var main = new TradeSaleMainEntity { Id = Guid.NewGuid(), OrderNo = "S9", TotalAmt = 12, CashierId = "U1", Remark = "sale" };
+            fsql.Insert(main).ExecuteAffrows();
+            fsql.Insert(new UserAccountEntity { Id = Guid.NewGuid(), UserCode = "U1", UserName = "Ann", Remark = "user" }).ExecuteAffrows();
+            var q = fsql.Select<TradeSaleMainEntity, UserAccountEntity>().LeftJoin((m, u) => m.CashierId == u.UserCode);
+
+            var dto = q.First((m, u) => new Jalvanor.Erp.Models.Dtos.SaleMainDto { CashierName = u.UserName });
+            Assert.Equal((main.Id, "S9", 12m, "sale", "Ann"), (dto.Id, dto.OrderNo, dto.TotalAmt, dto.Remark, dto.CashierName));
+            Assert.Equal(0m, q.First((m, u) => new TradeSaleMainEntity { OrderNo = m.OrderNo }).TotalAmt);
+        }
+
+        [Fact]
         public void CurdBefore_can_refuse_a_write()
         {
             fsql.Aop.CurdBefore += (s, e) => { if (e.CurdType != CurdType.Select) throw new InvalidOperationException("read only: " + e.Table.DbName); };

@@ -29,6 +29,44 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
     public class setlinfo_15203:setlinfo
     {
         public bool IsLocal { get; set; }
+        /// <summary>个人账户共济支付金额</summary>
+        public string acct_mulaid_pay { get; set; }
+        /// <summary>证件号码</summary>
+        public string certno { get; set; }
+        /// <summary>清算经办机构</summary>
+        public string clr_optins { get; set; }
+        /// <summary>清算方式</summary>
+        public string clr_way { get; set; }
+        /// <summary>公务员医疗补助资金支出</summary>
+        public decimal cvlserv_pay { get; set; }
+        /// <summary>病种编码</summary>
+        public string dise_codg { get; set; }
+        /// <summary>病种名称</summary>
+        public string dise_name { get; set; }
+        /// <summary>企业补充医疗保险基金支出</summary>
+        public decimal hifes_pay { get; set; }
+        /// <summary>居民大病保险资金支出</summary>
+        public decimal hifmi_pay { get; set; }
+        /// <summary>职工大额医疗费用补助基金支出</summary>
+        public decimal hifob_pay { get; set; }
+        /// <summary>基本医疗保险统筹基金支出</summary>
+        public decimal hifp_pay { get; set; }
+        /// <summary>参保机构医保区划</summary>
+        public string insu_optins { get; set; }
+        /// <summary>医疗救助基金支出</summary>
+        public decimal maf_pay { get; set; }
+        /// <summary>就诊凭证类型</summary>
+        public string mdtrt_cert_type { get; set; }
+        /// <summary>医药机构结算ID</summary>
+        public string medins_setl_id { get; set; }
+        /// <summary>其他支出</summary>
+        public decimal oth_pay { get; set; }
+        /// <summary>基本医疗保险统筹基金支付比例</summary>
+        public decimal pool_prop_selfpay { get; set; }
+        /// <summary>个人现金支出</summary>
+        public decimal psn_cash_pay { get; set; }
+        /// <summary>人员类别</summary>
+        public string psn_type { get; set; }
     }
     public class DtoResult_5203 
     {
