@@ -55,7 +55,7 @@ public class App : ComponentBase
                 auth.CloseComponent();
                 auth.OpenComponent<Router>(6);
                 auth.AddAttribute(7, "AppAssembly", typeof(App).Assembly);
-                auth.AddAttribute(8, "Found", (RenderFragment<RouteData>)(routeData => found =>
+                auth.AddAttribute(8, "Found", (RenderFragment<Microsoft.AspNetCore.Components.RouteData>)(routeData => found =>
                 {
                     // This boundary wraps every routed page. A throwing page shows the panel below
                     // while the rest of the app keeps running.
@@ -184,9 +184,4 @@ public class App : ComponentBase
         // page.
         Navigation.NavigateTo("/", forceLoad: false);
     }
-}
-
-public class _Imports
-{
-    protected void Execute() { }
 }

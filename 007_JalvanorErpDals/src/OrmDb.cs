@@ -58,7 +58,7 @@ namespace Jalvanor.Erp.Dals
         private static readonly bool IsWindowsPlatform = RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
 
         /// <summary>
-        /// Windows always connects as root with the built-in password and SslMode=none, ignoring
+        /// Windows always connects as root with the built-in password and SslMode=Disabled, ignoring
         /// the setting. Elsewhere each blank field falls back to the same default.
         /// </summary>
         private static string BuildConnectionString(DbConnectionSettingDto setting)
@@ -70,13 +70,13 @@ namespace Jalvanor.Erp.Dals
             {
                 user = "root";
                 password = Password;
-                SslMode = "none";
+                SslMode = "Disabled";
             }
             else
             {
                 user = string.IsNullOrWhiteSpace(setting.User) ? "root" : setting.User;
                 password = string.IsNullOrEmpty(setting.Password) ? Password : setting.Password;
-                SslMode = string.IsNullOrWhiteSpace(setting.SslMode) ? "none" : setting.SslMode;
+                SslMode = string.IsNullOrWhiteSpace(setting.SslMode) ? "Disabled" : setting.SslMode;
             }
 
             // Allow User Variables=True lets SQL containing @variables run through MySql.Data

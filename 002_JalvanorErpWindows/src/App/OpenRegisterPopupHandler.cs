@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using Jalvanor.Erp.Models.WebBridge;
 using Jalvanor.Erp.Windows.App.Shell;
-using Jalvanor.Erp.Windows.Busi.ManagementGlobal;
+using static Jalvanor.Erp.Windows.Busi.ManagementGlobal;
 using Jalvanor.Erp.Windows.Busi.WebBridge;
 
 namespace Jalvanor.Erp.Windows.App

@@ -188,7 +188,7 @@ public class AdminEntpInfoService
     private HttpClient CreateAdminClient()
     {
         var client = HttpClientFactory.CreateClient();
-        client.BaseAddress = new Uri("https://admin.vendor-portal.example");
+        client.BaseAddress = new Uri(Environment.GetEnvironmentVariable("QWX_REG_PORTAL_URL") ?? "https://admin.vendor-portal.example");
         client.Timeout = TimeSpan.FromSeconds(30);
         return client;
     }

@@ -327,6 +327,9 @@ namespace Jalvanor.Erp.Windows.Service.Services
         }
     }
 
+    /// <summary>消息级别（小写名即样式后缀 app-msg-info / -warning / -error）</summary>
+    public enum AppMessageLevel { Info, Warning, Error }
+
     /// <summary>统一消息服务</summary>
     public class AppMessageItem
     {

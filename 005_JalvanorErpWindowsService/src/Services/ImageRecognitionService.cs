@@ -78,7 +78,7 @@ public class ImageRecognitionService : IDisposable
 
         try
         {
-            var sessionOptions = new SessionOptions
+            var sessionOptions = new Microsoft.ML.OnnxRuntime.SessionOptions
             {
                 InterOpNumThreads = 1,
                 IntraOpNumThreads = Environment.ProcessorCount > 2 ? 2 : 1,

@@ -12,6 +12,10 @@ namespace Jalvanor.Erp.Models.Common.DataPort
         /// <summary>出现冲突则整批中止</summary>
         AbortAll = 2,
         /// <summary>出现冲突则整批中止（同 AbortAll）</summary>
-        Abort = AbortAll
+        Abort = AbortAll,
+        /// <summary>跳过已存在、新记录正常新增（同 Skip）</summary>
+        UpsertSkip = Skip,
+        /// <summary>整批中止（同 AbortAll）</summary>
+        AbortBatch = AbortAll
     }
 }

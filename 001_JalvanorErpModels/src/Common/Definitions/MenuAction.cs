@@ -18,6 +18,10 @@ namespace Jalvanor.Erp.Models.Common.Definitions
         Audit = 4,
         Delete = 8,
         Import = 16,
-        Export = 32
+        Export = 32,
+        /// <summary>
+        /// 查看：只要页面权限，不带附加动作（同 None）
+        /// </summary>
+        View = None
     }
 }

@@ -10,6 +10,8 @@ namespace Jalvanor.Erp.Models.Common.Definitions
         /// </summary>
         None = 0,
         Retail = 1,
-        InOutBill = 2
+        InOutBill = 2,
+        /// <summary>零售上传接口（同 Retail）</summary>
+        InoutsaleCommon = Retail
     }
 }

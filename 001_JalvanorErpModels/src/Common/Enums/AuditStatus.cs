@@ -88,6 +88,12 @@ namespace Jalvanor.Erp.Models.Common.Enums
         /// <summary>同 AuditFailed</summary>
         NonPassStatus = AuditFailed,
         /// <summary>同 All</summary>
-        AllStatus = All
+        AllStatus = All,
+        /// <summary>审核通过（同 AuditSuccessed；与 NonAuditStatus / NonPassStatus 成组）</summary>
+        AuditStatus = AuditSuccessed,
+        /// <summary>已审核（同 AuditSuccessed）</summary>
+        Audit = AuditSuccessed,
+        /// <summary>列表筛选“全部”（同 All）</summary>
+        PendingAndAudited = All
     }
 }

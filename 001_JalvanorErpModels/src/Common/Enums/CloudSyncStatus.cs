@@ -24,6 +24,10 @@ namespace Jalvanor.Erp.Models.Common.Enums
         /// <summary>
         /// 已同步（同 Synced）
         /// </summary>
-        Success = Synced
+        Success = Synced,
+        /// <summary>
+        /// 已上传云端（同 Synced）
+        /// </summary>
+        Uploaded = Synced
     }
 }

@@ -52,6 +52,8 @@ namespace Jalvanor.Erp.Models.Common.Enums
         /// <summary>同 Deleted</summary>
         DontUse = Deleted,
         /// <summary>同 Banned</summary>
-        BanUse = Banned
+        BanUse = Banned,
+        /// <summary>不再使用（同 Deleted，GoodsEditQixie 的状态标签）</summary>
+        None = Deleted
     }
 }

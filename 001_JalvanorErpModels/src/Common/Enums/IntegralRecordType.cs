@@ -41,6 +41,10 @@ namespace Jalvanor.Erp.Models.Common.Enums
         /// <summary>同 Modify</summary>
         Adjustment = Modify,
         /// <summary>同 Shopping</summary>
-        销售积分 = Shopping
+        销售积分 = Shopping,
+        /// <summary>充值赠送（同 Charging）</summary>
+        赠送 = Charging,
+        /// <summary>消费（同 Shopping）</summary>
+        消费 = Shopping
     }
 }

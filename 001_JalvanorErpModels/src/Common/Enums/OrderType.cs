@@ -217,6 +217,14 @@ namespace Jalvanor.Erp.Models.Common.Enums
         /// </summary>
         Sales = 30,
 
+        /// <summary>
+        /// 换货（POS 退换货占用追溯码时判定；本系统尚无换货单据，独立取值）
+        /// </summary>
+        Exchange = 31,
+
+        /// <summary>销售退货（同 TR）</summary>
+        XT = TR,
+
         /// <summary>同 CG</summary>
         PurchaseOrder = CG,
         /// <summary>同 CG</summary>

@@ -176,6 +176,16 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         public string psn_part_amt { get; set; }
         /// <summary>结算时间</summary>
         public string setl_time { get; set; }
+        /// <summary>证件号码</summary>
+        public string certno { get; set; }
+        /// <summary>人员编号</summary>
+        public string psn_no { get; set; }
+        /// <summary>人员姓名</summary>
+        public string psn_name { get; set; }
+        /// <summary>就诊凭证类型</summary>
+        public string mdtrt_cert_type { get; set; }
+        /// <summary>医疗类别</summary>
+        public string med_type { get; set; }
     }
 
     /// <summary>
@@ -277,6 +287,8 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
     {
         /// <summary>费用明细流水号</summary>
         public string feedetl_sn { get; set; }
+        /// <summary>数量</summary>
+        public string cnt { get; set; }
     }
 
     /// <summary>
@@ -491,41 +503,6 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
     }
 
     /// <summary>
-    /// 医保目录信息
-    /// </summary>
-    public class hilist
-    {
-    }
-
-    /// <summary>
-    /// 目录限价信息
-    /// </summary>
-    public class lmtpric
-    {
-    }
-
-    /// <summary>
-    /// 目录自付比例信息
-    /// </summary>
-    public class selfpay_array
-    {
-    }
-
-    /// <summary>
-    /// 中药饮片信息
-    /// </summary>
-    public class tcmherb
-    {
-    }
-
-    /// <summary>
-    /// 中成药信息
-    /// </summary>
-    public class tcmpat
-    {
-    }
-
-    /// <summary>
     /// 处方明细
     /// </summary>
     public class rxDetlList
@@ -646,6 +623,9 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         public string sign_no { get; set; }
         public string serv_code { get; set; }
         public string serv_sign { get; set; }
+        /// <summary>电子凭证令牌（密码校验）；为空时不写入报文</summary>
+        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public string pw_ecToken { get; set; }
     }
 
     /// <summary>
@@ -865,6 +845,10 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         public string psn_cert_type { get; set; }
         /// <summary>人员姓名</summary>
         public string psn_name { get; set; }
+        /// <summary>卡号</summary>
+        public string cardno { get; set; }
+        /// <summary>电子凭证令牌</summary>
+        public string ecToken { get; set; }
     }
 
     /// <summary>
@@ -884,6 +868,8 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         public string psn_cert_type { get; set; }
         /// <summary>人员姓名</summary>
         public string psn_name { get; set; }
+        /// <summary>卡号</summary>
+        public string cardno { get; set; }
     }
 
     /// <summary>
@@ -891,6 +877,24 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
     /// </summary>
     public class ReadYBCardData_SiChuan
     {
+        /// <summary>就诊凭证类型</summary>
+        public string mdtrt_cert_type { get; set; }
+        /// <summary>就诊凭证编号</summary>
+        public string mdtrt_cert_no { get; set; }
+        /// <summary>人员证件类型</summary>
+        public string psn_cert_type { get; set; }
+        /// <summary>证件号码</summary>
+        public string certno { get; set; }
+        /// <summary>卡识别码</summary>
+        public string card_sn { get; set; }
+        /// <summary>人员姓名</summary>
+        public string psn_name { get; set; }
+        /// <summary>参保地医保区划</summary>
+        public string insuplc_admdvs { get; set; }
+        /// <summary>卡号</summary>
+        public string card_no { get; set; }
+        /// <summary>卡令牌</summary>
+        public string card_token { get; set; }
     }
 
     /// <summary>

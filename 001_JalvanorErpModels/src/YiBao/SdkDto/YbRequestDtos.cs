@@ -88,9 +88,9 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>经办结束时间</summary>
         public string opt_end_time { get; set; }
         /// <summary>当前页数</summary>
-        public string page_num { get; set; }
+        public int page_num { get; set; }
         /// <summary>本页数据量</summary>
-        public string page_size { get; set; }
+        public int page_size { get; set; }
         /// <summary>注册名称</summary>
         public string reg_name { get; set; }
         /// <summary>数据唯一记录号</summary>
@@ -137,9 +137,9 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>医疗使用标志</summary>
         public string med_use_flag { get; set; }
         /// <summary>当前页数</summary>
-        public string page_num { get; set; }
+        public int page_num { get; set; }
         /// <summary>本页数据量</summary>
-        public string page_size { get; set; }
+        public int page_size { get; set; }
         /// <summary>拼音助记码</summary>
         public string pinyin { get; set; }
         /// <summary>查询时间点</summary>
@@ -168,9 +168,9 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>医药机构目录编码</summary>
         public string medins_list_codg { get; set; }
         /// <summary>当前页数</summary>
-        public string page_num { get; set; }
+        public int page_num { get; set; }
         /// <summary>本页数据量</summary>
-        public string page_size { get; set; }
+        public int page_size { get; set; }
         /// <summary>查询时间点</summary>
         public string query_date { get; set; }
         /// <summary>更新时间</summary>
@@ -199,9 +199,9 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>医药机构目录名称</summary>
         public string medins_list_name { get; set; }
         /// <summary>当前页数</summary>
-        public string page_num { get; set; }
+        public int page_num { get; set; }
         /// <summary>本页数据量</summary>
-        public string page_size { get; set; }
+        public int page_size { get; set; }
         /// <summary>查询时间点</summary>
         public string query_date { get; set; }
         /// <summary>更新时间</summary>
@@ -228,9 +228,9 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>医保目录超限处理方式</summary>
         public string overlmt_dspo_way { get; set; }
         /// <summary>当前页数</summary>
-        public string page_num { get; set; }
+        public int page_num { get; set; }
         /// <summary>本页数据量</summary>
-        public string page_size { get; set; }
+        public int page_size { get; set; }
         /// <summary>统筹区编号</summary>
         public string poolarea_no { get; set; }
         /// <summary>查询时间点</summary>
@@ -259,9 +259,9 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>参保机构医保区划</summary>
         public string insu_admdvs { get; set; }
         /// <summary>当前页数</summary>
-        public string page_num { get; set; }
+        public int page_num { get; set; }
         /// <summary>本页数据量</summary>
-        public string page_size { get; set; }
+        public int page_size { get; set; }
         /// <summary>统筹区编号</summary>
         public string poolarea_no { get; set; }
         /// <summary>查询时间点</summary>
@@ -321,9 +321,9 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>开单医师姓名</summary>
         public string bilg_dr_name { get; set; }
         /// <summary>数量</summary>
-        public string cnt { get; set; }
+        public decimal cnt { get; set; }
         /// <summary>明细项目费用总额</summary>
-        public string det_item_fee_sumamt { get; set; }
+        public decimal det_item_fee_sumamt { get; set; }
         /// <summary>费用发生时间</summary>
         public string fee_ocur_time { get; set; }
         /// <summary>费用明细流水号</summary>
@@ -335,9 +335,9 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>医药机构目录编码</summary>
         public string medins_list_codg { get; set; }
         /// <summary>周期天数</summary>
-        public string prd_days { get; set; }
+        public decimal prd_days { get; set; }
         /// <summary>单价</summary>
-        public string pric { get; set; }
+        public decimal pric { get; set; }
         /// <summary>外购处方标志</summary>
         public string rx_circ_flag { get; set; }
         /// <summary>处方号</summary>
@@ -374,7 +374,7 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>医疗类别</summary>
         public string med_type { get; set; }
         /// <summary>医疗费总额</summary>
-        public string medfee_sumamt { get; set; }
+        public decimal medfee_sumamt { get; set; }
         /// <summary>人员编号</summary>
         public string psn_no { get; set; }
     }
@@ -395,7 +395,7 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>险种类型</summary>
         public string insutype { get; set; }
         /// <summary>耗材追溯码数量</summary>
-        public string mcs_trac_cnt { get; set; }
+        public decimal mcs_trac_cnt { get; set; }
         /// <summary>就诊凭证编号</summary>
         public string mdtrt_cert_no { get; set; }
         /// <summary>就诊凭证类型</summary>
@@ -403,9 +403,9 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>医疗类别</summary>
         public string med_type { get; set; }
         /// <summary>医疗费总额</summary>
-        public string medfee_sumamt { get; set; }
+        public decimal medfee_sumamt { get; set; }
         /// <summary>最小包装单位药品追溯码数量</summary>
-        public string minpacunt_drug_trac_cnt { get; set; }
+        public decimal minpacunt_drug_trac_cnt { get; set; }
         /// <summary>人员姓名</summary>
         public string psn_name { get; set; }
         /// <summary>人员编号</summary>
@@ -422,11 +422,11 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>开单医师姓名</summary>
         public string bilg_dr_name { get; set; }
         /// <summary>数量</summary>
-        public string cnt { get; set; }
+        public decimal cnt { get; set; }
         /// <summary>明细项目费用总额</summary>
-        public string det_item_fee_sumamt { get; set; }
+        public decimal det_item_fee_sumamt { get; set; }
         /// <summary>药品追溯码信息</summary>
-        public string drug_trac_info { get; set; }
+        public List<drugtracinfo> drug_trac_info { get; set; }
         /// <summary>费用发生时间</summary>
         public string fee_ocur_time { get; set; }
         /// <summary>费用明细流水号</summary>
@@ -438,9 +438,9 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>医药机构目录编码</summary>
         public string medins_list_codg { get; set; }
         /// <summary>周期天数</summary>
-        public string prd_days { get; set; }
+        public decimal prd_days { get; set; }
         /// <summary>单价</summary>
-        public string pric { get; set; }
+        public decimal pric { get; set; }
         /// <summary>外购处方标志</summary>
         public string rx_circ_flag { get; set; }
         /// <summary>处方号</summary>
@@ -477,7 +477,7 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>医疗类别</summary>
         public string med_type { get; set; }
         /// <summary>医疗费总额</summary>
-        public string medfee_sumamt { get; set; }
+        public decimal medfee_sumamt { get; set; }
         /// <summary>人员姓名</summary>
         public string psn_name { get; set; }
         /// <summary>人员编号</summary>
@@ -538,17 +538,17 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
     public class DtoParam_3202
     {
         /// <summary>现金支付金额</summary>
-        public string cash_payamt { get; set; }
+        public decimal cash_payamt { get; set; }
         /// <summary>清算类别</summary>
         public string clr_type { get; set; }
         /// <summary>文件查询号</summary>
         public string file_qury_no { get; set; }
         /// <summary>定点医药机构结算笔数</summary>
-        public string fixmedins_setl_cnt { get; set; }
+        public int fixmedins_setl_cnt { get; set; }
         /// <summary>基金支付总额</summary>
-        public string fund_pay_sumamt { get; set; }
+        public decimal fund_pay_sumamt { get; set; }
         /// <summary>医疗费总额</summary>
-        public string medfee_sumamt { get; set; }
+        public decimal medfee_sumamt { get; set; }
         /// <summary>结算经办机构</summary>
         public string setl_optins { get; set; }
         /// <summary>对账开始日期</summary>
@@ -563,11 +563,11 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
     public class DtoParam_3203
     {
         /// <summary>个人账户支出</summary>
-        public string acct_pay { get; set; }
+        public decimal acct_pay { get; set; }
         /// <summary>开始日期</summary>
         public string begndate { get; set; }
         /// <summary>现金支付金额</summary>
-        public string cash_payamt { get; set; }
+        public decimal cash_payamt { get; set; }
         /// <summary>清算类别</summary>
         public string clr_type { get; set; }
         /// <summary>清算方式</summary>
@@ -575,13 +575,13 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>结束日期</summary>
         public string enddate { get; set; }
         /// <summary>基金申报总额</summary>
-        public string fund_appy_sum { get; set; }
+        public decimal fund_appy_sum { get; set; }
         /// <summary>医疗费总额</summary>
-        public string med_sumfee { get; set; }
+        public decimal med_sumfee { get; set; }
         /// <summary>医疗费总额</summary>
-        public string medfee_sumamt { get; set; }
+        public decimal medfee_sumamt { get; set; }
         /// <summary>人次</summary>
-        public string psntime { get; set; }
+        public int psntime { get; set; }
         /// <summary>结算年月</summary>
         public string setlym { get; set; }
     }
@@ -682,7 +682,7 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>就诊凭证类型</summary>
         public string mdtrt_cert_type { get; set; }
         /// <summary>医疗费总额</summary>
-        public string medfee_sumamt { get; set; }
+        public decimal medfee_sumamt { get; set; }
     }
 
     /// <summary>
@@ -697,7 +697,7 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         /// <summary>就诊凭证类型</summary>
         public string mdtrt_cert_type { get; set; }
         /// <summary>医疗费总额</summary>
-        public string medfee_sumamt { get; set; }
+        public decimal medfee_sumamt { get; set; }
     }
 
     /// <summary>

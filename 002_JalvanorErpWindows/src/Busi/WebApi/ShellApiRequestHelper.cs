@@ -16,10 +16,10 @@ namespace Jalvanor.Erp.Windows.Busi.WebApi
         public static void ApplyAuthCookie(RestRequest request)
         {
             // Reads the shared login cookie value; requests made before login go out without it.
-            var authValue = Jalvanor.Erp.Windows.ManagementGlobal.AuthCookieValue;
+            var authValue = Jalvanor.Erp.Windows.Busi.ManagementGlobal.AuthCookieValue;
             if (string.IsNullOrEmpty(authValue)) return;
             // The cookie name is fixed here and must match what the backend expects.
-            request.AddHeader("Cookie", "MelmeVel.Auth=" + authValue);
+            request.AddHeader("Cookie", "QiWangXing.Auth=" + authValue);
         }
 
         /// <summary>

@@ -350,4 +350,88 @@ namespace Jalvanor.Erp.Windows.Service.Controllers.Mobile
         /// </summary>
         public List<MobileEmployeeListItem> Items { get; set; } = new();
     }
+
+    /// <summary>
+    /// PIN 码登录请求
+    /// </summary>
+    public class MobilePinLoginRequest
+    {
+        /// <summary>用户 ID</summary>
+        public string UserId { get; set; } = "";
+
+        /// <summary>6 位数字 PIN 码</summary>
+        public string Pin { get; set; } = "";
+    }
+
+    /// <summary>
+    /// 绑定小程序设备请求
+    /// </summary>
+    public class MobileBindDeviceRequest
+    {
+        /// <summary>设备 ID</summary>
+        public string DeviceId { get; set; } = "";
+
+        /// <summary>要绑定的用户 ID（可空；给出时须为当前登录账号）</summary>
+        public string UserId { get; set; } = "";
+    }
+
+    /// <summary>
+    /// 绑定设备结果（TOTP 密钥供小程序生成验证码）
+    /// </summary>
+    public class MobileBindResult
+    {
+        public string TotpSecret { get; set; } = "";
+        public string UserId { get; set; } = "";
+        public string UserName { get; set; } = "";
+    }
+
+    /// <summary>
+    /// 员工列表项
+    /// </summary>
+    public class MobileEmployeeListItem
+    {
+        public string UserId { get; set; } = "";
+        public string UserCode { get; set; } = "";
+        public string UserName { get; set; } = "";
+        public string LoginName { get; set; } = "";
+        public string Phone { get; set; } = "";
+        public string UserType { get; set; } = "";
+        public string UserTypeLabel { get; set; } = "";
+        public bool IsManagement { get; set; }
+        public bool IsSaler { get; set; }
+        public bool State { get; set; }
+        public List<string> Roles { get; set; } = new();
+
+        /// <summary>角色名以“ · ”连接；无角色时为用户类型名</summary>
+        public string RolesText { get; set; } = "";
+    }
+
+    /// <summary>
+    /// 扫码绑定二维码内容（"ip|端口|用户ID|租户ID"）
+    /// </summary>
+    public class MobileQrCodeData
+    {
+        public string QrContent { get; set; } = "";
+        public string ServerIp { get; set; } = "";
+        public int ServerPort { get; set; }
+        public string UserId { get; set; } = "";
+        public string TenantId { get; set; } = "";
+    }
+
+    /// <summary>
+    /// 当前登录用户资料
+    /// </summary>
+    public class MobileUserProfile
+    {
+        public string UserId { get; set; } = "";
+        public string UserName { get; set; } = "";
+        public string LoginName { get; set; } = "";
+        public string Phone { get; set; } = "";
+        public string UserType { get; set; } = "";
+        public bool IsManagement { get; set; }
+        public bool IsSaler { get; set; }
+        public string RoleName { get; set; } = "";
+        public string StoreName { get; set; } = "";
+        public DateTime LastLoginTime { get; set; }
+    }
 }

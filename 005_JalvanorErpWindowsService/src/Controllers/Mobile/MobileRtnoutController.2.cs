@@ -1,11 +1,8 @@
 using Jalvanor.Erp.CommonUtils;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Models.Common.Enums;
-using Jalvanor.Erp.Models.Contract;
 using Jalvanor.Erp.Models.Dtos;
-using Jalvanor.Erp.Models.Dtos.View;
 using Jalvanor.Erp.Models.Params.Common;
-using Jalvanor.Erp.Models.Params.Wh;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 

@@ -1,16 +1,5 @@
-using Melvonor.Mis.Common.Ticket.Entities.Entites.MgmtEntites;
-using Jalvanor.Erp.Blls.Services;
-using Jalvanor.Erp.Blls.Services.MerchantHas;
-using Jalvanor.Erp.Blls.Services.TracePlat;
-using Jalvanor.Erp.Models.Base;
 using Jalvanor.Erp.Models.Common;
-using Jalvanor.Erp.Models.Constants;
 using Jalvanor.Erp.Models.Entites;
-using Jalvanor.Erp.Models.Entites.Mgmt;
-using Jalvanor.Erp.Models.Entites.MgmtEntites.TracePlat;
-using Jalvanor.Erp.Models.RBAC;
-using Jalvanor.Erp.Models.ViewModels;
-using Jalvanor.Erp.Utils;
 using Microsoft.AspNetCore.Mvc;
 
 namespace Jalvanor.Erp.Windows.Service.Controllers.Mobile

@@ -18,7 +18,6 @@ using Jalvanor.Erp.Windows.Service.Pages.Pos.Components;
 using Jalvanor.Erp.Windows.Service.Resources.Behaviors;
 using Jalvanor.Erp.Windows.Service.Services;
 using Mapster;
-using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Http;

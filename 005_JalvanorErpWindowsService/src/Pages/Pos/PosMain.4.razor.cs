@@ -1,6 +1,4 @@
 using Jalvanor.Erp.Models.Entites;
-using Jalvanor.Erp.Windows.Service.Components;
-using Jalvanor.Erp.Windows.Service.Data;
 using Jalvanor.Erp.Windows.Service.Services;
 using Microsoft.AspNetCore.Components;
 
@@ -9,7 +7,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos;
 /// <summary>
 /// POS 销售主页面，支持整包装与拆零销售，键盘优先操作
 /// </summary>
-[Layout(typeof(PosLayout))]
 public partial class PosMain
 {
 }

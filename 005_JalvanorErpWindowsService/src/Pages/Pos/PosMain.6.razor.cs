@@ -15,9 +15,7 @@ using SixLabors.ImageSharp.PixelFormats;
 using SixLabors.ImageSharp.Processing;
 using Jalvanor.Erp.CommonUtils;
 using Jalvanor.Erp.Dals;
-using Jalvanor.Erp.Models.Common.Constants;
 using Jalvanor.Erp.Models.Common.Enums;
-using Jalvanor.Erp.Models.Dals;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Windows.Service.Services;
 
@@ -27,7 +25,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos;
 /// POS 连锁统一收银页。
 /// </summary>
 [Layout(typeof(PosLayout))]
-[Route("/pos/main")]
 public partial class PosMain : ComponentBase, IDisposable
 {
     private async Task RunBrowseSearchAsync(bool autoAddIfExact, int pageIndex = 1)

@@ -22,8 +22,6 @@ using Microsoft.JSInterop;
 
 namespace Jalvanor.Erp.Windows.Service.Pages.Pos
 {
-    [Layout(typeof(PosLayout))]
-    [Route("/pos/main")]
     public partial class PosMain : ComponentBase, IDisposable
     {
         // ==========================================

@@ -44,7 +44,7 @@ public class LicenseVerifierService
 
         // 校验遇到未知 Kid → 可能是密钥刚轮转, 本地公钥缓存还没同步:
         // 先从服务端拉一次, 拉到后重校验一回; 拉不到则维持原结果。
-        if (result.Status == LicenseValidationStatus.ReadOnly)
+        if (result.Status == LicenseValidationStatus.UnknownKeyId)
         {
             _logger.LogInformation("[License] 校验遇到未知 Kid, 尝试在线同步公钥后重试");
             if (await _publicKeySync.TryRefreshAsync())

@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Components;
-using Jalvanor.Erp.Windows.Service.Services.AdminPages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,15 +21,15 @@ namespace Jalvanor.Erp.Windows.Service.Services.Tabs
         public string? ActiveKey { get; private set; }
         public OpenedTab? ActiveTab => ActiveKey != null && Tabs.TryGetValue(ActiveKey, out var t) ? t : null;
         public event System.Action? OnChanged;
-        public OpenTabResult OpenOrActivate(RouteData routeData, string fullUrl)
+        public OpenTabResult OpenOrActivate(Microsoft.AspNetCore.Components.RouteData routeData, string fullUrl)
         {
             string key = NormalizeKey(fullUrl);
             // The root path and paths with no owner menu never become tabs but are still allowed
             // to navigate.
             if (key == "/") return OpenTabResult.Allowed;
             var owner = AppMenuRegistry.ResolveOwnerMenu(key);
-            string? ownerKey = owner.OwnerKey;
-            string? ownerTitle = owner.OwnerTitle;
+            string? ownerKey = owner.areaKey;
+            string? ownerTitle = owner.areaName;
             if (ownerKey == null) return OpenTabResult.Allowed;
             string plateKey = ownerKey;
             bool isOwner = string.Equals(key, plateKey, StringComparison.OrdinalIgnoreCase);
@@ -142,7 +141,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.Tabs
         {
             if (string.Equals(key, DashboardPath, StringComparison.OrdinalIgnoreCase)) return "工作台";
             var owner = AppMenuRegistry.ResolveOwnerMenu(key);
-            return owner.OwnerTitle ?? key;
+            return owner.areaName ?? key;
         }
         private static IDictionary<string, object?>? BuildParameters(IReadOnlyDictionary<string, object?>? routeValues)
         {

@@ -130,6 +130,9 @@ public partial class EditableDatePicker<TValue> : ComponentBase, IAsyncDisposabl
     /// </summary>
     private bool UseMinValueEmptyShim => MinValueAsEmpty && (typeof(TValue) == typeof(DateTime) || typeof(TValue) == typeof(DateTime?));
 
+    /// <summary>Value as the nullable date the shim binds: DateTime.MinValue and null show as empty.</summary>
+    private DateTime? ShimValue => Value is DateTime dt && dt != DateTime.MinValue ? dt : null;
+
     /// <summary>
     /// Renders a wrapper div around an AntDesign DatePicker. The wrapper is captured as WrapperRef
     /// so the JS module can attach text-commit handling to it.

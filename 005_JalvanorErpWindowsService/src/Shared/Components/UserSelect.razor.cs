@@ -132,7 +132,7 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Components
             {
                 // The error is written only to the console. The table then shows an empty result
                 // with a total of zero.
-                Console.WriteLine($"UserSelect OnQueryAsync Error: {ex.Message}");
+                System.Console.WriteLine($"UserSelect OnQueryAsync Error: {ex.Message}");
                 return new QueryData<UserAccountDto>()
                 {
                     Items = new List<UserAccountDto>(),

@@ -10,7 +10,7 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Tabs;
 
 public class TabbedRouteView : ComponentBase
 {
-    [Parameter] public RouteData RouteData { get; set; }
+    [Parameter] public Microsoft.AspNetCore.Components.RouteData RouteData { get; set; }
     [Parameter] public Type DefaultLayout { get; set; }
 
     [Inject] private AppMessageService Message { get; set; }

@@ -16,7 +16,7 @@ namespace Jalvanor.Erp.Windows.Busi.WebBridge.Handlers
         /// <summary>
         /// 弹出保存对话框选择导出位置；Excel 导出尚未实现，始终返回未导出
         /// </summary>
-        protected override ExportDailyReportResult Handle(ExportDailyReportInput input, Jalvanor.Erp.Windows.Busi.WebBridge.Handlers.IShellHost owner)
+        protected override ExportDailyReportResult Handle(ExportDailyReportInput input, IShellHost owner)
         {
             IAppLogger logger = AppLoggerFactory.Logger;
             logger.Info("PosExport",

@@ -10,7 +10,7 @@ namespace Jalvanor.Erp.Windows.Busi.WebBridge.Handlers
     {
         public override string ActionName => BridgeActions.GetLocalPosTerminal;
 
-        protected override GetLocalPosTerminalResult Handle(EmptyBridgeInput input, Jalvanor.Erp.Windows.Busi.WebBridge.Handlers.IShellHost owner)
+        protected override GetLocalPosTerminalResult Handle(EmptyBridgeInput input, IShellHost owner)
         {
             // Reading the device GUID may create and store one on first call, so this action is
             // not purely read-only.

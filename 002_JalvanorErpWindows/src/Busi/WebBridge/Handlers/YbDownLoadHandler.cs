@@ -26,11 +26,11 @@ namespace Jalvanor.Erp.Windows.Busi.WebBridge.Handlers
 
             var t = YbBridgeSerializer.DeserializeInput(input.InputTypeName, input.InputJson);
             var p = YbBridgeSerializer.DeserializePara(input.ParaJson);
-            // result starts as null and is filled by the channel through ref. Null comes back to
+            // result starts as null and is filled by the channel through out. Null comes back to
             // the web as an empty string.
             string result = null;
-            // p and result both come back through ref and are read only after the call.
-            var ret  = chan.DownLoad(t, input.Infno, input.SignNo, input.InsuplcAdmdvs, ref p, ref result);
+            // p comes back through ref and result through out; both are read only after the call.
+            var ret  = chan.DownLoad(t, input.Infno, input.SignNo, input.InsuplcAdmdvs, ref p, out result);
             return new YbDownLoadBridgeResult
             {
                 Success         = string.IsNullOrEmpty(p?.Output?.Error),

@@ -96,6 +96,8 @@ namespace Jalvanor.Erp.Windows.Busi.WebBridge.Helpers
         private static Encoding GetChineseEncoding()
         {
             // GB18030 兼容中文且包含生僻字，打印机固件通用
+            // .NET (Core) serves GB18030 / 936 only once the code-pages provider is registered.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             try { return Encoding.GetEncoding("GB18030"); }
             catch { }
             // Code page 936 is tried when GB18030 is not available; ASCII is the last resort and

@@ -172,7 +172,7 @@ namespace Jalvanor.Erp.Utils
         /// <param name="infno"></param>
         /// <param name="input_sMess"></param>
         /// <param name="output_sMess"></param>
-        public static void YBLog(string infno, string input_sMess, string output_sMess)
+        public static void YBLog(string infno, string input_sMess = "", string output_sMess = "")
         {
             StreamWriter sw = InitLog("YBLog");
             // A blank infno adds no separator, so consecutive entries without one run together.

@@ -233,7 +233,7 @@ namespace Melvonor.Mis.Web
                 DataBase = EnvText("QWX_DB_NAME") ?? EnvText("MYSQL_DATABASE") ?? "qwx",
                 User = EnvText("QWX_DB_USER") ?? EnvText("MYSQL_USERNAME") ?? "root",
                 Password = EnvText("QWX_DB_PASSWORD") ?? EnvText("MYSQL_PASSWORD") ?? string.Empty,
-                SslMode = EnvText("QWX_DB_SSLMODE") ?? "none",
+                SslMode = EnvText("QWX_DB_SSLMODE") ?? "Disabled",
             };
         }
 

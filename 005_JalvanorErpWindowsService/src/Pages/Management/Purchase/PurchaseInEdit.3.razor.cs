@@ -16,8 +16,6 @@ using OneOf;
 
 namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
 {
-    [Route("/management/purchase-in/edit")]
-    [Route("/management/purchase-in/edit/{OrderNo}")]
     public partial class PurchaseInEdit : ComponentBase
     {
         #region 参数和计算属性

@@ -1,16 +1,12 @@
 using System.Linq;
 using AntDesign;
 using Jalvanor.Erp.Dals;
-using Jalvanor.Erp.Device.Erp;
 using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Params;
-using Jalvanor.Erp.Models.Params.Trade;
 using Jalvanor.Erp.Licensing;
 using Jalvanor.Erp.Models.Common.Definitions;
-using Jalvanor.Erp.Windows.Service.Components.Ucs;
-using Jalvanor.Erp.Windows.Service.Extensions;
 using Jalvanor.Erp.Windows.Service.Services;
 using Microsoft.AspNetCore.Components;
 
@@ -19,8 +15,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase;
 /// <summary>
 /// 入库修改页面
 /// </summary>
-[Route("/management/purchase-in/edit")]
-[Route("/management/purchase-in/edit/{OrderNo}")]
 public partial class PurchaseInEdit : ComponentBase
 {
     private async Task OnResetExtractTakeoverFilterClick()

@@ -15,8 +15,6 @@ using System.Linq;
 
 namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
 {
-    [Route("/management/purchase-in/edit")]
-    [Route("/management/purchase-in/edit/{OrderNo}")]
     public partial class PurchaseInEdit : ComponentBase
     {
         [Inject] private DatalibDal DatalibDal { get; set; }
@@ -241,103 +239,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
         }
 
         /// <summary>
-        /// 核心执行：将历史办结成功或进行中的采购订单抽提到本次草稿中
-        /// </summary>
-        private async Task OnExtractOrderClick(PurchaseMainDto item)
-        {
-            if (item == null) return;
-
-            // 弹出确认框，询问用户是否确认提取
-            var confirm = await MessageService.ShowConfirmAsync(
-                $"是否确认提取采购订单 {item.OrderNo} 的单据明细到当前草稿中？\n\n此操作会在当前单据中增加该历史订单的明细记录。",
-                "提取确认"
-            );
-
-            if (confirm != DialogResult.OK) return;
-
-            // The lookup uses the tenant and order number taken from the selected row, not from
-            // OrdMain.
-            var srcOrd = TradeBuyinDal.GetBuyinMainByOrderNo(item.TenantId, item.OrderNo);
-            if(srcOrd == null) {
-                await MessageService.ShowMessageBarAsync("源订单不存在,提取失败", AlertTypes.Error);
-                return;
-            }
-
-            // 1. 重置本次草稿状态
-            OrdList.Clear();
-            // Extraction replaces the current lines instead of adding to them. Any products added
-            // by hand before this point are lost once the user confirms.
-            AddedGoodCodes.Clear();
-
-            // 2. 把历史明细拷贝过来
-            foreach (var d in srcOrd.Details)
-            {
-                var newDtl = new BuyinListDto
-                {
-                    BuyinOrderNo = OrdMain.OrderNo, // 绑定到本次入库单
-                    BatchNo = Guid.NewGuid().ToString(), // 入库生成新批次号
-                    GoodId = d.GoodId,
-                    GoodCode = d.GoodCode,
-                    GoodName = d.GoodName,
-                    GoodSpec = d.GoodSpec,
-                    BuyinCount = d.BuyinCount,
-                    RtnCount = 0,
-                    SalePrice = d.SalePrice,
-                    BillingMode = d.BillingMode,
-                    BillingValue = d.BillingValue,
-                    VdrId = d.VdrId, // 继承供应商信息
-                    PackageCase = d.PackageCase,
-                    FaceCase = d.FaceCase,
-                    QltyCase = d.QltyCase,
-                    CaseRemark = d.CaseRemark,
-                    GoodPic = d.GoodPic,
-                    BarCode = d.BarCode,
-                    MfgDate = d.MfgDate,
-                    ContactInfo = d.ContactInfo,
-                    VdrCode = d.VdrCode,
-                    VdrName = d.VdrName,
-                    Remark = d.Remark,
-                };
-
-                // 自动挂载供应商名称等基础数据字典
-                newDtl.GoodCode = await GoodInfoAlter(newDtl.GoodCode);
-                // A supplier code that is not found becomes an empty string. A blank or null code
-                // becomes null. The line is kept in both cases.
-                newDtl.VdrCode = await VdrInfoAlter(newDtl.VdrCode);
-
-                // Duplicates are detected by the source line's GoodCode, not by the value
-                // GoodInfoAlter returned. A later source line with the same code is dropped
-                // entirely, so its count never reaches OrdList. The success message below still
-                // reports srcOrd.Details.Count, which counts those dropped lines too.
-                if (!AddedGoodCodes.Contains(d.GoodCode))
-                {
-                    AddedGoodCodes.Add(d.GoodCode);
-                    OrdList.Add(newDtl);
-                }
-            }
-
-            // 3. 自动带入大单信息
-            OrdMain.GoodCount = OrdList.Sum(d => d.BuyinCount);
-            OrdMain.TotalAmt = OrdList.Sum(d => d.SalePrice);
-            OrdMain.OrderPic = OrdList.Select(d => d.GoodPic).FirstOrDefault() ?? "";
-            // The new remark is prefixed, so each extraction adds another prefix in front of any
-            // remark already present. For example, extracting from A and then from B gives
-            // "基于历史采购单抽提: B | 基于历史采购单抽提: A".
-            OrdMain.Remark = $"基于历史采购单抽提: {item.OrderNo}" + (string.IsNullOrWhiteSpace(OrdMain.Remark) ? "" : " | " + OrdMain.Remark);
-            // The supplier is taken from the source order only when none is set yet, so a supplier
-            // chosen earlier is kept.
-            if (string.IsNullOrWhiteSpace(OrdMain.VdrCode)) OrdMain.VdrCode = item.VdrCode;
-            if (string.IsNullOrWhiteSpace(OrdMain.VdrName)) OrdMain.VdrName = item.VdrName;
-
-            // 4. 去重处理包装、花费、质量等下拉框选择项
-            DictPackCase = DictPackCase.GroupBy(d => d.ValueCode).Select(d => d.First()).ToList();
-            DictFaceCase = DictFaceCase.GroupBy(d => d.ValueCode).Select(d => d.First()).ToList();
-            DictQltyCase = DictQltyCase.GroupBy(d => d.ValueCode).Select(d => d.First()).ToList();
-
-            await MessageService.ShowMessageBarAsync($"成功从【{item.OrderNo}】中提取了 {srcOrd.Details.Count} 条商品明细并挂载至当前草稿", AlertTypes.Success);
-        }
-
-        /// <summary>
         /// 提交（草稿状态）
         /// </summary>
         private async Task OnSubmitIN()
@@ -541,81 +442,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
             }
             // As above, the loading flag is reset only when nothing throws.
             await MessageService.SetLoadingFlagAsync(false);
-        }
-
-        /// <summary>
-        /// 核心执行：将历史办结成功的退货单抽提到本次草稿中
-        /// </summary>
-        private async Task OnExtractTakeoverClick(TakeoverMainDto item)
-        {
-            if (item == null) return;
-
-            var confirm = await MessageService.ShowConfirmAsync(
-                $"是否确认提取退货单 {item.OrderNo} 的单据明细到当前退押草稿中？\n\n此操作会在当前单据中增加该退货单的明细记录。",
-                "提取确认"
-            );
-
-            if (confirm != DialogResult.OK) return;
-
-            var srcTo = TradeTakeoverDal.GetTakeoverMainByOrderNo(item.TenantId, item.OrderNo!);
-            if(srcTo == null) {
-                await MessageService.ShowMessageBarAsync("源订单不存在,提取失败", AlertTypes.Error);
-                return;
-            }
-            OrdList.Clear();
-            AddedGoodCodes.Clear();
-
-            foreach (var d in srcTo.Details)
-            {
-                var newDtl = new BuyinListDto
-                {
-                    BuyinOrderNo = OrdMain.OrderNo,
-                    BatchNo = Guid.NewGuid().ToString(),
-                    GoodId = d.GoodId,
-                    GoodCode = d.GoodCode,
-                    GoodName = d.GoodName,
-                    GoodSpec = d.GoodSpec,
-                    BuyinCount = d.TakeoverCount,
-                    RtnCount = 0,
-                    SalePrice = d.SalePrice,
-                    BillingMode = d.BillingMode,
-                    BillingValue = d.BillingValue,
-                    PackageCase = d.PackageCase,
-                    FaceCase = d.FaceCase,
-                    QltyCase = d.QltyCase,
-                    CaseRemark = d.CaseRemark,
-                    GoodPic = d.GoodPic,
-                    BarCode = d.BarCode,
-                    MfgDate = d.MfgDate,
-                    ContactInfo = d.ContactInfo,
-                    Remark = d.Remark,
-                };
-
-                newDtl.GoodCode = await GoodInfoAlter(newDtl.GoodCode);
-
-                // The same rule applies here: the first takeover line for a GoodCode wins and
-                // later ones are skipped. The message below still counts every source detail.
-                if (!AddedGoodCodes.Contains(d.GoodCode))
-                {
-                    AddedGoodCodes.Add(d.GoodCode);
-                    OrdList.Add(newDtl);
-                }
-            }
-
-            OrdMain.GoodCount = OrdList.Sum(d => d.BuyinCount);
-            OrdMain.TotalAmt = OrdList.Sum(d => d.SalePrice);
-            OrdMain.OrderPic = OrdList.Select(d => d.GoodPic).FirstOrDefault() ?? "";
-            // Only takeover extraction records the source order in RtnOrderNo. Unlike purchase
-            // extraction, it does not fill in the supplier, so OrdMain.VdrCode must already be set
-            // or be chosen before submitting.
-            OrdMain.RtnOrderNo = srcTo.OrderNo;
-            OrdMain.Remark = $"基于退货单抽提: {item.OrderNo}" + (string.IsNullOrWhiteSpace(OrdMain.Remark) ? "" : " | " + OrdMain.Remark);
-
-            DictPackCase = DictPackCase.GroupBy(d => d.ValueCode).Select(d => d.First()).ToList();
-            DictFaceCase = DictFaceCase.GroupBy(d => d.ValueCode).Select(d => d.First()).ToList();
-            DictQltyCase = DictQltyCase.GroupBy(d => d.ValueCode).Select(d => d.First()).ToList();
-
-            await MessageService.ShowMessageBarAsync($"成功从【{item.OrderNo}】中提取了 {srcTo.Details.Count} 条商品明细并挂载至当前退押草稿", AlertTypes.Success);
         }
 
         #endregion

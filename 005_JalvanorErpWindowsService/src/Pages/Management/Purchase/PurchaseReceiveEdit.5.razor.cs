@@ -1,6 +1,4 @@
 using AntDesign;
-using Jalvanor.Erp.Windows.Service.Common;
-using Jalvanor.Erp.Windows.Service.Managers;
 using Jalvanor.Erp.Blls;
 using Jalvanor.Erp.CommonUtils;
 using Jalvanor.Erp.Models;
@@ -14,8 +12,6 @@ using Microsoft.AspNetCore.Components.Web;
 
 namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase;
 
-[Route("/management/purchase-receive/edit")]
-[Route("/management/purchase-receive/edit/{OrderNo}")]
 public partial class PurchaseReceiveEdit
 {
     private async Task LoadDataAsync()

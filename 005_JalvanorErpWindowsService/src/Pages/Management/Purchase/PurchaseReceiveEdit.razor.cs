@@ -1,19 +1,10 @@
 using AntDesign;
 using BootstrapBlazor.Components;
-using Jalvanor.Erp.Blls.System;
-using Jalvanor.Erp.Dals.OA.Models;
-using Jalvanor.Erp.Dals.OA.Services;
 using Jalvanor.Erp.Models;
-using Jalvanor.Erp.Models.OA;
-using Jalvanor.Erp.Models.OA.Const;
-using Jalvanor.Erp.Models.System;
-using Jalvanor.Erp.Blls.Licensing.Services;
 using Jalvanor.Erp.Windows.Service.Shared.Components;
-using Jalvanor.Erp.Windows.Service.Util;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using System;
-using BaseException = Jalvanor.Erp.Models.BaseException;
 using Jalvanor.Erp.CommonUtils;
 
 namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase

@@ -1,7 +1,6 @@
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Dtos;
-using Jalvanor.Erp.Models.Entities;
 using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Windows.Service.Services;

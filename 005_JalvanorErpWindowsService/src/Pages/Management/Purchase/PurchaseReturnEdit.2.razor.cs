@@ -36,7 +36,10 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
         [Inject] private NavigationManager NavigationManager { get; set; }
 
         // ==================== 状态变量 ====================
-        private bool IsReadonly = false;
+        /// <summary>
+        /// Kept separate from IsReadonly, so a view-only order and an in-progress save are tracked as
+        /// two independent states.
+        /// </summary>
         private bool Saving = false;
 
         // 审核确认弹窗组件引用

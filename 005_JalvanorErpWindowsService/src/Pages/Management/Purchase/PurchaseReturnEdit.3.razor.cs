@@ -1,15 +1,11 @@
-using Jalvanor.Erp.BootstrapBlazor.Components;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Dtos.Base;
-using Jalvanor.Erp.Models.Dtos.Settings;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Enums;
 using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Models.Params.Common;
-using Jalvanor.Erp.Models.Params.Single;
-using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using OneOf;
@@ -18,8 +14,6 @@ using System.Collections.Generic;
 using System.Formats.Asn1;
 using System.Linq;
 using System.Threading.Tasks;
-using static Jalvanor.Erp.Windows.Service.Consts.Configs;
-using static Jalvanor.Erp.Windows.Service.Consts.Routes;
 
 namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
 {
@@ -50,7 +44,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
         // ================================================================
         // 加载退货单
         // ================================================================
-        protected override async Task OnInitializedAsync()
+        private async Task LoadOrder()
         {
             var mainParam = ModelCreator.Create<BaseGetOrderMainParam>();
             mainParam.OrderNo = OrderNo;

@@ -85,8 +85,14 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
         // ============================ 第一步：入库单选择 ============================
         private BuyinReturnableMainDto? SelectedBuyin => SelectedBuyinRows.FirstOrDefault();
 
+        /// <summary>
+        /// Tracks the left-side goods receipt lookup apart from Saving.
+        /// </summary>
         private bool LoadingBuyin = false;
         private string? SrcSupplierId;
+        /// <summary>
+        /// Either date can be null, so the range can be left open at one or both ends.
+        /// </summary>
         private DateTime? SrcStartDate;
         private DateTime? SrcEndDate;
         private string? SrcOrderNo;

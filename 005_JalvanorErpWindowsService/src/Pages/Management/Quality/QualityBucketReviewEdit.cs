@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Dtos;
-using Jalvanor.Erp.Models.Common.Data;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Blls;
 using Jalvanor.Erp.Windows.Service.Services;

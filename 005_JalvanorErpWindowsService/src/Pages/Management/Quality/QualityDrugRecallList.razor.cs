@@ -17,7 +17,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using AdminLTERx = Jalvanor.Erp.Windows.Service.Models;
 namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality;
 [Route("/management/quality/drug-recall")]
 public class QualityDrugRecallList : ComponentBase

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Models.Common.Definitions;
-using Jalvanor.Erp.Models.Common.Helpers;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;

@@ -4,7 +4,6 @@ using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Dals;
-using Jalvanor.Erp.Windows.Service.Pages.Management.Supplier.Edit;
 using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Services.DataPort;
 using BootstrapBlazor.Components;

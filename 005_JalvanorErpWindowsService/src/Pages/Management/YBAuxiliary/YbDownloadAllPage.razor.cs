@@ -50,6 +50,9 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
 
         // 通用查询参数
         private string vKeyword = "";
+        /// <summary>
+        /// A null start or end date means the staff member has not picked that bound yet.
+        /// </summary>
         private DateTime? vStartDate;
         private DateTime? vEndDate;
         private DateTime? vUpdateTime;
@@ -57,6 +60,10 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
         private string vGoodName = "";
         private string vGoodCode = "";
 
+        /// <summary>
+        /// Loading and Downloading are kept as separate flags so fetch and bulk download report progress
+        /// independently.
+        /// </summary>
         private bool Loading, Downloading;
         private PagerInfo vPagerInfo = new() { PageIndex = 1, PageSize = PagerInfo.DefaultListPageSize, TotalCount = 0 };
 

@@ -1,11 +1,9 @@
-using Jalvanor.Erp.Medical.Abstractions.Models;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
 using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
-using Jalvanor.Erp.Windows.Service.Common;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Windows.Service.Services;
 using Mapster;

@@ -4,7 +4,6 @@ using Jalvanor.Erp.Dals.Medical;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Windows.Service.Services;
-using Jalvanor.Erp.Windows.Service.Services.CommonGoods;
 using Microsoft.AspNetCore.Components;
 using Newtonsoft.Json;
 using System;

@@ -10,6 +10,8 @@ using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.YiBao;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
 using Jalvanor.Erp.Models.YiBao.SdkDto.Yb5205;
+using SdkDto = Jalvanor.Erp.Models.YiBao.SdkDto;
+using feedetail = Jalvanor.Erp.Models.YiBao.SdkDto.Yb5205.feedetail;
 using Jalvanor.Erp.Windows.Service.Services;
 using Microsoft.AspNetCore.Components;
 using Serilog;

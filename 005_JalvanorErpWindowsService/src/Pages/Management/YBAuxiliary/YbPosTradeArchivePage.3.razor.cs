@@ -634,7 +634,7 @@ public partial class YbPosTradeArchivePage : ComponentBase
                 CostPagerInfo = new PagerInfo { PageIndex = 1, PageSize = PagerInfo.DefaultListPageSize, TotalCount = 0 };
                 break;
             case "chronic-drug":
-                ChronicTableData = new List<Yb5205.feedetail>();
+                ChronicTableData = new List<Jalvanor.Erp.Models.YiBao.SdkDto.Yb5205.feedetail>();
                 ChronicPagerInfo = new PagerInfo { PageIndex = 1, PageSize = PagerInfo.DefaultListPageSize, TotalCount = 0 };
                 break;
             case "cumulative":

@@ -26,17 +26,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary;
 /// <summary>
 /// 医保管理 / 就诊及结算管理（实时调用医保）：选项 A 为地方 15203，并合并本地刷卡记录；选项 B 为标准 5203（须同时填就诊与结算编号，调用医保中心，不写本地刷卡表）。
 /// </summary>
-[Route("/management/yb/pos-trade-archive")]
 public partial class YbPosTradeArchivePage : ComponentBase
 {
-    [Inject]
-    private YbBillLogDal BillLogDal { get; set; }
-
-    [Inject]
-    private ICurrentUser CurrentUser { get; set; }
-
-    [Inject]
-    private AppMessageService Message { get; set; }
 
     /// <summary>
     /// Diagnosis query (5202) for one visit; requires both person number and visit number and
@@ -451,16 +442,6 @@ public partial class YbPosTradeArchivePage : ComponentBase
         return rows;
     }
 
-    private bool DiagnosisLoading;
-    private bool SettleLoading;
-    private string vPersonalCode;
-    private string vHospitalNumber;
-    private string vSettlementNumber;
-    private bool SettleIsStandard = false;
 
-    private List<diseinfo> DiagnosisTableData;
-    private PagerInfo DiagnosisPagerInfo;
 
-    private List<setlinfo> SettleStandardData;
-    private List<setlinfo_15203> SettleHljData;
 }

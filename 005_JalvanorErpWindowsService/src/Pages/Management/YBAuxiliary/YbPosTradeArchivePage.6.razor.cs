@@ -124,6 +124,5 @@ public partial class YbPosTradeArchivePage : ComponentBase
     }
 
     #region 消费
-    private bool CostLoading;
     #endregion
 }

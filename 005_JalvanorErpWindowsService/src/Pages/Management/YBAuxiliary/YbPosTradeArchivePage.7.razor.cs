@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using BootstrapBlazor.Components;
-using Common.Utils.SecondsExt.Model;
-using Common.Utils.SecondsExt.Trade.YiBao;
 using Jalvanor.Erp.Windows.Service;
 using Jalvanor.Erp.Windows.Service.Services;
 using FreeSql;
@@ -20,7 +18,6 @@ using Jalvanor.Erp.Models.YiBao.Dtos;
 using Jalvanor.Erp.Models.YiBao.Enums;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
 using Jalvanor.Erp.Models.YiBao.SdkDto.Yb5204;
-using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -29,16 +26,12 @@ using Newtonsoft.Json;
 using Jalvanor.Medical.Services;
 using Jalvanor.Medical.Services.SDK;
 using Jalvanor.Erp.Blls;
-using SecondsExt.DateTimeExt;
-using OpenAuthSso2.SDK.SecondsExt;
 
 namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
 {
     public partial class YbPosTradeArchivePage
     {
         #region 费用明细查询状态
-
-        private bool CostLoading = false;
 
         #region 费用明细查询表格
 
@@ -179,8 +172,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
         #endregion
 
         #region 特慢病人员用药查询状态
-
-        private bool ChronicLoading = false;
 
         /// <summary>
         /// Queries the chronic and special-disease medication records (interface 5205) for one

@@ -8,6 +8,7 @@ using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
 using Jalvanor.Erp.Models.YiBao.SdkDto.Yb5205;
+using feedetail = Jalvanor.Erp.Models.YiBao.SdkDto.Yb5205.feedetail;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Newtonsoft.Json;
@@ -17,8 +18,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary;
 
 public partial class YbPosTradeArchivePage : ComponentBase
 {
-    private bool ChronicLoading = false;
-    private bool CumLoading = false;
 
     private RenderFragment RenderChronicDrugTable() => builder =>
     {

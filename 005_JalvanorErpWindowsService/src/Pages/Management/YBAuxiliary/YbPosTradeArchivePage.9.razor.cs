@@ -18,8 +18,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
 {
     public partial class YbPosTradeArchivePage : ComponentBase
     {
-        private bool CumLoading = false;
-        private bool DesignatedLoading = false;
 
         /// <summary>
         /// Shared by both tables and shown only while the matching loading flag is set.

@@ -11,7 +11,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
 {
     public partial class YbPosTradeArchivePage : ComponentBase
     {
-        private bool VisitLoading;
 
         private RenderFragment RenderVisitTable() => builder =>
         {

@@ -1,5 +1,3 @@
-using Jalvanor.Erp.Blls.YBAuxiliary;
-using Jalvanor.Erp.Models.ViewModels.YBAuxiliary;
 using Microsoft.AspNetCore.Components;
 
 namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary;

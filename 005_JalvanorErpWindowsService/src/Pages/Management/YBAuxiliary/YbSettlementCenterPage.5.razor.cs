@@ -2,10 +2,7 @@ using AntDesign;
 using AntDesign.TableModels;
 using Jalvanor.Erp.Dals.Medical;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
-using Jalvanor.Erp.Medical.Abstractions.SDK.Models.Enums;
-using Jalvanor.Erp.Medical.Abstractions.SDK.Models;
 using Jalvanor.Erp.Models;
-using Jalvanor.Erp.Models.Extensions;
 using Jalvanor.Erp.Models.YiBao;
 using Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary;
 using Jalvanor.Erp.Windows.Service.Services;
@@ -18,7 +15,6 @@ using System.Threading.Tasks;
 
 namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
 {
-    [Route("/management/yb/settlement-center")]
     public partial class YbSettlementCenterPage : ComponentBase
     {
         [Inject] private IJSRuntime JsRuntime { get; set; } = default!;
@@ -193,7 +189,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
         private List<YbBillLogEntity> BillTableData = new();
         private List<YbBillLogEntity> BillSelectedRows = new();
         private List<YbBillLogEntity> BillAllData = new();
-        private bool BillLoading = false;
         private async Task LoadBillDetail()
         {
             // The state is re-rendered before the query starts so the loading indicator appears
@@ -240,7 +235,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
         private decimal SummaryFundPay => SettleTableData.Sum(x => ParseDec(x.fund_pay_sumamt));
         private decimal SummaryAcctPay => SettleTableData.Sum(x => ParseDec(x.acct_pay));
         private decimal SummaryCashPay => SettleTableData.Sum(x => ParseDec(x.cash_payamt));
-        private bool SettleLoading = false;
         private async Task LoadSettlement()
         {
             SettleLoading = true;
@@ -273,7 +267,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
         private System.DateTime? LogStartDate = DateInitService.GetMonthStart();
         private System.DateTime? LogEndDate = DateInitService.GetTodayEnd();
         private List<YbReconSessionEntity> LogTableData = new();
-        private bool LogLoading = false;
         private async Task LoadReconLog()
         {
             LogLoading = true;

@@ -1,12 +1,3 @@
-using Jalvanor.Erp.Blls.CusApis;
-using Jalvanor.Erp.Blls.CusApis.YBs;
-using Jalvanor.Erp.Blls.CusApis.YBs.Dtos;
-using Jalvanor.Erp.Blls.Dto;
-using Jalvanor.Erp.Common;
-using Jalvanor.Erp.Dals.Entities;
-using Jalvanor.Erp.Dals.Entities.CusTemp;
-using Jalvanor.Erp.Dals.Entities.Enum;
-using Jalvanor.Erp.Dals.Entities.Order;
 using AntDesign;
 using AntDesign.TableModels;
 using Microsoft.AspNetCore.Components;

@@ -36,11 +36,9 @@ using Jalvanor.Erp.Windows.Service;
 
 #line default
 #line 2 "C:\Users\devuser\source\repos\jalvanor\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Pages.Shared;
 
 #line default
 #line 3 "C:\Users\devuser\source\repos\jalvanor\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Pages.Shared.Layout;
 
 #line default
 #line 4 "C:\Users\devuser\source\repos\jalvanor\Jalvanor.Erp.Windows.Service\_Imports.razor"
@@ -52,7 +50,6 @@ using Jalvanor.Erp.Windows.Service.Shared;
 
 #line default
 #line 6 "C:\Users\devuser\source\repos\jalvanor\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Pages.Shared.Components;
 
 #line default
 #line 7 "C:\Users\devuser\source\repos\jalvanor\Jalvanor.Erp.Windows.Service\_Imports.razor"
@@ -68,11 +65,9 @@ using AntDesign;
 
 #line default
 #line 10 "C:\Users\devuser\source\repos\jalvanor\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Models.Shared;
 
 #line default
 #line 11 "C:\Users\devuser\source\repos\jalvanor\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Models.Shared.Enums;
 
 #line default
 #line 12 "C:\Users\devuser\source\repos\jalvanor\Jalvanor.Erp.Windows.Service\_Imports.razor"
@@ -84,23 +79,18 @@ using SixLabors.ImageSharp.Formats.Bmp;
 
 #line default
 #line 14 "C:\Users\devuser\source\repos\jalvanor\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Print.Models;
 
 #line default
 #line 15 "C:\Users\devuser\source\repos\jalvanor\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Print.Interfaces;
 
 #line default
 #line 16 "C:\Users\devuser\source\repos\jalvanor\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Print.Services;
 
 #line default
 #line 17 "C:\Users\devuser\source\repos\jalvanor\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Models.Blockchain;
 
 #line default
 #line 18 "C:\Users\devuser\source\repos\jalvanor\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Models.Blockchain.Enums;
 
 #line default
 #line 1 "C:\Users\devuser\source\repos\jalvanor\Jalvanor.Erp.Windows.Service\Pages\Pos\Components\PosPrescription.razor"

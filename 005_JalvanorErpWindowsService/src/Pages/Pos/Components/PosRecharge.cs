@@ -27,7 +27,6 @@ using AntDesign;
 #nullable disable
 #nullable restore
 #line 3 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using AntDesign.Split;
 
 #line default
 #line hidden

@@ -782,6 +782,12 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.HeiLongJiang
             return result;
         }
 
+        public override string NotcOnlinePost(object input, string infno, ref SiInterfaceParameter para)
+        {
+            para.Error = "黑龙江未实现电子凭证线上密码核验。";
+            return "";
+        }
+
         public override bool VerifyPIN(ref SiInterfaceParameter para, out string error)
         {
             bool isAuth = this.IsAuthBy10000();

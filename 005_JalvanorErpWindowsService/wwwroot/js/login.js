@@ -1,0 +1,90 @@
+// Sign-in page: posts the login name and the upper-case MD5 of the password to /api/auth/login;
+// 「注册企业」 opens the registration portal and hands its "registered" message to /api/SysEntpInfo/pull-registered,
+// as the desktop shell's register window does.
+(function () {
+    'use strict';
+
+    function md5(str) {
+        function add(x, y) { var l = (x & 0xffff) + (y & 0xffff); return (((x >> 16) + (y >> 16) + (l >> 16)) << 16) | (l & 0xffff); }
+        function rol(n, c) { return (n << c) | (n >>> (32 - c)); }
+        function cmn(q, a, b, x, s, t) { return add(rol(add(add(a, q), add(x, t)), s), b); }
+        function ff(a, b, c, d, x, s, t) { return cmn((b & c) | (~b & d), a, b, x, s, t); }
+        function gg(a, b, c, d, x, s, t) { return cmn((b & d) | (c & ~d), a, b, x, s, t); }
+        function hh(a, b, c, d, x, s, t) { return cmn(b ^ c ^ d, a, b, x, s, t); }
+        function ii(a, b, c, d, x, s, t) { return cmn(c ^ (b | ~d), a, b, x, s, t); }
+        var bytes = new TextEncoder().encode(str), n = bytes.length;
+        var words = new Array((((n + 8) >> 6) + 1) * 16).fill(0);
+        for (var i = 0; i < n; i++) words[i >> 2] |= bytes[i] << ((i % 4) * 8);
+        words[n >> 2] |= 0x80 << ((n % 4) * 8);
+        words[words.length - 2] = n * 8;
+        var a = 1732584193, b = -271733879, c = -1732584194, d = 271733878;
+        var S = [7, 12, 17, 22, 5, 9, 14, 20, 4, 11, 16, 23, 6, 10, 15, 21], fn = [ff, gg, hh, ii];
+        for (var k = 0; k < words.length; k += 16) {
+            var oa = a, ob = b, oc = c, od = d;
+            for (var j = 0; j < 64; j++) {
+                var r = j >> 4, idx = r === 0 ? j : r === 1 ? (5 * j + 1) % 16 : r === 2 ? (3 * j + 5) % 16 : (7 * j) % 16;
+                var t = Math.floor(Math.abs(Math.sin(j + 1)) * 4294967296) | 0;
+                var v = fn[r](a, b, c, d, words[k + idx], S[r * 4 + (j % 4)], t);
+                a = d; d = c; c = b; b = v;
+            }
+            a = add(a, oa); b = add(b, ob); c = add(c, oc); d = add(d, od);
+        }
+        return [a, b, c, d].map(function (w) {
+            var h = '';
+            for (var q = 0; q < 4; q++) h += ('0' + ((w >> (q * 8)) & 0xff).toString(16)).slice(-2);
+            return h;
+        }).join('').toUpperCase();
+    }
+    window.qwxMd5Upper = md5;
+
+    if (typeof document === 'undefined' || !document.getElementById) return;
+    var form = document.getElementById('loginForm');
+    if (!form) return;
+    var msg = document.getElementById('loginMessage');
+    function show(text, ok) { msg.textContent = text || ''; msg.className = ok ? 'login-msg ok' : 'login-msg'; }
+
+    form.addEventListener('submit', async function (e) {
+        e.preventDefault();
+        var loginName = form.loginName.value.trim(), password = form.password.value;
+        if (!loginName) { show('请输入账号'); return; }
+        if (!password) { show('请输入密码'); return; }
+        show('正在登录…', true);
+        try {
+            var res = await fetch('/api/auth/login', {
+                method: 'POST', credentials: 'same-origin', headers: { 'Content-Type': 'application/json' },
+                body: JSON.stringify({ loginName: loginName, password: md5(password) })
+            });
+            var body = await res.json();
+            if (body && body.success) { window.location.href = '/dashboard'; return; }
+            show((body && body.message) || ('登录失败 (HTTP ' + res.status + ')'));
+        } catch (err) {
+            show('登录失败: ' + err.message);
+        }
+    });
+
+    var reg = document.getElementById('registerLink');
+    var portal = (form.dataset.portal || '').replace(/\/+$/, '');
+    reg.addEventListener('click', function (e) {
+        e.preventDefault();
+        var url = portal + '/register?tenantId=' + encodeURIComponent(form.dataset.tenant || '') + '&machineCode=';
+        window.open(url, 'qwxRegister', 'width=520,height=680');
+    });
+    window.addEventListener('message', async function (e) {
+        if (!portal || e.origin !== new URL(portal).origin) return;
+        var data = e.data;
+        if (typeof data === 'string') { try { data = JSON.parse(data); } catch (err) { return; } }
+        if (!data || String(data.action).toLowerCase() !== 'registered') return;
+        show('正在同步企业注册信息…', true);
+        try {
+            var res = await fetch('/api/SysEntpInfo/pull-registered', {
+                method: 'POST', credentials: 'same-origin', headers: { 'Content-Type': 'application/json' },
+                body: JSON.stringify({ TenantId: data.tenantId || '', Mobile: data.mobile || '', VerifyCode: data.verifyCode || '' })
+            });
+            var body = await res.json().catch(function () { return null; });
+            if (res.ok) show('企业注册完成，请登录', true);
+            else show('同步企业注册信息失败: ' + ((body && (body.message || body.msg || body.error)) || ('HTTP ' + res.status)));
+        } catch (err) {
+            show('同步企业注册信息失败: ' + err.message);
+        }
+    });
+})();
