@@ -24,6 +24,6 @@ namespace Jalvanor.Erp.Dals
         /// <summary>按数量加权的平均进价</summary>
         public decimal AvgPrice { get; set; }
         /// <summary>价格稳定度 0..100：100 减去价差占均价的百分比</summary>
-        public decimal StabilityScore { get; set; }
+        public int StabilityScore { get; set; }
     }
 }

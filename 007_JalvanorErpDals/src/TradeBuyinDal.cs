@@ -243,7 +243,7 @@ namespace Jalvanor.Erp.Dals
                         SupplierId = g.Key, SupplierName = last.SupplierName, GoodCode = last.GoodCode, GoodName = last.GoodName, Spec = last.Spec, Factory = last.Factory,
                         OrderCount = g.Select(x => x.OrderNo).Distinct().Count(), TotalQty = qty, LatestPrice = last.Price, LatestOrderTime = last.OrderTime,
                         MinPrice = min, MaxPrice = max, AvgPrice = Math.Round(avg, 4),
-                        StabilityScore = avg == 0 ? 100 : Math.Clamp(Math.Round(100 - (max - min) / avg * 100, 1), 0, 100)
+                        StabilityScore = avg == 0 ? 100 : (int)Math.Clamp(Math.Round(100 - (max - min) / avg * 100), 0, 100)
                     };
                 })
                 .OrderBy(x => x.AvgPrice).ToList();

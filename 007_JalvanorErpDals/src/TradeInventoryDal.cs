@@ -385,10 +385,21 @@ namespace Jalvanor.Erp.Dals
                 }
                 // The approval fields are set only on the loaded entity here. ProcessBatchAudit
                 // receives this entity.
-                mainEntity.AuditStatus = AuditStatus.已审核;
+                mainEntity.AuditStatus = input.AuditStatus == AuditStatus.Rejected ? AuditStatus.Rejected : AuditStatus.已审核;
                 mainEntity.AuditorId = input.LoginStaffId; // 审核人ID
                 mainEntity.AuditorName = input.LoginStaffName;// 审核人姓名
                 mainEntity.AuditTime = input.AuditTime; // 审核时间
+                // 审核拒绝只记录审核结果，不变更库存
+                if (mainEntity.AuditStatus == AuditStatus.Rejected)
+                {
+                    await Orm.Update<TradeInventoryMainEntity>().UseTenant(input)
+                        .Set(it => it.AuditStatus, mainEntity.AuditStatus)
+                        .Set(it => it.AuditorId, mainEntity.AuditorId)
+                        .Set(it => it.AuditTime, mainEntity.AuditTime)
+                        .Where(it => it.OrderNo == input.OrderNo)
+                        .ExecuteAffrowsAsync();
+                    return Orm.Select<TradeInventoryMainEntity>().UseTenant(input).Where(it => it.OrderNo == input.OrderNo).ToOne<InventoryInfoDto>();
+                }
                 // 审核通过才执行库存变更
                 var details = Orm.Select<TradeInventoryDetailEntity>()
                 .UseTenant(input)

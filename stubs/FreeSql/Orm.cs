@@ -120,10 +120,13 @@ namespace FreeSql
             Sync(typeof(T));
             IQueryable<T> q = db.GetTable<T>();
             if (filter)
-                foreach (var f in S.Filter.Items.ToArray())
-                    if (f.Type.IsAssignableFrom(typeof(T))) q = q.Where((Expression<Func<T, bool>>)X.Retype(f.Where, typeof(T)));
+                foreach (var f in Filters(typeof(T))) q = q.Where((Expression<Func<T, bool>>)f);
             return q;
         }
+
+        /// <summary>The global filters that apply to an entity type, as lambdas over that type.</summary>
+        internal IEnumerable<LambdaExpression> Filters(Type t) =>
+            S.Filter.Items.ToArray().Where(f => f.Type.IsAssignableFrom(t)).Select(f => X.Retype(f.Where, t));
 
         /// <summary>Fills ServerTime columns and raises AuditValue for each written column, writing changed values back.</summary>
         internal void Audit(object entity, AuditValueType type)

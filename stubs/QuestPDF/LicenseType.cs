@@ -1,4 +1,4 @@
-// Stand-in for QuestPDF (not served by the registry): the licence kinds an application declares.
+// Stand-in for QuestPDF (not served): the licence kinds an application declares.
 namespace QuestPDF.Infrastructure;
 
 public enum LicenseType

@@ -1,4 +1,4 @@
-// Stand-in for QuestPDF (not served by the registry): the global settings class.
+// Stand-in for QuestPDF (not served): the global settings class.
 using QuestPDF.Infrastructure;
 
 namespace QuestPDF;

@@ -10,6 +10,10 @@ namespace Jalvanor.Erp.Models.Entites
     [Table(Name = "qwx_sys_gridview_cfg")]
     public class CustomMisSysGridviewConfig : MisSysGridviewConfig, ITenant
     {
+        public CustomMisSysGridviewConfig() { }
+
+        public CustomMisSysGridviewConfig(MisSysGridviewConfig model) : base(model) { }
+
         /// <summary>
         /// Hides the base Id with a Guid stored as a 36-character string primary key, so this
         /// per-store table keys rows by Guid while the base keeps its own Id type.

@@ -22,6 +22,27 @@ namespace Jalvanor.Erp.Windows.Service.AdminService
         public string Message { get; set; } = string.Empty;
     }
 
+    public class HuifuOnboardStatusResult
+    {
+        /// <summary>商户号已开通、可以收款</summary>
+        public bool CanTrade { get; set; }
+        /// <summary>汇付办理页面地址（页面在申请后回填）</summary>
+        public string OnboardingUrl { get; set; } = string.Empty;
+        public string HuifuId { get; set; } = string.Empty;
+        /// <summary>审核状态：Y 已通过 / N 未通过 / P 审核中</summary>
+        public string CheckStatus { get; set; } = string.Empty;
+        /// <summary>协议签署状态（汇付 agreement_stat）</summary>
+        public string AgreementStat { get; set; } = string.Empty;
+        public bool WxEnabled { get; set; }
+        public bool AliEnabled { get; set; }
+        /// <summary>渠道实名认证结果；null 表示汇付尚未返回</summary>
+        public bool? WxAuthOk { get; set; }
+        public bool? AliAuthOk { get; set; }
+        public DateTime? LastSyncTime { get; set; }
+        /// <summary>非空表示云端向汇付同步状态失败的原因</summary>
+        public string SyncMessage { get; set; } = string.Empty;
+    }
+
     public class HuifuPayCredentialsResult
     {
         public string SysId { get; set; } = string.Empty;
@@ -36,7 +57,8 @@ namespace Jalvanor.Erp.Windows.Service.AdminService
     public class AdminHuifuOnboardApi
     {
         private const string ProductEdition = "GSP";
-        private const string AdminBaseUrl = "https://admin.cloudhost.example";
+        private static readonly string AdminBaseUrl =
+            Environment.GetEnvironmentVariable("QWX_ADMIN_CLOUD_URL") ?? "https://admin.cloudhost.example";
         private static readonly JsonSerializerOptions JsonOptions = new()
         {
             PropertyNameCaseInsensitive = true,

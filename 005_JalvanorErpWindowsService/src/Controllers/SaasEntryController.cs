@@ -38,7 +38,7 @@ namespace Jalvanor.Erp.Windows.Service.Controllers
             if (resolver?.GetReadyDescriptor(merchantId) == null)
                 return FailPage("商户不存在或尚未开通完成，请核对编号后重试");
 
-            Response.Cookies.Append("qwx_merchant", merchantId, MerchantCookieOptions());
+            Response.Cookies.Append("ralnelia_merchant", merchantId, MerchantCookieOptions());
             return Redirect("/login");
         }
 
@@ -48,7 +48,7 @@ namespace Jalvanor.Erp.Windows.Service.Controllers
         {
             if (!SaasModeDetector.IsMultiMerchant()) return NotFound();
 
-            Response.Cookies.Delete("qwx_merchant", MerchantCookieOptions());
+            Response.Cookies.Delete("ralnelia_merchant", MerchantCookieOptions());
             return Redirect("/login");
         }
 

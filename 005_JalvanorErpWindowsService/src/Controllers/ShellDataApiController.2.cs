@@ -68,9 +68,9 @@ public partial class ShellDataApiController : ControllerBase
             .Where(x => tenantId.Contains(x.TenantId) && x.IsDeleted == false)
             .Where(x => guids.Contains(x.Id))
             .From<UserAccountEntity, UserAccountEntity, UserAccountEntity>((detail, insp, proc, qual) => detail
-            .LeftJoin((detail, insp, proc, qual) => Guid.Parse(detail.InspectorId) == insp.Id)
-            .LeftJoin((detail, insp, proc, qual) => Guid.Parse(detail.ProcessorId) == proc.Id)
-            .LeftJoin((detail, insp, proc, qual) => Guid.Parse(detail.QualityManagerId) == qual.Id)
+            .LeftJoin(detail => Guid.Parse(detail.InspectorId) == insp.Id)
+            .LeftJoin(detail => Guid.Parse(detail.ProcessorId) == proc.Id)
+            .LeftJoin(detail => Guid.Parse(detail.QualityManagerId) == qual.Id)
             ).ToList((detail, insp, proc, qual) => new GspCleaningInspectionDto
             {
                 InspectorName = insp.UserName,
@@ -105,7 +105,7 @@ public partial class ShellDataApiController : ControllerBase
         var list = Fsql.Select<GspDeviceEntity>()
             .Where(x => tenantId.Contains(x.TenantId) && x.IsDeleted == false)
             .Where(x => guids.Contains(x.Id))
-            .From<UserAccountEntity>((detail, ucache) => detail.LeftJoin((detail, ucache) => Guid.Parse(detail.ResponsiblePersonId) == ucache.Id))
+            .From<UserAccountEntity>((detail, ucache) => detail.LeftJoin(detail => Guid.Parse(detail.ResponsiblePersonId) == ucache.Id))
             .ToList((detail, ucache) => new GspDeviceDto
             {
                 ResponsiblePersonName = ucache.UserName

@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using Jalvanor.Erp.Blls;
-using Jalvanor.Erp.CommonUtils.Utils;
 using Jalvanor.Erp.Dals.Medical;
 using Jalvanor.Erp.Models.Common.Definitions;
 using Jalvanor.Erp.Models.Common.Interfaces;
@@ -135,7 +134,7 @@ public partial class ShellDataApiController : ControllerBase
             // Only codes with order type 5 and audit status 1 are used. A failed lookup leaves
             // every order without trace codes.
             var monCodes = Fsql.Select<Models.Entites.TradeMoncodeEntity>()
-                .Where(c => tenant.Contains(c.TenantId) && orderNos.Contains(c.OrderNo) && c.OrderType == 5 && c.AuditStatus == 1)
+                .Where(c => tenant.Contains(c.TenantId) && orderNos.Contains(c.OrderNo) && (int)c.OrderType == 5 && (int)c.AuditStatus == 1)
                 .ToList(c => new { c.OrderNo, c.MonCode });
 
             foreach (var g in monCodes.Where(c => !string.IsNullOrWhiteSpace(c.MonCode)).GroupBy(c => c.OrderNo))

@@ -1,11 +1,8 @@
 using Jalvanor.Erp.Blls;
 using Jalvanor.Erp.Dals.Medical;
 using Jalvanor.Erp.Models.Common.Interfaces;
-using Jalvanor.Erp.Models.Dtos.Medical;
 using Jalvanor.Erp.Models.Entites;
-using Jalvanor.Erp.Models.Enums.Medical;
 using Jalvanor.Erp.Models.ShellApi;
-using Jalvanor.Erp.Models.ShellApi.Medical;
 using Jalvanor.Erp.Windows.Service.Services.Print;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -41,7 +38,7 @@ public partial class ShellDataApiController : ControllerBase {
   public ActionResult<ShellPrintTemplateDto> GetDefaultPrintTemplate([FromQuery] ShellPrintTemplateInput input) {
     // A null input or a blank ModuleName is rejected here, so the query below never runs without a
     // module name.
-    if (string.IsNullOrWhiteSpace(input?.ModuleName)) return BadRequest(new BsResult<string>("ModuleName 必填"));
+    if (string.IsNullOrWhiteSpace(input?.ModuleName)) return BadRequest(new ApiResult<string>("ModuleName 必填"));
     // The array is read once into a local, so the query uses a single list of tenant ids, holding
     // both the system-wide id and the current tenant's id.
     var tenantIds = TenantIds;

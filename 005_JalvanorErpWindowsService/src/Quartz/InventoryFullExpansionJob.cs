@@ -28,7 +28,7 @@ public class InventoryFullExpansionJob : IJob
 	/// </summary>
 	public async Task Execute(IJobExecutionContext context)
 	{
-		var data = context.JobDetail.JobDataMap;
+		var data = context.MergedJobDataMap;
 		var mainIdStr = data.GetString(KeyMainId);
 		var tenantId = data.GetString(KeyTenantId);
 		var orderNo = data.GetString(KeyOrderNo);

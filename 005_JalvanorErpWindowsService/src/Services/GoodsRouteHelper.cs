@@ -19,7 +19,7 @@ namespace Jalvanor.Erp.Windows.Service.Services
     public static class GoodsRouteHelper
     {
         /// <summary>构造商品详情路由。<paramref name="id"/> 为空表示新建。</summary>
-        public static string RouteOf(GoodsType type, Guid? id)
+        public static string RouteOf(GoodsType type, Guid? id = null)
         {
             // Unlisted enum values fall through to the generic edit page rather than throwing.
             var page = type switch

@@ -1,5 +1,3 @@
-using Jalvanor.Erp.Windows.Service.Components;
-
 namespace Jalvanor.Erp.Windows.Service.Services;
 
 /// <summary>

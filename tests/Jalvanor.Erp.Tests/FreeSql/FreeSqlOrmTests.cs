@@ -131,6 +131,23 @@ namespace Jalvanor.Erp.Tests.FreeSql
         }
 
         [Fact]
+        public void Join_on_parsed_guid_or_order_no_pairs_each_line_with_its_own_plan_under_the_tenant_filter()
+        {
+            var plans = new[] { "P1", "P2" }.Select(no => new PromotionMainEntity { Id = Guid.NewGuid(), OrderNo = no, PromotionType = Jalvanor.Erp.Models.Common.Enums.PromotionType.SingleSpecialOffer }).ToArray();
+            fsql.Insert(plans).ExecuteAffrows();
+            fsql.Insert(plans.Select(m => new PromotionGoodsSpecialPriceDetailEntity { Id = Guid.NewGuid(), PromotionId = m.Id.ToString(), OrderNo = m.OrderNo, GoodCode = "G" + m.OrderNo }).ToList()).ExecuteAffrows();
+            foreach (var t in new[] { "", "T1" })
+            {
+                tenant = t;
+                var rows = fsql.Select<PromotionGoodsSpecialPriceDetailEntity, PromotionMainEntity>()
+                    .LeftJoin((d, m) => Guid.Parse(d.PromotionId) == m.Id || d.OrderNo == m.OrderNo)
+                    .Where((d, m) => m.PromotionType == Jalvanor.Erp.Models.Common.Enums.PromotionType.SingleSpecialOffer)
+                    .ToList((d, m) => new { d.GoodCode, m.OrderNo });
+                Assert.Equal(new[] { ("GP1", "P1"), ("GP2", "P2") }, rows.Select(r => (r.GoodCode, r.OrderNo)).OrderBy(r => r).ToArray());
+            }
+        }
+
+        [Fact]
         public void CurdBefore_can_refuse_a_write()
         {
             fsql.Aop.CurdBefore += (s, e) => { if (e.CurdType != CurdType.Select) throw new InvalidOperationException("read only: " + e.Table.DbName); };

@@ -238,7 +238,7 @@ public static class MenuPermissionCatalog
     public static IReadOnlyList<MenuPageDef> AllPages => AllPagesCache;
 
     /// <summary>动作级授权码（供 RequireMenuPermission 细粒度控制）。</summary>
-    public static readonly (MenuAction Action, string Code, string Text)[] ActionDefs =
+    public static readonly (MenuAction Action, string Code, string Label)[] ActionDefs =
     [
         (MenuAction.Add,    "Add",    "新增"),
         (MenuAction.Edit,   "Edit",   "编辑"),

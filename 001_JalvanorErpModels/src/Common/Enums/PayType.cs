@@ -62,8 +62,8 @@ namespace Jalvanor.Erp.Models.Common.Enums
         Member = MemberCard,
         /// <summary>同 MemberCard</summary>
         会员卡 = MemberCard,
-        /// <summary>同 MemberCard</summary>
-        会员卡支付 = MemberCard,
+        /// <summary>会员卡支付：ConfirmCashPayment 计入 ElecPayAmt，与会员余额支付（MemberCard，计入 MemberCardPayAmt）分开</summary>
+        会员卡支付 = 10,
         /// <summary>同 MemberCard</summary>
         会员余额支付 = MemberCard,
         /// <summary>同 Elec</summary>

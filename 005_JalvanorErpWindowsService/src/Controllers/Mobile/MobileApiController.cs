@@ -1,17 +1,8 @@
 using FreeSql;
 using Jalvanor.Erp.Blls;
-using Jalvanor.Erp.Blls.Common;
-using Jalvanor.Erp.Blls.Common.Interface;
-using Jalvanor.Erp.Blls.DataAndPermissions;
-using Jalvanor.Erp.Blls.DataAndPermissions.Interface;
-using Jalvanor.Erp.Blls.Erp.Interface;
-using Jalvanor.Erp.Blls.Interface;
 using Jalvanor.Erp.CommonUtils;
-using Jalvanor.Erp.CommonUtils.Dtos;
-using Jalvanor.Erp.CommonUtils.Http;
 using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Common.Interfaces;
-using Jalvanor.Erp.Models.Erp;
 using Jalvanor.Erp.Models.YiBao;
 using Mapster;
 using Microsoft.AspNetCore.Authorization;
@@ -22,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using AiType = Jalvanor.Erp.Models.AiType;
 using Jalvanor.Erp.Dals;
 
 namespace Jalvanor.Erp.Windows.Service.Controllers.Mobile

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Mapster;
-using Jalvanor.Erp.Blls.Interfaces;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Common.Definitions;

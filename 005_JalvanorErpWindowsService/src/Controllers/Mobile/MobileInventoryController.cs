@@ -1146,7 +1146,7 @@ public class MobileInventoryController : ControllerBase
             }
 
             // 步骤2：本地没匹配到 → 调云端码上放心反查
-            if (!aliHealthApi.ValidateConfig().IsValid)
+            if (!aliHealthApi.ValidateConfig().ok)
             {
                 return Ok(new MobileApiResult { Code = 404, Message = "追溯码反查暂未接入（码上放心未配置）" });
             }

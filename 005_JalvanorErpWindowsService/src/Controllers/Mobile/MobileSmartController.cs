@@ -638,7 +638,7 @@ public class MobileSmartController : ControllerBase
             // Stats are read after the tenant's index is ensured, so a count of 0 means this
             // tenant has no registered images, not an index that has not loaded yet.
             var stats = ImageRecognition.GetIndexStats();
-            if (stats.ItemCount == 0)
+            if (stats.GoodCount == 0)
             {
                 // An empty index is not an error. Recognition is skipped and IndexedGoodsCount=0
                 // tells the client to register images first.
@@ -665,7 +665,7 @@ public class MobileSmartController : ControllerBase
             }
 
             // 相似度匹配 (top-5, threshold 0.3)
-            var matches = ImageRecognition.Recognize(feature, topN: 5, threshold: 0.3f);
+            var matches = ImageRecognition.Recognize(feature, topK: 5, threshold: 0.3f);
 
             // 按编码从 DB 补商品名/条码/规格/库存
             var items = new List<MobileImageMatchItem>(matches.Count);
@@ -694,7 +694,7 @@ public class MobileSmartController : ControllerBase
                 Message = "",
                 Data = new MobileImageRecognizeResult
                 {
-                    IndexedGoodsCount = stats.ItemCount,
+                    IndexedGoodsCount = stats.GoodCount,
                     Items = items,
                 },
             });

@@ -1,21 +1,12 @@
 using AntDesign;
 using BootstrapBlazor.Components;
-using Jalvanor.Erp.CommonUtils.Enums;
-using Jalvanor.Erp.CommonUtils.Reports.Html2Doc;
-using Jalvanor.Erp.CommonUtils.Resources;
-using Jalvanor.Erp.CommonUtils.Resources.Live;
-using Jalvanor.Erp.CommonUtils.Resources.Resp;
-using Jalvanor.Erp.CommonUtils.Resources.Resp.Psoft;
-using Jalvanor.Erp.CommonUtils.Resources.Resp.ReportWs;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Entites.Base;
-using Jalvanor.Erp.Windows.Service.Components;
 using Jalvanor.Erp.Windows.Service.Pages.Pos.Components;
-using Jalvanor.Erp.Windows.Service.Resources.Behaviors;
 using Jalvanor.Erp.Windows.Service.Services;
 using Mapster;
 using Microsoft.AspNetCore.Components;
@@ -184,7 +175,7 @@ public partial class PosMain : ComponentBase, IDisposable
 
             // 所有校验通过，构建零售清单（批次已上方取好）
             var detail = CartService.BuildSaleDetail(goods, batch, useSplitUnit, Session.Member,
-                Session.Main?.OrderNo, remark: specialLine);
+                Session.Main?.OrderNo, prescriptionRemark: null, specialDrugRemark: specialLine);
 
             // P0-3：若扫码获得了申报追溯码，挂到本次加入的明细上
             if (!string.IsNullOrEmpty(PendingTraceCode))
@@ -229,7 +220,7 @@ public partial class PosMain : ComponentBase, IDisposable
 
             // 提示反馈 + 入最近使用（已实名登记的特殊药品追加标记）
             var feedback = CartService.BuildAddFeedback(goods, Session.Details.Last(), useSplitUnit,
-                isSpecialRegistered: specialDrugReg is not null, batch: batch);
+                hasPrescription: false, hasSpecialDrug: specialDrugReg is not null, batch: batch);
             SearchService.ShowMessage(feedback, false);
             SearchService.RecordRecentAdd(goods.GoodName);
 
@@ -270,7 +261,7 @@ public partial class PosMain : ComponentBase, IDisposable
         SearchService.ActiveCategory = category;
         BrowseTotalCount = 0;
         BrowsePageIndex = 1;
-        await RunUnifiedSearchAsync(1, resetPage: true);
+        await RunUnifiedSearchAsync(pageIndex: 1, autoAddIfExact: false);
     }
 
     /// <summary>名称超 8 字截断处理（中文逐字省略号规范）</summary>
@@ -644,7 +635,7 @@ public partial class PosMain : ComponentBase, IDisposable
             if (goods == null) continue;
             var batch = await CartService.GetFirstBatchAsync(it.GoodCode);
             var detail = CartService.BuildSaleDetail(goods, batch, false, Session.Member,
-                Session.Main?.OrderNo);
+                Session.Main?.OrderNo, null, null);
             // 直接设定基准量为"每剂"，随后统一按剂数缩放
             var perDose = it.PerDoseQuantity < 1 ? 1 : it.PerDoseQuantity;
             detail.RatioBaseQuantity = perDose;
@@ -734,7 +725,7 @@ public partial class PosMain : ComponentBase, IDisposable
                 : $"含 {specialLines.Count} 种特殊药品";
 
         var rcpMandatory = mustReg || (mustRegRcp && hasSpecial);
-        var rx = await Dialogs.PromptPrescriptionAsync(drugDisp, rcpMandatory: rcpMandatory);
+        var rx = await Dialogs.PromptPrescriptionAsync(drugDisp, mandatory: rcpMandatory);
         if (rx == null)
         {
             if (rcpMandatory) return false;                 // 强制模式取消 → 终止结算

@@ -60,7 +60,7 @@ public partial class PosMain : ComponentBase, IDisposable
     /// <summary>
     /// 直接弹开钱箱
     /// </summary>
-    private async Task QuickOpenDrawer()
+    private async Task OnOpenCashDrawerClick()
     {
         try
         {
@@ -75,7 +75,7 @@ public partial class PosMain : ComponentBase, IDisposable
     /// <summary>
     /// 打印最后单据（F12触发）
     /// </summary>
-    private async Task ReprintReceipt()
+    private async Task OnQuickReprintClick()
     {
         var orderNo = Session.LastCompletedOrderNo;
         if (string.IsNullOrEmpty(orderNo))
@@ -113,7 +113,7 @@ public partial class PosMain : ComponentBase, IDisposable
     /// <summary>
     /// 重打小票（搜索到正确单据后触发）
     /// </summary>
-    private async Task ReprintOrderAsync(SaleMainDto order)
+    private async Task OnRecentSalesReprintClick(SaleMainDto order)
     {
         try
         {
@@ -145,7 +145,7 @@ public partial class PosMain : ComponentBase, IDisposable
     /// <summary>
     /// 对调主副屏内容（交换器模式）
     /// </summary>
-    private async Task SwapMainSecondScreen()
+    private async Task OnSwapScreensClick()
     {
         try
         {
@@ -172,7 +172,7 @@ public partial class PosMain : ComponentBase, IDisposable
     /// <summary>
     /// 加载促销活动（按日期范围过滤）
     /// </summary>
-    private async Task LoadPromotions()
+    private async Task OnShowPromotionsClick()
     {
         ActiveSlidePanel = SlidePanel.Promotions;
         PromotionViewLoading = true;
@@ -206,7 +206,7 @@ public partial class PosMain : ComponentBase, IDisposable
     /// <summary>
     /// 加载库存预警
     /// </summary>
-    private async Task LoadStockAlert()
+    private async Task OnShowStockAlertClick()
     {
         ActiveSlidePanel = SlidePanel.StockAlert;
         StockAlertLoading = true;
@@ -234,7 +234,7 @@ public partial class PosMain : ComponentBase, IDisposable
     /// <summary>
     /// 打开/关闭副屏
     /// </summary>
-    private async Task ToggleSecondScreen()
+    private async Task OnToggleSecondScreenClick()
     {
         try
         {

@@ -27,7 +27,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos;
 [Layout(typeof(PosLayout))]
 public partial class PosMain : ComponentBase, IDisposable
 {
-    private async Task RunBrowseSearchAsync(bool autoAddIfExact, int pageIndex = 1)
+    private async Task RunUnifiedSearchAsync(int pageIndex, bool autoAddIfExact)
     {
         // A search already in flight makes this call a no-op; IsSearching is always reset in
         // finally, so an exception cannot leave it stuck.
@@ -67,8 +67,8 @@ public partial class PosMain : ComponentBase, IDisposable
                             goodName: traceMatch.Goods?.GoodName ?? string.Empty,
                             traceCode: traceMatch.TraceCode ?? string.Empty,
                             batchNo: traceMatch.BatchNo ?? string.Empty,
-                            message: traceMatch.WarningMessage,
-                            color: severity);
+                            warningMessage: traceMatch.WarningMessage,
+                            severity: severity);
 
                         // Declining the warning clears the search and returns without adding
                         // anything and without falling through to keyword search.

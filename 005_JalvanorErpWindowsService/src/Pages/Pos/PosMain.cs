@@ -9,7 +9,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
-using Jalvanor.Erp.Windows.Service.Layout;
 using Jalvanor.Erp.Models.WebBridge;
 using Jalvanor.Erp.Windows.Service.Pages.Pos.Components;
 using Jalvanor.Erp.Windows.Service.Services;

@@ -20,7 +20,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos;
 ///   with the Dispatcher"异常。
 /// </summary>
 [Route("/pos/screen")]
-[Layout(typeof(Jalvanor.Erp.Windows.Service.Layout.PosLayout))]
+[Layout(typeof(PosLayout))]
 public partial class PosScreen : ComponentBase, IAsyncDisposable
 {
     [Inject] private PosSecondScreenService ScreenService { get; set; } = default!;

@@ -70,7 +70,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.Saas
                 // An empty IP skips the per-day limit; the day starts at local midnight.
                 if (ip.Length > 0 && Registry.CountByIpSince(ip, DateTime.Today) >= MaxPerIpPerDay) return (false, string.Empty, "今日该网络的注册次数已达上限，请明天再试");
                 merchantId = Guid.NewGuid().ToString("N");
-                string dbName = "ralnelia_db_" + merchantId;
+                string dbName = "qwx_db_" + merchantId;
                 if (!MerchantDbRouter.IsValidDbName(dbName)) return (false, string.Empty, "生成商户库名失败，请重试");
                 // The row is written before the code is sent, so a send failure leaves a row
                 // marked failed.

@@ -1,6 +1,7 @@
 using System;
 using System.Text.Json;
 using FreeSql;
+using AspectCore.Extensions.DependencyInjection;
 using Jalvanor.Erp.Blls;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.DataPort;
@@ -77,6 +78,8 @@ namespace Melvonor.Mis.Web
                 ContentRootPath = AppContext.BaseDirectory
             });
             builder.Host.UseWindowsService().UseSerilog();
+            // [Transaction] on the DAL methods is an AspectCore interceptor: the container builds the proxies
+            builder.Host.UseServiceProviderFactory(new DynamicProxyServiceProviderFactory());
             // Serves wwwroot and the packages' _content from the build output as well as after publish.
             builder.WebHost.UseStaticWebAssets();
             builder.WebHost.ConfigureKestrel(options => options.ListenAnyIP(GetServicePort()));
@@ -90,6 +93,13 @@ namespace Melvonor.Mis.Web
             var systemContext = (HostedSystemContext)app.Services.GetRequiredService<ISystemContext>();
             systemContext.Refresh();
             LoadAccountSet(dbSetting.DataBase, systemContext.TenantId);
+            if (SaasModeDetector.IsMultiMerchant())
+            {
+                // The merchant register lives in the master database; registrations cut off by a restart wait for a new code.
+                var registry = app.Services.GetRequiredService<SaasMerchantRegistryDal>();
+                registry.EnsureTableAndRecover();
+                app.Services.GetRequiredService<MerchantProvisioningService>().ResumeUnfinished(registry.RecoverUnfinishedForResume());
+            }
             // Constructing the log service runs its retention cleanup once at start.
             app.Services.GetRequiredService<LogService>();
 
@@ -192,7 +202,7 @@ namespace Melvonor.Mis.Web
             services.AddSingleton<MerchantProvisioningService>();
 
             // ── ORM / 仓储 ──
-            services.AddSingleton<IFreeSql, MerchantRoutingFreeSql>();
+            services.AddSingleton<IFreeSql>(_ => new MerchantRoutingFreeSql()); // a factory: the proxy factory cannot inspect a type outside any namespace
             services.AddScoped<IJalvanorUnitOfWork, JalvanorUnitOfWork>();
             services.AddScoped(typeof(IRepositoryBase<>), typeof(RepositoryBase<>));
             services.AddScoped<IAuditLogRepository, AuditLogRepository>();
@@ -337,6 +347,9 @@ namespace Melvonor.Mis.Web
             services.AddScoped<SupplierBll>();
             services.AddScoped<TcmFormulaBll>();
 
+            // ── 采购 / 收货验收 / 入库 / 拒收 / 退货 ──
+            services.AddScoped<TradeBuyinBll>();
+
             // ── 数据导入 / 导出 ──
             services.AddScoped<IDataImportProvider, BatchInventoryImportProvider>();
             services.AddScoped<IDataImportProvider, GoodsImportProvider>();
@@ -351,6 +364,8 @@ namespace Melvonor.Mis.Web
             services.AddSingleton<DataPortCryptoService>();
             services.AddSingleton<DataSourceDbReader>();
             services.AddSingleton<DataExportService>();
+            services.AddSingleton<CloudImportTemplateApi>();
+            services.AddScoped<DataImportService>();
 
             // ── 界面服务（每个连接一份） ──
             services.AddScoped<AppMessageService>();
@@ -372,6 +387,15 @@ namespace Melvonor.Mis.Web
             services.AddSingleton<ReceiptRenderService>();
             services.AddScoped<PosTerminalService>();
             services.AddScoped<TradeSaleBll>();
+            services.AddScoped<PosCartService>();
+            services.AddScoped<PosCheckoutService>();
+            services.AddScoped<PosPromotionService>();
+            services.AddScoped<PosReturnService>();
+            services.AddScoped<PosSaleSessionService>();
+            services.AddSingleton<PosSecondScreenService>();
+            // The medical-insurance panels and PosReturnService take IMedicalSiService; until the
+            // province factory below is registered, the service that reports "医保未配置" answers.
+            services.AddScoped<Jalvanor.Erp.Medical.Abstractions.SDK.IMedicalSiService, NotConfiguredMedicalSiService>();
 
             // ── 医保：按系统设置的医保地区选择实现 ──
 
@@ -381,17 +405,35 @@ namespace Melvonor.Mis.Web
             services.AddSingleton<AdminDrugMatchApi>();
             services.AddSingleton<ImageRecognitionService>();
             services.AddScoped<GoodsImageSyncService>();
+            services.AddScoped<GoodsYaojianSyncService>();
+            services.AddSingleton<Jalvanor.Erp.Windows.Service.Services.FileStorage.IFileStorageService, Jalvanor.Erp.Windows.Service.Services.FileStorage.LiteDbFileStorageService>();
 
             // ── 海报 ──
             services.AddSingleton<PosterComplianceService>();
             services.AddSingleton<PosterRenderService>();
+            services.AddSingleton<CloudPosterTemplateApi>();
 
             // ── 支付 ──
+            services.AddSingleton<Jalvanor.Erp.Windows.Service.Services.Payment.HuifuApiClient>();
+            services.AddScoped<Jalvanor.Erp.Windows.Service.Services.Payment.HuifuPayService>();
+            services.AddSingleton<AdminHuifuOnboardApi>();
 
             // ── AI ──
             services.AddSingleton<AiReadonlyDbService>();
             services.AddScoped<AiDataQueryPlugin>();
             services.AddScoped<AiMemoryPlugin>();
+            services.AddSingleton<AiPendingActionStore>();
+            services.AddScoped<AiActionExecutor>();
+            services.AddScoped<ErpToolFunctions>();
+            services.AddSingleton<BochaSearchConnector>();
+            services.AddScoped<WebSearchPlugin>();
+            services.AddScoped<WebFetchPlugin>();
+            services.AddSingleton<LocalEmbeddingService>();
+            services.AddScoped<EmbeddingService>();
+            services.AddScoped<KnowledgeBaseService>();
+            services.AddScoped<KnowledgeBasePlugin>();
+            services.AddScoped<ErpAiChatService>();
+            services.AddSingleton<Jalvanor.Erp.Windows.Service.Services.Ocr.IOcrService, Jalvanor.Erp.Windows.Service.Services.Ocr.UnconfiguredOcrService>();
 
             // ── 企业注册 / 授权 ──
             services.AddScoped<AdminEntpInfoService>();
@@ -421,6 +463,10 @@ namespace Melvonor.Mis.Web
             {
                 quartz.AddJob<AutoBackupJob>(job => job.WithIdentity(nameof(AutoBackupJob)).StoreDurably());
                 quartz.AddJob<InventoryFullExpansionJob>(job => job.WithIdentity(nameof(InventoryFullExpansionJob)).StoreDurably());
+                // Pending payments and refunds are re-queried every 5 minutes (the job skips the last 2 minutes).
+                quartz.AddJob<HuifuPayCompensationJob>(job => job.WithIdentity(HuifuPayCompensationJob.JobName).StoreDurably());
+                quartz.AddTrigger(trigger => trigger.ForJob(HuifuPayCompensationJob.JobName).WithIdentity(HuifuPayCompensationJob.TriggerName)
+                    .StartNow().WithSimpleSchedule(schedule => schedule.WithIntervalInMinutes(5).RepeatForever()));
             });
             services.AddQuartzHostedService(options => options.WaitForJobsToComplete = true);
         }

@@ -66,7 +66,7 @@ public partial class CostChangeList
             });
 
             var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
-            var jsonStr = JsonSerializer.Serialize(result.Items);
+            var jsonStr = JsonSerializer.Serialize(result.List);
             TableData = JsonSerializer.Deserialize<List<CostChangeItem>>(jsonStr, options) ?? new();
             vPagerInfo.TotalCount = result.Total;
         }
@@ -105,7 +105,7 @@ public partial class CostChangeList
             });
 
             var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
-            var jsonStr = JsonSerializer.Serialize(result.Items);
+            var jsonStr = JsonSerializer.Serialize(result.List);
             List<CostChangeItem> exportItems = JsonSerializer.Deserialize<List<CostChangeItem>>(jsonStr, options) ?? new();
 
             await Task.Run(() =>

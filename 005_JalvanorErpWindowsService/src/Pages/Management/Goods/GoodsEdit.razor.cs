@@ -399,7 +399,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Goods
                 // Trace codes are written last because a new product only gets its id from the
                 // create above. overwriteExisting: true replaces the stored mappings with the
                 // current list.
-                await Task.Run(() => GoodsBaseinfoBll.UpsertGoodsDICodes(CurrentUser.TenantId, savedGoodsId, DICodeItems, overwriteExisting: true));
+                await Task.Run(() => GoodsBaseinfoBll.UpsertGoodsDICodes(CurrentUser.TenantId, savedGoodsId, DICodeItems, true));
 
                 // An edit started from the expanded header stays on the page and reloads from
                 // storage. An edit started from the collapsed summary returns to the list. A

@@ -293,7 +293,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Goods
             // true the current DICodeItems list is written as the whole set for this goods item.
             // An empty list is passed through as it is. If this call throws, the goods row is
             // already saved and only the catch below reports the failure.
-            await Task.Run(() => GoodsBaseinfoBll.UpsertGoodsDICodes(CurrentUser.TenantId, savedGoodsId, DICodeItems, replace: true));
+            await Task.Run(() => GoodsBaseinfoBll.UpsertGoodsDICodes(CurrentUser.TenantId, savedGoodsId, DICodeItems, true));
 
             if (wasEdit)
             {

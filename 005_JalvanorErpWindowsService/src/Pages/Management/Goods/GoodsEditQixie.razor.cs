@@ -1345,7 +1345,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Goods
 
                 // 多 DI 码保存
                 await Task.Run(() => GoodsBaseinfoBll.UpsertGoodsDICodes(
-                    CurrentUser.TenantId, savedGoodsId, DICodeItems, isFirst: true));
+                    CurrentUser.TenantId, savedGoodsId, DICodeItems, true));
 
                 // 保存成功后的导航策略：
                 // - 编辑模式：停留当前页（除非编辑态被切换到收起态），让"连续精细化对照"成为可能，

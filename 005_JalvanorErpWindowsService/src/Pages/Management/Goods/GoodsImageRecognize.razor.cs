@@ -234,7 +234,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Goods
                 // something the service returned, not arbitrary noise. The timer stops after
                 // Recognize, so the displayed time covers both feature extraction and the index
                 // search, not extraction alone.
-                Results = ImageRecognitionService.Recognize(feature, topK: 5, minSimilarity: 0.3f);
+                Results = ImageRecognitionService.Recognize(feature, topK: 5, 0.3f);
                 sw.Stop();
                 // ElapsedMs is only set on success. After a failure the previous run's time stays,
                 // but it is hidden only while Recognizing is true.

@@ -713,7 +713,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Goods
             var confirmResult = await ConfirmService.Show(
                 $"确定要重新训练「{SelectedGood.GoodName}」吗？将删除现有特征并从 {ImageFiles.Count} 张图片重新提取。",
                 "重新训练确认",
-                AntDesign.ConfirmButtons.YesOrNo,
+                AntDesign.ConfirmButtons.YesNo,
                 AntDesign.ConfirmIcon.Question);
             if (confirmResult != AntDesign.ConfirmResult.Yes) return;
 

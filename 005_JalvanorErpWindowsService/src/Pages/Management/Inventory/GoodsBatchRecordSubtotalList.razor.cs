@@ -529,3 +529,106 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
 
     }
 }
+
+namespace __Blazor.Jalvanor.Erp.Windows.Service.Pages.Management.Inventory.GoodsBatchRecordSubtotalList
+{
+    using global::Microsoft.AspNetCore.Components;
+    using global::Microsoft.AspNetCore.Components.Rendering;
+    using global::System.Linq.Expressions;
+    using global::BootstrapBlazor.Components;
+    #pragma warning disable 1591
+    /// <summary>
+    /// Helpers that open the generic components of GoodsBatchRecordSubtotalList (the keyword Input, the table columns);
+    /// TValue is inferred from the bound value. The unused argument after seq stands for the table's rows.
+    /// </summary>
+    internal static class TypeInference
+    {
+        public static void CreateInput_0<TValue>(RenderTreeBuilder __builder, int seq, int __seq0, string __arg0, int __seq1, string __arg1, int __seq2, TValue __arg2, int __seq3, EventCallback<TValue> __arg3, int __seq4, Expression<Func<TValue>> __arg4)
+        {
+            __builder.OpenComponent<global::AntDesign.Input<TValue>>(seq);
+            __builder.AddAttribute(__seq0, "Placeholder", __arg0);
+            __builder.AddAttribute(__seq1, "style", __arg1);
+            __builder.AddAttribute(__seq2, "Value", __arg2);
+            __builder.AddAttribute(__seq3, "ValueChanged", __arg3);
+            __builder.AddAttribute(__seq4, "ValueExpression", __arg4);
+            __builder.CloseComponent();
+        }
+
+        public static void CreateTableColumn_1<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        public static void CreateTableColumn_2<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, TValue __arg2, int __seq3, EventCallback<TValue> __arg3, int __seq4, Expression<Func<TValue>> __arg4, int __seq5, RenderFragment<TableColumnContext<TItem, TValue>> __arg5)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, null, __seq2, __arg2, __seq3, __arg3, __seq4, __arg4, __seq5, __arg5);
+
+        public static void CreateTableColumn_3<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, TValue __arg2, int __seq3, EventCallback<TValue> __arg3, int __seq4, Expression<Func<TValue>> __arg4, int __seq5, RenderFragment<TableColumnContext<TItem, TValue>> __arg5)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, null, __seq2, __arg2, __seq3, __arg3, __seq4, __arg4, __seq5, __arg5);
+
+        public static void CreateTableColumn_4<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, TValue __arg2, int __seq3, EventCallback<TValue> __arg3, int __seq4, Expression<Func<TValue>> __arg4, int __seq5, RenderFragment<TableColumnContext<TItem, TValue>> __arg5)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, null, __seq2, __arg2, __seq3, __arg3, __seq4, __arg4, __seq5, __arg5);
+
+        public static void CreateTableColumn_5<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, TValue __arg2, int __seq3, EventCallback<TValue> __arg3, int __seq4, Expression<Func<TValue>> __arg4, int __seq5, RenderFragment<TableColumnContext<TItem, TValue>> __arg5)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, null, __seq2, __arg2, __seq3, __arg3, __seq4, __arg4, __seq5, __arg5);
+
+        public static void CreateTableColumn_6<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, TValue __arg2, int __seq3, EventCallback<TValue> __arg3, int __seq4, Expression<Func<TValue>> __arg4, int __seq5, RenderFragment<TableColumnContext<TItem, TValue>> __arg5)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, null, __seq2, __arg2, __seq3, __arg3, __seq4, __arg4, __seq5, __arg5);
+
+        public static void CreateTableColumn_7<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        public static void CreateTableColumn_8<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        public static void CreateTableColumn_9<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        public static void CreateTableColumn_10<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        public static void CreateTableColumn_11<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        public static void CreateTableColumn_12<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        public static void CreateTableColumn_13<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        public static void CreateTableColumn_14<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        public static void CreateTableColumn_15<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        public static void CreateTableColumn_16<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        public static void CreateTableColumn_17<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        public static void CreateTableColumn_18<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        public static void CreateTableColumn_19<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        public static void CreateTableColumn_20<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        public static void CreateTableColumn_21<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int? __arg1, int __seq2, Alignment? __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+            => Column(__builder, seq, __seq0, __arg0, __seq1, __arg1, (__seq2, __arg2), __seq3, __arg3, __seq4, __arg4, __seq5, __arg5, __seq6, __arg6);
+
+        private static void Column<TItem, TValue>(RenderTreeBuilder __builder, int seq, int textSeq, string text, int widthSeq, int? width, (int, Alignment?)? align, int fieldSeq, TValue field, int changedSeq, EventCallback<TValue> changed, int exprSeq, Expression<Func<TValue>> expr, int templateSeq, RenderFragment<TableColumnContext<TItem, TValue>> template)
+        {
+            __builder.OpenComponent<TableColumn<TItem, TValue>>(seq);
+            __builder.AddAttribute(textSeq, "Text", text);
+            __builder.AddAttribute(widthSeq, "Width", width);
+            if (align is var (als, al)) __builder.AddAttribute(als, "Align", al);
+            __builder.AddAttribute(fieldSeq, "Field", field);
+            __builder.AddAttribute(changedSeq, "FieldChanged", changed);
+            __builder.AddAttribute(exprSeq, "FieldExpression", expr);
+            __builder.AddAttribute(templateSeq, "Template", template);
+            __builder.CloseComponent();
+        }
+    }
+    #pragma warning restore 1591
+}

@@ -249,7 +249,7 @@ public partial class GoodsChaiLingEdit : ComponentBase
         {
             // Loads at most 200 unbound trace codes; a failed load leaves an empty list, and
             // splitting still goes ahead without code binding.
-            var codes = await Task.Run(() => Bll.GetMonCodesByBatch(b.GoodCode, b.BatchNo, unboundOnly: true, limit: 200));
+            var codes = await Task.Run(() => Bll.GetMonCodesByBatch(b.GoodCode, b.BatchNo, true, limit: 200));
             TraceCodes = codes ?? new List<TradeMoncodeEntity>();
         }
         catch

@@ -183,7 +183,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Promotion
                 // stays open with all inputs kept for retry.
                 await Task.Run(() => PromotionDal.CreateGoodsDiscountPromotion(createParam));
                 await Message.Success("保存成功");
-                Navigation.NavigateTo("/management/promotion/single-discount", rebuildContext: false, forceLoad: false);
+                Navigation.NavigateTo("/management/promotion/single-discount", forceLoad: false);
             }
             catch (Exception ex)
             {
@@ -197,7 +197,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Promotion
         /// </summary>
         private void OnBackClick()
         {
-            Navigation.NavigateTo("/management/promotion/single-discount", rebuildContext: false, forceLoad: false);
+            Navigation.NavigateTo("/management/promotion/single-discount", forceLoad: false);
         }
 
 

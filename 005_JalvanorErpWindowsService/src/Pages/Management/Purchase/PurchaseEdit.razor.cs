@@ -745,7 +745,7 @@ public partial class PurchaseEdit : ComponentBase
             if (UcAuditConfirmModal == null) return;
             var (showResult, auditRemark) = await UcAuditConfirmModal.ShowAsync(
                 title: "审核确认",
-                message: $"确定要对采购单【{OrdMain.OrderNo}】执行【{statusText}】操作吗？");
+                content: $"确定要对采购单【{OrdMain.OrderNo}】执行【{statusText}】操作吗？");
 
             if (!showResult) return;
 
@@ -806,7 +806,7 @@ public partial class PurchaseEdit : ComponentBase
             if (UcAuditConfirmModal == null) return;
             var (showResult, auditRemark) = await UcAuditConfirmModal.ShowAsync(
                 title: "撤销确认",
-                message: "确定要对当前单据撤销审核状态吗？");
+                content: "确定要对当前单据撤销审核状态吗？");
 
             if (!showResult) return;
 

@@ -22,7 +22,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
     using Jalvanor.Erp.Models;
     using Jalvanor.Erp.CommonUtils;
     using Jalvanor.Erp.Models.Common.Enums;
-    using Jalvanor.Erp.Models.Response;
 
     /// <summary>
     /// Received-stock line listing for one date range and keyword, one page at a time. Each row can

@@ -1,4 +1,5 @@
 using AntDesign;
+using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Dtos.Base;

@@ -1,8 +1,6 @@
 using AntDesign;
 using Jalvanor.Erp.Dals;
-using Jalvanor.Erp.Models.Common.Extensions;
 using Jalvanor.Erp.Models.Common.Interfaces;
-using Jalvanor.Erp.Models.Common.Validators;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Dtos.Base;
 using Jalvanor.Erp.Models.Entites;
@@ -10,7 +8,6 @@ using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Models.Common.Enums;
 using Mapster;
 using Microsoft.AspNetCore.Components;
-using Jalvanor.Erp.Windows.Service.Components;
 using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Services.AliHealth;
 using Jalvanor.Erp.Windows.Service.Services.AliHealth.Models;
@@ -428,7 +425,7 @@ public partial class PurchaseInEdit : ComponentBase
                 {
                     var orderNo = OrdMain.OrderNo;
                     var tenantId = CurrentUser.TenantId;
-                    var moncodes = await Task.Run(() => TradeMoncodeDal.GetByOrderNo(tenantId, orderNo))
+                    var moncodes = await Task.Run(() => TradeMoncodeDal.GetMonCodesByOrderNo(tenantId, orderNo))
                         ?? new List<TradeMoncodeEntity>();
                     foreach (var m in moncodes)
                     {

@@ -14,11 +14,13 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase;
 /// </summary>
 public partial class PurchaseInEdit
 {
+    [Inject] private TradeBuyinBll BuyinBll { get; set; }
+
     /// <summary>
     /// 加载入库单主表和明细,
     /// 随后加载批次库位关系
     /// </summary>
-    private async Task LoadDataAsync()
+    private async Task LoadOrder()
     {
         // Any exception from a load step goes to the catch and becomes one error message; later
         // steps are skipped, so fields set before the failure keep their new values.
@@ -35,7 +37,7 @@ public partial class PurchaseInEdit
             };
             // A missing header or a null result falls back to an empty DTO, so later reads of
             // OrdMain never hit null.
-            OrdMain = (await Task.Run(() => BuyinBll.GetOrderMainListAsync(param)))?.Values?.FirstOrDefault() ?? ModelCreator.Create<BuyinMainDto>();
+            OrdMain = (await Task.Run(() => BuyinBll.GetBuyinMainList(param)))?.Values?.FirstOrDefault() ?? ModelCreator.Create<BuyinMainDto>();
 
             // 加载入库单录入日期
             vOrderTime = OrdMain.OrderTime;
@@ -55,7 +57,7 @@ public partial class PurchaseInEdit
             };
             // If the result is null, the list falls back to empty, which leaves AddedGoodCodes
             // empty too.
-            OrdList = (await Task.Run(() => BuyinBll.GetOrderListAsync(param2)))?.Values ?? new List<BuyinListDto>();
+            OrdList = (await Task.Run(() => BuyinBll.GetBuyinDetailList(param2)))?.Values ?? new List<BuyinListDto>();
 
             // 从明细中提取货品编码集合
             AddedGoodCodes = new HashSet<string>(

@@ -88,8 +88,8 @@ public partial class PurchasePlanList
                     leadTimeDays: vLeadTimeDays,
                     urgencyFilter: vUrgencyFilter,
                     keyword: vKeyword,
-                    excludeSufficient: true,
-                    pagerInfo: vPagerInfo);
+                    onlyNeedOrder: true,
+                    pager: vPagerInfo);
             });
 
             TableData = result.PageData;

@@ -1,7 +1,6 @@
 using AntDesign;
 using BootstrapBlazor.Components;
 using Jalvanor.Erp.Dals;
-using Jalvanor.Erp.Models.Common.Consts;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;

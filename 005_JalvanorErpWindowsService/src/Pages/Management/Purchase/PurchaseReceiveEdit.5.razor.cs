@@ -14,7 +14,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase;
 
 public partial class PurchaseReceiveEdit
 {
-    private async Task LoadDataAsync()
+    private async Task LoadOrder()
     {
         try
         {
@@ -22,7 +22,7 @@ public partial class PurchaseReceiveEdit
             param.OrderNo = OrderNo;
             param.PagerInfo = new PagerInfo { PageIndex = 1, PageSize = 10 };
 
-            var mainResult = await Task.Run(() => _takeoverManager.GetTakeoverMainListAsync(param));
+            var mainResult = await Task.Run(() => TradeTakeoverDal.GetTakeoverMainList(param));
             // If no main record comes back, a freshly created empty DTO is used so OrdMain is
             // never null and later bindings do not fail.
             OrdMain = mainResult?.Values?.FirstOrDefault() ?? ModelCreator.Create<TakeoverMainDto>();
@@ -34,7 +34,7 @@ public partial class PurchaseReceiveEdit
             // Page size 9999 is meant to bring every line item in one request; a receipt with more
             // lines would be cut off.
             detailParam.PagerInfo = new PagerInfo { PageIndex = 1, PageSize = 9999 };
-            var detailResult = await Task.Run(() => _takeoverManager.GetTakeoverDetailListAsync(detailParam));
+            var detailResult = await Task.Run(() => TradeTakeoverDal.GetTakeoverDetailList(detailParam));
             // A null result falls back to an empty list, so the code set below is built empty
             // rather than throwing.
             OrdList = detailResult?.Values ?? new System.Collections.Generic.List<TakeoverListDto>();

@@ -75,12 +75,12 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
                 // calculation.
                 var vResult = await Task.Run(() => ReplenishmentDal
                     .GetReplenishmentSuggestionsPaged(
-                        vTenantId: CurrentUser.TenantId,
-                        vLeadTimeDays: vLeadTimeDays,
-                        vUrgencyFilter: vUrgencyFilter,
-                        vKeyword: vKeyword,
-                        vOnlyShowNeedOrder: vOnlyNeedOrder,
-                        vPagerInfo: vPagerInfo));
+                        tenantId: CurrentUser.TenantId,
+                        leadTimeDays: vLeadTimeDays,
+                        urgencyFilter: vUrgencyFilter,
+                        keyword: vKeyword,
+                        onlyNeedOrder: vOnlyNeedOrder,
+                        pager: vPagerInfo));
 
                 TableData = vResult.PageData;
                 Stats = vResult.Stats;
@@ -169,11 +169,11 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
                 var vGoodCode = vEditingItem.GoodCode;
                 var vAffected = await Task.Run(() => ReplenishmentDal
                     .UpdateGoodsReplenishmentSettings(
-                        vTenantId: CurrentUser.TenantId,
-                        vGoodCode: vGoodCode,
-                        vWarningStock: vSettingWarning,
-                        vMinStock: vSettingMin,
-                        vMaxStock: vSettingMax));
+                        tenantId: CurrentUser.TenantId,
+                        goodCode: vGoodCode,
+                        warningStockQuantity: vSettingWarning,
+                        minStockQuantity: vSettingMin,
+                        maxStockQuantity: vSettingMax));
                 // Zero affected rows means no matching active goods row for this tenant, so the
                 // dialog stays open and no reload runs.
                 if (vAffected == 0)
@@ -283,12 +283,12 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
                 // 重新加载当前所有需要补货的数据（不做分页）
                 var vResult = await Task.Run(() => ReplenishmentDal
                     .GetReplenishmentSuggestionsPaged(
-                        vTenantId: CurrentUser.TenantId,
-                        vLeadTimeDays: vLeadTimeDays,
-                        vUrgencyFilter: "all",
-                        vKeyword: "",
-                        vOnlyShowNeedOrder: true,
-                        vPagerInfo: new PagerInfo { PageIndex = 1, PageSize = int.MaxValue }));
+                        tenantId: CurrentUser.TenantId,
+                        leadTimeDays: vLeadTimeDays,
+                        urgencyFilter: "all",
+                        keyword: "",
+                        onlyNeedOrder: true,
+                        pager: new PagerInfo { PageIndex = 1, PageSize = int.MaxValue }));
                 var vNeedOrder = vResult.PageData;
 
                 if (vNeedOrder.Count == 0)

@@ -4,7 +4,6 @@ using ClosedXML.Excel;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Common.Enums;
-using Jalvanor.Erp.Models.Common.Helpers;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Dtos.Base;
 using Jalvanor.Erp.Models.Params;
@@ -153,14 +152,14 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
             await UcTraceCodeDrawer.ShowAsync(
                 orderType: OrderType.PurRtnout,
                 orderNo: item.OrderNo,
-                orderId: item.Id.ToString(),
+                listId: item.Id.ToString(),
                 goodCode: item.GoodCode,
                 goodName: item.GoodName,
                 spec: item.Spec,
                 factory: item.Factory,
                 batchNo: item.BatchNo,
-                expectedCount: item.Quantity,
-                isLing: item.IsChaiLing
+                quantity: item.Quantity,
+                isChaiLing: item.IsChaiLing
             );
         }
 

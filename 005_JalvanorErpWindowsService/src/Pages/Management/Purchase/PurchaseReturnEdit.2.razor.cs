@@ -3,7 +3,6 @@ using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
-using Jalvanor.Erp.Models.Filters;
 using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Models.Params.Common;
 using Jalvanor.Erp.Windows.Service.Services;
@@ -165,7 +164,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
                 var row = SelectedDetails.FirstOrDefault(d => d.Id.ToString() == result.DetailRowId);
                 if (row == null) return;
 
-                row.MonCodeList = result.Codes ?? new List<TradeMoncodeEntity>();
+                row.MonCodeList = result.SelectedCodes ?? new List<TradeMoncodeEntity>();
                 // An empty result clears the codes but keeps the typed quantity, so the row falls
                 // back to a quantity-only return.
                 if (row.MonCodeList.Count > 0)

@@ -6,7 +6,6 @@ using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.WebBridge;
-using Jalvanor.Erp.Windows.Service.Models;
 using Jalvanor.Erp.Windows.Service.Services;
 using Mapster;
 using Microsoft.AspNetCore.Components;
@@ -309,9 +308,9 @@ public class QualityDrugRecallList : ComponentBase
 
             // A null mapping result is replaced with an empty list. The table's Items and the
             // row-number column's IndexOf both read RecallData without a null check.
-            RecallData = Mapster.TypeAdapter.Adapt<List<GspDrugRecallDto>>(result.items) ?? new List<GspDrugRecallDto>();
+            RecallData = Mapster.TypeAdapter.Adapt<List<GspDrugRecallDto>>(result.Items) ?? new List<GspDrugRecallDto>();
             // The total is narrowed to int here, and the pager is fed an int as well.
-            vPagerInfo.TotalCount = (int)result.total;
+            vPagerInfo.TotalCount = (int)result.Total;
         }
         catch (Exception ex)
         {

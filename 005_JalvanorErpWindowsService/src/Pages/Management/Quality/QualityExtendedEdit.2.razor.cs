@@ -6,11 +6,7 @@ using Jalvanor.Erp.CommonUtils;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Params;
-using Jalvanor.Erp.Models.Params.Params;
-using Jalvanor.Erp.Windows.Service.Component.Common;
-using Jalvanor.Erp.Windows.Service.Component.Dialogs;
 using Jalvanor.Erp.Windows.Service.Services;
-using Jalvanor.Erp.Windows.Service.Utils;
 using Mapster;
 using Microsoft.AspNetCore.Components;
 
@@ -397,7 +393,7 @@ public partial class QualityExtendedEdit : ComponentBase
                 break;
             case "staff-exam":
                 if (isEdit && Guid.TryParse(Id, out var b1Id))
-                    bodycheckEntity = await Task.Run(() => GspBodycheckDal.GetModelById(new Jalvanor.Erp.Models.Params.Common.BaseGetParam { Id = b1Id }));
+                    bodycheckEntity = await Task.Run(() => GspBodycheckDal.GetModelById(new Jalvanor.Erp.Models.Params.Common.BaseGetParam { Keyword = b1Id.ToString() }));
                 else
                     bodycheckEntity = new Jalvanor.Erp.Models.Dtos.GspBodycheckDto();
                 break;

@@ -373,7 +373,7 @@ public class QualitySanitationList : ComponentBase
                     keyword: vKeyword,
                     startDate: vStartDate,
                     endDate: vEndDate,
-                    pageIndex: vPagerInfo.PageIndex,
+                    page: vPagerInfo.PageIndex,
                     pageSize: vPagerInfo.PageSize));
 
             // A null list from the data layer becomes an empty table, so the empty text shows

@@ -533,18 +533,18 @@ public class PaymentFlowList : ComponentBase
                 PagerInfo = vPagerInfo
             };
 
-            // Filled by the DAL through ref. The synchronous DAL call runs on Task.Run so it does
+            // Filled by the DAL through out. The synchronous DAL call runs on Task.Run so it does
             // not block the circuit's render thread.
             long total = 0;
             // Only the list for the current kind is reloaded. The other list keeps its old rows,
             // but it is not shown until the kind changes, and that triggers a reload.
             if (vFlowKind == "pay")
             {
-                PayRows = await Task.Run(() => FlowDal.GetTransactionPage(param, ref total));
+                PayRows = await Task.Run(() => FlowDal.GetTransactionPage(param, out total));
             }
             else
             {
-                RefundRows = await Task.Run(() => FlowDal.GetRefundPage(param, ref total));
+                RefundRows = await Task.Run(() => FlowDal.GetRefundPage(param, out total));
             }
 
             // TotalCount is a long, but the pager receives it cast to int.

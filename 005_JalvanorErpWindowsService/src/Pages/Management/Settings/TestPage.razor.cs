@@ -5,6 +5,7 @@ using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Shared;
+using Jalvanor.Erp.Windows.Service.Shared.Components;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -300,14 +300,14 @@ public class PosChaiLingQuick : ComponentBase
 
             // On success, Submitted switches the body to the result view and hides the confirm
             // button, so the same split cannot be submitted twice from this opening.
-            if (result.result)
+            if (result.Success)
             {
                 Submitted = true;
                 SuccessMessage = $"整包装减少 {qty} {unit}，拆零库存增加 {chlQty} {clUnit}";
             }
             else
             {
-                ErrorMessage = result.message ?? "拆零失败";
+                ErrorMessage = result.Msg ?? "拆零失败";
             }
         }
         catch (Exception ex)

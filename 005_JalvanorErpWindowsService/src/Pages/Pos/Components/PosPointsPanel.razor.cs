@@ -17,7 +17,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
     /// 兑换成功后由父组件刷新会员信息并把返回的兑换余额增量通过 OnExchanged 回传，
     /// 父级可在「会员卡」标签上看到「本次兑换 +¥X」提示，引导会员用兑换到的余额支付货款。
     /// </summary>
-    public partial class PosPointsPanel
+    public partial class PosPointsPanel : ComponentBase
     {
         [Inject] private ISystemContext SystemContext { get; set; } = null!;
         [Inject] private ICurrentUser CurrentUser { get; set; } = null!;

@@ -47,119 +47,119 @@ using Jalvanor.Erp.Windows.Service;
 #nullable disable
 #nullable restore
 #line 6 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Components.Common;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 8 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Components.Layout;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 10 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Controls;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 11 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Controls.Modal;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 12 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Dialogs;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 13 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Events;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 15 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Exports;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 16 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Exports.Args;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 17 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Extensions;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 18 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Filters;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 20 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Handlers;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 21 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Handlers.Interfaces;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 22 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Hubs;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 24 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Interfaces;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 26 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Mappers;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 27 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Models;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 29 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Models.Common;
+
 
 #line default
 #line hidden
@@ -179,7 +179,7 @@ using Jalvanor.Erp.Windows.Service.Services;
 #nullable disable
 #nullable restore
 #line 35 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Middlewares;
+
 
 #line default
 #line hidden
@@ -193,14 +193,14 @@ using Jalvanor.Erp.Windows.Service.Authentication;
 #nullable disable
 #nullable restore
 #line 37 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Exceptions;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 38 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Pages.Basic;
+
 
 #line default
 #line hidden
@@ -214,28 +214,28 @@ using Jalvanor.Erp.Windows.Service.Pages.Management;
 #nullable disable
 #nullable restore
 #line 40 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Pages.Purchase;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 41 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Pages.Report;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 42 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Pages.Sale;
+
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 43 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Pages.Sys;
+
 
 #line default
 #line hidden
@@ -249,7 +249,7 @@ using Jalvanor.Erp.Windows.Service.Quartz;
 #nullable disable
 #nullable restore
 #line 45 "D:\app\ERP\Jalvanor.Erp.Windows.Service\_Imports.razor"
-using Jalvanor.Erp.Windows.Service.Util;
+
 
 #line default
 #line hidden

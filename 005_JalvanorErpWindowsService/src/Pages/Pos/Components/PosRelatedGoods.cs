@@ -101,7 +101,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
                 // The query runs on a pool thread so the sync call does not block the render loop;
                 // any failure leaves an empty list, and the component then renders nothing.
                 Items = await Task.Run(() =>
-                    GoodsDal.GetRelatedGoods(goodType, _lastExcludeCodes, limit: 3));
+                    GoodsDal.GetRelatedGoods(goodType, _lastExcludeCodes, top: 3));
             }
             catch
             {

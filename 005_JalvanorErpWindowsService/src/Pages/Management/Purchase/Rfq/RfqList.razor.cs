@@ -1,6 +1,6 @@
 using AntDesign;
 using Jalvanor.Erp.Blls;
-using Jalvanor.Erp.Blls.Common;
+using Jalvanor.Erp.Models.Params.Common;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Common.Enums;

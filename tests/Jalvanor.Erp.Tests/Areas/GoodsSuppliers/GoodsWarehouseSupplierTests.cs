@@ -1,0 +1,82 @@
+using System.Reflection;
+using Jalvanor.Erp.Dals;
+using Jalvanor.Erp.Dals.Repository;
+using Jalvanor.Erp.Dals.Repository.Goods;
+using Jalvanor.Erp.Dals.Repository.Supplier;
+using Jalvanor.Erp.Models;
+using Jalvanor.Erp.Models.Common.Enums;
+using Jalvanor.Erp.Models.Common.Interfaces;
+using Jalvanor.Erp.Models.Dtos;
+using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Models.Params;
+using Jalvanor.Erp.Models.Params.Common;
+using Jalvanor.Erp.Tests.Blls;
+using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Xunit;
+
+namespace Jalvanor.Erp.Tests.Areas.GoodsSuppliers;
+
+/// <summary>Goods, warehouses/shelves and suppliers, through the DALs their pages call (GoodsEditQita, GoodsList, GoodsFirstApproval, WarehouseManage, BatchShelfManage, SupplierEdit, SupplierFirstApproval*).</summary>
+[Collection("SalesSideDb")]
+public class GoodsWarehouseSupplierTests(SalesSideDb db)
+{
+    [Fact]
+    public void Goods_CreatedByTheEditPage_IsFoundByItsPinyinCode_CountedByType_AndFirstApproved()
+    {
+        var fsql = OrmDb.Instance.Fsql;
+        var uow = new JalvanorUnitOfWork(fsql);
+        var dal = new GoodsBaseinfoDal(new GoodsBaseinfoRepository(fsql, uow), uow, db.User);
+        // GoodsEditQita: code from CreateGoodCode, DoCode = PinyinHelper.GetFirstLetters(name) (健胃消食片 → JWXSP).
+        var code = dal.CreateGoodCode(new CreateGoodCodeParam { TenantId = db.TenantId });
+        var entity = new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "健胃消食片", DoCode = "JWXSP", Unit = "盒", GoodType = GoodsType.BaoJianPin, State = GoodsStatus.Available };
+        dal.CreateGoodsBaseinfoEntity(entity);
+
+        // GoodsList: the keyword matches the pinyin code, and the type bar counts it.
+        var found = dal.GetGoodsBaseinfoListWithStats(new GetGoodsBaseinfoListParam { TenantId = db.TenantId, Keyword = "jwx", ContainsZeroStock = true, PagerInfo = new PagerInfo { PageIndex = 1, PageSize = 20 } });
+        Assert.Equal(code, Assert.Single(found.Page.Values).GoodCode);
+        Assert.Equal(1, found.TypeStats.Single(s => s.Name == "保健品").Count);
+
+        // GoodsFirstApproval: approving registers the first approval.
+        dal.FirstApprovalApprove(entity.Id);
+        Assert.True(fsql.Select<GoodsBaseinfoEntity>().Where(x => x.Id == entity.Id).First().IsFirstApvRegistered);
+    }
+
+    [Fact]
+    public void Warehouse_Zone_Shelf_ThenABatchShelvedThere_ResolvesToThatShelf()
+    {
+        var q = new BaseGetParam { TenantId = db.TenantId };
+        var wh = new WarehouseEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, WarehouseCode = "W01", WarehouseName = "主仓" };
+        Assert.Equal(1, new WarehouseDal().Insert(wh));
+        Assert.True(new WarehouseDal().ExistsCode(q, "W01"));
+        var zone = new WarehouseZoneEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, WarehouseId = wh.Id.ToString(), WarehouseName = wh.WarehouseName, ZoneCode = "Z1", ZoneName = "常温区" };
+        new WarehouseZoneDal().Insert(zone);
+        var shelf = new WarehouseShelfEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, ZoneId = zone.Id.ToString(), ZoneName = zone.ZoneName, WarehouseId = zone.WarehouseId, WarehouseName = wh.WarehouseName, ShelfCode = "A-01", ShelfName = "A架1层" };
+        new WarehouseShelfDal().Insert(shelf);
+        Assert.Equal("Z1", Assert.Single(new WarehouseZoneDal().GetActiveZonesByWarehouse(q, wh.Id.ToString())).ZoneCode);
+        Assert.Equal("A-01", Assert.Single(new WarehouseShelfDal().GetActiveShelvesByZone(q, zone.Id.ToString())).ShelfCode);
+
+        // BatchShelfManage: the batch is put on the shelf as its primary shelf.
+        var rel = new BatchShelfRelationDal();
+        rel.SaveOrUpdate(new BatchShelfRelationEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = "G9001", BatchNo = "B1", ShelfId = shelf.Id.ToString(), ShelfCode = shelf.ShelfCode, ShelfName = shelf.ShelfName, ZoneId = shelf.ZoneId, WarehouseId = shelf.WarehouseId, Quantity = 5, IsPrimary = true });
+        var resolved = rel.ResolveShelf(q, "G9001", "B1");
+        Assert.Equal((shelf.Id, "A-01"), (resolved.Id, resolved.ShelfCode));
+    }
+
+    [Fact]
+    public void Supplier_SavedAsPending_IsListedForFirstApproval_ThenApproved()
+    {
+        var fsql = OrmDb.Instance.Fsql;
+        var uow = new JalvanorUnitOfWork(fsql);
+        var dal = new SupplierDal(new SupplierRepository(fsql, uow), uow, DispatchProxy.Create<ISystemContext, BllTests.NotCalled>());
+        var supplier = new SupplierDto { Id = Guid.NewGuid(), TenantId = db.TenantId, SupplierCode = "S9001", SupplierName = "华东医药" };
+        dal.SaveSupplier(new CreateSupplierParam { TenantId = db.TenantId, Supplier = supplier });
+        var ex = Assert.ThrowsAny<Exception>(() => dal.SaveSupplier(new CreateSupplierParam { TenantId = db.TenantId, Supplier = new SupplierDto { Id = Guid.NewGuid(), TenantId = db.TenantId, SupplierCode = "S9001", SupplierName = "另一家" } }));
+        Assert.Contains("已经被占用", ex.Message);
+
+        Assert.Contains(dal.GetFirstApprovalList(db.TenantId, "华东", "pending", 1, 20).List, s => s.Id == supplier.Id);
+        Assert.Equal(1, dal.ApproveSupplier(supplier.Id, "同意", true, "同意", true, "同意", true));
+        var approved = dal.GetSupplierById(supplier.Id);
+        Assert.Equal((true, SupplierStatus.Verifyok), (approved.IsFirstApv, approved.DataStatus));
+        Assert.Contains(dal.GetFirstApprovalList(db.TenantId, "华东", "approved", 1, 20).List, s => s.Id == supplier.Id);
+    }
+}

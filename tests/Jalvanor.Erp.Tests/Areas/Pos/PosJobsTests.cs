@@ -1,0 +1,218 @@
+using Jalvanor.Erp.Blls;
+using Jalvanor.Erp.Dals;
+using Jalvanor.Erp.Dals.Audit;
+using Jalvanor.Erp.Dals.Repository;
+using Jalvanor.Erp.Dals.Repository.Goods;
+using Jalvanor.Erp.Dals.Repository.Member;
+using Jalvanor.Erp.Dals.Repository.Trade;
+using Jalvanor.Erp.Dals.Tenant;
+using Jalvanor.Erp.Medical.Abstractions.SDK;
+using Jalvanor.Erp.Models.Common.Enums;
+using Jalvanor.Erp.Models.Common.Interfaces;
+using Jalvanor.Erp.Models.Dtos;
+using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Models.Params;
+using Jalvanor.Erp.Models.Params.Common;
+using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Jalvanor.Erp.Windows.Service.Pages.Pos;
+using Jalvanor.Erp.Windows.Service.Services;
+using Jalvanor.Erp.Windows.Service.Services.Medical;
+using Jalvanor.Erp.Windows.Service.Services.Payment;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Jalvanor.Erp.Tests.Areas.Pos;
+
+/// <summary>
+/// The POS jobs through the services the pages call (PosMain → PosCheckout, PosReturn, PosShift), registered as RunNormalMode
+/// registers them, one DI scope standing for one cashier's circuit on till <see cref="PosId"/>.
+/// </summary>
+[Collection("SalesSideDb")]
+public sealed class PosJobsTests : IDisposable
+{
+    private readonly SalesSideDb db;
+    private readonly string PosId = "POS-" + Guid.NewGuid().ToString("N")[..6];
+    private readonly ServiceProvider root;
+    private readonly IServiceScope scope;
+    private readonly IDisposable audit;
+    private readonly IFreeSql fsql = OrmDb.Instance.Fsql;
+
+    public PosJobsTests(SalesSideDb db)
+    {
+        this.db = db;
+        root = new ServiceCollection().AddLogging().AddHttpClient()
+            .AddSingleton<ISystemContext>(new SalesSideDb.TestSystemContext(db.TenantId)).AddSingleton<ICurrentUser>(db.User)
+            .AddScoped<IPosTerminalContext, PosTerminalContext>()
+            .AddSingleton(OrmDb.Instance.Fsql).AddScoped<IJalvanorUnitOfWork, JalvanorUnitOfWork>().AddScoped(typeof(IRepositoryBase<>), typeof(RepositoryBase<>))
+            .AddScoped<IGoodsBaseinfoRepository, GoodsBaseinfoRepository>().AddScoped<IGoodsBatchRepositoryService, GoodsBatchRepositoryService>()
+            .AddScoped<IMemberRepository, MemberRepository>().AddScoped<IMoncodeRepositoryService, MoncodeRepositoryService>()
+            .AddScoped<IMoncodeStatusRepositoryService, MoncodeStatusRepositoryService>().AddScoped<ITraceDownloadEnqueueService, TraceDownloadEnqueueService>()
+            .AddScoped<ITraceUploadEnqueueService, TraceUploadEnqueueService>().AddScoped<IYbReportEnqueueService, YbReportEnqueueService>()
+            .AddScoped<BaseDal>().AddScoped<TradeSaleDal>().AddScoped<GoodsBatchDal>().AddScoped<GoodsBaseinfoDal>().AddScoped<MemberDal>()
+            .AddScoped<GoodsTraceCodeMappingDal>().AddScoped<TradeMoncodeDal>().AddScoped<Jalvanor.Erp.Dals.Medical.YbBillLogDal>()
+            .AddScoped<TradeHomeDal>().AddScoped<TraceUploadQueueDal>().AddScoped<AccountChangeshiftRecordDal>()
+            .AddScoped<PayMerchantConfigDal>().AddScoped<PayTransactionDal>().AddSingleton<HuifuApiClient>().AddScoped<HuifuPayService>()
+            .AddScoped<SaleBll>().AddScoped<TradeSaleBll>().AddScoped<IMedicalSiService, NotConfiguredMedicalSiService>()
+            .AddScoped<ModelCreatorService>().AddScoped<PosDrugInteractionService>().AddScoped<PosCartService>().AddScoped<PosPromotionService>()
+            .AddScoped<PosSaleSessionService>().AddScoped<PosCheckoutService>().AddScoped<PosReturnService>()
+            .BuildServiceProvider();
+        scope = root.CreateScope();
+        Get<IPosTerminalContext>().Set(PosId, "test-machine");
+        // As the program's audit hub filter does for a circuit: what the DALs write carries the signed-in user.
+        audit = AmbientAuditContext.Push(db.User.ToAuditContext());
+    }
+
+    public void Dispose()
+    {
+        audit.Dispose();
+        scope.Dispose();
+        root.Dispose();
+    }
+
+    private T Get<T>() where T : notnull => scope.ServiceProvider.GetRequiredService<T>();
+
+    private (GoodsBaseinfoEntity Goods, GoodsBatchEntity Batch) AddGoods(string code, decimal price, int stock)
+    {
+        var goods = new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "阿莫西林胶囊", Unit = "盒",
+            GoodType = GoodsType.XiYao, SalePrice = price, LastBuyinPrice = 4m, StockQuantity = stock };
+        var batch = new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = "B" + code, StockQuantity = stock,
+            CostPrice = 4m, LastBuyinPrice = 4m, Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) };
+        fsql.Insert(goods).ExecuteAffrows();
+        fsql.Insert(batch).ExecuteAffrows();
+        return (goods, batch);
+    }
+
+    private int Stock(GoodsBatchEntity batch) => fsql.Select<GoodsBatchEntity>().Where(x => x.Id == batch.Id).First().StockQuantity;
+
+    /// <summary>The cashier scans the goods <paramref name="qty"/> times on PosMain, then PosCheckout recalculates the order.</summary>
+    private async Task<PosSaleSessionService> Cart((GoodsBaseinfoEntity Goods, GoodsBatchEntity Batch) item, int qty, MemberDto? member = null)
+    {
+        var session = Get<PosSaleSessionService>();
+        await session.NewTransactionAsync();
+        session.Member = member;
+        for (var i = 0; i < qty; i++)
+            session.AddDetail(Get<PosCartService>().BuildSaleDetail(item.Goods, item.Batch, false, member, session.Main!.OrderNo, null, null));
+        await session.ApplyPromotionsAsync();
+        session.RecalcSaleAmounts();
+        return session;
+    }
+
+    private async Task<string> Save(PosSaleSessionService session, PayType payType, decimal memberPay = 0m)
+    {
+        var checkout = Get<PosCheckoutService>();
+        Assert.True(checkout.ConfirmPayment(session, payType, string.Empty, memberPay, session.Member?.CardNo ?? string.Empty));
+        var (ok, error) = await checkout.VerifyAndSaveOrderAsync(session);
+        Assert.True(ok, error);
+        checkout.PostSaleProcessing(session);
+        return session.LastCompletedOrderNo;
+    }
+
+    /// <summary>The order as PosReturn finds it (SaleBll.GetSaleinfoList by order number).</summary>
+    private SaleSearchInfoDto ReadBack(string orderNo)
+    {
+        var param = Get<ModelCreatorService>().Create<BaseGetParam>();
+        param.Keyword = orderNo;
+        param.PagerInfo = new Jalvanor.Erp.Models.PagerInfo { PageIndex = 1, PageSize = 20 };
+        param.StartTime = DateTime.Today;
+        param.EndTime = DateTime.Today.AddDays(1);
+        return Assert.Single(Get<SaleBll>().GetSaleinfoList(param).Values);
+    }
+
+    [Fact]
+    public async Task CashSale_CheckedOut_LowersStock_AndIsReadBackWithItsChange()
+    {
+        var item = AddGoods("P10001", 12m, 10);
+        var session = await Cart(item, 2);
+        session.SetCashReceived(50m);
+
+        var orderNo = await Save(session, PayType.Cash);
+
+        Assert.Equal(8, Stock(item.Batch));
+        var sale = ReadBack(orderNo);
+        Assert.Equal((24m, 50m, 26m, PayType.Cash, PosId), (sale.TotalAmt, sale.CashPayAmt, sale.ChangeAmt, sale.PayType, sale.PosCode));
+        Assert.Equal(2, Assert.Single(sale.Details).Quantity);
+    }
+
+    [Fact]
+    public async Task MemberBalanceSale_IsTakenOnceFromTheBalance_NotCountedAsElectronic()
+    {
+        var item = AddGoods("P10002", 15m, 10);
+        var memberDal = Get<MemberDal>();
+        var member = memberDal.SaveMember(new CreateMemberParam { TenantId = db.TenantId, Member = new MemberDto { Id = Guid.NewGuid(),
+            MemberCode = memberDal.CreateMemberCode(new CreateMemberCodeParam { TenantId = db.TenantId }), MemberName = "钱七", DiscountRate = 100 } });
+        Assert.True(memberDal.CreateMemberBalanceRecord(new CreateMemberBalanceRecordParam { TenantId = db.TenantId,
+            Model = new MemberBalanceRecordDto { MemberId = member.Id, RechargeAmt = 100, TotalAmt = 100, ChangeType = ChargeRecordType.MemberCharge, PayType = PayType.Cash } }));
+        // PosMain's member search hands the member to the session.
+        member = Assert.Single(memberDal.PosQuickSearchMember(member.MemberCode));
+
+        var session = await Cart(item, 2, member);
+        var orderNo = await Save(session, PayType.MemberCard, 30m);
+
+        var sale = ReadBack(orderNo);
+        Assert.Equal((30m, 0m, PayType.MemberCard), (sale.MemberCardPayAmt, sale.ElecPayAmt, sale.PayType));
+        Assert.Equal(70m, memberDal.GetMemberEntityById(member.Id).Balance);
+        Assert.Equal(8, Stock(item.Batch));
+    }
+
+    [Fact]
+    public async Task Return_OfACashSale_PutsTheStockBack_AndRefundsInCash()
+    {
+        var item = AddGoods("P10003", 10m, 5);
+        var session = await Cart(item, 3);
+        session.SetCashExact();
+        var sale = ReadBack(await Save(session, PayType.Cash));
+
+        // PosReturn's rows: the sold lines, one box taken back.
+        var rows = sale.Details.Select(d => new ReturnItemViewModel { GoodCode = d.GoodCode, GoodName = d.GoodName, BatchNo = d.BatchNo, Price = d.Price,
+            OriginalQty = d.Quantity, ReturnQty = 1, CostPrice = d.CostPrice, TradingUnit = d.TradingUnit, MftDate = d.MftDate, UsefulDate = d.UsefulDate }).ToList();
+        var result = await Get<PosReturnService>().CreateReturnOrderAsync(sale, rows, "顾客退货");
+
+        Assert.True(result.Success);
+        Assert.Equal(10m, result.TotalRefund);
+        Assert.Equal(("cash", 10m), (Assert.Single(result.RefundBreakdown).PayType, result.RefundBreakdown[0].Amount));
+        Assert.Equal(3, Stock(item.Batch));
+        Assert.Equal(1, Get<TradeSaleDal>().GetReturnedQtyByOriginalOrder(sale.OrderNo).Values.Sum());
+    }
+
+    [Fact]
+    public async Task ShiftHandover_SumsTheCashiersTakingsOnTheTill_AndStartsTheNextShift()
+    {
+        // The cashier's account, whose LastShiftTime marks where the next shift starts.
+        fsql.Insert(new UserAccountEntity { Id = db.User.Id!.Value, TenantId = db.TenantId, LoginName = "cashier-" + PosId, UserName = db.User.UserName }).ExecuteAffrows();
+        var session = await Cart(AddGoods("P10004", 20m, 10), 1);
+        session.SetCashReceived(100m);
+        await Save(session, PayType.Cash);
+
+        // PosShift: the summary since the last handover, for this cashier on this till, then the handover record.
+        var shiftDal = Get<AccountChangeshiftRecordDal>();
+        TradeShiftSummaryDto Summary()
+        {
+            var param = Get<ModelCreatorService>().Create<GetTradeShiftSummaryParam>();
+            param.StartTime = shiftDal.GetLastShiftTime(db.User.Id!.Value) ?? DateTime.Today;
+            param.EndTime = DateTime.Now;
+            param.CashierId = db.User.UserCode;
+            param.PosCode = PosId;
+            return Get<TradeHomeDal>().GetShiftSummary(param);
+        }
+        var summary = Summary();
+        Assert.Equal((1, 20m, 20m), (summary.SaleCount, summary.TotalSaleAmt, summary.ShiftCashAmt));
+
+        var record = Get<ModelCreatorService>().Create<AccountChangeshiftRecordDto>();
+        record.Id = Guid.NewGuid();
+        record.CashierId = db.User.Id!.Value;
+        record.PosCode = PosId;
+        record.BeginDate = DateTime.Today;
+        record.EndDate = record.RecordDate = DateTime.Now;
+        record.ChangeShiftsType = true;
+        record.SaleCount = summary.SaleCount;
+        record.TotalSaleAmt = summary.TotalSaleAmt;
+        record.ShiftCashAmt = summary.ShiftCashAmt;
+        var create = Get<ModelCreatorService>().Create<CreateAccountChangeshiftRecordParam>();
+        create.Model = record;
+        shiftDal.Create(create);
+
+        Assert.Equal(20m, shiftDal.GetLastCompletedShiftRecord(PosId).ShiftCashAmt);
+        // The next shift's summary starts at this handover (to the second the database keeps).
+        Assert.Equal(record.EndDate!.Value, shiftDal.GetLastShiftTime(db.User.Id!.Value)!.Value, TimeSpan.FromSeconds(1));
+    }
+}

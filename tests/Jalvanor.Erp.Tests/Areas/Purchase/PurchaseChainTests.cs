@@ -1,0 +1,131 @@
+using Jalvanor.Erp.Dals;
+using Jalvanor.Erp.Dals.Repository;
+using Jalvanor.Erp.Dals.Repository.Trade;
+using Jalvanor.Erp.Models.Common.Enums;
+using Jalvanor.Erp.Models.Dtos;
+using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Models.InputParams;
+using Jalvanor.Erp.Models.Params;
+using Jalvanor.Erp.Models.Params.Common;
+using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Xunit;
+
+namespace Jalvanor.Erp.Tests.Areas.Purchase;
+
+/// <summary>
+/// The purchase chain as the purchase pages and the mobile purchase-order / receiving / buy-in / return
+/// controllers call it: order → receipt and acceptance (extracted from the order) → purchase-in (from the
+/// receipt) → return (from the returnable purchase-ins), with the batch stock at each step; a reject
+/// entered on its page; an order generated from the replenishment plan.
+/// </summary>
+[Collection("SalesSideDb")]
+public class PurchaseChainTests(SalesSideDb db)
+{
+    private readonly IFreeSql fsql = OrmDb.Instance.Fsql;
+    private readonly string supplierId = Guid.NewGuid().ToString();
+
+    private sealed record Set(TradePurchaseDal Po, TradeTakeoverDal To, TradeBuyinDal In, TradeRejectDal Rj, TradeRtnoutDal Out, ReplenishmentDal Plan);
+
+    private Set Dals()
+    {
+        var uow = new JalvanorUnitOfWork(fsql);
+        IRepositoryBase<T> R<T>() where T : class, new() => new RepositoryBase<T>(fsql, uow);
+        var moncodes = new MoncodeRepositoryService(new MoncodeStatusRepositoryService(), new TraceUploadEnqueueService(new SalesSideDb.TestSystemContext(db.TenantId)), new TraceDownloadEnqueueService());
+        var audit = new AuditLogRepository();
+        var batch = new GoodsBatchRepositoryService(uow);
+        return new Set(new TradePurchaseDal(new PurchaseOrderRepository(fsql, uow, R<TradePurchaseListEntity>()), uow, audit),
+            new TradeTakeoverDal(new TakeoverOrderRepository(fsql, uow, R<TradeTakeoverListEntity>(), R<TradeRejectMainEntity>(), R<TradeRejectListEntity>(), new MoncodeStatusRepositoryService(), moncodes), uow, audit, moncodes),
+            new TradeBuyinDal(R<TradeBuyinMainEntity>(), R<TradeBuyinListEntity>(), uow, batch, audit),
+            new TradeRejectDal(R<TradeRejectMainEntity>(), R<TradeRejectListEntity>(), uow, audit),
+            new TradeRtnoutDal(R<TradeRtnoutMainEntity>(), R<TradeRtnoutListEntity>(), uow, batch, audit, moncodes),
+            new ReplenishmentDal(uow));
+    }
+
+    private string NewGoods()
+    {
+        var code = Guid.NewGuid().ToString("N")[..8];
+        fsql.Insert(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "布洛芬缓释胶囊", Unit = "盒", State = GoodsStatus.Normal }).ExecuteAffrows();
+        return code;
+    }
+
+    private string OrderNo(OrderType type) => new BaseDal().CreateOrderNo(new CreateOrdernoParam { TenantId = db.TenantId, OrderType = type });
+
+    private int? Stock(string goods, string batchNo)
+        => fsql.Select<GoodsBatchEntity>().Where(x => x.TenantId == db.TenantId && x.GoodCode == goods && x.BatchNo == batchNo).ToOne()?.StockQuantity;
+
+    [Fact]
+    public async Task Order_receipt_purchase_in_and_return_move_the_batch_stock()
+    {
+        var d = Dals();
+        var goods = NewGoods();
+        var batchNo = "B" + Guid.NewGuid().ToString("N")[..6];
+
+        // Order (mobile purchase-order save + audit): no stock yet.
+        var po = new PurchaseMainDto { OrderNo = OrderNo(OrderType.Purchase), SupplierId = supplierId, OrderTime = DateTime.Now, TotalAmt = 80m };
+        await d.Po.SavePurchaseOrderAsync(new CreatePurchaseParam { TenantId = db.TenantId, Info = new PurchaseInfoDto { Main = po, Details = new() { new PurchaseListDto { GoodCode = goods, PurchaseQuantity = 10, Price = 8m, TotalAmt = 80m, TradingUnit = "盒" } } } });
+        await d.Po.AuditPurchaseAsync(new BaseAuditParam<PurchaseMainDto> { TenantId = db.TenantId, Order = po, AuditStatus = AuditStatus.Approved });
+        Assert.Null(Stock(goods, batchNo));
+
+        // Receipt extracted from the order's lines (PurchaseReceiveEdit.OnExtractOrderClick), accepted.
+        var poLine = Assert.Single(d.Po.GetPurchaseDetailList(new GetPurchaseListParam { TenantId = db.TenantId, OrderNo = po.OrderNo }).Values);
+        var recv = new TakeoverListDto { GoodCode = poLine.GoodCode, BatchNo = batchNo, TradingUnit = poLine.TradingUnit, Quantity = poLine.PurchaseQuantity, RecvQuantity = poLine.PurchaseQuantity, QualifiedQuantity = poLine.PurchaseQuantity, Price = poLine.Price, TotalAmt = poLine.TotalAmt, MftDate = DateTime.Today.AddMonths(-1), UsefulDate = DateTime.Today.AddYears(2) };
+        var to = new TakeoverMainDto { OrderNo = OrderNo(OrderType.Takeover), SupplierId = supplierId, PurchaseOrderNo = po.OrderNo, OrderTime = DateTime.Now };
+        d.To.SaveTakeoverOrder(new CreateTakeoverParam { TenantId = db.TenantId, Info = new TakeoverInfoDto { Main = to, Details = new() { recv } } });
+        d.To.AuditTakeover(new AuditTakeoverParam { TenantId = db.TenantId, Order = to, OrderList = new() { recv }, AuditStatus = AuditStatus.Approved, TakeoverStatus = TakeoverStatus.Taken });
+        Assert.Null(Stock(goods, batchNo));
+
+        // Purchase-in from the approved receipt (the extract list offers approved receipts only), saved and approved.
+        Assert.Contains(d.To.GetTakeoverMainList(new GetTakeoverMainParam { TenantId = db.TenantId, OrderNo = to.OrderNo, AuditStatus = AuditStatus.Approved }).Values, t => t.OrderNo == to.OrderNo);
+        var buyin = new BuyinMainDto { OrderNo = OrderNo(OrderType.Buyin), SupplierId = supplierId, TakeoverOrderNo = to.OrderNo, PurchaseOrderNo = po.OrderNo, OrderTime = DateTime.Now };
+        var inLine = new BuyinListDto { GoodCode = goods, BatchNo = batchNo, TradingUnit = "盒", Quantity = 10, QualifiedQuantity = 10, Price = 8m, TotalAmt = 80m, MftDate = recv.MftDate, UsefulDate = recv.UsefulDate };
+        await d.In.SaveAndAuditBuyinAsync(new CreateBuyinParam { TenantId = db.TenantId, Info = new BuyinInfoDto { Main = buyin, Details = new() { inLine } } }, AuditStatus.Approved);
+        Assert.Equal(10, Stock(goods, batchNo));
+
+        // Return started from the returnable purchase-ins (mobile rtnout returnable-buyins / returnable-details), approved.
+        var returnable = Assert.Single(d.In.GetReturnableBuyinList(new GetReturnableBuyinParam { TenantId = db.TenantId, OrderNo = buyin.OrderNo, OnlyUnreturned = true }).Values);
+        Assert.Equal(10, returnable.RemainingQuantity);
+        var src = Assert.Single(d.In.GetReturnableDetailsByOrderNo(new GetReturnableBuyinDetailParam { TenantId = db.TenantId, BuyinOrderNo = buyin.OrderNo }));
+        var rtn = new RtnoutMainDto { OrderNo = OrderNo(OrderType.Allin), SupplierId = supplierId, BuyinOrderNo = buyin.OrderNo, OrderTime = DateTime.Now, ReturnRsn = "近效期" };
+        var rtnLine = new RtnoutListDto { GoodCode = goods, BatchNo = batchNo, TradingUnit = "盒", Quantity = 4, Price = 8m, TotalAmt = 32m, SourceBuyinListId = src.Id.ToString(), MftDate = recv.MftDate, UsefulDate = recv.UsefulDate };
+        await d.Out.SaveRtnoutOrder(new CreateRtnoutParam { TenantId = db.TenantId, Info = new RtnoutInfoDto { Main = rtn, Details = new() { rtnLine } } });
+        d.Out.AuditRtnout(new BaseAuditParam<RtnoutMainDto> { TenantId = db.TenantId, Order = rtn, AuditStatus = AuditStatus.Approved });
+
+        Assert.Equal(6, Stock(goods, batchNo));
+        Assert.Equal(6, Assert.Single(d.In.GetReturnableDetailsByOrderNo(new GetReturnableBuyinDetailParam { TenantId = db.TenantId, BuyinOrderNo = buyin.OrderNo })).RemainingQuantity);
+    }
+
+    [Fact]
+    public void Reject_entered_on_its_page_is_saved_and_approved()
+    {
+        var d = Dals();
+        var goods = NewGoods();
+        var main = new RejectMainDto { OrderNo = OrderNo(OrderType.PurchaseReject), SupplierId = supplierId, OrderTime = DateTime.Now, AuditStatus = AuditStatus.Pending };
+        Assert.True(d.Rj.SaveRejectOrder(main, new List<RejectListDto> { new() { GoodCode = goods, BatchNo = "R1", TradingUnit = "盒", Quantity = 3, Price = 6m, TotalAmt = 18m } }));
+
+        d.Rj.AuditReject(new BaseAuditParam<RejectMainDto> { TenantId = db.TenantId, Order = main, AuditStatus = AuditStatus.Approved });
+
+        var listed = Assert.Single(d.Rj.GetRejectMainList(new GetRejectMainParam { TenantId = db.TenantId, OrderNo = main.OrderNo }).Values);
+        Assert.Equal(AuditStatus.Approved, listed.AuditStatus);
+        var line = Assert.Single(d.Rj.GetRejectDetailList(new BaseGetOrderDetailParam { TenantId = db.TenantId, OrderNo = main.OrderNo }).Values);
+        Assert.Equal((goods, 3), (line.GoodCode, line.Quantity));
+    }
+
+    [Fact]
+    public async Task Plan_generates_one_pending_order_per_last_supplier()
+    {
+        var d = Dals();
+        var (a, b) = (NewGoods(), NewGoods());
+        var items = new List<ReplenishmentSuggestionDto>
+        {
+            new() { GoodCode = a, GoodName = "A", Unit = "盒", LastBuyinPrice = 2m, LastSupplierId = supplierId, LastSupplierName = "甲", SuggestedOrderQty = 5 },
+            new() { GoodCode = b, GoodName = "B", Unit = "盒", LastBuyinPrice = 3m, SuggestedOrderQty = 2 },
+        };
+
+        var result = await d.Plan.GenerateAutoPurchaseOrdersAsync(new GenerateAutoPurchaseOrderParam { TenantId = db.TenantId, PurchaserId = db.User.Id.ToString(), Items = items });
+
+        Assert.Equal(2, result.CreatedCount);
+        var withSupplier = Assert.Single(d.Po.GetPurchaseMainList(new GetPurchaseMainParam { TenantId = db.TenantId, SupplierId = supplierId, AuditStatus = AuditStatus.Pending }).Values);
+        var line = Assert.Single(d.Po.GetPurchaseDetailList(new GetPurchaseListParam { TenantId = db.TenantId, OrderNo = withSupplier.OrderNo }).Values);
+        Assert.Equal((a, 5, 10m), (line.GoodCode, line.PurchaseQuantity, line.TotalAmt));
+    }
+}

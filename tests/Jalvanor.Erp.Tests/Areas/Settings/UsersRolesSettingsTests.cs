@@ -1,0 +1,93 @@
+using Jalvanor.Erp.Dals;
+using Jalvanor.Erp.Dals.Repository;
+using Jalvanor.Erp.Dals.Repository.SysUser;
+using Jalvanor.Erp.Models.Common.Definitions;
+using Jalvanor.Erp.Models.Dtos;
+using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Models.Params;
+using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Xunit;
+
+namespace Jalvanor.Erp.Tests.Areas.Settings;
+
+/// <summary>
+/// What the user, role and POS-terminal pages under /management/settings save, through the DALs they call,
+/// and what the login (AuthController), the menu and PermView/PermissionGuard then read back.
+/// </summary>
+[Collection("SalesSideDb")]
+public class UsersRolesSettingsTests(SalesSideDb db)
+{
+    private const string Md5Of123456 = "E10ADC3949BA59ABBE56E057F20F883E", Md5Of654321 = "C33367701511B4F6020EC61DED352059";
+
+    private SysUserAccountDal Users()
+    {
+        var uow = new JalvanorUnitOfWork(OrmDb.Instance.Fsql);
+        return new SysUserAccountDal(new SysUserAccountRepository(OrmDb.Instance.Fsql, uow), uow, new SalesSideDb.TestSystemContext(db.TenantId));
+    }
+
+    /// <summary>RoleEdit saves the ticked page and action ids; UserEdit gives the user the role (as the role ids, comma-joined).</summary>
+    private (Guid RoleId, UserAccountDto User) RoleAndUser(string loginName, params string[] codes)
+    {
+        var role = new SysRoleEntity { RoleCode = "R" + loginName, RoleName = "收银组", IsActive = true, PermissionIds = string.Join(",", codes.Select(ConstDefinitionPermission.GetIdByCode)) };
+        new SysRoleDal().SaveRole(role, db.TenantId);
+        var roleId = OrmDb.Instance.Fsql.Select<SysRoleEntity>().Where(r => r.RoleCode == role.RoleCode).First().Id;
+        var users = Users();
+        var user = users.SaveUserAccount(new CreateUserAccountParam { TenantId = db.TenantId, UserAccount = new UserAccountDto { TenantId = db.TenantId,
+            UserCode = users.CreateUserCode(new CreateUserCodeParam { TenantId = db.TenantId }), UserName = "李收银", LoginName = loginName, Password = Md5Of654321, State = true, RoleIds = roleId.ToString() } });
+        return (roleId, user);
+    }
+
+    [Fact]
+    public void RolePermissions_ReachTheUser_UntilTheRoleIsDisabled()
+    {
+        var edit = MenuPermissionCatalog.ActionCode("Settings.User", MenuAction.Edit);
+        var (roleId, user) = RoleAndUser("li", "Settings.User", edit);
+        var users = Users();
+
+        var codes = users.GetEffectivePermissionCodes(user.Id, db.TenantId);
+        Assert.Contains("Settings.User", codes);
+        Assert.Contains(edit, codes);
+        Assert.DoesNotContain("Settings.Role", codes);
+
+        new SysRoleDal().ToggleRoleState(roleId, false, db.TenantId);
+        Assert.Equal(["Dashboard"], users.GetEffectivePermissionCodes(user.Id, db.TenantId));
+    }
+
+    [Fact]
+    public void ResetPasswordIs123456_AndARemovedUserCannotLogIn()
+    {
+        var (_, user) = RoleAndUser("zhao");
+        var users = Users();
+        users.ResetUserPassword(new ResetUserPasswordParam { TenantId = db.TenantId, Id = user.Id, NewPassword = Md5Of123456 });
+        Assert.True(users.Login(new LoginParam { TenantId = db.TenantId, LoginName = "zhao", Password = Md5Of123456 }).State);
+        Assert.Null(users.Login(new LoginParam { TenantId = db.TenantId, LoginName = "zhao", Password = Md5Of654321 }));
+
+        // UserList's 删除 marks the account deleted; the login (AuthController → Login) no longer finds it.
+        Assert.True(users.DeleteUserAccount(new DeleteUserAccountParam { TenantId = db.TenantId, Id = user.Id }));
+        Assert.Null(users.Login(new LoginParam { TenantId = db.TenantId, LoginName = "zhao", Password = Md5Of123456 }));
+    }
+
+    [Fact]
+    public void SystemAdmin_CannotBeRemovedOrReset()
+    {
+        var admin = OrmDb.Instance.Fsql.Select<UserAccountEntity>().Where(u => u.LoginName == "admin" && u.IsSystemUser).First();
+        var users = Users();
+        Assert.Throws<InvalidOperationException>(() => users.DeleteUserAccount(new DeleteUserAccountParam { TenantId = db.TenantId, Id = admin.Id }));
+        Assert.Throws<InvalidOperationException>(() => users.ResetUserPassword(new ResetUserPasswordParam { TenantId = db.TenantId, Id = admin.Id, NewPassword = Md5Of123456 }));
+    }
+
+    [Fact]
+    public void PosTerminal_IsRenumbered_ButNotOntoANumberInUse()
+    {
+        var terminals = new PosTerminalDal();
+        var first = terminals.Bind("001", "machine-a", "device-a", "前台", "");
+        terminals.Bind("002", "machine-b", "device-b", "后台", "");
+
+        Assert.Throws<InvalidOperationException>(() => terminals.ChangePosId(first.Id, "002"));
+        Assert.True(terminals.ChangePosId(first.Id, "003"));
+        Assert.Equal("003", terminals.GetByMachineGuid("machine-a").PosId);
+        // 停用 unbinds the machine: its next POS login binds it again.
+        terminals.SetEnabled(first.Id, false);
+        Assert.Null(terminals.GetByMachineGuid("machine-a"));
+    }
+}
