@@ -26,5 +26,17 @@ namespace Jalvanor.Erp.CommonUtils
             }
             return sb.ToString();
         }
+
+        /// <summary>
+        /// 截取子串，起点或长度超出字符串时按实际长度截取（null 原样返回）
+        /// </summary>
+        public static string SubstringSafe(this string value, int startIndex, int length)
+        {
+            if (value == null || startIndex >= value.Length)
+            {
+                return value == null ? null : string.Empty;
+            }
+            return value.Substring(startIndex, Math.Min(length, value.Length - startIndex));
+        }
     }
 }

@@ -404,6 +404,10 @@ namespace Jalvanor.Erp.Models.WebBridge
         /// <summary>操作类型</summary>
         [JsonProperty("operation")]
         public string Operation { get; set; } = "preview";
+
+        /// <summary>登录人（填入模板参数“登录人”）</summary>
+        [JsonProperty("operatorName")]
+        public string OperatorName { get; set; }
     }
 
     /// <summary>报表打印响应数据（Desktop端 → Web端）</summary>

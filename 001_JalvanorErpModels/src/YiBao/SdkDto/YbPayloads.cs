@@ -623,6 +623,8 @@ namespace Jalvanor.Erp.Models.YiBao.SdkDto
         public string sign_no { get; set; }
         public string serv_code { get; set; }
         public string serv_sign { get; set; }
+        /// <summary>交易输入（各渠道序列化后发送）</summary>
+        public DtoParamInput input { get; set; }
         /// <summary>电子凭证令牌（密码校验）；为空时不写入报文</summary>
         [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
         public string pw_ecToken { get; set; }

@@ -16,7 +16,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
     /// </summary>
     public class AliHealthBlazorApiService
     {
-        private const string API_URL = "https://gw.api.taobao.com/router/rest";
+        private static string API_URL => Environment.GetEnvironmentVariable("QWX_ALIHEALTH_TOP_URL") ?? "https://gw.api.taobao.com/router/rest";
 
         private readonly ISystemContext SystemContext;
 
@@ -116,7 +116,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             var (ok, err) = ValidateConfig();
             if (!ok) return (null, 0, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(List<UpOutBillRow> list, long total, string error)>(() =>
             {
                 try
                 {
@@ -188,7 +188,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             var (ok, err) = ValidateConfig();
             if (!ok) return (null, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(Top.Api.Response.AlibabaAlihealthDrugtraceTopLsydListupoutDetailResponse.BillUpOutDetailDtoDomain detail, string error)>(() =>
             {
                 try
                 {
@@ -223,12 +223,12 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
         /// <summary>
         /// 查询企业列表（根据企业名称，支持模糊查询）
         /// </summary>
-        public async Task<(List<Top.Api.Response.AlibabaAlihealthDrugLsydGetentinfolistResponse.TopEntInfoRespDtoDomain> result, string error)> GetEntInfoListAsync(string entName, string parRefEntId)
+        public async Task<(List<Top.Api.Response.AlibabaAlihealthDrugLsydGetentinfolistResponse.TopEntInfoRespDtoDomain> result, string error)> GetEntInfoListAsync(string entName, string parRefEntId = null)
         {
             var (ok, err) = ValidateConfig();
             if (!ok) return (null, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(List<Top.Api.Response.AlibabaAlihealthDrugLsydGetentinfolistResponse.TopEntInfoRespDtoDomain> result, string error)>(() =>
             {
                 try
                 {
@@ -275,7 +275,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             var (ok, err) = ValidateConfig();
             if (!ok) return (null, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(List<Top.Api.Response.AlibabaAlihealthDrugtraceTopLsydQueryRelationResponse.CodeRelationDtoDomain> relations, string error)>(() =>
             {
                 try
                 {
@@ -314,7 +314,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             var (ok, err) = ValidateConfig();
             if (!ok) return (null, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(string billCode, string error)>(() =>
             {
                 try
                 {
@@ -360,7 +360,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             var (ok, err) = ValidateConfig();
             if (!ok) return (false, null, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(bool success, string deviceId, string error)>(() =>
             {
                 try
                 {
@@ -402,7 +402,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             var (ok, err) = ValidateConfig();
             if (!ok) return (TraceBillStatus.Unknown, null, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(TraceBillStatus status, string result, string error)>(() =>
             {
                 try
                 {
@@ -485,7 +485,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             var (ok, err) = ValidateConfig();
             if (!ok) return (null, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(List<(string code, string reason)> failedCodes, string error)>(() =>
             {
                 try
                 {
@@ -562,7 +562,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             // With nothing to check, an empty set is returned without calling the service.
             if (all.Count == 0) return (new HashSet<string>(), null);
 
-            return await Task.Run(() =>
+            return await Task.Run<(HashSet<string> unactiveCodes, string error)>(() =>
             {
                 try
                 {
@@ -617,7 +617,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             var (ok, err) = ValidateConfig();
             if (!ok) return (null, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(TraceCodeDetail detail, string error)>(() =>
             {
                 try
                 {
@@ -675,7 +675,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             var (ok, err) = ValidateConfig();
             if (!ok) return (null, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(string barcode, string error)>(() =>
             {
                 try
                 {
@@ -709,7 +709,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             var (ok, err) = ValidateConfig();
             if (!ok) return (null, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(string billCode, string error)>(() =>
             {
                 try
                 {
@@ -747,7 +747,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             var (ok, err) = ValidateConfig();
             if (!ok) return (null, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(UpBillDetailResult result, string error)>(() =>
             {
                 try
                 {
@@ -816,7 +816,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             var (ok, err) = ValidateConfig();
             if (!ok) return (null, 0, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(List<SearchBillItem> list, long total, string error)>(() =>
             {
                 try
                 {
@@ -914,7 +914,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             var (ok, err) = ValidateConfig();
             if (!ok) return (null, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(List<PartsItem> parts, string error)>(() =>
             {
                 try
                 {
@@ -964,7 +964,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             var (ok, err) = ValidateConfig();
             if (!ok) return (null, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(EntDetailItem entDetail, string error)>(() =>
             {
                 try
                 {
@@ -1020,7 +1020,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             var (ok, err) = ValidateConfig();
             if (!ok) return (null, err);
 
-            return await Task.Run(() =>
+            return await Task.Run<(DateTime? endDate, string error)>(() =>
             {
                 try
                 {

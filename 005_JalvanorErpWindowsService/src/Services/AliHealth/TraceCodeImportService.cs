@@ -62,9 +62,9 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
         /// 复核通过后把"ApiDetailId 匹配到的本地品种 + 码上放心返的 code 前 7 位"持久化到 T_GOODS_DICODE
         ///
         /// 两类操作：
-        /// 1. 新增/更新当前 (TenantId, GoodsId, DICode)：调 UpsertGoodsDICodes(removeOtherCodes=false)
+        /// 1. 新增/更新当前 (TenantId, GoodsId, DICode)：调 UpsertGoodsDICodes(replaceAll=false)
         /// 2. 换赋码场景：ClearOldGoods 策略时，把旧品种上"已不属于"这次匹配集合的赋码删掉
-        ///    （重新读取本次匹配集合里每条的 PreviousGoodsId，对所有不重复的旧品种执行 UpsertGoodsDICodes(removeOtherCodes=true)）
+        ///    （重新读取本次匹配集合里每条的 PreviousGoodsId，对所有不重复的旧品种执行 UpsertGoodsDICodes(replaceAll=true)）
         /// </summary>
         public void PersistGoodsDICodeMappings(List<TraceCodeMatchItem> matchItems)
         {
@@ -78,7 +78,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             foreach (IGrouping<Guid, TraceCodeMatchItem> grp in validItems.GroupBy(m => m.MatchedGoods.Id))
             {
                 List<GoodsDICodeMappingItemDto> items = grp.Select(BuildMappingItem).ToList();
-                GoodsBll.UpsertGoodsDICodes(CurrentUser.TenantId, grp.Key, items, removeOtherCodes: false);
+                GoodsBll.UpsertGoodsDICodes(CurrentUser.TenantId, grp.Key, items, replaceAll: false);
             }
             // 2. 旧品种：换赋码场景，把当前 UI 集合里不再属于该品种的赋码删掉
             foreach (Guid oldGoodsId in validItems
@@ -88,13 +88,13 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
                          .ToList())
             {
                 // The keep list holds the valid items still matched to the old goods;
-                // removeOtherCodes then drops every other prefix from that goods, so an empty keep
+                // replaceAll then drops every other prefix from that goods, so an empty keep
                 // list clears all of its prefixes.
                 List<GoodsDICodeMappingItemDto> keep = validItems
                     .Where(m => m.MatchedGoods!.Id == oldGoodsId)
                     .Select(BuildMappingItem)
                     .ToList();
-                GoodsBll.UpsertGoodsDICodes(CurrentUser.TenantId, oldGoodsId, keep, removeOtherCodes: true);
+                GoodsBll.UpsertGoodsDICodes(CurrentUser.TenantId, oldGoodsId, keep, replaceAll: true);
             }
         }
 
@@ -142,7 +142,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             {
                 // The supplier lookup is synchronous and runs on the thread pool; any exception
                 // from it is turned into an error message instead of being thrown.
-                return await Task.Run(() =>
+                return await Task.Run<(string SupplierId, string SupplierName, string ErrorMsg)>(() =>
                 {
                     GetSupplierParam searchParam = ModelCreator.Create<GetSupplierParam>();
                     searchParam.Keyword = fromEntName;

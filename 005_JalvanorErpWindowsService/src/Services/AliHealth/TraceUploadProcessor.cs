@@ -545,11 +545,11 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
                         dal.UpdateUploadStatusByBillCode(billCode, tenantId, "success");
                         // Codes are grouped by reason so that each reason text is written in one
                         // update; for example 5 failed codes with 2 reasons make 2 calls.
-                        foreach (var byReason in failedCodes.GroupBy(f => f.Reason))
+                        foreach (var byReason in failedCodes.GroupBy(f => f.reason))
                         {
                             dal.UpdateCodeStatusByCodes(
                                 billCode, tenantId,
-                                byReason.Select(f => f.Code).ToList(),
+                                byReason.Select(f => f.code).ToList(),
                                 "failed",
                                 byReason.Key);
                         }

@@ -57,17 +57,18 @@ public class PromotionPosTests(SalesSideDb db)
     {
         AddGoods("G6005");
         var dal = new PromotionDal(db.User);
-        dal.CreateOrderDiscountPromotion(new CreatePromotionOrderDiscountParam { TenantId = db.TenantId, Model = Plan("满100减10"),
+        var discount = dal.CreateOrderDiscountPromotion(new CreatePromotionOrderDiscountParam { TenantId = db.TenantId, Model = Plan("满100减10"),
             Details = new List<PromotionOrderDiscountDetailDto> { new() { MinOrderAmount = 100m, DiscountType = 2, DiscountAmount = 10m } } });
-        dal.CreateOrderGiftPromotion(new CreatePromotionOrderGiftParam { TenantId = db.TenantId, Model = Plan("满200赠"),
+        var gift = dal.CreateOrderGiftPromotion(new CreatePromotionOrderGiftParam { TenantId = db.TenantId, Model = Plan("满200赠"),
             Details = new List<PromotionOrderGiftDetailDto> { new() { MinOrderAmount = 200m, GiftGoodCode = "G6005", GiftQuantity = 1 } } });
         SaleOrderPromotionResultDto Ask(decimal amount) =>
             Pos().GetOrderPromotionPlan(new GetSaleOrderPromotionParam { TenantId = db.TenantId, OrderAmount = amount, OrderTime = DateTime.Now });
 
-        Assert.Empty(Ask(99m).OrderDiscountPromotions);
-        Assert.Equal(10m, Assert.Single(Ask(150m).OrderDiscountPromotions).DiscountAmount);
-        Assert.Empty(Ask(150m).OrderGiftPromotions);
-        Assert.Equal("G6005", Assert.Single(Ask(200m).OrderGiftPromotions).GiftGoodCode);
+        // The tenant's other order promotions (other tests share the database) are left aside.
+        Assert.DoesNotContain(Ask(99m).OrderDiscountPromotions, p => p.OrderNo == discount.OrderNo);
+        Assert.Equal(10m, Assert.Single(Ask(150m).OrderDiscountPromotions, p => p.OrderNo == discount.OrderNo).DiscountAmount);
+        Assert.DoesNotContain(Ask(150m).OrderGiftPromotions, p => p.OrderNo == gift.OrderNo);
+        Assert.Equal("G6005", Assert.Single(Ask(200m).OrderGiftPromotions, p => p.OrderNo == gift.OrderNo).GiftGoodCode);
     }
 
     [Fact]

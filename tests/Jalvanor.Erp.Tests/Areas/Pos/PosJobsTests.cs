@@ -53,7 +53,7 @@ public sealed class PosJobsTests : IDisposable
             .AddScoped<TradeHomeDal>().AddScoped<TraceUploadQueueDal>().AddScoped<AccountChangeshiftRecordDal>()
             .AddScoped<PayMerchantConfigDal>().AddScoped<PayTransactionDal>().AddSingleton<HuifuApiClient>().AddScoped<HuifuPayService>()
             .AddScoped<SaleBll>().AddScoped<TradeSaleBll>().AddScoped<IMedicalSiService, NotConfiguredMedicalSiService>()
-            .AddScoped<ModelCreatorService>().AddScoped<PosDrugInteractionService>().AddScoped<PosCartService>().AddScoped<PosPromotionService>()
+            .AddScoped<ModelCreatorService>().AddSingleton<PosDrugInteractionService>().AddScoped<PosCartService>().AddScoped<PosPromotionService>()
             .AddScoped<PosSaleSessionService>().AddScoped<PosCheckoutService>().AddScoped<PosReturnService>()
             .BuildServiceProvider();
         scope = root.CreateScope();

@@ -80,14 +80,18 @@ public class UsersRolesSettingsTests(SalesSideDb db)
     public void PosTerminal_IsRenumbered_ButNotOntoANumberInUse()
     {
         var terminals = new PosTerminalDal();
-        var first = terminals.Bind("001", "machine-a", "device-a", "前台", "");
-        terminals.Bind("002", "machine-b", "device-b", "后台", "");
+        // Numbers and machines no other test's terminal holds in the shared database.
+        var next = int.Parse(terminals.GetNextSuggestedPosId());
+        string No(int i) => (next + i).ToString("D3");
+        var machine = "machine-" + Guid.NewGuid().ToString("N")[..8];
+        var first = terminals.Bind(No(0), machine, "device-a", "前台", "");
+        terminals.Bind(No(1), machine + "b", "device-b", "后台", "");
 
-        Assert.Throws<InvalidOperationException>(() => terminals.ChangePosId(first.Id, "002"));
-        Assert.True(terminals.ChangePosId(first.Id, "003"));
-        Assert.Equal("003", terminals.GetByMachineGuid("machine-a").PosId);
+        Assert.Throws<InvalidOperationException>(() => terminals.ChangePosId(first.Id, No(1)));
+        Assert.True(terminals.ChangePosId(first.Id, No(2)));
+        Assert.Equal(No(2), terminals.GetByMachineGuid(machine).PosId);
         // 停用 unbinds the machine: its next POS login binds it again.
         terminals.SetEnabled(first.Id, false);
-        Assert.Null(terminals.GetByMachineGuid("machine-a"));
+        Assert.Null(terminals.GetByMachineGuid(machine));
     }
 }

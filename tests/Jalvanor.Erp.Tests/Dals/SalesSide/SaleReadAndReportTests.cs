@@ -74,11 +74,12 @@ public class SaleReadAndReportTests(SalesSideDb db)
     public void PosDailyReport_SumsTheTillsSales_ByHourCategoryAndGoods()
     {
         AddGoods("G3002", 50, DateTime.Today.AddYears(1));
-        Sell("G3002", 3, "POS-D");
-        Sell("G3002", 1, "POS-D");
+        var pos = "POS-" + Guid.NewGuid().ToString("N")[..8]; // a till no other test sells on
+        Sell("G3002", 3, pos);
+        Sell("G3002", 1, pos);
         var home = new TradeHomeDal(db.User, new TraceUploadQueueDal(), NoSystem);
 
-        var report = home.GetPosDailyReport(DateTime.Today, "POS-D");
+        var report = home.GetPosDailyReport(DateTime.Today, pos);
 
         Assert.Equal((2, 80m, 32m, 80m), (report.SaleCount, report.SaleAmount, report.GrossProfit, report.CashAmount));
         Assert.Equal(2, report.HourlyCount.Sum());
@@ -86,7 +87,7 @@ public class SaleReadAndReportTests(SalesSideDb db)
         Assert.Equal(("G3002", 4, 80m), (top.GoodCode, top.Quantity, top.Amount));
         Assert.Equal(100m, Assert.Single(report.CategorySales).Pct);
         Assert.Equal((80m, 1), (report.WeeklyNetAmounts[6], report.WeeklyActiveDays));
-        Assert.Equal(2, home.GetPosTodayStats(db.TenantId, false, "POS-D").OrderCount);
+        Assert.Equal(2, home.GetPosTodayStats(db.TenantId, false, pos).OrderCount);
     }
 
     [Fact]
@@ -110,18 +111,19 @@ public class SaleReadAndReportTests(SalesSideDb db)
     [Fact]
     public void GoodsPromotionPlan_OffersTheSpecialPrice_AndOnlyReductionsWhoseThresholdIsMet()
     {
+        var code = "G" + Guid.NewGuid().ToString("N")[..8]; // goods no other test's promotion names
         var promo = new PromotionDal(db.User);
         var model = new PromotionMainDto { PromotionName = "单品促销", IsExecute = true, StartDate = DateTime.Today.AddDays(-1), EndDate = DateTime.Today.AddDays(1) };
         promo.CreateGoodsSpecialPricePromotion(new CreatePromotionGoodsSpecialPriceParam { TenantId = db.TenantId, Model = model,
-            Details = new List<PromotionGoodsSpecialPriceDetailDto> { new() { GoodCode = "G3004", PromotionPrice = 15m } } });
+            Details = new List<PromotionGoodsSpecialPriceDetailDto> { new() { GoodCode = code, PromotionPrice = 15m } } });
         promo.CreateGoodsDiscountPromotion(new CreatePromotionGoodsDiscountParam { TenantId = db.TenantId, Model = model,
             Details = new List<PromotionGoodsDiscountDetailDto>
             {
-                new() { GoodCode = "G3004", PromotionBase = PromotionBase.ByCount, ConsumptionStart = 2, DiscountAmt = 5m },
-                new() { GoodCode = "G3004", PromotionBase = PromotionBase.ByCount, ConsumptionStart = 5, DiscountAmt = 20m }
+                new() { GoodCode = code, PromotionBase = PromotionBase.ByCount, ConsumptionStart = 2, DiscountAmt = 5m },
+                new() { GoodCode = code, PromotionBase = PromotionBase.ByCount, ConsumptionStart = 5, DiscountAmt = 20m }
             } });
 
-        var plan = SaleDal().GetGoodsPromotionPlan(new GetSaleGoodsPromotionParam { TenantId = db.TenantId, GoodCode = "G3004", Quantity = 3, UnitPrice = 20m, OrderAmount = 60m });
+        var plan = SaleDal().GetGoodsPromotionPlan(new GetSaleGoodsPromotionParam { TenantId = db.TenantId, GoodCode = code, Quantity = 3, UnitPrice = 20m, OrderAmount = 60m });
 
         Assert.Equal(15m, Assert.Single(plan.GoodsSpecialPricePromotions).PromotionPrice);
         Assert.Equal(5m, Assert.Single(plan.GoodsDiscountPromotions).DiscountAmt);

@@ -393,13 +393,20 @@ namespace Melvonor.Mis.Web
             services.AddScoped<PosReturnService>();
             services.AddScoped<PosSaleSessionService>();
             services.AddSingleton<PosSecondScreenService>();
-            // The medical-insurance panels and PosReturnService take IMedicalSiService; until the
-            // province factory below is registered, the service that reports "医保未配置" answers.
-            services.AddScoped<Jalvanor.Erp.Medical.Abstractions.SDK.IMedicalSiService, NotConfiguredMedicalSiService>();
-
             // ── 医保：按系统设置的医保地区选择实现 ──
+            // The province services reach the card readers through the desktop shell's bridge; an unknown
+            // area gets NotConfiguredMedicalSiService from the factory.
+            services.AddScoped<Jalvanor.Erp.Medical.Abstractions.SDK.IMedicalSiChannel, BridgedSiChannel>();
+            services.AddScoped<IMedicalSiServiceFactory, MedicalSiServiceFactory>();
+            services.AddScoped(sp => sp.GetRequiredService<IMedicalSiServiceFactory>().Create());
+            services.AddSingleton<Jalvanor.Erp.Windows.Service.Services.DataCollection.IMedicalDataCollectionService, Jalvanor.Erp.Windows.Service.Services.DataCollection.MedicalDataCollectionService>();
+            services.AddScoped<Jalvanor.Erp.Windows.Service.Services.DataCollection.IMedicalDataReportService, Jalvanor.Erp.Windows.Service.Services.DataCollection.HeiLongJiang.HeiLongJiangDataReportService>();
 
             // ── 码上放心（追溯码） ──
+            services.AddScoped<AliHealthBlazorApiService>();
+            services.AddScoped<TraceCodeImportService>();
+            services.AddSingleton<TraceDownloadProcessor>();
+            services.AddSingleton<TraceUploadProcessor>();
 
             // ── 商品图片 / 药监库 ──
             services.AddSingleton<AdminDrugMatchApi>();
@@ -451,6 +458,12 @@ namespace Melvonor.Mis.Web
             // ── 备份 ──
             services.AddScoped<DbBackupService>();
             services.AddScoped<AutoBackupService>();
+            services.AddScoped<CloudBackupService>();
+            services.AddSingleton<ICloudBackupProvider, TencentCosBackupProvider>();
+
+            // ── 打印 / 单据模板 ──
+            services.AddScoped<PrintBridgeService>();
+            services.AddScoped<DocumentPrintDataService>();
 
             // ── 日志 ──
             services.AddSingleton<LogService>();
@@ -462,7 +475,26 @@ namespace Melvonor.Mis.Web
             services.AddQuartz(quartz =>
             {
                 quartz.AddJob<AutoBackupJob>(job => job.WithIdentity(nameof(AutoBackupJob)).StoreDurably());
+                // The backup job checks every 5 minutes whether today's backup is due (AutoBackupService decides);
+                // the cloud sync job uploads pending backups when automatic upload is on (5 minutes is the interval's floor).
+                quartz.AddTrigger(trigger => trigger.ForJob(AutoBackupJob.JobName).WithIdentity(AutoBackupJob.TriggerName)
+                    .StartNow().WithSimpleSchedule(schedule => schedule.WithIntervalInMinutes(5).RepeatForever()));
+                quartz.AddJob<CloudBackupSyncJob>(job => job.WithIdentity(CloudBackupSyncJob.JobName).StoreDurably());
+                quartz.AddTrigger(trigger => trigger.ForJob(CloudBackupSyncJob.JobName).WithIdentity(CloudBackupSyncJob.TriggerName)
+                    .StartNow().WithSimpleSchedule(schedule => schedule.WithIntervalInMinutes(5).RepeatForever()));
                 quartz.AddJob<InventoryFullExpansionJob>(job => job.WithIdentity(nameof(InventoryFullExpansionJob)).StoreDurably());
+                // The trace-code jobs keep their own pace (TraceUploadIntervalSeconds / TraceDownloadIntervalSeconds, at
+                // least 60 s), so they are fired every 60 s.
+                quartz.AddJob<TraceUploadJob>(job => job.WithIdentity(nameof(TraceUploadJob)).StoreDurably());
+                quartz.AddTrigger(trigger => trigger.ForJob(nameof(TraceUploadJob)).WithIdentity(nameof(TraceUploadJob) + "Trigger")
+                    .StartNow().WithSimpleSchedule(schedule => schedule.WithIntervalInSeconds(60).RepeatForever()));
+                quartz.AddJob<TraceDownloadJob>(job => job.WithIdentity(nameof(TraceDownloadJob)).StoreDurably());
+                quartz.AddTrigger(trigger => trigger.ForJob(nameof(TraceDownloadJob)).WithIdentity(nameof(TraceDownloadJob) + "Trigger")
+                    .StartNow().WithSimpleSchedule(schedule => schedule.WithIntervalInSeconds(60).RepeatForever()));
+                // YiBaoJob keeps its own pace (YbReportIntervalSeconds, at least 60 s), so it is fired every 60 s.
+                quartz.AddJob<YiBaoJob>(job => job.WithIdentity(nameof(YiBaoJob)).StoreDurably());
+                quartz.AddTrigger(trigger => trigger.ForJob(nameof(YiBaoJob)).WithIdentity(nameof(YiBaoJob) + "Trigger")
+                    .StartNow().WithSimpleSchedule(schedule => schedule.WithIntervalInSeconds(60).RepeatForever()));
                 // Pending payments and refunds are re-queried every 5 minutes (the job skips the last 2 minutes).
                 quartz.AddJob<HuifuPayCompensationJob>(job => job.WithIdentity(HuifuPayCompensationJob.JobName).StoreDurably());
                 quartz.AddTrigger(trigger => trigger.ForJob(HuifuPayCompensationJob.JobName).WithIdentity(HuifuPayCompensationJob.TriggerName)

@@ -4,6 +4,7 @@ using Jalvanor.Erp.Dals;
 using Microsoft.AspNetCore.Components;
 using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Shared;
+using Jalvanor.Erp.Windows.Service.Shared.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.Rendering;
 using System.Linq.Expressions;

@@ -672,8 +672,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Settings
             StateHasChanged();
             try
             {
-                // force is false; what that flag changes is decided inside SyncPendingAsync.
-                var result = await CloudBackup.SyncPendingAsync(force: false);
+                // A manual sync uploads even when automatic upload is switched off.
+                var result = await CloudBackup.SyncPendingAsync(respectAutoUploadFlag: false);
                 // The local time of the last manual sync is kept in memory only. It is lost when
                 // the page is left.
                 LastSyncMessage = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} · {result.Message}";

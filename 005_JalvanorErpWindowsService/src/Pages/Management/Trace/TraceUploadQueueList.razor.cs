@@ -516,7 +516,7 @@ namespace __Blazor.Jalvanor.Erp.Windows.Service.Pages.Management.Trace.TraceUplo
     {
         public static void CreateInput_0<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.String __arg0, int __seq1, global::System.String __arg1, int __seq2, TValue __arg2, int __seq3, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg3, int __seq4, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg4)
         {
-        __builder.OpenComponent<global::BootstrapBlazor.Components.Input<TValue>>(seq);
+        __builder.OpenComponent<global::AntDesign.Input<TValue>>(seq);
         __builder.AddAttribute(__seq0, "Placeholder", __arg0);
         __builder.AddAttribute(__seq1, "Style", __arg1);
         __builder.AddAttribute(__seq2, "Value", __arg2);
@@ -526,7 +526,7 @@ namespace __Blazor.Jalvanor.Erp.Windows.Service.Pages.Management.Trace.TraceUplo
         }
         public static void CreateInput_1<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.String __arg0, int __seq1, global::System.String __arg1, int __seq2, TValue __arg2, int __seq3, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg3, int __seq4, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg4)
         {
-        __builder.OpenComponent<global::BootstrapBlazor.Components.Input<TValue>>(seq);
+        __builder.OpenComponent<global::AntDesign.Input<TValue>>(seq);
         __builder.AddAttribute(__seq0, "Placeholder", __arg0);
         __builder.AddAttribute(__seq1, "Style", __arg1);
         __builder.AddAttribute(__seq2, "Value", __arg2);

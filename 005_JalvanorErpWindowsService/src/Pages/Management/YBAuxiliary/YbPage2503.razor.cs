@@ -56,8 +56,8 @@ public partial class YbPage2503 : ComponentBase
         try
         {
             // The DAL call is synchronous, so it runs off the UI thread. An empty vPsnNo is passed
-            // through as given, both on first load and on search.
-            var (rows, _) = await Task.Run(() => Yb2503Dal.GetList(vPsnNo));
+            // through as given, both on first load and on search; no pager, so every match is listed.
+            var (rows, _) = await Task.Run(() => Yb2503Dal.GetList(vPsnNo, null));
             TableData = rows;
         }
         catch (Exception ex)

@@ -293,8 +293,8 @@ public class YbPage9001 : ComponentBase
                 return;
 
             // The data access call is synchronous, so it runs on the thread pool to keep the
-            // circuit responsive. A missing user Id is passed as 0.
-            var user = await Task.Run(() => SysUserAccountDal.GetCurrentUser(CurrentUser.Id ?? 0, CurrentUser.TenantId));
+            // circuit responsive. A missing user Id is passed as an empty Guid.
+            var user = await Task.Run(() => SysUserAccountDal.GetCurrentUser(CurrentUser.Id ?? Guid.Empty, CurrentUser.TenantId));
             if (user != null)
             {
                 vLoginName = CurrentUser.LoginName ?? "";

@@ -13,4 +13,22 @@ namespace Jalvanor.Erp.Medical.SiService;
 /// </summary>
 public abstract partial class MedicalSiService<TChannel> : IMedicalSiService, ISiInterfaceUtility where TChannel : IMedicalSiChannel
 {
+    /// <summary>
+    /// 电子处方token查询（7202），与 <see cref="RxAuthQuery"/> 同形：原始 JSON 放入 para.Obj。
+    /// </summary>
+    public virtual void RxTokenQuery(ref SiInterfaceParameter para)
+    {
+        para.Error = "";
+        var jt = GetRxOutput(Post_7202(ref para), ref para);
+        if (!string.IsNullOrWhiteSpace(para.Error))
+        {
+            return;
+        }
+        if (jt == null)
+        {
+            para.Error = "电子处方token查询接口返回信息异常！";
+            return;
+        }
+        para.Obj = jt;
+    }
 }

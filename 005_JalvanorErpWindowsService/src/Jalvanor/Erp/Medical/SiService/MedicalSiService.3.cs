@@ -1,7 +1,5 @@
 using Jalvanor.Erp.Medical.Abstractions.SDK;
-using Jalvanor.Erp.Medical.SiService.Helpers;
 using Jalvanor.Erp.Medical.SiService.Shims;
-using Jalvanor.Erp.Medical.SiService.Utility;
 using Jalvanor.Erp.Models.Common;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
@@ -98,7 +96,7 @@ namespace Jalvanor.Erp.Medical.SiService
             {
                 foreach (var item in re.detlcutinfo)
                 {
-                    var print_detlcut = item.InputToOutput<detlcutinfo_2102, print_detlcutinfo_2102>();
+                    var print_detlcut = ConvertTransformHelper.InputToOutput<detlcutinfo_2102, print_detlcutinfo_2102>(item);
                     //再填写商品信息
                     var goods = para.saleList.Find(x => x.Id.ToString().Contains(item.feedetl_sn));
                     if (goods != null)
@@ -124,7 +122,7 @@ namespace Jalvanor.Erp.Medical.SiService
             //把执行结果写入日志
             if (_systemContext.Settings.IsUseSettleTimeLog)
             {
-                ErrorHandler.LogError("MedicalSiService", " 开始准备Insert qwx_trd_ybbilllog！");
+                ErrorHandler.LogError("MedicalSiService", " 开始准备Insert qwx_trd_ybbilllog！", null, false);
             }
             // refd_setl_flag 0 marks this as a forward settlement. The reversal path writes the
             // same log with flag 1, and GetDetailList matches rows against these logs by setl_id.
@@ -180,7 +178,7 @@ namespace Jalvanor.Erp.Medical.SiService
             _billLogDal.Insert(ybBillLog);
             if (_systemContext.Settings.IsUseSettleTimeLog)
             {
-                ErrorHandler.LogError("StandarSiInterfaceUtility", " 结束Insert qwx_trd_ybbilllog！");
+                ErrorHandler.LogError("StandarSiInterfaceUtility", " 结束Insert qwx_trd_ybbilllog！", null, false);
             }
             //把日志的处理标记为 1
             _callLogDal.MarkHandled(para.MSGID);
@@ -374,7 +372,7 @@ namespace Jalvanor.Erp.Medical.SiService
             var input = new DtoParamInput();
             input.fsDownloadIn = rp;
             string responseStr = "";
-            var res = si.DownLoad(input, "9102", para.sign_no, "", ref para, ref responseStr);
+            var res = si.DownLoad(input, "9102", para.sign_no, "", ref para, out responseStr);
             if (!res)
             {
                 para.Error = "下载明细对账单失败！";

@@ -8,7 +8,6 @@ using Jalvanor.Erp.Models.YiBao.SdkDto;
 using Jalvanor.Erp.Models.YiBao.SdkDto.Standard;
 using Jalvanor.Erp.Models.YiBao.SdkDto.Yb1304;
 using Jalvanor.Erp.Models.YiBao.SdkDto.Yb1312;
-using Jalvanor.Erp.Models.YiBao.SdkDto.Yb3501;
 using Jalvanor.Erp.Models.YiBao.SdkDto.Yb5205;
 using Jalvanor.Erp.Dals.Medical;
 using Newtonsoft.Json;
@@ -545,7 +544,7 @@ namespace Jalvanor.Erp.Medical.SiService
             var outMsg = "";
 
             // 初始化读卡器业务
-            isSuccess = si.InitCardBus(ref para, ref outMsg);
+            isSuccess = si.InitCardBus(ref para, out outMsg);
 
             if (!isSuccess)
             {
@@ -577,7 +576,7 @@ namespace Jalvanor.Erp.Medical.SiService
             if (operType == OperType.社保卡PIN)
             {
                 var outMessage = "";
-                var isOk = si.ChangePIN(ref para, ref outMessage);
+                var isOk = si.ChangePIN(ref para, out outMessage);
                 if (!isOk && !string.IsNullOrWhiteSpace(outMessage))
                     para.Error = "修改社保卡PIN码失败！" + outMessage;
                 else if (!isOk)
@@ -594,7 +593,7 @@ namespace Jalvanor.Erp.Medical.SiService
             else if (operType == OperType.修改密码)
             {
                 var outMessage = "";
-                var isOk = si.ChangePass(ref para, ref outMessage);
+                var isOk = si.ChangePass(ref para, out outMessage);
                 if (!isOk && !string.IsNullOrWhiteSpace(outMessage))
                     para.Error = "修改密码失败！" + outMessage;
                 else if (!isOk)
@@ -611,7 +610,7 @@ namespace Jalvanor.Erp.Medical.SiService
             else if (operType == OperType.电子凭证)
             {
                 var qrCode = new ReadQrCodeResult();
-                isSuccess = si.ReadQRCode(ref para, ref qrCode, ref outMsg);
+                isSuccess = si.ReadQRCode(ref para, out qrCode, out outMsg);
                 // A device call may set para.Error itself. That is checked before the bool result,
                 // so the device's own message is kept instead of being wrapped.
                 if (!string.IsNullOrWhiteSpace(para.Error))
@@ -645,7 +644,7 @@ namespace Jalvanor.Erp.Medical.SiService
 
 
                 //读取身份证信息
-                isSuccess = si.ReadIDCard(ref para, ref idCard, ref outMsg);
+                isSuccess = si.ReadIDCard(ref para, out idCard, out outMsg);
                 if (!string.IsNullOrWhiteSpace(para.Error))
                 {
                     para.SbPay = 0.00M;
@@ -670,7 +669,7 @@ namespace Jalvanor.Erp.Medical.SiService
             else if (operType == OperType.社保卡)
             {
                 var ybCard = new ReadYBCardResult();
-                isSuccess = si.ReadYBCard(ref para, ref ybCard, ref outMsg);
+                isSuccess = si.ReadYBCard(ref para, out ybCard, out outMsg);
 
                 if (!string.IsNullOrWhiteSpace(para.Error))
                 {

@@ -3,11 +3,9 @@ using Jalvanor.Erp.Medical.Abstractions.SDK;
 using Jalvanor.Erp.Medical.SiService.Shims;
 using Jalvanor.Erp.Models.Common.Exceptions;
 using Jalvanor.Erp.Models.Common.Interfaces;
-using Jalvanor.Erp.Models.Common.Models;
 using Jalvanor.Erp.Models.Dtos.Base;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
-using Jalvanor.Erp.Models.YiBao.SdkDto.Babulie;
 using Jalvanor.Erp.Models.YiBao.SdkDto.Standard;
 using Jalvanor.Erp.Models.YiBao.SdkDto.Yb1316;
 using Jalvanor.Erp.Models.YiBao.SdkDto.Yb1317;
@@ -309,7 +307,7 @@ public abstract partial class MedicalSiService<TChannel> : IMedicalSiService, IS
         // The card reader must initialise before anything is built or posted. If it fails, SbPay
         // is zeroed and an empty string is returned; callers tell this apart from a reply by
         // checking para.Error.
-        if (!si.InitCardBus(ref para, ref strOutParam))
+        if (!si.InitCardBus(ref para, out strOutParam))
         {
             para.Error = $"读卡器初始化异常，需要重新启动读卡程序！\r\n详细信息：{strOutParam}";
             para.SbPay = 0;
@@ -325,7 +323,7 @@ public abstract partial class MedicalSiService<TChannel> : IMedicalSiService, IS
             }
             else if (para.mdtrt_cert_type == "02")// 01：电子凭证；02：社会保障卡；03：银行电子社保卡；04：个人身份码；99：其他凭据
             {
-                if (!si.VerifyPass(ref para, ref strOutParam))
+                if (!si.VerifyPass(ref para, out strOutParam))
                 {
                     para.Error = $"读卡器验证密码失败！\r\n读卡器返回信息：{strOutParam}。";
                     para.SbPay = 0;
@@ -334,7 +332,7 @@ public abstract partial class MedicalSiService<TChannel> : IMedicalSiService, IS
             }
             else if (para.mdtrt_cert_type == "03")
             {
-                if (!si.VerifyPIN(ref para, ref strOutParam))
+                if (!si.VerifyPIN(ref para, out strOutParam))
                 {
                     para.Error = $"读卡器验证密码失败！\r\n读卡器返回信息：{strOutParam}。";
                     para.SbPay = 0;
@@ -436,14 +434,14 @@ public abstract partial class MedicalSiService<TChannel> : IMedicalSiService, IS
         // Their timestamps measure the round-trip time of the settlement request.
         if (_systemContext.Settings.IsUseSettleTimeLog)
         {
-            ErrorHandler.LogError($@"{nameof(MedicalSiService<TChannel>)} 2102", $@" 开始Post请求！");
+            ErrorHandler.LogError($@"{nameof(MedicalSiService<TChannel>)} 2102", $@" 开始Post请求！", null, false);
         }
 
         var result = si.Post(param, "2102", para.sign_no, para.insuplc_admdvs, ref para);
 
         if (_systemContext.Settings.IsUseSettleTimeLog)
         {
-            ErrorHandler.LogError($@"{nameof(MedicalSiService<TChannel>)} 2102", $@" 结束Post请求！");
+            ErrorHandler.LogError($@"{nameof(MedicalSiService<TChannel>)} 2102", $@" 结束Post请求！", null, false);
         }
         return result;
     }

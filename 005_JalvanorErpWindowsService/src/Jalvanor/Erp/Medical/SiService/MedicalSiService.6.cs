@@ -1,17 +1,9 @@
-using Jalvanor.Erp.Common;
-using Jalvanor.Erp.Common.CustomData;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
-using Jalvanor.Erp.Medical.SiService.Common;
 using Jalvanor.Erp.Medical.SiService.Shims;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
-using Jalvanor.Erp.Models.TaskSchedule;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
-using Jalvanor.Erp.Models.YiBao.SdkDto.Yb4101;
-using Jalvanor.Erp.Models.YiBao.SdkDto.Yb4201;
-using Jalvanor.Erp.Models.YiBao.SdkDto.Yb4401;
 using Jalvanor.Erp.Models.YiBao.SdkDto.Yb5205;
-using Jalvanor.Erp.Models.YiBao.SdkDto.YbTypes;
 using Microsoft.AspNetCore.Http;
 
 namespace Jalvanor.Erp.Medical.SiService
@@ -99,7 +91,7 @@ namespace Jalvanor.Erp.Medical.SiService
             paramInput.fsUploadIn = upLoadBase;
 
             DtoResult_9101? dtoResult_9101 = new DtoResult_9101();
-            bool up_res = si.UpLoad(paramInput, "9101", para.sign_no, para.insuplc_admdvs, ref para, ref dtoResult_9101);
+            bool up_res = si.UpLoad(paramInput, "9101", para.sign_no, para.insuplc_admdvs, ref para, out dtoResult_9101);
             // UpLoad can report a failure through para.Error, so that is checked before its return
             // value.
             if (!string.IsNullOrWhiteSpace(para.Error))
@@ -541,7 +533,7 @@ namespace Jalvanor.Erp.Medical.SiService
 
             // On success the downloaded content is returned through para.Obj. The returned strings
             // are status text, not file content.
-            if (si.DownLoad(paramInput, "9102", para.sign_no, "", ref para, ref fileobject2))//sql(下载SQL文件)、query（下载对账文本文件）
+            if (si.DownLoad(paramInput, "9102", para.sign_no, "", ref para, out fileobject2))//sql(下载SQL文件)、query（下载对账文本文件）
             {
                 para.Obj = fileobject2;
                 return "文件下载成功! ";

@@ -406,7 +406,7 @@ public abstract partial class MedicalSiService<TChannel> : IMedicalSiService, IS
                         //删除病患信息 存在的销售单号病患信息，
                         if (_billLogDal.IsExists(setl_id, mdtrt_id, medfee_sumamt, psn_no))
                         {
-                            _billLogDal.Delete(setl_id: setl_id, mdtrt_id: mdtrt_id, sumBalc: sumBalc, medfee_sumamt: medfee_sumamt, psn_no: psn_no);
+                            _billLogDal.Delete(setl_id, mdtrt_id, sumBalc, medfee_sumamt, psn_no);
                         }
                         _billLogDal.UpdateSetlInfo(item.ID, setl_id, mdtrt_id, psn_no, medfee_sumamt, fund_pay_sumamt, acct_pay, medins_setl_id, insutype, clr_type, psn_cash_pay, clr_optins);
                     }

@@ -1,15 +1,9 @@
 using Jalvanor.Erp.Medical.Abstractions.SDK;
-using Jalvanor.Erp.Medical.Abstractions.SDK.Convert;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
-using Jalvanor.Erp.Models.Medical;
-using Jalvanor.Erp.Models.Medical.Enums;
-using Jalvanor.Erp.Models.YiBao.Common;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
-using Jalvanor.Erp.Models.YiBao.SdkDto.OneCodePayed;
 using Jalvanor.Erp.Models.YiBao.SdkDto.OnlinePwd;
-using Jalvanor.Erp.Medical.Abstractions.Services;
 using Jalvanor.Erp.Dals.Medical;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -40,7 +34,7 @@ namespace Jalvanor.Erp.Medical.SiService
             // The certificate type is overwritten before the check, so any caller-supplied value
             // is ignored for this call.
             para.mdtrt_cert_type = "02A";
-            var flag = si.NotcPwdCheck(ref para, ref result, ref str);
+            var flag = si.NotcPwdCheck(ref para, out result, out str);
             // An error set by the channel takes priority over the returned flag.
             if ((!string.IsNullOrWhiteSpace(para.Error)))
                 return false;
@@ -57,7 +51,7 @@ namespace Jalvanor.Erp.Medical.SiService
             string str = "";
             ReadQrCodeResult result = new ReadQrCodeResult();
 
-            var flag = si.ReadQRCode(ref para, ref result, ref str);
+            var flag = si.ReadQRCode(ref para, out result, out str);
             if ((!string.IsNullOrWhiteSpace(para.Error)))
                 return false;
             if (!(flag && result != null))

@@ -302,7 +302,7 @@ namespace Jalvanor.Erp.Medical.SiService
             var medicalChannel = si;
             // The card bus has to be initialised before any platform call; a channel error already
             // in para is kept in preference to the generic message.
-            if (!medicalChannel.InitCardBus(ref para, ref err))
+            if (!medicalChannel.InitCardBus(ref para, out err))
             {
                 if (string.IsNullOrWhiteSpace(para.Error))
                     para.Error = "读卡器初始化异常，需要重新启动读卡程序！\r\n详细信息：" + err;

@@ -63,7 +63,7 @@ public class GansuSiService : MedicalSiService<IMedicalSiChannel>
 
         // The reader bus must initialise before any branch, including PIN and password changes,
         // because every card operation goes through it.
-        ret = si.InitCardBus(ref para, ref error);
+        ret = si.InitCardBus(ref para, out error);
         //创建IC读卡器也是必须
         if (!ret)
         {
@@ -92,7 +92,7 @@ public class GansuSiService : MedicalSiService<IMedicalSiChannel>
             // The PIN change needs no person lookup, so it returns before any 1101 request is
             // built.
             string errorPinCode = "";
-            var isChangePinCodeSuccess = si.ChangePIN(ref para, ref errorPinCode);//设置PIN码，不用获取人员信息
+            var isChangePinCodeSuccess = si.ChangePIN(ref para, out errorPinCode);//设置PIN码，不用获取人员信息
 
             // A channel error text is appended when present; a bare failure still sets a generic
             // message so Error is never empty on failure.
@@ -116,7 +116,7 @@ public class GansuSiService : MedicalSiService<IMedicalSiChannel>
         if (type == OperType.ChangePass)//修改密码
         {
             string errorPin = "";
-            var isChangePinSuccess = si.ChangePass(ref para, ref errorPin);//设置密码，不用获取人员信息
+            var isChangePinSuccess = si.ChangePass(ref para, out errorPin);//设置密码，不用获取人员信息
 
             if (!isChangePinSuccess && !string.IsNullOrWhiteSpace(errorPin))
             { para.Error = $"修改密码失败！{errorPin}"; }
@@ -135,7 +135,7 @@ public class GansuSiService : MedicalSiService<IMedicalSiChannel>
         if (type == OperType.QrcodeECode)
         {
             var dto = new ReadQrCodeResult();
-            ret = si.ReadQRCode(ref para, ref dto, ref error);
+            ret = si.ReadQRCode(ref para, out dto, out error);
             // The channel may set para.Error itself even when it returns true; that error wins and
             // the read is abandoned.
             if (!string.IsNullOrWhiteSpace(para.Error))
@@ -168,7 +168,7 @@ public class GansuSiService : MedicalSiService<IMedicalSiChannel>
         else if (type == OperType.IdCard)
         {
             var dto = new ReadIDCardResult();
-            ret = si.ReadIDCard(ref para, ref dto, ref error);
+            ret = si.ReadIDCard(ref para, out dto, out error);
             if (!string.IsNullOrWhiteSpace(para.Error))
             {
                 para.SbPay = 0;
@@ -196,7 +196,7 @@ public class GansuSiService : MedicalSiService<IMedicalSiChannel>
         else if (type == OperType.InsuranceCard)
         {
             var dto = new ReadYBCardResult();
-            ret = si.ReadYBCard(ref para, ref dto, ref error);
+            ret = si.ReadYBCard(ref para, out dto, out error);
             if (!string.IsNullOrWhiteSpace(para.Error))
             {
                 para.SbPay = 0;

@@ -1,13 +1,10 @@
-using Jalvanor.Erp.CommonUtils.Logs;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Medical;
 using Jalvanor.Erp.Dals.YiBao;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
 using Jalvanor.Erp.Medical.SiService.Shims;
-using Jalvanor.Erp.Models.Base.Interfaces;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
-using Jalvanor.Erp.Models.Common.Utility;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Dtos.Base;
 using Jalvanor.Erp.Models.Entites;
@@ -150,7 +147,7 @@ public class HeiLongJiangSiService : MedicalSiService<IMedicalSiChannel>
             optype = para.OpCardType;
         }
 
-        s = si.InitCardBus(ref para, ref error);
+        s = si.InitCardBus(ref para, out error);
         if (!s)
         {
             para.Error = $"读卡器初始化失败！\r\n{error}";
@@ -165,7 +162,7 @@ public class HeiLongJiangSiService : MedicalSiService<IMedicalSiChannel>
         if (optype == OperType.修改PIN)
         {
             string pinError = "";
-            bool pinResult = si.ChangePIN(ref para, ref pinError);
+            bool pinResult = si.ChangePIN(ref para, out pinError);
             if (!pinResult && !string.IsNullOrWhiteSpace(pinError))
             {
                 para.Error = $"修改社保卡PIN码失败！{pinError}";
@@ -217,7 +214,7 @@ public class HeiLongJiangSiService : MedicalSiService<IMedicalSiChannel>
         else if (optype == OperType.电子凭证)
         {
             var qrInfo = new ReadQrCodeResult();
-            s = si.ReadQRCode(ref para, ref qrInfo, ref error);
+            s = si.ReadQRCode(ref para, out qrInfo, out error);
             if (!string.IsNullOrWhiteSpace(para.Error))
             {
                 para.SbPay = 0;
@@ -244,7 +241,7 @@ public class HeiLongJiangSiService : MedicalSiService<IMedicalSiChannel>
         else if (optype == OperType.身份证读卡)
         {
             var result = new ReadIDCardResult();
-            s = si.ReadIDCard(ref para, ref result, ref error);
+            s = si.ReadIDCard(ref para, out result, out error);
             if (!string.IsNullOrWhiteSpace(para.Error))
             {
                 para.SbPay = 0;
@@ -268,7 +265,7 @@ public class HeiLongJiangSiService : MedicalSiService<IMedicalSiChannel>
         else if (optype == OperType.社保卡读卡)
         {
             var result = new ReadYBCardResult();
-            s = si.ReadYBCard(ref para, ref result, ref error);
+            s = si.ReadYBCard(ref para, out result, out error);
             if (!string.IsNullOrWhiteSpace(para.Error))
             {
                 para.SbPay = 0;
@@ -309,7 +306,7 @@ public class HeiLongJiangSiService : MedicalSiService<IMedicalSiChannel>
         {
             if (info.mdtrt_cert_type == "02")
             {
-                s = si.VerifyPass(ref para, ref error);
+                s = si.VerifyPass(ref para, out error);
                 if (!s)
                 {
                     para.Error = $"读卡器验证密码失败！\r\n读卡器返回信息：{error}。";
@@ -320,7 +317,7 @@ public class HeiLongJiangSiService : MedicalSiService<IMedicalSiChannel>
 
             else if (info.mdtrt_cert_type == "03")
             {
-                s = si.VerifyPIN(ref para, ref error);
+                s = si.VerifyPIN(ref para, out error);
                 if (!s)
                 {
                     para.Error = $"读卡器验证密码失败！\r\n读卡器返回信息：{error}。";
@@ -471,7 +468,7 @@ public class HeiLongJiangSiService : MedicalSiService<IMedicalSiChannel>
         }
 
         ReadYBCardResult? cardInfo = null;
-        var readResult = si.ReadYBCard(ref para, ref cardInfo, ref error);
+        var readResult = si.ReadYBCard(ref para, out cardInfo, out error);
         if (!string.IsNullOrWhiteSpace(para.Error))
         {
             error = para.Error;
@@ -596,7 +593,7 @@ public class HeiLongJiangSiService : MedicalSiService<IMedicalSiChannel>
     {
         string error = "";
 
-        if (!si.InitCardBus(ref para, ref error))
+        if (!si.InitCardBus(ref para, out error))
         {
             para.Error = $"读卡器初始化异常，需要重新启动读卡程序！\r\n详细信息：{error}";
             para.SbPay = 0;
@@ -609,7 +606,7 @@ public class HeiLongJiangSiService : MedicalSiService<IMedicalSiChannel>
         {
             if (para.mdtrt_cert_type == "02")
             {
-                if (!si.VerifyPass(ref para, ref error))
+                if (!si.VerifyPass(ref para, out error))
                 {
                     para.Error = $"读卡器验证密码失败！\r\n读卡器返回信息：{error}。";
                     para.SbPay = 0;
@@ -618,7 +615,7 @@ public class HeiLongJiangSiService : MedicalSiService<IMedicalSiChannel>
             }
             else if (para.mdtrt_cert_type == "03")
             {
-                if (!si.VerifyPIN(ref para, ref error))
+                if (!si.VerifyPIN(ref para, out error))
                 {
                     para.Error = $"读卡器验证密码失败！\r\n读卡器返回信息：{error}。";
                     para.SbPay = 0;
@@ -813,7 +810,7 @@ public class HeiLongJiangSiService : MedicalSiService<IMedicalSiChannel>
         s.data = param;
         
         var outputstring = "";
-        var dis = si.DownLoad(s, "3262", para.sign_no, "", ref para, ref outputstring);
+        var dis = si.DownLoad(s, "3262", para.sign_no, "", ref para, out outputstring);
         if (!dis)
         {
             para.Error = "下载明细对账单失败！";

@@ -976,7 +976,7 @@ namespace Jalvanor.Erp.Medical.SiService.SiChuan
 
             if (log == null)
             { //如果根据购药单号和医保结算号匹配不到结算记录，则根据医保结算号和医保机构匹配
-                log = _billLogDal.GetBySetlid(para.SettlementNumber, para.HospitalNumber);
+                log = _billLogDal.GetBySetlid(para.SettlementNumber, para.HospitalNumber, 0);
             }
             ybBillLog.insutype = log == null ? "" : log.insutype;
             ybBillLog.clr_type = log == null ? "" : log.clr_type;

@@ -69,7 +69,7 @@ namespace Jalvanor.Erp.Medical.SiService.XinJiang
             // The reader must initialise before the base class reads the balance. On failure the
             // balance and SbPay are both reported as 0, and the caller must check para.Error to
             // tell this apart from a real zero balance.
-            if (!si.InitCardBus(ref para, ref errMsg))
+            if (!si.InitCardBus(ref para, out errMsg))
             {
                 para.Error = "读卡器初始化异常，需要重新启动读卡程序！\r\n详细信息：" + errMsg;
                 para.SbPay = 0;

@@ -1,0 +1,209 @@
+using ClosedXML.Excel;
+using Jalvanor.Erp.Dals;
+using Jalvanor.Erp.Dals.DataPort;
+using Jalvanor.Erp.Dals.DataPort.Providers;
+using Jalvanor.Erp.Dals.Repository;
+using Jalvanor.Erp.Dals.Repository.Trade;
+using Jalvanor.Erp.Models.Common.Definitions;
+using Jalvanor.Erp.Models.Common.DataPort;
+using Jalvanor.Erp.Models.Common.Enums;
+using Jalvanor.Erp.Models.Common.Interfaces;
+using Jalvanor.Erp.Models.Dtos;
+using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Jalvanor.Erp.Tests.Web;
+using Jalvanor.Erp.Windows.Service.AdminService;
+using Jalvanor.Erp.Windows.Service.Quartz;
+using Jalvanor.Erp.Windows.Service.Services.Backup;
+using Jalvanor.Erp.Windows.Service.Services.DataPort;
+using Jalvanor.Erp.Windows.Service.Services.Print;
+using Microsoft.AspNetCore.DataProtection;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using Quartz;
+using Xunit;
+
+namespace Jalvanor.Erp.Tests.Areas.DataPort;
+
+/// <summary>
+/// Data import, backup and printing as their pages call them: a goods Excel file imported through
+/// DataImportService and the goods provider, listed in the history and reverted; a backup made with
+/// mysqldump and restored over a change; a pending backup uploaded by CloudBackupSyncJob through the
+/// COS client (stand-in handing on to S3) to the local bucket stand-in; a purchase order's A4 print data.
+/// </summary>
+[Collection("SalesSideDb")]
+public class DataPortBackupPrintTests(SalesSideDb db)
+{
+    private readonly IFreeSql fsql = OrmDb.Instance.Fsql;
+
+    private DataImportService ImportService()
+    {
+        var uow = new JalvanorUnitOfWork(fsql);
+        IRepositoryBase<T> R<T>() where T : class, new() => new RepositoryBase<T>(fsql, uow);
+        var http = new ServiceCollection().AddHttpClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
+        return new DataImportService(
+            new DataPortProviderRegistry(new IDataImportProvider[] { new GoodsImportProvider(R<GoodsBaseinfoEntity>(), db.User) }),
+            new DataImportRecordDal(R<DataImportRecordEntity>(), db.User),
+            new DataImportMappingTemplateDal(R<DataImportMappingTemplateEntity>(), db.User),
+            db.User,
+            new DataSourceManagerService(new DataImportDataSourceDal(R<DataImportDataSourceEntity>(), db.User),
+                new DataPortCryptoService(DataProtectionProvider.Create("tests")), new DataSourceDbReader()),
+            new CloudImportTemplateApi(http, NullLogger<CloudImportTemplateApi>.Instance));
+    }
+
+    [Fact]
+    public async Task A_goods_excel_is_imported_listed_in_the_history_and_reverted()
+    {
+        var service = ImportService();
+        var code = Random.Shared.Next(100000, 999999).ToString();
+        // The template the page offers for download, filled in as a user would.
+        using var book = new XLWorkbook(new MemoryStream(service.BuildTemplate(ImportTargetType.Goods)));
+        var sheet = book.Worksheet(1);
+        var headers = sheet.Row(1).CellsUsed().ToDictionary(c => c.GetString().Trim('*', ' '), c => c.Address.ColumnNumber);
+        sheet.Cell(2, headers["商品编码"]).Value = code;
+        sheet.Cell(2, headers["商品名称"]).Value = "阿莫西林胶囊";
+        sheet.Cell(2, headers["主单位"]).Value = "盒";
+        var file = new MemoryStream();
+        book.SaveAs(file);
+        file.Position = 0;
+
+        var parsed = await service.ParseAsync(file, ImportTargetType.Goods, "goods.xlsx");
+        var result = await service.ExecuteAsync(new DataImportService.ImportRequest
+        {
+            TargetType = ImportTargetType.Goods, FileName = "goods.xlsx", FileHash = parsed.FileHash, FileSize = parsed.FileSize,
+            Headers = parsed.Headers, Rows = parsed.Rows, Mapping = parsed.AutoMapping, Strategy = ImportConflictStrategy.UpsertSkip
+        });
+        Assert.Equal(1, result.SuccessCount);
+        Assert.True(fsql.Select<GoodsBaseinfoEntity>().Any(g => g.GoodCode == code && g.TenantId == db.TenantId));
+
+        var (items, _) = await service.GetBatchListAsync(ImportTargetType.Goods, null, null, null, 1, 20);
+        Assert.Contains(items, b => b.BatchId == result.BatchId && b.FileName == "goods.xlsx");
+
+        var revert = await service.RevertBatchAsync(new RevertBatchParam { BatchId = result.BatchId, Reason = "test" });
+        Assert.Equal(1, revert.DeletedCount);
+        Assert.False(fsql.Select<GoodsBaseinfoEntity>().Any(g => g.GoodCode == code && g.TenantId == db.TenantId));
+    }
+
+    [Fact]
+    public async Task A_backup_restored_takes_back_a_change_made_after_it()
+    {
+        var backupDal = new DbBackupDal();
+        var service = new DbBackupService(backupDal);
+        var id = Guid.NewGuid();
+        fsql.Insert(new GoodsBaseinfoEntity { Id = id, TenantId = db.TenantId, GoodCode = "B" + id.ToString("N")[..6], GoodName = "备份前", Unit = "盒" }).ExecuteAffrows();
+
+        var record = await service.CreateBackupWithRecordAsync(db.TenantId, "手动备份", "test");
+        try
+        {
+            Assert.EndsWith(".zip", record.BackupFilePatch);
+            Assert.Equal(db.DbName, service.GetDatabaseName());
+            fsql.Update<GoodsBaseinfoEntity>().Set(g => g.GoodName, "备份后").Where(g => g.Id == id).ExecuteAffrows();
+
+            await service.RestoreBackupAsync(record.BackupFilePatch);
+
+            Assert.Equal("备份前", fsql.Select<GoodsBaseinfoEntity>().Where(g => g.Id == id).First().GoodName);
+            // The dump was taken before its own record was written: the restore drops that row and the scan of the
+            // backup folder puts it back.
+            Assert.DoesNotContain(record.BackupFilePatch, backupDal.GetAllFilePaths());
+            Assert.True(service.ReconcileMissingRecords(db.TenantId) >= 1);
+            Assert.Contains(record.BackupFilePatch, backupDal.GetAllFilePaths());
+        }
+        finally
+        {
+            service.DeleteBackupFile(record.BackupFilePatch);
+        }
+    }
+
+    [Fact]
+    public async Task The_cloud_sync_job_uploads_a_pending_backup_to_the_bucket()
+    {
+        var port = ChildProgram.FreePort();
+        var bucketDir = Directory.CreateTempSubdirectory("cos-").FullName;
+        using var cos = new ChildProgram("stubs/CosServer", "CosServer", new Dictionary<string, string>(), $"--port={port}", $"--dir={bucketDir}");
+        Environment.SetEnvironmentVariable("QWX_COS_ENDPOINT", $"http://127.0.0.1:{port}");
+        var file = Path.Combine(bucketDir, "qwx_backup.zip");
+        await File.WriteAllTextAsync(file, "backup");
+        try
+        {
+            var services = new ServiceCollection()
+                .AddLogging()
+                .AddSingleton<ICurrentUser>(db.User)
+                .AddSingleton<ICurrentTenant>(new Tenant(db.TenantId))
+                .AddSingleton<ISystemContext>(new SalesSideDb.TestSystemContext(db.TenantId))
+                .AddScoped<DataParamDal>().AddScoped<DbBackupDal>().AddScoped<DbBackupService>()
+                .AddScoped<CloudBackupService>()
+                .AddSingleton<ICloudBackupProvider, TencentCosBackupProvider>()
+                .BuildServiceProvider();
+            using (var scope = services.CreateScope())
+            {
+                var cloud = scope.ServiceProvider.GetRequiredService<CloudBackupService>();
+                cloud.SaveConfig(new CloudBackupConfig { AppId = "1250000000", SecretId = "id", SecretKey = "key", Bucket = "qwx", AutoUploadEnabled = true });
+            }
+            var record = new DbBackupDal().InsertRecord(new DbBackupRecordEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, BackupTime = new DateTime(2026, 3, 5), BackupType = "手动备份", BackupFilePatch = file });
+
+            await new CloudBackupSyncJob(services, new SalesSideDb.TestSystemContext(db.TenantId), NullLogger<CloudBackupSyncJob>.Instance)
+                .Execute(new JobContext());
+
+            var uploaded = new DbBackupDal().GetById(record.Id, db.TenantId);
+            Assert.Equal(CloudSyncStatus.Success, uploaded.CloudStatus);
+            Assert.Equal($"backups/{db.TenantId}/202603/qwx_backup.zip", uploaded.CloudObjectKey);
+            Assert.Equal("backup", await File.ReadAllTextAsync(Path.Combine(bucketDir, "qwx-1250000000", uploaded.CloudObjectKey)));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("QWX_COS_ENDPOINT", null);
+        }
+    }
+
+    [Fact]
+    public void A_purchase_orders_print_data_has_its_head_rows_and_totals()
+    {
+        var orderNo = "CG" + Guid.NewGuid().ToString("N")[..10];
+        fsql.Insert(new TradePurchaseMainEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = orderNo, OrderTime = new DateTime(2026, 8, 1), TotalAmt = 37.5m }).ExecuteAffrows();
+        fsql.Insert(new TradePurchaseListEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = orderNo, GoodCode = "000001", PurchaseQuantity = 3, Price = 12.5m, TotalAmt = 37.5m }).ExecuteAffrows();
+        var services = new ServiceCollection().AddScoped<TradePurchaseDal>(_ => PurchaseDal()).BuildServiceProvider();
+
+        var data = new DocumentPrintDataService(db.User, new SalesSideDb.TestSystemContext(db.TenantId), services)
+            .Load(ConstDefinition.PrintTemplateModulePurchase, new List<string> { orderNo, "missing" });
+
+        var order = Assert.Single(data);
+        Assert.Equal(orderNo, order.HeadValues["OrderNo"]);
+        Assert.Equal("2026-08-01", order.HeadValues["OrderTime"]);
+        Assert.Equal("37.50", order.ColumnTotals["Amount"]);
+        Assert.Equal("12.50", Assert.Single(order.Rows)["Price"]);
+    }
+
+    private TradePurchaseDal PurchaseDal()
+    {
+        var uow = new JalvanorUnitOfWork(fsql);
+        return new TradePurchaseDal(new PurchaseOrderRepository(fsql, uow, new RepositoryBase<TradePurchaseListEntity>(fsql, uow)), uow, new AuditLogRepository());
+    }
+
+    private sealed class Tenant(string id) : ICurrentTenant
+    {
+        public string Id => id;
+    }
+
+    private sealed class JobContext : IJobExecutionContext
+    {
+        public CancellationToken CancellationToken => CancellationToken.None;
+        public IScheduler Scheduler => null!;
+        public ITrigger Trigger => null!;
+        public ICalendar? Calendar => null;
+        public bool Recovering => false;
+        public TriggerKey RecoveringTriggerKey => null!;
+        public int RefireCount => 0;
+        public JobDataMap MergedJobDataMap => new();
+        public IJobDetail JobDetail => null!;
+        public IJob JobInstance => null!;
+        public DateTimeOffset FireTimeUtc => DateTimeOffset.UtcNow;
+        public DateTimeOffset? ScheduledFireTimeUtc => null;
+        public DateTimeOffset? PreviousFireTimeUtc => null;
+        public DateTimeOffset? NextFireTimeUtc => null;
+        public string FireInstanceId => "test";
+        public object? Result { get; set; }
+        public TimeSpan JobRunTime => TimeSpan.Zero;
+        public void Put(object key, object objectValue) { }
+        public object? Get(object key) => null;
+    }
+}
