@@ -7,7 +7,7 @@ namespace Jalvanor.Erp.Dals
     /// <summary>
     /// Built without a repository, unlike PurchaseAgreementDal.
     /// </summary>
-    public class PurchaseAnalyticsDal : BaseDal
+    public partial class PurchaseAnalyticsDal : BaseDal
     {
         public PurchaseAnalyticsDal() { }
     }

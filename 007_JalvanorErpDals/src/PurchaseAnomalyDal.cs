@@ -4,7 +4,7 @@ using Jalvanor.Erp.Models.Entites;
 
 namespace Jalvanor.Erp.Dals
 {
-    public class PurchaseAnomalyDal : BaseDal
+    public partial class PurchaseAnomalyDal : BaseDal
     {
         /// <summary>
         /// The window is counted in days, so 90 spans about three months.

@@ -13,7 +13,7 @@ namespace Jalvanor.Erp.Dals
     /// 直接访问采购明细表和订单表，实时计算预算执行情况
     /// 预算值存储在 DataParam 表
     /// </summary>
-    public class PurchaseBudgetDal : BaseDal
+    public partial class PurchaseBudgetDal : BaseDal
     {
         private const string BudgetCodePrefix = "PurchaseBudget_";
 

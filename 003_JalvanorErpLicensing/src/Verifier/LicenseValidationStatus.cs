@@ -43,24 +43,9 @@ public enum LicenseValidationStatus
     /// <summary>尚无 License 或本地企业信息读取失败 (宿主给出的降级结果)。</summary>
     GracePeriod,
 
-    /// <summary>只读。</summary>
-    ReadOnly,
-
-    /// <summary>即将到期。</summary>
-    ExpiringSoon,
-
     /// <summary>网络不可用。</summary>
     NetworkUnavailable,
 
-    /// <summary>尚未激活。</summary>
-    NotYetActivated,
-
-    /// <summary>硬件不匹配。</summary>
-    HardwareMismatch,
-
     /// <summary>License 损坏。</summary>
-    CorruptLicense,
-
-    /// <summary>签名错误。</summary>
-    BadSignature
+    CorruptLicense
 }

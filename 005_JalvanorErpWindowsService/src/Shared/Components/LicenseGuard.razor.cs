@@ -82,7 +82,7 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Components
                 builder.AddContent(8, Result.Reason);
                 builder.CloseElement();
 
-                if (Result.Status == LicenseValidationStatus.ExpiringSoon)
+                if (Result.Status == LicenseValidationStatus.ValidExpiringSoon)
                 {
                     // The two branches use separate sequence ranges. AddActionButton takes five
                     // numbers, so 9–13 here and 14–18 below. This keeps the diff from treating one
@@ -230,7 +230,7 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Components
             }
 
             // The dedupe key includes DaysRemaining, so an unchanged status still pushes again
-            // when the day count changes. For example, "ExpiringSoon:5" becomes "ExpiringSoon:4".
+            // when the day count changes. For example, "ValidExpiringSoon:5" becomes "ValidExpiringSoon:4".
             var statusKey = $"{Result.Status}:{Result.DaysRemaining}";
             if (statusKey == LastPushedStatus)
             {
@@ -264,9 +264,9 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Components
         {
             return status switch
             {
-                LicenseValidationStatus.ExpiringSoon    => "warn",
+                LicenseValidationStatus.ValidExpiringSoon    => "warn",
                 LicenseValidationStatus.NetworkUnavailable => "warn",
-                LicenseValidationStatus.NotYetActivated => "info",
+                LicenseValidationStatus.NotActivated => "info",
                 _                                       => "danger"
             };
         }
@@ -275,13 +275,13 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Components
         {
             return status switch
             {
-                LicenseValidationStatus.ExpiringSoon      => "⏰",
+                LicenseValidationStatus.ValidExpiringSoon      => "⏰",
                 LicenseValidationStatus.NetworkUnavailable => "📡",
-                LicenseValidationStatus.NotYetActivated   => "🔑",
+                LicenseValidationStatus.NotActivated   => "🔑",
                 LicenseValidationStatus.Expired           => "⛔",
-                LicenseValidationStatus.HardwareMismatch  => "🚫",
+                LicenseValidationStatus.DeviceMismatch  => "🚫",
                 LicenseValidationStatus.CorruptLicense    => "⚠️",
-                LicenseValidationStatus.BadSignature      => "⚠️",
+                LicenseValidationStatus.SignatureInvalid    => "⚠️",
                 _                                         => "⛔"
             };
         }

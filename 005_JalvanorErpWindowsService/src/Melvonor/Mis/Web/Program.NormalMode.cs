@@ -401,6 +401,7 @@ namespace Melvonor.Mis.Web
             services.AddScoped(sp => sp.GetRequiredService<IMedicalSiServiceFactory>().Create());
             services.AddSingleton<Jalvanor.Erp.Windows.Service.Services.DataCollection.IMedicalDataCollectionService, Jalvanor.Erp.Windows.Service.Services.DataCollection.MedicalDataCollectionService>();
             services.AddScoped<Jalvanor.Erp.Windows.Service.Services.DataCollection.IMedicalDataReportService, Jalvanor.Erp.Windows.Service.Services.DataCollection.HeiLongJiang.HeiLongJiangDataReportService>();
+            services.AddSingleton<Jalvanor.Erp.Windows.Service.Services.Nhsa.NhsaLookupService>();
 
             // ── 码上放心（追溯码） ──
             services.AddScoped<AliHealthBlazorApiService>();
