@@ -105,6 +105,16 @@ namespace Jalvanor.Erp.Dals
                 Orm.Insert(d).ExecuteAffrows();
             }
 
+            // 基础参数：内置条目（固定 Id），系统设置按这些行读写
+            var paramIds = DbConstDefinitionDataParam.AllDataParams.Select(d => d.Id).ToList();
+            var haveParams = Orm.Select<DataParamEntity>().Where(it => paramIds.Contains(it.Id)).ToList(it => it.Id);
+            foreach (var d in DbConstDefinitionDataParam.AllDataParams.Where(d => !haveParams.Contains(d.Id)))
+            {
+                d.TenantId = tenantId;
+                d.CreationTime = DateTime.Now;
+                Orm.Insert(d).ExecuteAffrows();
+            }
+
             // 权限：由菜单目录生成，Id 由 Code 派生
             var havePermissions = Orm.Select<SysPermissionEntity>().Where(it => it.TenantId == tenantId).ToList(it => it.Id);
             foreach (var p in ConstDefinitionPermission.AllPermissionsStatic.Where(p => !havePermissions.Contains(p.Id)))

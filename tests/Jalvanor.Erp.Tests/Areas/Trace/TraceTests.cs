@@ -1,0 +1,182 @@
+using System.Net.Sockets;
+using Jalvanor.Erp.Dals;
+using Jalvanor.Erp.Dals.Audit;
+using Jalvanor.Erp.Dals.Repository;
+using Jalvanor.Erp.Dals.Repository.Trade;
+using Jalvanor.Erp.Models.Common.Definitions;
+using Jalvanor.Erp.Models.Common.Enums;
+using Jalvanor.Erp.Models.Common.Interfaces;
+using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Jalvanor.Erp.Tests.Web;
+using Jalvanor.Erp.Windows.Service.Services.AliHealth;
+using Jalvanor.Erp.Windows.Service.Services.SystemContext;
+using Melvonor.Mis.Web;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Jalvanor.Erp.Tests.Areas.Trace;
+
+/// <summary>The trace platform stand-in (stubs/TracePlatform) checking signatures with <see cref="Secret"/>.</summary>
+public sealed class TracePlatformStandIn : IDisposable
+{
+    public const string Secret = "trace-secret";
+    public int Port { get; } = ChildProgram.FreePort();
+    private readonly ChildProgram process;
+
+    public TracePlatformStandIn()
+    {
+        process = new ChildProgram("stubs/TracePlatform", "TracePlatform", new Dictionary<string, string>(), $"--port={Port}", $"--app-secret={Secret}");
+        for (var deadline = DateTime.UtcNow.AddSeconds(30); ; Thread.Sleep(200))
+        {
+            try { using var tcp = new TcpClient("127.0.0.1", Port); break; }
+            catch (SocketException) when (DateTime.UtcNow < deadline) { }
+        }
+        // AliHealthBlazorApiService reads the gateway address from here on each call.
+        Environment.SetEnvironmentVariable("QWX_ALIHEALTH_TOP_URL", $"http://127.0.0.1:{Port}/router/rest");
+    }
+
+    /// <summary>A manufacturer reports a package and its child codes (the codes become known/active).</summary>
+    public void ReportPackage(string parent, params string[] childCodes)
+    {
+        using var http = new HttpClient();
+        var form = new FormUrlEncodedContent(new Dictionary<string, string>
+            { ["parent_code"] = parent, ["child_codes"] = string.Join(',', childCodes), ["code_pack_level"] = "1" });
+        http.PostAsync($"http://127.0.0.1:{Port}/codes", form).Result.EnsureSuccessStatusCode();
+    }
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("QWX_ALIHEALTH_TOP_URL", null);
+        process.Dispose();
+    }
+}
+
+/// <summary>
+/// Issue 17's jobs through the services RunNormalMode registers, the 码上放心 settings saved as the settings
+/// pages save them (DataParamDal) into the program's own system context.
+/// </summary>
+[Collection("SalesSideDb")]
+public sealed class TraceTests : IClassFixture<TracePlatformStandIn>, IDisposable
+{
+    private readonly SalesSideDb db;
+    private readonly TracePlatformStandIn platform;
+    private readonly ServiceProvider root;
+    private readonly IServiceScope scope;
+    private readonly IDisposable audit;
+
+    public TraceTests(SalesSideDb db, TracePlatformStandIn platform)
+    {
+        (this.db, this.platform) = (db, platform);
+        var services = new ServiceCollection().AddLogging();
+        Program.AddNormalModeServices(services, new ConfigurationBuilder().Build());
+        services.AddSingleton<ICurrentUser>(db.User);
+        root = services.BuildServiceProvider();
+        ((HostedSystemContext)root.GetRequiredService<ISystemContext>()).Refresh();
+        scope = root.CreateScope();
+        audit = AmbientAuditContext.Push(db.User.ToAuditContext());
+        SaveSettings(new()
+        {
+            ["AlibabaAppKey"] = "12345678", ["AlibabaAppSecret"] = TracePlatformStandIn.Secret, ["AlibabaRefEntId"] = "ENT-STORE",
+            ["AlibabaEntId"] = "ENT-STORE", ["TraceUploadEnabled"] = "true", ["TraceUploadEnableXS"] = "true", ["TraceDownloadEnabled"] = "true",
+        });
+    }
+
+    public void Dispose()
+    {
+        audit.Dispose();
+        scope.Dispose();
+        root.Dispose();
+    }
+
+    private T Get<T>() where T : notnull => scope.ServiceProvider.GetRequiredService<T>();
+
+    /// <summary>
+    /// Saved as the settings pages save them. The fresh database holds no parameter rows (AutoUpdate seeds none, and a row
+    /// BatchSaveDataParams inserts has no ValueDataType, so it reads as unset): the built-in definitions are put in first.
+    /// </summary>
+    private void SaveSettings(Dictionary<string, string> values)
+    {
+        var fsql = OrmDb.Instance.Fsql;
+        foreach (var param in DbConstDefinitionDataParam.AllDataParams.Where(p => values.ContainsKey(p.Code)))
+            if (!fsql.Select<DataParamEntity>().Where(p => p.TenantId == db.TenantId && p.Code == param.Code).Any())
+            {
+                var row = Mapster.TypeAdapter.Adapt<DataParamEntity>(param);
+                row.TenantId = db.TenantId;
+                fsql.Insert(row).ExecuteAffrows();
+            }
+        Get<DataParamDal>().BatchSaveDataParams(db.TenantId, values);
+    }
+
+    private static string Code() => string.Concat(Guid.NewGuid().ToByteArray().Concat(Guid.NewGuid().ToByteArray()).Select(b => (b % 10).ToString()))[..20];
+
+    /// <summary>Codes saved with an order as TradeSaleDal / the purchase receipt save them (approved at once: queued).</summary>
+    private async Task<string> SaveOrderCodesAsync(OrderType type, string level, params string[] codes)
+    {
+        var orderNo = type + DateTime.Now.ToString("HHmmssfff");
+        var uow = Get<IJalvanorUnitOfWork>();
+        await uow.BeginTransactionAsync();
+        await Get<IMoncodeRepositoryService>().SaveAsync(uow.FreeSqlUnitOfWork,
+            codes.Select(c => new TradeMoncodeEntity { MonCode = c, Code = c, GoodCode = "T10001", BatchNo = "B1", CodeLevel = level, Quantity = 1 }).ToList(),
+            new MoncodeSaveOptions { TenantId = db.TenantId, OrderNo = orderNo, OrderType = type, OperationTime = DateTime.Now,
+                DeleteMode = MoncodeDeleteMode.ByOrderAndType, ForceAuditStatus = AuditStatus.Approved });
+        await uow.CommitAsync();
+        return orderNo;
+    }
+
+    private List<string> UploadStatuses(string billCode) =>
+        Get<TraceUploadQueueDal>().GetBillEntities(billCode, db.TenantId).Select(r => r.UploadStatus).Distinct().ToList();
+
+    [Fact]
+    public async Task SaleCodes_QueuedByTheSale_AreUploadedByTheJob_AndTheirStatusConfirmed()
+    {
+        var (a, b) = (Code(), Code());
+        platform.ReportPackage(Code(), a, b);
+        var orderNo = await SaveOrderCodesAsync(OrderType.Sale, "1", a, b);
+        Assert.Equal(["pending"], UploadStatuses(orderNo));
+
+        var run = await root.GetRequiredService<TraceUploadProcessor>().UploadAllBillAsync();
+
+        Assert.Equal((1, 1), (run.Uploaded, run.ConfirmedSuccess));
+        Assert.Equal(["success"], UploadStatuses(orderNo));
+    }
+
+    [Fact]
+    public async Task SaleCodes_NoneActiveYet_StayPendingAndAreNotSent()
+    {
+        var orderNo = await SaveOrderCodesAsync(OrderType.Sale, "1", Code());
+
+        var run = await root.GetRequiredService<TraceUploadProcessor>().UploadAllBillAsync();
+
+        Assert.Equal((0, 1), (run.Uploaded, run.Skipped));
+        Assert.Equal(["pending"], UploadStatuses(orderNo));
+    }
+
+    [Fact]
+    public async Task ReceiptParentCode_ChildCodesDownloadedByTheJob()
+    {
+        var (parent, c1, c2) = (Code(), Code(), Code());
+        platform.ReportPackage(parent, c1, c2);
+        var orderNo = await SaveOrderCodesAsync(OrderType.AtBuyin, "2", parent);
+
+        var run = await root.GetRequiredService<TraceDownloadProcessor>().DownloadAllAsync();
+
+        Assert.Equal((1, 2), (run.Downloaded, run.ChildCodes));
+        var children = OrmDb.Instance.Fsql.Select<TradeMoncodeEntity>().Where(m => m.OrderNo == orderNo && m.ParentCode == parent).ToList(m => m.MonCode);
+        Assert.Equal(new[] { c1, c2 }.Order(), children.Order());
+    }
+
+    [Fact]
+    public async Task SignedRequest_WithTheWrongSecret_IsRefusedByThePlatform()
+    {
+        var parent = Code();
+        platform.ReportPackage(parent, Code());
+        Assert.Equal((true, (string?)null), await Get<AliHealthBlazorApiService>().QueryCodeActiveAsync(parent));
+
+        SaveSettings(new() { ["AlibabaAppSecret"] = "wrong-secret" });
+        var (_, error) = await Get<AliHealthBlazorApiService>().QueryCodeActiveAsync(parent);
+
+        Assert.StartsWith("25", error);
+    }
+}
