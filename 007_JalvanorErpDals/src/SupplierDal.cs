@@ -16,7 +16,7 @@ namespace Jalvanor.Erp.Dals
 	/// <summary>
 	/// 供货商模块数据访问层，负责供货商基础信息、账户历史和审批相关查询。
 	/// </summary>
-	public class SupplierDal : BaseDal<SupplierEntity>
+	public partial class SupplierDal : BaseDal<SupplierEntity>
 	{
 		private readonly ISupplierRepository Repository;
 		private readonly IJalvanorUnitOfWork Uow;
