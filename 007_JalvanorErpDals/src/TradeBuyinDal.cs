@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using static Jalvanor.Erp.Dals.TradeDocumentHelper;
 
 namespace Jalvanor.Erp.Dals
 {
@@ -40,14 +41,14 @@ namespace Jalvanor.Erp.Dals
         /// </summary>
         public async Task<BuyinInfoDto> SaveBuyinOrderAsync(CreateBuyinParam input)
         {
-            await InTransactionAsync(() => SaveCoreAsync(input));
+            await InTransactionAsync(Uow, () => SaveCoreAsync(input));
             return input.Info;
         }
 
         /// <summary>Saves, then audits with the given status, in one transaction.</summary>
         public async Task<BuyinInfoDto> SaveAndAuditBuyinAsync(CreateBuyinParam input, AuditStatus auditStatus)
         {
-            await InTransactionAsync(async () =>
+            await InTransactionAsync(Uow, async () =>
             {
                 await SaveCoreAsync(input);
                 AuditCore(input, auditStatus);
@@ -62,7 +63,7 @@ namespace Jalvanor.Erp.Dals
         /// </summary>
         public async Task<BuyinInfoDto> AuditBuyinOrderAsync(AuditBuyinParam input)
         {
-            await InTransactionAsync(() =>
+            await InTransactionAsync(Uow, () =>
             {
                 AuditCore(input, input.AuditStatus);
                 return Task.CompletedTask;
@@ -75,7 +76,7 @@ namespace Jalvanor.Erp.Dals
         /// </summary>
         public async Task<BuyinInfoDto> SaveBuyinWithReverseChainAsync(CreateBuyinParam input, ReverseGenChainParam chain, AuditStatus auditStatus = AuditStatus.Pending)
         {
-            await InTransactionAsync(async () =>
+            await InTransactionAsync(Uow, async () =>
             {
                 var m = input.Info.Main;
                 var orm = Uow.FreeSqlUnitOfWork.Orm;
@@ -389,30 +390,6 @@ namespace Jalvanor.Erp.Dals
                 .WhereIf(!string.IsNullOrWhiteSpace(kw), (d, m, g) => d.GoodCode.Contains(kw) || g.GoodName.Contains(kw) || d.BatchNo.Contains(kw))
                 .UsePage(input, out total)
                 .OrderByDescending((d, m, g) => m.OrderTime).ThenBy((d, m, g) => d.Index);
-        }
-
-        private static void Stamp(Models.Entites.Base.BaseEntity e, BaseParam input)
-        {
-            e.TenantId = input.TenantId;
-            if (string.IsNullOrEmpty(e.CreatorId)) { e.CreatorId = input.CreatorId; e.CreatorName = input.CreatorName; }
-            if (e.CreationTime == default) e.CreationTime = DateTime.Now;
-            e.LastModifierId = input.CreatorId;
-        }
-
-        /// <summary>Runs work in the unit of work's transaction: committed when it returns, rolled back when it throws.</summary>
-        private async Task InTransactionAsync(Func<Task> work)
-        {
-            await Uow.BeginTransactionAsync();
-            try
-            {
-                await work();
-                await Uow.CommitAsync();
-            }
-            catch
-            {
-                await Uow.RollbackAsync();
-                throw;
-            }
         }
     }
 }

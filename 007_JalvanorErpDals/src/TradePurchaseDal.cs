@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using static Jalvanor.Erp.Dals.TradeDocumentHelper;
 
 namespace Jalvanor.Erp.Dals
 {
@@ -62,7 +63,7 @@ namespace Jalvanor.Erp.Dals
                 return e;
             }).ToList();
 
-            await InTransactionAsync(async () =>
+            await InTransactionAsync(Uow, async () =>
             {
                 await OrderRepo.SaveMainAsync(input, main);
                 await OrderRepo.SyncDetailsAsync(input, main.OrderNo, details);
@@ -86,7 +87,7 @@ namespace Jalvanor.Erp.Dals
                 ?? throw new Exception($"无效的单据编号 {orderNo}！");
             var order = input.Order.Adapt<TradePurchaseMainEntity>();
             order.OrderType = OrderType.Purchase;
-            await InTransactionAsync(() =>
+            await InTransactionAsync(Uow, () =>
             {
                 var uow = (IRepositoryUnitOfWork)Uow.FreeSqlUnitOfWork;
                 if (input.AuditStatus == AuditStatus.Approved)
@@ -112,7 +113,7 @@ namespace Jalvanor.Erp.Dals
         {
             var main = await FirstAsync(it => it.TenantId == tenantId && it.OrderNo == orderNo) ?? throw new Exception("采购订单不存在");
             if (main.AuditStatus == AuditStatus.Approved) throw new Exception("已审核的采购订单不允许删除");
-            await InTransactionAsync(() => OrderRepo.DeleteOrderAsync(new BaseParam { TenantId = tenantId }, orderNo));
+            await InTransactionAsync(Uow, () => OrderRepo.DeleteOrderAsync(new BaseParam { TenantId = tenantId }, orderNo));
             return true;
         }
 
@@ -184,30 +185,6 @@ namespace Jalvanor.Erp.Dals
                 .WhereIf(!string.IsNullOrWhiteSpace(kw), (d, m, g) => d.GoodCode.Contains(kw) || g.GoodName.Contains(kw) || d.BatchNo.Contains(kw))
                 .UsePage(input, out total)
                 .OrderByDescending((d, m, g) => m.OrderTime).ThenBy((d, m, g) => d.Index);
-        }
-
-        private static void Stamp(Models.Entites.Base.BaseEntity e, BaseParam input)
-        {
-            e.TenantId = input.TenantId;
-            if (string.IsNullOrEmpty(e.CreatorId)) { e.CreatorId = input.CreatorId; e.CreatorName = input.CreatorName; }
-            if (e.CreationTime == default) e.CreationTime = DateTime.Now;
-            e.LastModifierId = input.CreatorId;
-        }
-
-        /// <summary>Runs work in the unit of work's transaction: committed when it returns, rolled back when it throws.</summary>
-        private async Task InTransactionAsync(Func<Task> work)
-        {
-            await Uow.BeginTransactionAsync();
-            try
-            {
-                await work();
-                await Uow.CommitAsync();
-            }
-            catch
-            {
-                await Uow.RollbackAsync();
-                throw;
-            }
         }
     }
 }

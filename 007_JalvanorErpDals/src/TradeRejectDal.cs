@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using static Jalvanor.Erp.Dals.TradeDocumentHelper;
 
 namespace Jalvanor.Erp.Dals
 {
@@ -55,7 +56,7 @@ namespace Jalvanor.Erp.Dals
                 if (e.CreationTime == default) e.CreationTime = DateTime.Now;
                 return e;
             }).ToList();
-            InTransactionAsync(async () =>
+            InTransactionAsync(Uow, async () =>
             {
                 await ListRepo.DeleteAsync(it => it.TenantId == main.TenantId && it.OrderNo == main.OrderNo);
                 await DeleteAsync(it => it.TenantId == main.TenantId && (it.OrderNo == main.OrderNo || it.Id == main.Id));
@@ -72,7 +73,7 @@ namespace Jalvanor.Erp.Dals
             if (!Orm.Select<TradeRejectMainEntity>().UseTenant(input).Any(it => it.OrderNo == orderNo))
                 throw new Exception($"无效的单据编号 {orderNo}！");
             var order = input.Order.Adapt<TradeRejectMainEntity>();
-            InTransactionAsync(() =>
+            InTransactionAsync(Uow, () =>
             {
                 AuditRepo.Audit(Uow.FreeSqlUnitOfWork, input, order, input.AuditStatus);
                 return Task.CompletedTask;
@@ -119,22 +120,6 @@ namespace Jalvanor.Erp.Dals
                 .OrderByDescending((d, m, g) => m.OrderTime).ThenBy((d, m, g) => d.Index)
                 .ToList<RejectListDto>();
             return new PageList<RejectListDto>(rows, input) { TotalCount = total };
-        }
-
-        /// <summary>Runs work in the unit of work's transaction: committed when it returns, rolled back when it throws.</summary>
-        private async Task InTransactionAsync(Func<Task> work)
-        {
-            await Uow.BeginTransactionAsync();
-            try
-            {
-                await work();
-                await Uow.CommitAsync();
-            }
-            catch
-            {
-                await Uow.RollbackAsync();
-                throw;
-            }
         }
     }
 }

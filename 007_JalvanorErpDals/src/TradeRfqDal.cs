@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using static Jalvanor.Erp.Dals.TradeDocumentHelper;
 
 namespace Jalvanor.Erp.Dals
 {
@@ -65,7 +66,7 @@ namespace Jalvanor.Erp.Dals
                 if (e.CreationTime == default) e.CreationTime = DateTime.Now;
                 return e;
             }).ToList();
-            InTransactionAsync(async () =>
+            InTransactionAsync(Uow, async () =>
             {
                 await OrderRepo.SaveMainAsync(input, main);
                 await OrderRepo.SyncDetailsAsync(input, main.OrderNo, details);
@@ -117,7 +118,7 @@ namespace Jalvanor.Erp.Dals
         /// </summary>
         public async Task SelectSupplierAsync(SelectSupplierParam input)
         {
-            await InTransactionAsync(async () =>
+            await InTransactionAsync(Uow, async () =>
             {
                 var orderNos = new HashSet<string>();
                 foreach (var sel in input.Selections ?? new List<RfqSupplierSelection>())
@@ -148,7 +149,7 @@ namespace Jalvanor.Erp.Dals
             if (info.Main.RfqStatus == RfqStatus.Converted || info.Main.RfqStatus == RfqStatus.Cancelled)
                 throw new Exception("询价单已生成采购订单或已取消。单号：" + input.OrderNo);
             var poNos = new List<string>();
-            await InTransactionAsync(async () =>
+            await InTransactionAsync(Uow, async () =>
             {
                 foreach (var group in info.Details.Where(d => !string.IsNullOrEmpty(d.SupplierId)).GroupBy(d => d.SupplierId))
                 {
@@ -183,22 +184,6 @@ namespace Jalvanor.Erp.Dals
             var main = await FirstAsync(it => it.TenantId == input.TenantId && it.OrderNo == orderNo) ?? throw new Exception("询价单不存在：" + orderNo);
             if (main.RfqStatus == RfqStatus.Converted) throw new Exception("询价单已生成采购订单。单号：" + orderNo);
             Orm.Update<TradeRfqMainEntity>().UseTenant(input).Set(it => it.RfqStatus, status).Where(it => it.OrderNo == orderNo).ExecuteAffrows();
-        }
-
-        /// <summary>Runs work in the unit of work's transaction: committed when it returns, rolled back when it throws.</summary>
-        private async Task InTransactionAsync(Func<Task> work)
-        {
-            await Uow.BeginTransactionAsync();
-            try
-            {
-                await work();
-                await Uow.CommitAsync();
-            }
-            catch
-            {
-                await Uow.RollbackAsync();
-                throw;
-            }
         }
     }
 }

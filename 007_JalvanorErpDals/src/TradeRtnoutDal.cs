@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using static Jalvanor.Erp.Dals.TradeDocumentHelper;
 
 namespace Jalvanor.Erp.Dals
 {
@@ -74,7 +75,7 @@ namespace Jalvanor.Erp.Dals
                     moncodes.Add(m);
                 }
             }
-            await InTransactionAsync(async () =>
+            await InTransactionAsync(Uow, async () =>
             {
                 await ListRepo.DeleteAsync(it => it.TenantId == input.TenantId && it.OrderNo == main.OrderNo);
                 await DeleteAsync(it => it.TenantId == input.TenantId && (it.OrderNo == main.OrderNo || it.Id == main.Id));
@@ -104,7 +105,7 @@ namespace Jalvanor.Erp.Dals
                 throw new Exception("退货单已审核出库，不允许重复审核或反审核。单号：" + orderNo);
             var order = input.Order.Adapt<TradeRtnoutMainEntity>();
             order.OrderType = OrderType.Allin;
-            InTransactionAsync(() =>
+            InTransactionAsync(Uow, () =>
             {
                 var uow = Uow.FreeSqlUnitOfWork;
                 AuditRepo.Audit(uow, input, order, input.AuditStatus);
@@ -127,7 +128,7 @@ namespace Jalvanor.Erp.Dals
         {
             var main = Orm.Select<TradeRtnoutMainEntity>().Where(it => it.TenantId == tenantId && it.OrderNo == orderNo).ToOne() ?? throw new Exception("退货单不存在");
             if (main.AuditStatus == AuditStatus.Approved) throw new Exception("已审核的退货单不允许删除");
-            InTransactionAsync(async () =>
+            InTransactionAsync(Uow, async () =>
             {
                 await MoncodeRepoService.DeleteByOrderAsync(Uow.FreeSqlUnitOfWork, tenantId, orderNo, OrderType.Allin);
                 await ListRepo.DeleteAsync(it => it.TenantId == tenantId && it.OrderNo == orderNo);
@@ -248,30 +249,6 @@ namespace Jalvanor.Erp.Dals
                 .WhereIf(end != null, (d, m, g, s) => m.OrderTime <= end)
                 .WhereIf(!string.IsNullOrWhiteSpace(supplierId), (d, m, g, s) => m.SupplierId == supplierId)
                 .WhereIf(auditStatus != AuditStatus.All, (d, m, g, s) => m.AuditStatus == auditStatus);
-        }
-
-        private static void Stamp(Models.Entites.Base.BaseEntity e, BaseParam input)
-        {
-            e.TenantId = input.TenantId;
-            if (string.IsNullOrEmpty(e.CreatorId)) { e.CreatorId = input.CreatorId; e.CreatorName = input.CreatorName; }
-            if (e.CreationTime == default) e.CreationTime = DateTime.Now;
-            e.LastModifierId = input.CreatorId;
-        }
-
-        /// <summary>Runs work in the unit of work's transaction: committed when it returns, rolled back when it throws.</summary>
-        private async Task InTransactionAsync(Func<Task> work)
-        {
-            await Uow.BeginTransactionAsync();
-            try
-            {
-                await work();
-                await Uow.CommitAsync();
-            }
-            catch
-            {
-                await Uow.RollbackAsync();
-                throw;
-            }
         }
     }
 }
