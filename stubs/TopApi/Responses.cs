@@ -506,46 +506,9 @@ namespace Top.Api.Response
         }
     }
 
-    public class AlibabaAlihealthDrugLsydRetailSearchbillResponse : TopResponse
+    /// <summary>The retail bill search answers in the same shape as the bill search.</summary>
+    public class AlibabaAlihealthDrugLsydRetailSearchbillResponse : AlibabaAlihealthDrugLsydSearchbillResponse
     {
-        public ResultDomain Result { get; set; }
-
-        public class ResultDomain
-        {
-            public bool ResponseSuccess { get; set; }
-            public bool Success { get; set; }
-            public string MsgCode { get; set; }
-            public string MsgInfo { get; set; }
-            public ModelDomain Model { get; set; }
-        }
-
-        public class ModelDomain
-        {
-            public long TotalNum { get; set; }
-            public long Pages { get; set; }
-            public List<BillChkInOutDoDomain> ResultList { get; set; }
-        }
-
-        public class BillChkInOutDoDomain
-        {
-            public string AgentUserName { get; set; }
-            public string BillCode { get; set; }
-            public string BillId { get; set; }
-            public string BillTime { get; set; }
-            public string BillType { get; set; }
-            public string BillTypeName { get; set; }
-            public string FromRefUserId { get; set; }
-            public string FromUserName { get; set; }
-            public string ProcessDate { get; set; }
-            public string ProduceDate { get; set; }
-            public string RefUserId { get; set; }
-            public string RefUserName { get; set; }
-            public string SubProcessFlag { get; set; }
-            public string ToRefUserId { get; set; }
-            public string ToUserName { get; set; }
-            public string UploadFileName { get; set; }
-            public string UserRoleType { get; set; }
-        }
     }
 
     public class AlibabaAlihealthDrugLsydSearchbillDetailResponse : TopResponse
