@@ -80,6 +80,31 @@ public sealed class RunningService : IAsyncLifetime
         cmd.Parameters.AddWithValue("@tenant", tenantId);
         return Convert.ToInt64(cmd.ExecuteScalar());
     }
+
+    /// <summary>
+    /// Registers the enterprise as the portal's sign-up page and the login page's "registered" handler (login.js) do it;
+    /// returns pull-registered's answer.
+    /// </summary>
+    public async Task<JsonObject> RegisterAsync(string mobile, string entpName)
+    {
+        var tenantId = (string)(await Service.GetFromJsonAsync<JsonObject>("/api/SysEntpInfo/system-info"))["tenantId"];
+        var signUp = await Portal.PostAsJsonAsync("/sms/RegEntpInfo", new { tenantId, mobile, entpName });
+        Assert.Equal(200, (int)(await signUp.Content.ReadFromJsonAsync<JsonObject>())["code"]);
+        var code = (string)(await Portal.GetFromJsonAsync<JsonArray>($"/sms/outbox?mobile={mobile}"))[0]["code"];
+        var pulled = await Service.PostAsJsonAsync("/api/SysEntpInfo/pull-registered", new { TenantId = tenantId, Mobile = mobile, VerifyCode = code });
+        Assert.True(pulled.IsSuccessStatusCode, await pulled.Content.ReadAsStringAsync());
+        return await pulled.Content.ReadFromJsonAsync<JsonObject>();
+    }
+
+    /// <summary>Posts the login as /login does: the login name and the upper-case MD5 of the password.</summary>
+    public async Task<(JsonObject Body, string Cookie)> LoginAsync(string loginName, string password)
+    {
+        var md5 = password == null ? "" : Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(password)));
+        var response = await Service.PostAsJsonAsync("/api/auth/login", new { loginName, password = md5 });
+        response.EnsureSuccessStatusCode();
+        var cookie = response.Headers.TryGetValues("Set-Cookie", out var values) ? values.FirstOrDefault(v => v.StartsWith("QiWangXing.Auth=")) : null;
+        return (await response.Content.ReadFromJsonAsync<JsonObject>(), cookie);
+    }
 }
 
 public class NormalModeTests(RunningService host) : IClassFixture<RunningService>
@@ -116,40 +141,23 @@ public class NormalModeTests(RunningService host) : IClassFixture<RunningService
     [Fact]
     public async Task Login_is_refused_until_the_enterprise_registers_then_checks_the_password()
     {
-        var (blocked, blockedCookie) = await Login("admin", "123456");
+        var (blocked, blockedCookie) = await host.LoginAsync("admin", "123456");
         Assert.False((bool)blocked["success"]);
         Assert.Contains("注册企业", (string)blocked["message"]);
         Assert.Null(blockedCookie);
 
-        // Registration as the portal's sign-up page and the login page's "registered" handler (login.js) do it.
-        const string mobile = "13800138000";
-        var tenantId = (string)(await host.Service.GetFromJsonAsync<JsonObject>("/api/SysEntpInfo/system-info"))["tenantId"];
-        var signUp = await host.Portal.PostAsJsonAsync("/sms/RegEntpInfo", new { tenantId, mobile, entpName = "测试大药房" });
-        Assert.Equal(200, (int)(await signUp.Content.ReadFromJsonAsync<JsonObject>())["code"]);
-        var code = (string)(await host.Portal.GetFromJsonAsync<JsonArray>($"/sms/outbox?mobile={mobile}"))[0]["code"];
-        var pulled = await host.Service.PostAsJsonAsync("/api/SysEntpInfo/pull-registered", new { TenantId = tenantId, Mobile = mobile, VerifyCode = code });
-        Assert.True(pulled.IsSuccessStatusCode, await pulled.Content.ReadAsStringAsync());
-        Assert.Equal("测试大药房", (string)(await pulled.Content.ReadFromJsonAsync<JsonObject>())["regInfo"]["entpName"]);
+        var pulled = await host.RegisterAsync("13800138000", "测试大药房");
+        Assert.Equal("测试大药房", (string)pulled["regInfo"]["entpName"]);
 
-        var (signedIn, cookie) = await Login("admin", "123456");
+        var (signedIn, cookie) = await host.LoginAsync("admin", "123456");
         Assert.True((bool)signedIn["success"], (string)signedIn["message"]);
         Assert.StartsWith("QiWangXing.Auth=", cookie);
 
-        var (wrong, wrongCookie) = await Login("admin", "654321");
+        var (wrong, wrongCookie) = await host.LoginAsync("admin", "654321");
         Assert.Equal("账号或密码错误", (string)wrong["message"]);
         Assert.Null(wrongCookie);
 
-        var (empty, _) = await Login("admin", null);
+        var (empty, _) = await host.LoginAsync("admin", null);
         Assert.Equal("请输入密码", (string)empty["message"]);
-    }
-
-    /// <summary>Posts the login as /login does: the login name and the upper-case MD5 of the password.</summary>
-    private async Task<(JsonObject Body, string Cookie)> Login(string loginName, string password)
-    {
-        var md5 = password == null ? "" : Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(password)));
-        var response = await host.Service.PostAsJsonAsync("/api/auth/login", new { loginName, password = md5 });
-        response.EnsureSuccessStatusCode();
-        var cookie = response.Headers.TryGetValues("Set-Cookie", out var values) ? values.FirstOrDefault(v => v.StartsWith("QiWangXing.Auth=")) : null;
-        return (await response.Content.ReadFromJsonAsync<JsonObject>(), cookie);
     }
 }
