@@ -1,4 +1,5 @@
-// Sign-in page: posts the login name and the upper-case MD5 of the password to /api/auth/login;
+// Sign-in page: posts the login name and the upper-case MD5 of the password to /api/auth/login; a cashier picks
+// their name from /api/auth/cashiers and signs in with /api/auth/pin-login straight to the POS (/pos/main);
 // 「注册企业」 opens the registration portal and hands its "registered" message to /api/SysEntpInfo/pull-registered,
 // as the desktop shell's register window does.
 (function () {
@@ -59,6 +60,28 @@
             show((body && body.message) || ('登录失败 (HTTP ' + res.status + ')'));
         } catch (err) {
             show('登录失败: ' + err.message);
+        }
+    });
+
+    var pinForm = document.getElementById('pinForm'), pinMsg = document.getElementById('pinMessage');
+    fetch('/api/auth/cashiers', { credentials: 'same-origin' }).then(function (r) { return r.json(); }).then(function (list) {
+        (list || []).forEach(function (c) { pinForm.loginName.add(new Option(c.userName || c.loginName, c.loginName)); });
+    }).catch(function () { });
+    pinForm.addEventListener('submit', async function (e) {
+        e.preventDefault();
+        var pin = pinForm.pin.value;
+        pinMsg.className = 'login-msg';
+        if (!pin) { pinMsg.textContent = '请输入密码'; return; }
+        try {
+            var res = await fetch('/api/auth/pin-login', {
+                method: 'POST', credentials: 'same-origin', headers: { 'Content-Type': 'application/json' },
+                body: JSON.stringify({ loginName: pinForm.loginName.value, pin: md5(pin) })
+            });
+            var body = await res.json();
+            if (body && body.success) { window.location.href = '/pos/main'; return; }
+            pinMsg.textContent = (body && body.message) || ('登录失败 (HTTP ' + res.status + ')');
+        } catch (err) {
+            pinMsg.textContent = '登录失败: ' + err.message;
         }
     });
 

@@ -71,6 +71,9 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Components
         /// <summary>容器样式(宽度等)。不传时按 ShowTime 使用默认宽度</summary>
         [Parameter] public string Style { get; set; }
 
+        /// <summary>容器附加的 CSS 类（SaleProfitList 传入）</summary>
+        [Parameter] public string Class { get; set; }
+
         private DateTime?[] RangeValue = new DateTime?[2];
 
         private string ContainerStyle
@@ -89,7 +92,7 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Components
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenElement(0, "div");
-            builder.AddAttribute(1, "class", "jalvanor-daterange" + (ShowTime ? " with-time" : ""));
+            builder.AddAttribute(1, "class", "jalvanor-daterange" + (ShowTime ? " with-time" : "") + (string.IsNullOrWhiteSpace(Class) ? "" : " " + Class));
             builder.AddAttribute(2, "style", ContainerStyle);
             builder.AddElementReferenceCapture(3, value => WrapperRef = value);
             builder.OpenComponent<RangePicker<DateTime?[]>>(4);

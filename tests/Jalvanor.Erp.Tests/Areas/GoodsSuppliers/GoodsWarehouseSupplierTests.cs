@@ -1,8 +1,5 @@
-using System.Reflection;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Repository;
-using Jalvanor.Erp.Dals.Repository.Goods;
-using Jalvanor.Erp.Dals.Repository.Supplier;
 using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
@@ -10,22 +7,51 @@ using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Models.Params.Common;
-using Jalvanor.Erp.Tests.Blls;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Jalvanor.Erp.Windows.Service.Controllers.Mobile;
+using Melvonor.Mis.Web;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Jalvanor.Erp.Tests.Areas.GoodsSuppliers;
 
-/// <summary>Goods, warehouses/shelves and suppliers, through the DALs their pages call (GoodsEditQita, GoodsList, GoodsFirstApproval, WarehouseManage, BatchShelfManage, SupplierEdit, SupplierFirstApproval*).</summary>
+/// <summary>
+/// Goods, warehouses/shelves and suppliers, through the DALs their pages call (GoodsEditQita, GoodsList, GoodsFirstApproval,
+/// WarehouseManage, BatchShelfManage, SupplierEdit, SupplierFirstApproval*) and the mobile goods API, as RunNormalMode's
+/// container hands them out.
+/// </summary>
 [Collection("SalesSideDb")]
-public class GoodsWarehouseSupplierTests(SalesSideDb db)
+public sealed class GoodsWarehouseSupplierTests : IDisposable
 {
+    private readonly SalesSideDb db;
+    private readonly ServiceProvider root;
+    private readonly IServiceScope scope;
+
+    public GoodsWarehouseSupplierTests(SalesSideDb db)
+    {
+        this.db = db;
+        var services = new ServiceCollection().AddLogging();
+        Program.AddNormalModeServices(services, new ConfigurationBuilder().Build());
+        services.AddSingleton<ICurrentUser>(db.User);
+        root = services.BuildServiceProvider();
+        scope = root.CreateScope();
+    }
+
+    public void Dispose()
+    {
+        scope.Dispose();
+        root.Dispose();
+    }
+
+    private T Get<T>() where T : notnull => scope.ServiceProvider.GetRequiredService<T>();
+
     [Fact]
     public void Goods_CreatedByTheEditPage_IsFoundByItsPinyinCode_CountedByType_AndFirstApproved()
     {
         var fsql = OrmDb.Instance.Fsql;
-        var uow = new JalvanorUnitOfWork(fsql);
-        var dal = new GoodsBaseinfoDal(new GoodsBaseinfoRepository(fsql, uow), uow, db.User);
+        var dal = Get<GoodsBaseinfoDal>();
         // GoodsEditQita: code from CreateGoodCode, DoCode = PinyinHelper.GetFirstLetters(name) (健胃消食片 → JWXSP).
         var code = dal.CreateGoodCode(new CreateGoodCodeParam { TenantId = db.TenantId });
         var entity = new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "健胃消食片", DoCode = "JWXSP", Unit = "盒", GoodType = GoodsType.BaoJianPin, State = GoodsStatus.Available };
@@ -46,17 +72,17 @@ public class GoodsWarehouseSupplierTests(SalesSideDb db)
     {
         var q = new BaseGetParam { TenantId = db.TenantId };
         var wh = new WarehouseEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, WarehouseCode = "W01", WarehouseName = "主仓" };
-        Assert.Equal(1, new WarehouseDal().Insert(wh));
-        Assert.True(new WarehouseDal().ExistsCode(q, "W01"));
+        Assert.Equal(1, Get<WarehouseDal>().Insert(wh));
+        Assert.True(Get<WarehouseDal>().ExistsCode(q, "W01"));
         var zone = new WarehouseZoneEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, WarehouseId = wh.Id.ToString(), WarehouseName = wh.WarehouseName, ZoneCode = "Z1", ZoneName = "常温区" };
-        new WarehouseZoneDal().Insert(zone);
+        Get<WarehouseZoneDal>().Insert(zone);
         var shelf = new WarehouseShelfEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, ZoneId = zone.Id.ToString(), ZoneName = zone.ZoneName, WarehouseId = zone.WarehouseId, WarehouseName = wh.WarehouseName, ShelfCode = "A-01", ShelfName = "A架1层" };
-        new WarehouseShelfDal().Insert(shelf);
-        Assert.Equal("Z1", Assert.Single(new WarehouseZoneDal().GetActiveZonesByWarehouse(q, wh.Id.ToString())).ZoneCode);
-        Assert.Equal("A-01", Assert.Single(new WarehouseShelfDal().GetActiveShelvesByZone(q, zone.Id.ToString())).ShelfCode);
+        Get<WarehouseShelfDal>().Insert(shelf);
+        Assert.Equal("Z1", Assert.Single(Get<WarehouseZoneDal>().GetActiveZonesByWarehouse(q, wh.Id.ToString())).ZoneCode);
+        Assert.Equal("A-01", Assert.Single(Get<WarehouseShelfDal>().GetActiveShelvesByZone(q, zone.Id.ToString())).ShelfCode);
 
         // BatchShelfManage: the batch is put on the shelf as its primary shelf.
-        var rel = new BatchShelfRelationDal();
+        var rel = Get<BatchShelfRelationDal>();
         rel.SaveOrUpdate(new BatchShelfRelationEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = "G9001", BatchNo = "B1", ShelfId = shelf.Id.ToString(), ShelfCode = shelf.ShelfCode, ShelfName = shelf.ShelfName, ZoneId = shelf.ZoneId, WarehouseId = shelf.WarehouseId, Quantity = 5, IsPrimary = true });
         var resolved = rel.ResolveShelf(q, "G9001", "B1");
         Assert.Equal((shelf.Id, "A-01"), (resolved.Id, resolved.ShelfCode));
@@ -65,9 +91,7 @@ public class GoodsWarehouseSupplierTests(SalesSideDb db)
     [Fact]
     public void Supplier_SavedAsPending_IsListedForFirstApproval_ThenApproved()
     {
-        var fsql = OrmDb.Instance.Fsql;
-        var uow = new JalvanorUnitOfWork(fsql);
-        var dal = new SupplierDal(new SupplierRepository(fsql, uow), uow, DispatchProxy.Create<ISystemContext, BllTests.NotCalled>());
+        var dal = Get<SupplierDal>();
         var supplier = new SupplierDto { Id = Guid.NewGuid(), TenantId = db.TenantId, SupplierCode = "S9001", SupplierName = "华东医药" };
         dal.SaveSupplier(new CreateSupplierParam { TenantId = db.TenantId, Supplier = supplier });
         var ex = Assert.ThrowsAny<Exception>(() => dal.SaveSupplier(new CreateSupplierParam { TenantId = db.TenantId, Supplier = new SupplierDto { Id = Guid.NewGuid(), TenantId = db.TenantId, SupplierCode = "S9001", SupplierName = "另一家" } }));
@@ -78,5 +102,22 @@ public class GoodsWarehouseSupplierTests(SalesSideDb db)
         var approved = dal.GetSupplierById(supplier.Id);
         Assert.Equal((true, SupplierStatus.Verifyok), (approved.IsFirstApv, approved.DataStatus));
         Assert.Contains(dal.GetFirstApprovalList(db.TenantId, "华东", "approved", 1, 20).List, s => s.Id == supplier.Id);
+    }
+
+    [Fact]
+    public void MobileGoodsApi_FindsGoodsSavedByThePages_ByBarcodeAndKeyword()
+    {
+        var dal = Get<GoodsBaseinfoDal>();
+        var code = dal.CreateGoodCode(new CreateGoodCodeParam { TenantId = db.TenantId });
+        dal.CreateGoodsBaseinfoEntity(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "布洛芬缓释胶囊", GoodBarCode = "6901234567892", Aprvno = "国药准字H10900089", Unit = "盒", GoodType = GoodsType.XiYao, State = GoodsStatus.Available });
+        var api = ActivatorUtilities.CreateInstance<MobileGoodsController>(scope.ServiceProvider);
+
+        var byBarcode = Assert.IsType<MobileApiResult<MobileGoodsInfo>>(Assert.IsType<OkObjectResult>(api.GetByBarcode(" 6901234567892 ")).Value);
+        Assert.Equal((200, "布洛芬缓释胶囊"), (byBarcode.Code, byBarcode.Data.GoodName));
+        var search = Assert.IsType<MobileApiResult<MobilePagedData<MobileGoodsInfo>>>(Assert.IsType<OkObjectResult>(api.Search("H10900089")).Value);
+        Assert.Equal(code, Assert.Single(search.Data.Items).GoodCode);
+
+        Assert.Equal(404, Assert.IsType<MobileApiResult>(Assert.IsType<OkObjectResult>(api.GetByBarcode("0000000000000")).Value).Code);
+        Assert.Equal(400, Assert.IsType<MobileApiResult>(Assert.IsType<OkObjectResult>(api.Search(" ")).Value).Code);
     }
 }
