@@ -13,12 +13,18 @@ using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Models.Params.Common;
+using Jalvanor.Erp.Models.ShellApi;
+using Jalvanor.Erp.Models.WebBridge;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Jalvanor.Erp.Windows.Service.Controllers;
 using Jalvanor.Erp.Windows.Service.Pages.Pos;
 using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Services.Medical;
 using Jalvanor.Erp.Windows.Service.Services.Payment;
+using Jalvanor.Erp.Windows.Service.Services.Print;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.JSInterop;
+using Microsoft.JSInterop.Infrastructure;
 using Xunit;
 
 namespace Jalvanor.Erp.Tests.Areas.Pos;
@@ -55,6 +61,7 @@ public sealed class PosJobsTests : IDisposable
             .AddScoped<SaleBll>().AddScoped<TradeSaleBll>().AddScoped<IMedicalSiService, NotConfiguredMedicalSiService>()
             .AddScoped<ModelCreatorService>().AddSingleton<PosDrugInteractionService>().AddScoped<PosCartService>().AddScoped<PosPromotionService>()
             .AddScoped<PosSaleSessionService>().AddScoped<PosCheckoutService>().AddScoped<PosReturnService>()
+            .AddScoped<Jalvanor.Erp.Dals.Medical.YbCallLogDal>().AddScoped<PosReceiptTemplateDal>().AddScoped<PosReceiptTemplateBll>().AddSingleton<ReceiptRenderService>()
             .BuildServiceProvider();
         scope = root.CreateScope();
         Get<IPosTerminalContext>().Set(PosId, "test-machine");
@@ -214,5 +221,98 @@ public sealed class PosJobsTests : IDisposable
         Assert.Equal(20m, shiftDal.GetLastCompletedShiftRecord(PosId).ShiftCashAmt);
         // The next shift's summary starts at this handover (to the second the database keeps).
         Assert.Equal(record.EndDate!.Value, shiftDal.GetLastShiftTime(db.User.Id!.Value)!.Value, TimeSpan.FromSeconds(1));
+    }
+
+    [Fact]
+    public async Task SuspendedSale_IsKeptWhileAnotherIsSold_ThenResumedAndSaved()
+    {
+        var kept = AddGoods("P10005", 8m, 10);
+        var session = await Cart(kept, 2);
+        var keptOrderNo = session.Main!.OrderNo;
+        // PosMain 挂单: the cart is parked and a fresh order starts.
+        await session.HangCurrentOrderAsync();
+        Assert.Empty(session.Details);
+        Assert.NotEqual(keptOrderNo, session.Main!.OrderNo);
+
+        var other = AddGoods("P10006", 5m, 10);
+        session.AddDetail(Get<PosCartService>().BuildSaleDetail(other.Goods, other.Batch, false, null, session.Main!.OrderNo, null, null));
+        session.RecalcSaleAmounts();
+        session.SetCashExact();
+        await Save(session, PayType.Cash);
+
+        // 取回挂单, as PosMain does it: resume, promotions again, then checkout.
+        await session.NewTransactionAsync();
+        session.ResumeOrder(Assert.Single(session.HangOrders));
+        await session.ApplyPromotionsAsync();
+        session.RecalcSaleAmounts();
+        session.SetCashExact();
+        Assert.Equal(keptOrderNo, await Save(session, PayType.Cash));
+
+        Assert.Empty(session.HangOrders);
+        Assert.Equal((8, 9), (Stock(kept.Batch), Stock(other.Batch)));
+        Assert.Equal(16m, ReadBack(keptOrderNo).TotalAmt);
+    }
+
+    [Fact]
+    public async Task ReceiptRender_OfATwoItemCashSale_ListsBothLinesAndTheTakings()
+    {
+        var first = AddGoods("P10007", 12m, 10);
+        var second = AddGoods("P10008", 3.5m, 10);
+        var session = await Cart(first, 1);
+        session.AddDetail(Get<PosCartService>().BuildSaleDetail(second.Goods, second.Batch, false, null, session.Main!.OrderNo, null, null));
+        session.RecalcSaleAmounts();
+        session.SetCashReceived(20m);
+        var orderNo = await Save(session, PayType.Cash);
+        Assert.Equal((9, 9), (Stock(first.Batch), Stock(second.Batch)));
+
+        // What the shell fetches to print: GET api/shell-data/print/receipt-render?OrderNos=...
+        var controller = ActivatorUtilities.CreateInstance<ShellDataApiController>(scope.ServiceProvider);
+        var render = controller.GetReceiptRender(new ShellPrintByOrderNosInput { OrderNos = [orderNo] }).Value!;
+
+        var text = string.Join("\n", render.Lines.Select(l => l.Text));
+        Assert.Contains(orderNo, text);
+        Assert.Equal(2, render.Lines.Count(l => l.Text.Contains("阿莫西林胶囊")));
+        Assert.Contains("15.50", text);
+        Assert.Contains("4.50", text);
+        Assert.IsType<Microsoft.AspNetCore.Mvc.NotFoundObjectResult>(controller.GetReceiptRender(new ShellPrintByOrderNosInput { OrderNos = ["NO-SUCH"] }).Result);
+    }
+
+    [Fact]
+    public async Task BridgeRequest_AnsweredByTheShell_GivesItsResult()
+    {
+        var js = new ShellJsRuntime(TimeSpan.FromSeconds(5)) { Reply = """{"requestId":"r1","action":"PrintPosReceipt","success":true,"payload":"{\"printed\":true}","error":""}""" };
+        var result = await new WebViewBridgeService(js).CallAsync<PrintPosReceiptResult>(BridgeActions.PrintPosReceipt, new PrintPosReceiptInput { OrderNo = "XS001" });
+
+        Assert.True(result!.Printed);
+        Assert.Contains("XS001", js.Sent);
+    }
+
+    [Fact]
+    public async Task BridgeRequest_NeverAnswered_EndsAtTheInteropTimeout()
+    {
+        var js = new ShellJsRuntime(TimeSpan.FromMilliseconds(200));
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() =>
+            new WebViewBridgeService(js).CallAsync<PrintPosReceiptResult>(BridgeActions.PrintPosReceipt, new PrintPosReceiptInput { OrderNo = "XS002" }));
+    }
+
+    /// <summary>
+    /// A circuit's JS runtime inside the shell: webviewBridge.isAvailable is true and webviewBridge.call resolves with
+    /// <see cref="Reply"/> (the shell's message), or never when it is null, so the runtime's call timeout applies.
+    /// </summary>
+    private sealed class ShellJsRuntime : JSRuntime
+    {
+        public string? Reply;
+        public string Sent = string.Empty;
+
+        public ShellJsRuntime(TimeSpan timeout) => DefaultAsyncTimeout = timeout;
+
+        protected override void BeginInvokeJS(long taskId, string identifier, string? argsJson, JSCallResultType resultType, long targetInstanceId)
+        {
+            if (identifier == "webviewBridge.call") Sent = argsJson ?? string.Empty;
+            var result = identifier == "webviewBridge.isAvailable" ? "true" : Reply == null ? null : System.Text.Json.JsonSerializer.Serialize(Reply);
+            if (result != null) DotNetDispatcher.EndInvokeJS(this, $"[{taskId},true,{result}]");
+        }
+
+        protected override void EndInvokeDotNet(DotNetInvocationInfo invocationInfo, in DotNetInvocationResult invocationResult) { }
     }
 }
