@@ -65,6 +65,7 @@ public partial class PosMain : ComponentBase, IDisposable
         try
         {
             SearchService.ShowMessage("正在弹开钱箱...", false);
+            await BridgeService.CallAsync<OpenCashDrawerResult>(BridgeActions.OpenCashDrawer, new OpenCashDrawerInput());
         }
         catch
         {
