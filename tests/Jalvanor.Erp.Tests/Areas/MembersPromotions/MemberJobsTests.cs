@@ -21,11 +21,11 @@ public class MemberJobsTests(SalesSideDb db)
 {
     private static readonly ISystemContext NoSystem = DispatchProxy.Create<ISystemContext, BllTests.NotCalled>();
 
-    internal static TradeSaleDal SaleDal(SalesSideDb db)
+    internal static TradeSaleDal SaleDal(SalesSideDb db, ICurrentUser? user = null)
     {
         var fsql = OrmDb.Instance.Fsql;
         var status = new MoncodeStatusRepositoryService();
-        return new TradeSaleDal(db.User, new GoodsBatchRepositoryService(new JalvanorUnitOfWork(fsql)), status,
+        return new TradeSaleDal(user ?? db.User, new GoodsBatchRepositoryService(new JalvanorUnitOfWork(fsql)), status,
             new MoncodeRepositoryService(status, new TraceUploadEnqueueService(NoSystem), new TraceDownloadEnqueueService()),
             new YbReportEnqueueService(), new MemberRepository(fsql, new JalvanorUnitOfWork(fsql)));
     }

@@ -1,10 +1,12 @@
 using Jalvanor.Erp.Blls;
 using Jalvanor.Erp.Dals;
+using Jalvanor.Erp.Dals.Audit;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Jalvanor.Erp.Windows.Service.Services;
 using Xunit;
 
 namespace Jalvanor.Erp.Tests.Areas.MembersPromotions;
@@ -90,5 +92,87 @@ public class PromotionPosTests(SalesSideDb db)
         // The combo list's stop button (ExecPromotion) takes it off the POS.
         new PromotionDal(db.User).ExecPromotion(new SetPromotionExecStatusParam { TenantId = db.TenantId, OrderNo = main.OrderNo, PromotionType = PromotionType.Combo, IsExecute = false });
         Assert.DoesNotContain(Ask(), c => c.OrderNo == "CX-COMBO1");
+    }
+    /// <summary>
+    /// The POS's own pricing of the cart (PosPromotionService, as PosSaleSessionService.ApplyPromotionsAsync runs it), in a
+    /// tenant of its own so that no other test's promotions reach the cart.
+    /// </summary>
+    private sealed class OwnTenant : IDisposable
+    {
+        public readonly SalesSideDb.TestUser User = new("T" + Guid.NewGuid().ToString("N")[..12]);
+        public readonly PosPromotionService Pos;
+        public readonly PromotionDal Dal;
+        private readonly IDisposable audit;
+
+        public OwnTenant(SalesSideDb db)
+        {
+            audit = AmbientAuditContext.Push(User.ToAuditContext());
+            Pos = new PosPromotionService(new TradeSaleBll(MemberJobsTests.SaleDal(db, User)), new ModelCreatorService(new BaseDal(), User));
+            Dal = new PromotionDal(User);
+        }
+
+        public string Id => User.TenantId;
+
+        /// <summary>A goods item of the store with one batch in stock (gift and combo queries read the goods; GetGiftBatchInfos the batch).</summary>
+        public void Stock(string code)
+        {
+            var fsql = OrmDb.Instance.Fsql;
+            fsql.Insert(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = Id, GoodCode = code, GoodName = "赠品" + code, Unit = "盒", SalePrice = 5m }).ExecuteAffrows();
+            fsql.Insert(new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = Id, GoodCode = code, BatchNo = "B" + code, StockQuantity = 10, CostPrice = 1m, Status = true,
+                UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) }).ExecuteAffrows();
+        }
+
+        public SaleListDto Line(string code, int qty, decimal price) => new() { Id = Guid.NewGuid(), TenantId = Id, GoodCode = code, GoodName = code, Quantity = qty, SalePrice = price, Price = price };
+
+        public void Dispose() => audit.Dispose();
+    }
+
+    [Fact]
+    public async Task Pos_PricesEachLineByItsPromotion_AndAddsTheGiftLine()
+    {
+        using var t = new OwnTenant(db);
+        foreach (var code in new[] { "G7009", "G7003", "G7004" }) t.Stock(code);
+        t.Dal.CreateGoodsSpecialPricePromotion(new CreatePromotionGoodsSpecialPriceParam { TenantId = t.Id, Model = Plan("特价"),
+            Details = new List<PromotionGoodsSpecialPriceDetailDto> { new() { GoodCode = "G7001", PromotionPrice = 8m } } });
+        t.Dal.CreateGoodsDiscountPromotion(new CreatePromotionGoodsDiscountParam { TenantId = t.Id, Model = Plan("满3减2"),
+            Details = new List<PromotionGoodsDiscountDetailDto> { new() { GoodCode = "G7002", PromotionBase = PromotionBase.按数量, ConsumptionStart = 3, DiscountAmt = 2 } } });
+        t.Dal.CreateGoodsGiftPromotion(new CreatePromotionGoodsGiftParam { TenantId = t.Id, Model = Plan("满3赠1"),
+            Details = new List<PromotionGoodsGiftDetailDto> { new() { GoodCode = "G7002", PromotionBase = PromotionBase.按数量, ConsumptionStart = 3, GiftGoodCode = "G7009", GiftNumber = 1 } } });
+        var combo = new PromotionMainEntity { Id = Guid.NewGuid(), TenantId = t.Id, OrderNo = "CX-COMBO7", PromotionName = "组合", PromotionType = PromotionType.Combo,
+            IsExecute = true, StartDate = DateTime.Today.AddDays(-1), EndDate = DateTime.Today.AddDays(1) };
+        OrmDb.Instance.Fsql.Insert(combo).ExecuteAffrows();
+        foreach (var (code, price) in new[] { ("G7003", 10m), ("G7004", 9m) })
+            OrmDb.Instance.Fsql.Insert(new PromotionGoodsGroupDetailEntity { Id = Guid.NewGuid(), TenantId = t.Id, OrderNo = combo.OrderNo, PromotionId = combo.Id.ToString(), GoodCode = code, PromotionNumber = 1, PromotionPrice = price }).ExecuteAffrows();
+        var lines = new List<SaleListDto> { t.Line("G7001", 1, 10m), t.Line("G7002", 3, 10m), t.Line("G7003", 1, 15m), t.Line("G7004", 1, 12m) };
+
+        Assert.True(await t.Pos.ApplyPromotionsAsync(new SaleMainDto { TenantId = t.Id, OrderNo = "XS-P7" }, lines, null, false));
+
+        Assert.Equal(("特价", 8m), (lines[0].PromotionTagText, lines[0].Price));
+        Assert.Equal(("满减+赠", 28m), (lines[1].PromotionTagText, Math.Round(lines[1].Price * 3, 2)));
+        Assert.Equal(("组合", 10m, 5m), (lines[2].PromotionTagText, lines[2].Price, lines[2].PromotionDiscount));
+        Assert.Equal(("组合", 9m), (lines[3].PromotionTagText, lines[3].Price));
+        var gift = Assert.Single(lines, PosSaleSessionService.IsGiftRow);
+        Assert.Equal(("G7009", 1, 0m, 5m), (gift.GoodCode, gift.Quantity, gift.Price, gift.PromotionDiscount));
+    }
+
+    [Fact]
+    public async Task Pos_TakesTheOrderDiscountOffEveryLine_AndAddsTheOrderGift()
+    {
+        using var t = new OwnTenant(db);
+        t.Stock("G7019");
+        t.Dal.CreateOrderDiscountPromotion(new CreatePromotionOrderDiscountParam { TenantId = t.Id, Model = Plan("满30打9折"),
+            Details = new List<PromotionOrderDiscountDetailDto> { new() { MinOrderAmount = 30m, DiscountType = 1, DiscountRate = 90m } } });
+        t.Dal.CreateOrderGiftPromotion(new CreatePromotionOrderGiftParam { TenantId = t.Id, Model = Plan("满30赠2"),
+            Details = new List<PromotionOrderGiftDetailDto> { new() { MinOrderAmount = 30m, GiftGoodCode = "G7019", GiftQuantity = 2 } } });
+        var main = new SaleMainDto { TenantId = t.Id, OrderNo = "XS-P8" };
+        var lines = new List<SaleListDto> { t.Line("G7011", 2, 10m), t.Line("G7012", 1, 20m) };
+
+        Assert.True(await t.Pos.ApplyPromotionsAsync(main, lines, null, false));
+
+        Assert.Equal(90m, main.OrderDiscountRate);
+        Assert.Equal((9m, 18m, 2m), (lines[0].Price, lines[1].Price, lines[0].OrderDiscountAmt));
+        Assert.Equal("整单折", lines[1].PromotionTagText);
+        var gift = Assert.Single(lines, PosSaleSessionService.IsGiftRow);
+        Assert.Equal(("G7019", 2, 0m), (gift.GoodCode, gift.Quantity, gift.Price));
     }
 }
