@@ -15,8 +15,8 @@ namespace Jalvanor.Erp.Models.Common.Enums
         SpecialOffer = SingleSpecialOffer,
         /// <summary>单品特价</summary>
         PromoSingleDirectDown = SingleSpecialOffer,
-        /// <summary>特价</summary>
-        FixedPriceDiscount = SingleSpecialOffer,
+        /// <summary>单商品满减（单商品满减列表的查询与启停类型）</summary>
+        FixedPriceDiscount = SingleDiscount,
         /// <summary>单商品满减</summary>
         SingleDiscount = 1,
         /// <summary>满减</summary>

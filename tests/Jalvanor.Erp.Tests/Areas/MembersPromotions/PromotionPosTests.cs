@@ -55,6 +55,22 @@ public class PromotionPosTests(SalesSideDb db)
     }
 
     [Fact]
+    public void SingleDiscountList_ShowsAndStartsThePlanTheBulkSetPageSaved()
+    {
+        var dal = new PromotionDal(db.User);
+        var plan = Plan("批量满减");
+        plan.IsExecute = false;
+        var saved = dal.CreateGoodsDiscountPromotion(new CreatePromotionGoodsDiscountParam { TenantId = db.TenantId, Model = plan,
+            Details = new List<PromotionGoodsDiscountDetailDto> { new() { GoodCode = "G6010", PromotionBase = PromotionBase.按数量, ConsumptionStart = 3, DiscountAmt = 2 } } });
+        // The 单商品满减 list asks for its rows, and starts a plan, under PromotionType.FixedPriceDiscount.
+        PromotionMainDto Row() => Assert.Single(dal.GetPromotionsList(new GetPromotionParam { TenantId = db.TenantId, PromotionType = PromotionType.FixedPriceDiscount,
+            PagerInfo = new Jalvanor.Erp.Models.PagerInfo { PageIndex = 1, PageSize = 100 } }).Values, r => r.OrderNo == saved.OrderNo);
+        Assert.False(Row().IsExecute);
+        dal.ExecPromotion(new SetPromotionExecStatusParam { TenantId = db.TenantId, OrderNo = saved.OrderNo, PromotionType = PromotionType.FixedPriceDiscount, IsExecute = true });
+        Assert.True(Row().IsExecute);
+    }
+
+    [Fact]
     public void OrderPromotions_ApplyFromTheirMinimumOrderAmount()
     {
         AddGoods("G6005");
