@@ -2,9 +2,11 @@
 // (`https://gw.api.taobao.com/router/rest`; 005 reads QWX_ALIHEALTH_TOP_URL). Listens on 127.0.0.1 (--port=, default 5397);
 // with --app-secret= it checks each request's md5 signature. Keeps in memory what it is sent: bills
 // (uploadinoutbill / uploadretail; a code that is not 20 digits is refused, the rest accepted) and the packing relations
-// a manufacturer reports (POST /codes: parent_code, child_codes comma-separated, code_pack_level). It answers bill status,
+// a manufacturer reports (POST /codes: parent_code, child_codes comma-separated, code_pack_level; optional physic_name,
+// batch_no, expire_date for the code detail). It answers bill status,
 // refused codes, code relations, code activation, code detail and the upstream out-bills addressed to an enterprise from
-// that store. Other methods get the gateway's "invalid method" error.
+// that store; enterprises reported with saveent are kept and found again by name (getentinfolist); the service end date is a
+// year from today. Other methods get the gateway's "invalid method" error.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
@@ -18,6 +20,8 @@ var app = builder.Build();
 
 var bills = new ConcurrentDictionary<string, Bill>();               // bill_code → bill
 var children = new ConcurrentDictionary<string, List<(string Code, string Level)>>(); // parent → children
+var ents = new ConcurrentDictionary<string, System.Text.Json.Nodes.JsonNode>(); // ref_ent_id → reported enterprise
+var drugs = new ConcurrentDictionary<string, (string Name, string BatchNo, string ExpireDate)>(); // code → what the maker reported
 
 app.MapPost("/codes", async (HttpRequest http) =>
 {
@@ -25,6 +29,8 @@ app.MapPost("/codes", async (HttpRequest http) =>
     var list = f["child_codes"].ToString().Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
         .Select(c => (c, f["code_pack_level"].ToString())).ToList();
     children[f["parent_code"].ToString()] = list;
+    foreach (var code in list.Select(x => x.c).Append(f["parent_code"].ToString()))
+        drugs[code] = (f["physic_name"].ToString(), f["batch_no"].ToString(), f["expire_date"].ToString());
     return Results.Ok(new { parent = f["parent_code"].ToString(), children = list.Count });
 });
 
@@ -92,7 +98,9 @@ app.MapPost("/router/rest", async (HttpRequest http) =>
         {
             var models = (P("codes") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Where(Known).Select(c => new
             {
-                code = c, code_level = children.ContainsKey(c) ? "2" : "1",
+                code = c, code_level = children.ContainsKey(c) ? "2" : "1", package_level = children.ContainsKey(c) ? "2" : "1",
+                drug_ent_base_dto = new { physic_name = drugs.TryGetValue(c, out var d) ? d.Name : "" },
+                code_produce_info_dto = new { produce_info_list = new[] { new { batch_no = d.BatchNo ?? "", expire_date = d.ExpireDate ?? "" } } },
                 code_relation_list = (children.TryGetValue(c, out var l) ? l : new()).Select(x => new { code = x.Code, parent_code = c }),
             }).ToList();
             return Results.Json(Reply(new { result = Ok("models", models) }));
@@ -104,6 +112,26 @@ app.MapPost("/router/rest", async (HttpRequest http) =>
                                    from_ref_user_id = b.RefEntId, to_user_id = b.ToUserId, code_count = b.Codes.Length, status = "1" }).ToList();
             return Results.Json(Reply(new { result = Ok("model", new { total_num = rows.Count, result_list = rows }) }));
         }
+        case "alibaba.alihealth.drug.lsyd.saveent":
+        {
+            var entReq = System.Text.Json.Nodes.JsonNode.Parse(P("add_ent_req") ?? "{}")!;
+            var refEntId = "REF" + (10000000 + ents.Count + 1);
+            entReq["ref_ent_id"] = refEntId;
+            ents[refEntId] = entReq;
+            return Results.Json(Reply(new { result = Ok("model", new { add_sucess = true, par_ref_ent_id = refEntId }) }));
+        }
+        case "alibaba.alihealth.drug.lsyd.getentinfolist":
+        {
+            var name = (string)System.Text.Json.Nodes.JsonNode.Parse(P("query_param") ?? "{}")?["ent_name"] ?? "";
+            var rows = ents.Values.Where(e => ((string)e["ent_name"] ?? "").Contains(name)).Select(e => new
+            {
+                ent_name = (string)e["ent_name"], ref_ent_id = (string)e["ref_ent_id"], ent_id = (string)e["ref_ent_id"], audit_status = 1,
+                prov_name = (string)e["reg_addr"]?["prov_name"], city_name = (string)e["reg_addr"]?["city_name"], area_name = (string)e["reg_addr"]?["area_name"],
+            }).ToList();
+            return Results.Json(Reply(new { result = Ok("model", rows) }));
+        }
+        case "alibaba.alihealth.drugtrace.top.lsyd.service.getenddate":
+            return Results.Json(Reply(new { result = new { response_success = true, success = true, end_date = DateTime.Today.AddYears(1).ToString("yyyy-MM-dd") } }));
         default:
             return Results.Json(new { error_response = new { code = 22, msg = "Invalid method", sub_msg = method } });
     }

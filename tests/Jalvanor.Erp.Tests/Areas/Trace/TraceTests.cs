@@ -9,7 +9,10 @@ using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Tests.Web;
+using Jalvanor.Erp.Models.Dtos;
+using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Services.AliHealth;
+using Jalvanor.Erp.Windows.Service.Services.AliHealth.Models;
 using Jalvanor.Erp.Windows.Service.Services.SystemContext;
 using Melvonor.Mis.Web;
 using Microsoft.Extensions.Configuration;
@@ -42,7 +45,8 @@ public sealed class TracePlatformStandIn : IDisposable
     {
         using var http = new HttpClient();
         var form = new FormUrlEncodedContent(new Dictionary<string, string>
-            { ["parent_code"] = parent, ["child_codes"] = string.Join(',', childCodes), ["code_pack_level"] = "1" });
+            { ["parent_code"] = parent, ["child_codes"] = string.Join(',', childCodes), ["code_pack_level"] = "1",
+              ["physic_name"] = "阿莫西林胶囊", ["batch_no"] = "B1", ["expire_date"] = "2027-12-31" });
         http.PostAsync($"http://127.0.0.1:{Port}/codes", form).Result.EnsureSuccessStatusCode();
     }
 
@@ -128,18 +132,50 @@ public sealed class TraceTests : IClassFixture<TracePlatformStandIn>, IDisposabl
     private List<string> UploadStatuses(string billCode) =>
         Get<TraceUploadQueueDal>().GetBillEntities(billCode, db.TenantId).Select(r => r.UploadStatus).Distinct().ToList();
 
+    /// <summary>
+    /// A POS sale as PosMain makes it: the scanned code goes on the cart line's MonCodeList (OnScanTraceCodeClick), then
+    /// PosCheckoutService saves the order (SaleBll → TradeSaleDal, which queues the codes in the same transaction).
+    /// </summary>
+    private async Task<string> PosSaleAsync(params string[] codes)
+    {
+        var goods = new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = "T" + Code()[..5], GoodName = "阿莫西林胶囊",
+            Unit = "盒", GoodType = GoodsType.XiYao, SalePrice = 12m, StockQuantity = 10 };
+        var batch = new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = goods.GoodCode, BatchNo = "B1", StockQuantity = 10,
+            CostPrice = 4m, Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) };
+        OrmDb.Instance.Fsql.Insert(goods).ExecuteAffrows();
+        OrmDb.Instance.Fsql.Insert(batch).ExecuteAffrows();
+        Get<IPosTerminalContext>().Set("POS-T17", "test-machine");
+        var session = Get<PosSaleSessionService>();
+        await session.NewTransactionAsync();
+        var line = Get<PosCartService>().BuildSaleDetail(goods, batch, false, null, session.Main!.OrderNo, null, null);
+        line.Quantity = codes.Length;
+        line.MonCodeList = codes.Select(c => new TradeMoncodeEntity { Id = Guid.NewGuid(), ListId = line.Id.ToString(), GoodCode = line.GoodCode,
+            BatchNo = line.BatchNo, MonCode = c, Code = c, Quantity = 1, IsVerify = true }).ToList();
+        session.AddDetail(line);
+        await session.ApplyPromotionsAsync();
+        session.RecalcSaleAmounts();
+        session.SetCashReceived(100m);
+        var checkout = Get<PosCheckoutService>();
+        Assert.True(checkout.ConfirmPayment(session, PayType.Cash, string.Empty, 0m, string.Empty));
+        var (ok, error) = await checkout.VerifyAndSaveOrderAsync(session);
+        Assert.True(ok, error);
+        return session.Main.OrderNo;
+    }
+
     [Fact]
-    public async Task SaleCodes_QueuedByTheSale_AreUploadedByTheJob_AndTheirStatusConfirmed()
+    public async Task PosSaleCodes_QueuedAtCheckout_AreUploadedByTheJob_AndTheirStatusConfirmed()
     {
         var (a, b) = (Code(), Code());
         platform.ReportPackage(Code(), a, b);
-        var orderNo = await SaveOrderCodesAsync(OrderType.Sale, "1", a, b);
+        var orderNo = await PosSaleAsync(a, b);
         Assert.Equal(["pending"], UploadStatuses(orderNo));
 
         var run = await root.GetRequiredService<TraceUploadProcessor>().UploadAllBillAsync();
 
         Assert.Equal((1, 1), (run.Uploaded, run.ConfirmedSuccess));
         Assert.Equal(["success"], UploadStatuses(orderNo));
+        var (status, _, error) = await Get<AliHealthBlazorApiService>().QueryBillStatusAsync(orderNo);
+        Assert.Equal((TraceBillStatus.Success, (string?)null), (status, error));
     }
 
     [Fact]
@@ -165,6 +201,22 @@ public sealed class TraceTests : IClassFixture<TracePlatformStandIn>, IDisposabl
         Assert.Equal((1, 2), (run.Downloaded, run.ChildCodes));
         var children = OrmDb.Instance.Fsql.Select<TradeMoncodeEntity>().Where(m => m.OrderNo == orderNo && m.ParentCode == parent).ToList(m => m.MonCode);
         Assert.Equal(new[] { c1, c2 }.Order(), children.Order());
+    }
+
+    [Fact]
+    public async Task CodeDetailAndRelation_AsTheCodeDetailDrawerQueriesThem()
+    {
+        var (parent, child) = (Code(), Code());
+        platform.ReportPackage(parent, child);
+        var api = Get<AliHealthBlazorApiService>();
+
+        var (detail, error) = await api.QueryCodeDetailAsync(child);
+        var (relations, relationError) = await api.QueryRelationAsync(parent);
+
+        Assert.Equal((child, "阿莫西林胶囊", "B1", (string?)null), (detail.Code, detail.DrugName, detail.ProduceBatchNo, error));
+        Assert.Null(relationError);
+        Assert.Contains(Assert.Single(relations).CodeRelationList, r => r.Code == child && r.ParentCode == parent);
+        Assert.Equal("未查询到码信息", (await api.QueryCodeDetailAsync(Code())).error);
     }
 
     [Fact]
