@@ -1,12 +1,12 @@
 // Stand-in for the trace-code platform (outside service, can't be had): the AliHealth 码上放心 gateway
-// (`https://gw.api.taobao.com/router/rest`; 005 reads QWX_ALIHEALTH_TOP_URL). Listens on 127.0.0.1 (--port=, default 5397);
-// with --app-secret= it checks each request's md5 signature. Keeps in memory what it is sent: bills
-// (uploadinoutbill / uploadretail; a code that is not 20 digits is refused, the rest accepted) and the packing relations
-// a manufacturer reports (POST /codes: parent_code, child_codes comma-separated, code_pack_level; optional physic_name,
-// batch_no, expire_date for the code detail). It answers bill status,
-// refused codes, code relations, code activation, code detail and the upstream out-bills addressed to an enterprise from
-// that store; enterprises reported with saveent are kept and found again by name (getentinfolist); the service end date is a
-// year from today. Other methods get the gateway's "invalid method" error.
+// (`https://gw.api.taobao.com/router/rest`; 005 reads QWX_ALIHEALTH_TOP_URL). Listens on 127.0.0.1 (--port=, default
+// 5397); with --app-secret= it checks each request's md5 signature. Keeps in memory what it is sent: bills
+// (uploadinoutbill / uploadretail; a code that is not 20 digits is refused, the rest accepted) and the packing relations a
+// manufacturer reports (POST /codes: parent_code, child_codes comma-separated, code_pack_level; optional physic_name,
+// batch_no, expire_date for the code detail). It answers bill status, refused codes, code relations, code activation, code
+// detail and the upstream out-bills addressed to an enterprise from that store, and the bills an enterprise uploaded
+// (searchbill, retail.searchbill); enterprises reported with saveent are kept and found again by name (getentinfolist);
+// the service end date is a year from today. Other methods get the gateway's "invalid method" error.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
@@ -129,6 +129,15 @@ app.MapPost("/router/rest", async (HttpRequest http) =>
                 prov_name = (string)e["reg_addr"]?["prov_name"], city_name = (string)e["reg_addr"]?["city_name"], area_name = (string)e["reg_addr"]?["area_name"],
             }).ToList();
             return Results.Json(Reply(new { result = Ok("model", rows) }));
+        }
+        case "alibaba.alihealth.drug.lsyd.searchbill":
+        case "alibaba.alihealth.drug.lsyd.retail.searchbill":
+        {
+            var rows = bills.Values.Where(b => b.RefEntId == ent && (P("bill_code") is not { Length: > 0 } bc || b.Code == bc))
+                .Select(b => new { bill_code = b.Code, bill_id = b.Code, bill_time = b.BillTime, bill_type = b.BillType, ref_user_id = b.RefEntId,
+                                   from_ref_user_id = b.FromUserId, to_ref_user_id = b.ToUserId, process_date = b.Received.ToString("yyyy-MM-dd HH:mm:ss"),
+                                   sub_process_flag = b.Refused.Count > 0 ? "52" : "" }).ToList();
+            return Results.Json(Reply(new { result = Ok("model", new { total_num = rows.Count, pages = 1, result_list = rows }) }));
         }
         case "alibaba.alihealth.drugtrace.top.lsyd.service.getenddate":
             return Results.Json(Reply(new { result = new { response_success = true, success = true, end_date = DateTime.Today.AddYears(1).ToString("yyyy-MM-dd") } }));
