@@ -25,8 +25,8 @@ namespace Jalvanor.Erp.Dals
     public class BaseCommonDal<TEntity, TDto> : BaseCommonDal<TEntity> where TEntity : class, new() where TDto : class
     {
         /// <summary>
-        /// Inserts input.Model as a new row, with tenant and creator taken from the request as
-        /// <see cref="BaseDal.Create{T}"/> does, and returns the inserted row as a DTO.
+        /// Inserts input.Model as a new row, or saves over the row with its Id (the edit pages call Create for
+        /// both), with tenant and creator taken from the request as <see cref="BaseDal.Create{T}"/> does, and returns the row as a DTO.
         /// </summary>
         public virtual TDto Create(BaseParam<TDto> input)
         {
@@ -42,7 +42,7 @@ namespace Jalvanor.Erp.Dals
                 creator.CreationTime = DateTime.Now;
                 creator.LastModifierId = input.LastModifierId;
             }
-            Orm.Insert(entity).ExecuteAffrows();
+            Orm.InsertOrUpdate<TEntity>().SetSource(entity).ExecuteAffrows();
             return entity.Adapt<TDto>();
         }
 

@@ -132,6 +132,7 @@ namespace Jalvanor.Erp.Dals
         /// </summary>
         private List<string> MatchGoodCodes(BaseParam input, string keyword, GoodsType goodType)
         {
+            if (goodType == GoodsType.All) goodType = GoodsType.None; // All (the list param's default) filters nothing, as in the other DALs
             if (string.IsNullOrWhiteSpace(keyword) && goodType == GoodsType.None) return null;
             return Orm.Select<GoodsBaseinfoEntity>().UseTenant(input)
                 .WhereIf(!string.IsNullOrWhiteSpace(keyword), x => x.GoodCode.Contains(keyword) || x.GoodName.Contains(keyword)
