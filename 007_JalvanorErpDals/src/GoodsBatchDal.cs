@@ -141,6 +141,14 @@ namespace Jalvanor.Erp.Dals
                 .ToList(x => x.GoodCode);
         }
 
+        private static readonly TypeAdapterConfig BatchOverGoods = new Func<TypeAdapterConfig>(() =>
+        {
+            // The members the batch table never holds (GoodsBatchEntity) stay as the goods record gave them.
+            var config = new TypeAdapterConfig();
+            config.NewConfig<GoodsBatchEntity, GoodsBatchDto>().Ignore(x => x.GoodName, x => x.Factory, x => x.PackageSpec, x => x.GoodsUnit, x => x.SalePrice, x => x.ChaiLingSalePrice);
+            return config;
+        })();
+
         /// <summary>
         /// Pages the batch query and fills each row from its goods record first, then from the batch
         /// (the batch's Id, supplier, dates, stock and prices win).
@@ -155,7 +163,7 @@ namespace Jalvanor.Erp.Dals
             var list = batches.Select(b =>
             {
                 var dto = goods.TryGetValue(b.GoodCode, out var g) ? g.Adapt<GoodsBatchDto>() : new GoodsBatchDto();
-                return b.Adapt(dto);
+                return b.Adapt(dto, BatchOverGoods);
             }).ToList();
             return new PageList<GoodsBatchDto>(list, input) { TotalCount = total };
         }

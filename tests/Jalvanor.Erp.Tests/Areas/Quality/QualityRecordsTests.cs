@@ -175,7 +175,7 @@ public sealed class QualityRecordsTests(SalesSideDb db) : IDisposable
         Assert.Equal(500, Assert.Single(Dal.GetDressupbucketList(batch, null, null, 1, 20).Items).Quantity);
     }
 
-    /// <summary>Batch prohibition (QualityBatchProhibitionList): a batch stopped for sale shows so in the list, with the reason logged.</summary>
+    /// <summary>Batch prohibition (QualityBatchProhibitionList): a batch stopped for sale shows so in the list, under its goods name, with the reason logged.</summary>
     [Fact]
     public void A_batch_is_prohibited_and_enabled_again()
     {
@@ -187,7 +187,9 @@ public sealed class QualityRecordsTests(SalesSideDb db) : IDisposable
         var batches = new GoodsBatchDal(db.User);
 
         Assert.True(batches.UpdateGoodBatchStatus(new UpdateBatchStatusParam { TenantId = db.TenantId, Id = batch.Id, Status = false, Reason = "抽检不合格" }));
-        Assert.False(Assert.Single(batches.GetGoodsBatchList(new GetGoodsBatchinfoListParam { TenantId = db.TenantId, Keyword = goods }).Values).Status);
+        var row = Assert.Single(batches.GetGoodsBatchList(new GetGoodsBatchinfoListParam { TenantId = db.TenantId, Keyword = goods }).Values);
+        Assert.False(row.Status);
+        Assert.Equal("板蓝根颗粒", row.GoodName);
         Assert.Equal("禁售", fsql.Select<GoodsBatchStatusLogEntity>().Where(l => l.BatchId == batch.Id.ToString()).ToOne().OperType);
         batches.UpdateGoodBatchStatus(new UpdateBatchStatusParam { TenantId = db.TenantId, Id = batch.Id, Status = true, Reason = "复检合格" });
         Assert.True(Assert.Single(batches.GetGoodsBatchList(new GetGoodsBatchinfoListParam { TenantId = db.TenantId, Keyword = goods }).Values).Status);

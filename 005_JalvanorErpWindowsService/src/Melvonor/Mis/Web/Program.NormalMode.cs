@@ -153,7 +153,8 @@ namespace Melvonor.Mis.Web
             });
             services.AddAntDesign();
             services.AddBootstrapBlazor();
-            services.AddControllers().AddJsonOptions(options =>
+            // The models are compiled with nullable annotations; their plain string members stay optional in request bodies.
+            services.AddControllers(o => o.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true).AddJsonOptions(options =>
             {
                 options.JsonSerializerOptions.PropertyNameCaseInsensitive = true;
                 options.JsonSerializerOptions.PropertyNamingPolicy = JsonNamingPolicy.CamelCase;
