@@ -132,6 +132,7 @@ namespace Jalvanor.Erp.Dals
         /// </summary>
         private List<string> MatchGoodCodes(BaseParam input, string keyword, GoodsType goodType)
         {
+            if (goodType == GoodsType.All) goodType = GoodsType.None; // All (the list param's default) filters nothing, as in the other DALs
             if (string.IsNullOrWhiteSpace(keyword) && goodType == GoodsType.None) return null;
             return Orm.Select<GoodsBaseinfoEntity>().UseTenant(input)
                 .WhereIf(!string.IsNullOrWhiteSpace(keyword), x => x.GoodCode.Contains(keyword) || x.GoodName.Contains(keyword)
@@ -139,6 +140,14 @@ namespace Jalvanor.Erp.Dals
                 .WhereIf(goodType != GoodsType.None, x => x.GoodType == goodType)
                 .ToList(x => x.GoodCode);
         }
+
+        private static readonly TypeAdapterConfig BatchOverGoods = new Func<TypeAdapterConfig>(() =>
+        {
+            // The members the batch table never holds (GoodsBatchEntity) stay as the goods record gave them.
+            var config = new TypeAdapterConfig();
+            config.NewConfig<GoodsBatchEntity, GoodsBatchDto>().Ignore(x => x.GoodName, x => x.Factory, x => x.PackageSpec, x => x.GoodsUnit, x => x.SalePrice, x => x.ChaiLingSalePrice);
+            return config;
+        })();
 
         /// <summary>
         /// Pages the batch query and fills each row from its goods record first, then from the batch
@@ -154,7 +163,7 @@ namespace Jalvanor.Erp.Dals
             var list = batches.Select(b =>
             {
                 var dto = goods.TryGetValue(b.GoodCode, out var g) ? g.Adapt<GoodsBatchDto>() : new GoodsBatchDto();
-                return b.Adapt(dto);
+                return b.Adapt(dto, BatchOverGoods);
             }).ToList();
             return new PageList<GoodsBatchDto>(list, input) { TotalCount = total };
         }
