@@ -1,0 +1,200 @@
+using AspectCore.Extensions.DependencyInjection;
+using Jalvanor.Erp.Dals;
+using Jalvanor.Erp.Dals.Audit;
+using Jalvanor.Erp.Models.Common.Enums;
+using Jalvanor.Erp.Models.Common.Interfaces;
+using Jalvanor.Erp.Models.Dtos;
+using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Models.Params;
+using Jalvanor.Erp.Models.Params.Common;
+using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Jalvanor.Erp.Windows.Service.Controllers.Mobile;
+using Jalvanor.Erp.Windows.Service.Quartz;
+using Jalvanor.Erp.Windows.Service.Services;
+using Melvonor.Mis.Web;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Quartz;
+using Quartz.Impl.Matchers;
+using Xunit;
+
+namespace Jalvanor.Erp.Tests.Areas.Inventory;
+
+/// <summary>
+/// Warnings, destruction, inventory correction, shelf moves and a full stocktake through the services RunNormalMode
+/// registers, in the container the program builds ([Transaction] runs through AspectCore's proxies); stock checked before and after.
+/// </summary>
+[Collection("SalesSideDb")]
+public sealed class StockAndStocktakeTests : IDisposable
+{
+    private readonly SalesSideDb db;
+    private readonly IServiceProvider root;
+    private readonly IServiceScope scope;
+    private readonly IDisposable audit;
+    private readonly IFreeSql fsql = OrmDb.Instance.Fsql;
+
+    public StockAndStocktakeTests(SalesSideDb db)
+    {
+        this.db = db;
+        var services = new ServiceCollection().AddLogging();
+        Program.AddNormalModeServices(services, new ConfigurationBuilder().Build());
+        services.AddSingleton<ISystemContext>(new SalesSideDb.TestSystemContext(db.TenantId)).AddSingleton<ICurrentUser>(db.User);
+        root = new DynamicProxyServiceProviderFactory().CreateServiceProvider(services);
+        scope = root.CreateScope();
+        audit = AmbientAuditContext.Push(db.User.ToAuditContext());
+    }
+
+    public void Dispose()
+    {
+        audit.Dispose();
+        scope.Dispose();
+        (root as IDisposable)?.Dispose();
+    }
+
+    private T Get<T>() where T : notnull => scope.ServiceProvider.GetRequiredService<T>();
+
+    private string AddGoods(string name, int warning, params (string batchNo, int stock, DateTime usefulDate)[] batches)
+    {
+        var code = "K" + Guid.NewGuid().ToString("N")[..7];
+        fsql.Insert(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = name, Unit = "盒", GoodType = GoodsType.XiYao,
+            State = GoodsStatus.Normal, WarningStockQuantity = warning, SalePrice = 12m, StockQuantity = batches.Sum(b => b.stock) }).ExecuteAffrows();
+        foreach (var (batchNo, stock, usefulDate) in batches)
+            fsql.Insert(new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = batchNo, StockQuantity = stock, CostPrice = 6m,
+                Status = true, MftDate = DateTime.Today.AddYears(-2), UsefulDate = usefulDate }).ExecuteAffrows();
+        return code;
+    }
+
+    private int BatchStock(string code, string batchNo) => fsql.Select<GoodsBatchEntity>().Where(x => x.GoodCode == code && x.BatchNo == batchNo && x.IsChaiLing == false).First().StockQuantity;
+    private int GoodsStock(string code) => fsql.Select<GoodsBaseinfoEntity>().Where(x => x.GoodCode == code).First().StockQuantity;
+
+    [Fact]
+    public void Warnings_ListExpiredAndLowStockBatches_AndCountThem()
+    {
+        var code = AddGoods("维生素C片", 5, ("W1", 3, DateTime.Today.AddDays(-3)), ("W2", 20, DateTime.Today.AddYears(1)));
+        var dal = Get<InventoryApiDal>();
+        var before = dal.GetWarningCounts();
+
+        Assert.Single(dal.GetWarningList("expired", "维生素C片", "", "", "", 3, 1, 20).items);
+        Assert.Single(dal.GetWarningList("low", "维生素C片", "", "", "", 3, 1, 20).items);
+        // One more low batch: W2 drops to 4 (below the warning level 5), and the count follows.
+        fsql.Update<GoodsBatchEntity>().Set(x => x.StockQuantity, 4).Where(x => x.GoodCode == code && x.BatchNo == "W2").ExecuteAffrows();
+        Assert.Equal(2, dal.GetWarningList("low", "维生素C片", "", "", "", 3, 1, 20).total);
+        Assert.Equal(before.warning + 1, dal.GetWarningCounts().warning);
+    }
+
+    [Fact]
+    public async Task Destruction_SavedAndApproved_LowersTheBatch_AndShowsInTheBatchRecords()
+    {
+        var code = AddGoods("过期头孢克肟片", 0, ("D1", 10, DateTime.Today.AddDays(-1)));
+        var main = new StockDestroyMainDto { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = $"XH{DateTime.Now:yyyyMMddHHmmss}{Random.Shared.Next(1000, 9999)}",
+            OrderTime = DateTime.Now, AuditorId = db.User.Id.ToString(), DestroyReason = "过期", DestroyMethod = "焚烧" };
+        var line = new StockDestroyListDto { GoodCode = code, BatchNo = "D1", TradingUnit = "盒", Unit = "盒", Quantity = 3, Price = 6m,
+            MftDate = DateTime.Today.AddYears(-2), UsefulDate = DateTime.Today.AddDays(-1) };
+        var param = new CreateStockDestroyParam { TenantId = db.TenantId, CreatorId = db.User.Id.ToString(), CreatorName = db.User.UserName,
+            Info = new StockDestroyInfoDto { Main = main, Details = new() { line } } };
+
+        // As StockDestroyEdit's 保存并审核 does.
+        await Get<TradeStockDestroyDal>().SaveAndAuditStockDestroyAsync(param, AuditStatus.Audited);
+
+        Assert.Equal((7, 7), (BatchStock(code, "D1"), GoodsStock(code)));
+        Assert.Equal(AuditStatus.Audited, Get<TradeStockDestroyDal>().GetStockDestroyByOrderNo(db.TenantId, main.OrderNo).Main.AuditStatus);
+        // BatchRecordList: the destruction is a stock change of the batch.
+        var record = Assert.Single(Get<GoodsBatchRecordDal>().GetGoodsBatchChangeRecordList(new GetGoodsBatchRecordParam { TenantId = db.TenantId, Keyword = code }).Values);
+        Assert.Equal((main.OrderNo, "D1", 10, 7), (record.OrderNo, record.BatchNo, record.PreQuantity, record.AfterQuantity));
+    }
+
+    [Fact]
+    public async Task Correction_PreviewsGoodsStockOffTheBatches_AndAppliesTheBatchTotal()
+    {
+        var code = AddGoods("布洛芬缓释胶囊", 0, ("R1", 6, DateTime.Today.AddYears(1)), ("R2", 4, DateTime.Today.AddYears(1)));
+        fsql.Update<GoodsBaseinfoEntity>().Set(x => x.StockQuantity, 13).Where(x => x.GoodCode == code).ExecuteAffrows();
+        var dal = Get<InventoryCorrectionDal>();
+
+        var diff = Assert.Single(await dal.PreviewAsync(new[] { code }));
+        Assert.Equal((13, 10, false), (diff.PreStockQuantity, diff.AfterStockQuantity, diff.IsConsistent));
+        Assert.Equal(1, await dal.ApplyAsync(new() { diff }, InventoryCorrectionType.Single));
+
+        Assert.Equal(10, GoodsStock(code));
+        Assert.True(Assert.Single(await dal.PreviewAsync(new[] { code })).IsConsistent);
+        Assert.Contains(dal.GetRecordList(new GetInventoryCorrectionRecordParam()).Values, r => r.GoodCode == code && r.PreStockQuantity == 13);
+    }
+
+    [Fact]
+    public void ShelfMove_SecondShelfMadePrimary_IsWhereTheBatchResolves()
+    {
+        var code = AddGoods("板蓝根颗粒", 0, ("M1", 8, DateTime.Today.AddYears(1)));
+        var q = new BaseGetParam { TenantId = db.TenantId };
+        var dal = Get<BatchShelfRelationDal>();
+        BatchShelfRelationEntity Shelve(string shelfCode, bool primary)
+        {
+            var shelf = new WarehouseShelfEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, ShelfCode = shelfCode, ShelfName = shelfCode };
+            Get<WarehouseShelfDal>().Insert(shelf);
+            var rel = new BatchShelfRelationEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = "M1", ShelfId = shelf.Id.ToString(),
+                ShelfCode = shelfCode, ShelfName = shelfCode, Quantity = 8, IsPrimary = primary };
+            dal.SaveOrUpdate(rel);
+            return rel;
+        }
+        Shelve("A-" + code, true);
+        var moved = Shelve("B-" + code, false);
+        Assert.Equal("A-" + code, dal.ResolveShelf(q, code, "M1").ShelfCode);
+
+        // BatchShelfManage's 设为主货位.
+        dal.SetPrimary(q, code, "M1", moved.Id);
+
+        Assert.Equal("B-" + code, dal.ResolveShelf(q, code, "M1").ShelfCode);
+        Assert.Single(dal.GetByGoodAndBatch(q, code, "M1"), r => r.IsPrimary);
+        Assert.Equal(8, BatchStock(code, "M1"));
+    }
+
+    [Fact]
+    public async Task Stocktake_ExpandedByTheJob_CountedOnTheMobile_AndPostedFromTheSheet()
+    {
+        // More than 1000 goods: the mobile create hands the expansion to InventoryFullExpansionJob.
+        var prefix = "F" + Guid.NewGuid().ToString("N")[..3];
+        fsql.Insert(Enumerable.Range(0, 1001).Select(i => new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = $"{prefix}{i:0000}",
+            GoodName = "盘点填充" + i, Unit = "盒", State = GoodsStatus.Normal }).ToList()).ExecuteAffrows();
+        var code = AddGoods("藿香正气水", 0);
+        try
+        {
+            // The scheduler as the program builds it, with only the expansion job's own trigger left to fire.
+            var scheduler = await Get<ISchedulerFactory>().GetScheduler();
+            foreach (var key in await scheduler.GetTriggerKeys(GroupMatcher<TriggerKey>.AnyGroup())) await scheduler.UnscheduleJob(key);
+            await scheduler.Start();
+            var mobile = ActivatorUtilities.CreateInstance<MobileInventoryController>(scope.ServiceProvider);
+
+            var created = ((MobileApiResult<MobileCreateInventoryResult>)((OkObjectResult)await mobile.Create(new MobileCreateInventoryRequest(), Get<ISchedulerFactory>())).Value!).Data!;
+            Assert.True(created.IsAsyncExpansion);
+            var id = Guid.Parse(created.Id);
+            TradeInventoryMainEntity main = null;
+            for (var deadline = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < deadline; await Task.Delay(200))
+                if ((main = fsql.Select<TradeInventoryMainEntity>().Where(m => m.Id == id).First()).ExpansionStatus is "Completed" or "Failed") break;
+            await scheduler.Shutdown(true);
+            Assert.Equal(("Completed", 100), (main.ExpansionStatus, main.ExpansionProgress));
+            var lines = fsql.Select<TradeInventoryDetailEntity>().Where(d => d.OrderNo == main.OrderNo).ToList();
+            Assert.Equal(created.TotalGoods, lines.Count);
+
+            // Counted on the phone: 4 boxes found of a goods item with no stock on the books; then submitted.
+            var line = lines.Single(d => d.GoodCode == code);
+            Assert.Equal(200, ((MobileApiResult)((OkObjectResult)mobile.UpdateCount(new MobileUpdateCountRequest { DetailId = line.Id.ToString(), ActualQty = 4 })).Value!).Code);
+            Assert.Equal(200, ((MobileApiResult)((OkObjectResult)mobile.Submit(created.Id)).Value!).Code);
+            Assert.Equal(0, GoodsStock(code));
+
+            // Posted as InventoryCheckEdit's 审核通过 does: the sheet as the page loads it, then AuditInventoryMain.
+            var (mainDto, details) = Get<InventoryApiDal>().GetCheckDetailAsDto(id);
+            var param = Get<ModelCreatorService>().Create<AuditInventoryParam>();
+            mainDto.AuditorId = db.User.Id.ToString();
+            mainDto.AuditTime = DateTime.Now;
+            param.Info = new InventoryInfoDto { Main = mainDto, Details = details };
+            param.AuditStatus = AuditStatus.Approved;
+            Get<TradeInventoryDal>().AuditInventoryMain(param);
+
+            Assert.Equal(AuditStatus.Approved, fsql.Select<TradeInventoryMainEntity>().Where(m => m.Id == id).First().AuditStatus);
+            Assert.Equal((4, 4), (GoodsStock(code), BatchStock(code, "")));
+        }
+        finally
+        {
+            fsql.Delete<GoodsBaseinfoEntity>().Where(g => g.GoodCode.StartsWith(prefix)).ExecuteAffrows();
+        }
+    }
+}
