@@ -128,10 +128,11 @@ namespace Jalvanor.Erp.Dals
         }
 
         /// <summary>
-        /// Goods codes matching the keyword or goods type; null when neither filter is given.
+        /// Goods codes matching the keyword or goods type; null when neither filter is given (None or All, the params' default).
         /// </summary>
         private List<string> MatchGoodCodes(BaseParam input, string keyword, GoodsType goodType)
         {
+            if (goodType == GoodsType.All) goodType = GoodsType.None;
             if (string.IsNullOrWhiteSpace(keyword) && goodType == GoodsType.None) return null;
             return Orm.Select<GoodsBaseinfoEntity>().UseTenant(input)
                 .WhereIf(!string.IsNullOrWhiteSpace(keyword), x => x.GoodCode.Contains(keyword) || x.GoodName.Contains(keyword)
@@ -154,7 +155,10 @@ namespace Jalvanor.Erp.Dals
             var list = batches.Select(b =>
             {
                 var dto = goods.TryGetValue(b.GoodCode, out var g) ? g.Adapt<GoodsBatchDto>() : new GoodsBatchDto();
-                return b.Adapt(dto);
+                var row = b.Adapt(dto);
+                // The batch's name, factory, package and sale prices are ignored columns (empty): they stay the goods'.
+                if (g != null) (row.GoodName, row.Factory, row.PackageSpec, row.SalePrice, row.ChaiLingSalePrice) = (g.GoodName, g.Factory, g.PackageSpec, g.SalePrice, g.ChaiLingSalePrice);
+                return row;
             }).ToList();
             return new PageList<GoodsBatchDto>(list, input) { TotalCount = total };
         }

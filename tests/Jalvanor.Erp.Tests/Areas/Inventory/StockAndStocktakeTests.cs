@@ -87,6 +87,9 @@ public sealed class StockAndStocktakeTests : IDisposable
     public async Task Destruction_SavedAndApproved_LowersTheBatch_AndShowsInTheBatchRecords()
     {
         var code = AddGoods("过期头孢克肟片", 0, ("D1", 10, DateTime.Today.AddDays(-1)));
+        // StockDestroyEdit's batch picker shows the batch under its goods' name and sale price.
+        var picked = Assert.Single(Get<GoodsBatchDal>().GetGoodsBatchList(new GetGoodsBatchinfoListParam { TenantId = db.TenantId, Keyword = code }).Values);
+        Assert.Equal(("D1", "过期头孢克肟片", 12m), (picked.BatchNo, picked.GoodName, picked.SalePrice));
         var main = new StockDestroyMainDto { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = $"XH{DateTime.Now:yyyyMMddHHmmss}{Random.Shared.Next(1000, 9999)}",
             OrderTime = DateTime.Now, AuditorId = db.User.Id.ToString(), DestroyReason = "过期", DestroyMethod = "焚烧" };
         var line = new StockDestroyListDto { GoodCode = code, BatchNo = "D1", TradingUnit = "盒", Unit = "盒", Quantity = 3, Price = 6m,
