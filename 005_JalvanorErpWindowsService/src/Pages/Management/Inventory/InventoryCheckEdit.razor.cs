@@ -626,7 +626,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
                 await Message.Info("没有未盘商品");
                 return;
             }
-            if (await ConfirmSvc.Show($"把剩余 {pend.Count} 项未盘商品的实盘数量设为各自账面数量（视为账实一致）？\n适用于「已逐一核对、剩下的都对得上」的收尾场景。", "批量标记") != ConfirmResult.Yes) return;
+            if (await ConfirmSvc.Show($"把剩余 {pend.Count} 项未盘商品的实盘数量设为各自账面数量（视为账实一致）？\n适用于「已逐一核对、剩下的都对得上」的收尾场景。", "批量标记", ConfirmButtons.YesNo) != ConfirmResult.Yes) return;
             foreach (var d in pend)
             {
                 d.AfterQuantity = d.PreQuantity;
@@ -678,7 +678,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
             if (uncountedCount > 0)
             {
                 var resp = await ConfirmSvc.Show($"仍有 {uncountedCount} 个品种未盘（未录入实盘数量）。\n未盘项不计入盈亏、审核时也不会调整库存。是否继续保存？",
-                    "保存确认");
+                    "保存确认", ConfirmButtons.YesNo);
                 if (resp != ConfirmResult.Yes) return;
             }
             try
@@ -765,7 +765,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
         {
             if (Saving || MainEntity == null) return;
             var resp = await ConfirmSvc.Show($"确定审核通过盘点单【{MainEntity.OrderNo}】吗？\n审核通过后将自动调整库存。",
-                "审核确认");
+                "审核确认", ConfirmButtons.YesNo);
             if (resp != ConfirmResult.Yes) return;
 
             // 冻结期内回扫可疑交易（盘点之外对账面有影响的流水）
@@ -796,7 +796,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
                         var resp2 = await ConfirmSvc.Show(
                             $"检测到冻结期间有 {suspects.Count} 笔非盘点库存流水（{typeSummary}），" +
                             $"这些流水可能导致账面差异，是否已核对无误？\n\n{top}{more}\n\n【是】继续审核，【否】取消审核。",
-                            "冻结期间交易确认");
+                            "冻结期间交易确认", ConfirmButtons.YesNo);
                         if (resp2 != ConfirmResult.Yes)
                         {
                             await Message.Info("已取消审核");
@@ -862,7 +862,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
             // Unlike approval, rejection does not check MainEntity. Only the page Id is used.
             if (Saving) return;
             var resp = await ConfirmSvc.Show("确定要审核拒绝此盘点单？",
-                "审核拒绝");
+                "审核拒绝", ConfirmButtons.YesNo);
             if (resp != ConfirmResult.Yes) return;
 
             Saving = true;
@@ -901,7 +901,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
         private async Task OnCancelClick()
         {
             var resp = await ConfirmSvc.Show("确定要取消此盘点单？取消后将无法恢复。",
-                "取消盘点");
+                "取消盘点", ConfirmButtons.YesNo);
             if (resp != ConfirmResult.Yes) return;
 
             try
@@ -941,7 +941,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
             if (MainEntity == null) return;
             var resp = await ConfirmSvc.Show($"确定对盘点单【{MainEntity.OrderNo}】执行应急解冻？" +
                 "解冻后快照失效，可疑交易回扫区间会以当前时间为结束时间。",
-                "应急解冻");
+                "应急解冻", ConfirmButtons.YesNo);
             if (resp != ConfirmResult.Yes) return;
             try
             {
