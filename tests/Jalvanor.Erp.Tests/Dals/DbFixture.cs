@@ -27,7 +27,7 @@ public sealed class SalesSideDb : IDisposable
     public SalesSideDb()
     {
         Exec($"CREATE DATABASE `{DbName}` DEFAULT CHARACTER SET utf8mb4");
-        Assert.True(OrmDb.InitDbConnection(new DbConnectionSettingDto { Host = "127.0.0.1", Port = "3306", DataBase = DbName, User = "root", Password = Password, SslMode = "none" }));
+        Assert.True(OrmDb.InitDbConnection(new DbConnectionSettingDto { Host = "127.0.0.1", Port = "3306", DataBase = DbName, User = "root", Password = Password, SslMode = "Disabled" }));
         // InitDbConnection leaves an Instance another test class built in place: build it again.
         typeof(OrmDb).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.SetValue(null, null);
         new AutoUpdateDbInfoBll().AutoUpdate();
