@@ -27,7 +27,9 @@ namespace Jalvanor.Erp.Windows.Service.Services.SystemContext
                 // Double-checked lock so a bundle loads once per database even under concurrent
                 // requests.
                 var bundle = MerchantBundles.GetOrAdd(dbName, _ => new ContextBundle());
-                if (!bundle.Loaded)
+                // The load's own queries ask for the tenant (tenant filter → current user → here): on the loading
+                // thread they get the bundle as it stands, as the master bundle's reads do during Refresh.
+                if (!bundle.Loaded && !System.Threading.Monitor.IsEntered(bundle))
                 {
                     lock (bundle)
                     {

@@ -72,6 +72,7 @@ public sealed class SaasMerchantTests : IClassFixture<SaasPortalStandIn>, IDispo
 {
     private readonly SaasPortalStandIn portal;
     private readonly ServiceProvider root;
+    private readonly IServiceProvider fixtureServices = OrmDb.RootServices;
 
     /// <param name="db">points OrmDb at the fixture's database (the master).</param>
     public SaasMerchantTests(SalesSideDb db, SaasPortalStandIn portal)
@@ -80,12 +81,19 @@ public sealed class SaasMerchantTests : IClassFixture<SaasPortalStandIn>, IDispo
         var services = new ServiceCollection().AddLogging();
         Program.AddNormalModeServices(services, new ConfigurationBuilder().Build());
         root = services.BuildServiceProvider();
-        // As RunNormalMode does at start in SaaS mode.
+        // As RunNormalMode does at start in SaaS mode: the ORM takes the user (tenant, audit) from the program's services.
+        OrmDb.HttpContextAccessor = root.GetRequiredService<IHttpContextAccessor>();
+        OrmDb.RootServices = root;
         ((HostedSystemContext)root.GetRequiredService<ISystemContext>()).Refresh();
         root.GetRequiredService<SaasMerchantRegistryDal>().EnsureTableAndRecover();
     }
 
-    public void Dispose() => root.Dispose();
+    public void Dispose()
+    {
+        OrmDb.RootServices = fixtureServices;
+        OrmDb.HttpContextAccessor = null;
+        root.Dispose();
+    }
 
     /// <summary>The page's two steps: shop and mobile (the portal "sends" the code), then the code; it polls the register until ready.</summary>
     private async Task<string> Register(string shopName, string mobile)

@@ -73,13 +73,11 @@ public partial class PermissionList : ComponentBase
                     content.AddContent(34, pg.Name);
                     content.AddMarkupContent(35, "\n                                ");
                     content.OpenComponent<Tag>(36);
-                    content.AddAttribute(37, "Size", "small");
                     content.AddAttribute(38, "Class", "ml-1");
                     content.AddAttribute(39, "ChildContent", (RenderFragment)(tag => tag.AddContent(40, pg.Code)));
                     content.CloseComponent();
                     content.AddMarkupContent(41, "\n                                ");
                     content.OpenComponent<Tag>(42);
-                    content.AddAttribute(43, "Size", "small");
                     content.AddAttribute(44, "Color", "blue");
                     content.AddAttribute(45, "ChildContent", (RenderFragment)(tag => tag.AddMarkupContent(46, "菜单")));
                     content.CloseComponent();
@@ -99,7 +97,6 @@ public partial class PermissionList : ComponentBase
                             if ((pg.Actions & act.Item1) != MenuAction.None)
                             {
                                 content.OpenComponent<Tag>(49);
-                                content.AddAttribute(50, "Size", "small");
                                 content.AddAttribute(51, "Color", "green");
                                 content.AddAttribute(52, "ChildContent", (RenderFragment)(tag => tag.AddContent(53, act.Item3)));
                                 content.CloseComponent();
