@@ -55,8 +55,10 @@ namespace Jalvanor.Erp.Dals
             }
             else
             {
-                // 不存在则新增
-                Orm.Insert(input.Datalib.Adapt<DatalibEntity>()).ExecuteAffrows();
+                // 不存在则新增（a new entry's key is given on insert, to the copy: it is read back by that key）
+                var entity = input.Datalib.Adapt<DatalibEntity>();
+                Orm.Insert(entity).ExecuteAffrows();
+                input.Datalib.Id = entity.Id;
             }
             return Orm.Select<DatalibEntity>().UseTenant(input).Where(it => it.Id == input.Datalib.Id).ToOne();
         }

@@ -76,6 +76,17 @@ public class UsersRolesSettingsTests(SalesSideDb db)
         Assert.Throws<InvalidOperationException>(() => users.ResetUserPassword(new ResetUserPasswordParam { TenantId = db.TenantId, Id = admin.Id, NewPassword = Md5Of123456 }));
     }
 
+    /// <summary>字典表设置 → 部门设置 → 新增字典项: the edit page saves a new entry (no id yet) and reads the saved one back.</summary>
+    [Fact]
+    public void NewDictionaryEntry_IsSavedAndReadBack()
+    {
+        var value = "质管部" + Guid.NewGuid().ToString("N")[..4];
+        var saved = new DatalibDal().CreateOrUpdateDatalib(new CreateDatalibParam { TenantId = db.TenantId,
+            Datalib = new DatalibDto { TenantId = db.TenantId, DataType = "Dept", DataTypeName = "部门设置", Value = value, Code = value, AllowEdit = true, AllowDelete = true, ParentId = Guid.Empty } });
+        Assert.Equal(("Dept", value), (saved.DataType, saved.Value));
+        Assert.NotEqual(Guid.Empty, saved.Id);
+    }
+
     [Fact]
     public void PosTerminal_IsRenumbered_ButNotOntoANumberInUse()
     {
