@@ -60,9 +60,9 @@ namespace Jalvanor.Erp.Dals.Repository.Trade
                 return;
             }
 
-            // Only the listed columns are updated, including the linked purchase, receipt, inbound
-            // and return order numbers, the status, and the transport data. The match is on tenant
-            // and order number.
+            // Only the listed columns are updated, including the linked purchase, inbound and return
+            // order numbers, the status, and the transport data (TakeoverOrderNo is OrderNo itself,
+            // no column). The match is on tenant and order number.
             Orm.Update<TradeTakeoverMainEntity>()
                 .SetSource(main)
                 .Set(it => it.TotalAmt, main.TotalAmt)
@@ -71,7 +71,6 @@ namespace Jalvanor.Erp.Dals.Repository.Trade
                 .Set(it => it.RePsnId, main.RePsnId)
                 .Set(it => it.Remark, main.Remark)
                 .Set(it => it.PurchaseOrderNo, main.PurchaseOrderNo)
-                .Set(it => it.TakeoverOrderNo, main.TakeoverOrderNo)
                 .Set(it => it.BuyinOrderNo, main.BuyinOrderNo)
                 .Set(it => it.RtnoutOrderNo, main.RtnoutOrderNo)
                 .Set(it => it.TakeoverStatus, main.TakeoverStatus)

@@ -70,7 +70,9 @@ public class PurchaseChainTests(SalesSideDb db)
         var poLine = Assert.Single(d.Po.GetPurchaseDetailList(new GetPurchaseListParam { TenantId = db.TenantId, OrderNo = po.OrderNo }).Values);
         var recv = new TakeoverListDto { GoodCode = poLine.GoodCode, BatchNo = batchNo, TradingUnit = poLine.TradingUnit, Quantity = poLine.PurchaseQuantity, RecvQuantity = poLine.PurchaseQuantity, QualifiedQuantity = poLine.PurchaseQuantity, Price = poLine.Price, TotalAmt = poLine.TotalAmt, MftDate = DateTime.Today.AddMonths(-1), UsefulDate = DateTime.Today.AddYears(2) };
         var to = new TakeoverMainDto { OrderNo = OrderNo(OrderType.Takeover), SupplierId = supplierId, PurchaseOrderNo = po.OrderNo, OrderTime = DateTime.Now };
-        d.To.SaveTakeoverOrder(new CreateTakeoverParam { TenantId = db.TenantId, Info = new TakeoverInfoDto { Main = to, Details = new() { recv } } });
+        var toParam = new CreateTakeoverParam { TenantId = db.TenantId, Info = new TakeoverInfoDto { Main = to, Details = new() { recv } } };
+        d.To.SaveTakeoverOrder(toParam);
+        d.To.SaveTakeoverOrder(toParam); // 审核通过 on the page saves the stored receipt again first
         d.To.AuditTakeover(new AuditTakeoverParam { TenantId = db.TenantId, Order = to, OrderList = new() { recv }, AuditStatus = AuditStatus.Approved, TakeoverStatus = TakeoverStatus.Taken });
         Assert.Null(Stock(goods, batchNo));
 
