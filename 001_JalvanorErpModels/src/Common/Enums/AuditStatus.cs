@@ -83,8 +83,8 @@ namespace Jalvanor.Erp.Models.Common.Enums
         NoPass = AuditFailed,
         /// <summary>同 AuditFailed</summary>
         NotPass = AuditFailed,
-        /// <summary>同 AuditFailed</summary>
-        UnPass = AuditFailed,
+        /// <summary>未通过（尚未审核，同 UnAudit）：采购退货单页面对此状态显示审核按钮</summary>
+        UnPass = UnAudit,
         /// <summary>同 AuditFailed</summary>
         NonPassStatus = AuditFailed,
         /// <summary>同 All</summary>
