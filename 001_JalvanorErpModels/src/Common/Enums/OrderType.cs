@@ -229,8 +229,8 @@ namespace Jalvanor.Erp.Models.Common.Enums
         PurchaseOrder = CG,
         /// <summary>同 CG</summary>
         PO = CG,
-        /// <summary>同 CG</summary>
-        Cg = CG,
+        /// <summary>采购入库（同 RK）：移动端入库单的单号、追溯码与码统计用它</summary>
+        Cg = RK,
         /// <summary>同 CG</summary>
         采购订单 = CG,
         /// <summary>同 CG</summary>

@@ -98,6 +98,7 @@ public sealed class PurchaseMobileChainTests : IDisposable
         Assert.Equal((poNo, 10), (draft.Main.PurchaseOrderNo, Assert.Single(draft.Details).Quantity));
         foreach (var d in draft.Details) (d.BatchNo, d.MftDate, d.UsefulDate) = (batchNo, DateTime.Today.AddMonths(-2), DateTime.Today.AddYears(2));
         var buyinNo = Ok<MobileApiResult<MobileBuyinSaveResult>>(await buyinCtl.SaveAndAudit(draft)).Data!.OrderNo;
+        Assert.StartsWith("RK", buyinNo); // a buy-in's number, as the pages number it
         Assert.Equal(10, Stock(batchNo));
 
         // Return of 4 from the returnable lines of that buy-in, saved, then approved: -4.

@@ -153,7 +153,7 @@ namespace Melvonor.Mis.Web
             });
             services.AddAntDesign();
             services.AddBootstrapBlazor();
-            services.AddControllers().AddJsonOptions(options =>
+            services.AddControllers(o => o.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true).AddJsonOptions(options =>
             {
                 options.JsonSerializerOptions.PropertyNameCaseInsensitive = true;
                 options.JsonSerializerOptions.PropertyNamingPolicy = JsonNamingPolicy.CamelCase;
