@@ -206,11 +206,11 @@ namespace Jalvanor.Erp.Dals
         }
 
         /// <summary>
-        /// 补货建议：每个使用中商品按近 SalesDaysRange 天销量算日均销量，
-        /// 再订购点 = 日均销量 × 提前期 + 安全库存（设有最低库存取最低库存，否则取提前期内销量）；
-        /// 当前库存 + 在途（未入库采购单的采购数量）不高于再订购点时，建议补到最高库存
-        /// （未设最高库存时补到再订购点 + 一个统计周期的销量）。
-        /// 紧急程度：缺货且有销量或可销售天数不足提前期为 Critical，需补货或低于预警库存为 Warning，其余 Normal。
+        /// 补货建议，按智能补货页面「补货算法说明」的公式：日均销量 = 近 SalesDaysRange 天销量 ÷ 30；
+        /// 安全库存 = max(预警库存, ceil(日均销量 × 1.5 × 采购周期))；补货点 = ceil(日均销量 × 采购周期) + 安全库存；
+        /// 建议采购量 = max(0, 补货点 − 当前库存 − 在途)，设有最大库存时不超过 最大库存 − 当前库存 − 在途（最小库存不参与）；
+        /// 在途 = 已审核未入库采购单的采购数量；可售天数 = (当前库存 + 在途) ÷ 日均销量。
+        /// 紧急：库存为零或可售天数 ≤ 采购周期；建议：当前库存 ≤ 安全库存或可售天数 ≤ 采购周期 × 2；其余充足。
         /// </summary>
         private IEnumerable<ReplenishmentSuggestionDto> GetReplenishmentSuggestions(string tenantId, bool onlyNeedOrder, int leadTimeDays)
         {
@@ -231,7 +231,7 @@ namespace Jalvanor.Erp.Dals
                 .ToDictionary(g => g.Key, g => g.Sum(d => d.Quantity));
 
             var openPurchaseNos = Uow.Orm.Select<TradePurchaseMainEntity>()
-                .Where(m => m.TenantId == tenantId && (m.BuyinOrderNo == null || m.BuyinOrderNo == ""))
+                .Where(m => m.TenantId == tenantId && m.AuditStatus == AuditStatus.Approved && (m.BuyinOrderNo == null || m.BuyinOrderNo == ""))
                 .ToList(m => m.OrderNo);
             var inTransit = openPurchaseNos.Count == 0 ? new Dictionary<string, int>() : Uow.Orm.Select<TradePurchaseListEntity>()
                 .Where(d => d.TenantId == tenantId && openPurchaseNos.Contains(d.OrderNo))
@@ -255,17 +255,16 @@ namespace Jalvanor.Erp.Dals
                 lastSupplier.TryGetValue(code, out var supplier);
 
                 decimal avg = Math.Round((decimal)soldQty / SalesDaysRange, 2);
-                int leadDemand = (int)Math.Ceiling(avg * lead);
-                int safety = g.MinStockQuantity > 0 ? g.MinStockQuantity : leadDemand;
-                int reorderPoint = leadDemand + safety;
+                int safety = Math.Max(g.WarningStockQuantity, (int)Math.Ceiling(avg * 1.5m * lead));
+                int reorderPoint = (int)Math.Ceiling(avg * lead) + safety;
                 int available = g.StockQuantity + transitQty;
-                int target = g.MaxStockQuantity > 0 ? g.MaxStockQuantity : reorderPoint + (int)Math.Ceiling(avg * SalesDaysRange);
-                int suggested = available <= reorderPoint ? Math.Max(0, target - available) : 0;
-                decimal daysOfSupply = avg > 0 ? Math.Round(g.StockQuantity / avg, 1) : 0m;
+                int suggested = Math.Max(0, reorderPoint - available);
+                if (g.MaxStockQuantity > 0) suggested = Math.Min(suggested, Math.Max(0, g.MaxStockQuantity - available));
+                decimal daysOfSupply = avg > 0 ? Math.Round(available / avg, 1) : 0m;
 
                 string urgency = "Normal";
-                if ((g.StockQuantity <= 0 && soldQty > 0) || (avg > 0 && daysOfSupply < lead)) urgency = "Critical";
-                else if (suggested > 0 || (g.WarningStockQuantity > 0 && g.StockQuantity < g.WarningStockQuantity)) urgency = "Warning";
+                if (g.StockQuantity <= 0 || (avg > 0 && daysOfSupply <= lead)) urgency = "Critical";
+                else if (g.StockQuantity <= safety || (avg > 0 && daysOfSupply <= lead * 2)) urgency = "Warning";
 
                 result.Add(new ReplenishmentSuggestionDto
                 {

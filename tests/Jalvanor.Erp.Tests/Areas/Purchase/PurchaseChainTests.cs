@@ -1,6 +1,7 @@
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Repository;
 using Jalvanor.Erp.Dals.Repository.Trade;
+using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
@@ -129,5 +130,30 @@ public class PurchaseChainTests(SalesSideDb db)
         var withSupplier = Assert.Single(d.Po.GetPurchaseMainList(new GetPurchaseMainParam { TenantId = db.TenantId, SupplierId = supplierId, AuditStatus = AuditStatus.Pending }).Values);
         var line = Assert.Single(d.Po.GetPurchaseDetailList(new GetPurchaseListParam { TenantId = db.TenantId, OrderNo = withSupplier.OrderNo }).Values);
         Assert.Equal((a, 5, 10m), (line.GoodCode, line.PurchaseQuantity, line.TotalAmt));
+    }
+
+    [Fact]
+    public async Task Replenishment_page_suggests_up_to_the_warning_stock_less_the_approved_open_orders_and_generates_that_order()
+    {
+        var d = Dals();
+        var goods = NewGoods();
+        fsql.Update<GoodsBaseinfoEntity>().Set(g => g.StockQuantity, 3).Set(g => g.WarningStockQuantity, 8).Where(g => g.TenantId == db.TenantId && g.GoodCode == goods).ExecuteAffrows();
+        async Task Order(int qty, bool approve)
+        {
+            var po = new PurchaseMainDto { OrderNo = OrderNo(OrderType.Purchase), SupplierId = supplierId, OrderTime = DateTime.Now };
+            await d.Po.SavePurchaseOrderAsync(new CreatePurchaseParam { TenantId = db.TenantId, Info = new PurchaseInfoDto { Main = po, Details = new() { new PurchaseListDto { GoodCode = goods, PurchaseQuantity = qty, Price = 1m, TotalAmt = qty } } } });
+            if (approve) await d.Po.AuditPurchaseAsync(new BaseAuditParam<PurchaseMainDto> { TenantId = db.TenantId, Order = po, AuditStatus = AuditStatus.Approved });
+        }
+        await Order(2, approve: true);   // in transit
+        await Order(4, approve: false);  // not yet approved: not in transit
+
+        // The page's list (3-day cycle, no sales): safety = warning stock 8 = reorder point; 8 − 3 − 2 = 3.
+        var item = Assert.Single(d.Plan.GetReplenishmentSuggestionsPaged(db.TenantId, 3, "all", goods, true, new PagerInfo { PageIndex = 1, PageSize = 20 }).PageData);
+        Assert.Equal((2, 8, 3, "Warning"), (item.InTransitQty, item.SafetyStock, item.SuggestedOrderQty, item.Urgency));
+
+        // 一键生成采购单 with the listed suggestions: one pending order of 3.
+        var result = await d.Plan.GenerateAutoPurchaseOrdersAsync(new GenerateAutoPurchaseOrderParam { TenantId = db.TenantId, PurchaserId = db.User.Id.ToString(), Items = new() { item } });
+        var line = Assert.Single(d.Po.GetPurchaseDetailList(new GetPurchaseListParam { TenantId = db.TenantId, OrderNo = Assert.Single(result.OrderNos) }).Values);
+        Assert.Equal((goods, 3), (line.GoodCode, line.PurchaseQuantity));
     }
 }
