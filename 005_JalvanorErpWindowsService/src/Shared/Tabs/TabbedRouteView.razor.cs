@@ -28,8 +28,10 @@ public class TabbedRouteView : ComponentBase
         ?? DefaultLayout;
 
     /// <summary>当前路由是否走 Tab 壳。
-    /// 仅使用默认布局的路由走 Tab 壳；页面指定了其他布局时直接原样渲染、不入 Tab。</summary>
-    private bool UseTabs => ActiveLayout != null && ActiveLayout == DefaultLayout;
+    /// 仅使用默认布局的路由走 Tab 壳；页面指定了其他布局时直接原样渲染、不入 Tab。
+    /// A path no menu owns never becomes a tab (TabManagerService), so it is rendered as it is too.</summary>
+    private bool UseTabs => ActiveLayout != null && ActiveLayout == DefaultLayout
+        && (TabManagerService.NormalizeKey(Navigation.Uri) == "/" || AppMenuRegistry.ResolveOwnerMenu(TabManagerService.NormalizeKey(Navigation.Uri)).areaKey != null);
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {

@@ -226,6 +226,7 @@ namespace Melvonor.Mis.Web
             services.AddScoped<IYbReportEnqueueService, YbReportEnqueueService>();
             services.AddScoped<PurchaseOrderRepository>();
             services.AddScoped<TakeoverOrderRepository>();
+            services.AddScoped<RfqRepository>();
 
             // ── DAL ──
             services.AddScoped<BaseDal>();
