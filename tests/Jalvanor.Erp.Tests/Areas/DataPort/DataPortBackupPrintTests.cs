@@ -13,6 +13,15 @@ using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Tests.Web;
 using Jalvanor.Erp.Windows.Service.AdminService;
+using Jalvanor.Erp.Windows.Service.Controllers;
+using Jalvanor.Erp.Windows.Service.Services.FileStorage;
+using Jalvanor.Erp.Blls;
+using Jalvanor.Erp.Dals.Medical;
+using Jalvanor.Erp.Models;
+using Jalvanor.Erp.Models.Params;
+using Jalvanor.Erp.Models.ShellApi;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
 using Jalvanor.Erp.Windows.Service.Quartz;
 using Jalvanor.Erp.Windows.Service.Services.Backup;
 using Jalvanor.Erp.Windows.Service.Services.DataPort;
@@ -171,6 +180,50 @@ public class DataPortBackupPrintTests(SalesSideDb db)
         Assert.Equal("2026-08-01", order.HeadValues["OrderTime"]);
         Assert.Equal("37.50", order.ColumnTotals["Amount"]);
         Assert.Equal("12.50", Assert.Single(order.Rows)["Price"]);
+    }
+
+    [Fact]
+    public void A_sale_receipt_renders_its_goods_and_total()
+    {
+        var orderNo = "XS" + Guid.NewGuid().ToString("N")[..10];
+        var goodCode = "R" + Guid.NewGuid().ToString("N")[..6];
+        fsql.Insert(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = goodCode, GoodName = "布洛芬缓释胶囊", Unit = "盒" }).ExecuteAffrows();
+        fsql.Insert(new TradeSaleMainEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = orderNo, OrderTime = new DateTime(2026, 8, 2), CashierId = db.User.UserCode, TotalSaleAmt = 25m, TotalAmt = 25m, CashPayAmt = 30m, ChangeAmt = 5m }).ExecuteAffrows();
+        fsql.Insert(new TradeSaleListEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = orderNo, GoodCode = goodCode, Quantity = 2, Price = 12.5m, SalePrice = 12.5m, TotalAmt = 25m }).ExecuteAffrows();
+        var context = new SalesSideDb.TestSystemContext(db.TenantId);
+        var controller = new ShellDataApiController(fsql, new YbCallLogDal(), db.User, context,
+            new PosReceiptTemplateBll(new PosReceiptTemplateDal()), new ReceiptRenderService(context));
+
+        var render = controller.GetReceiptRender(new ShellPrintByOrderNosInput { OrderNos = new List<string> { orderNo } }).Value;
+
+        var text = string.Join("\n", render.Lines.Select(l => l.Text));
+        Assert.Contains(orderNo, text);
+        Assert.Contains("布洛芬缓释胶囊", text);
+        Assert.Contains("25.00", text);
+        Assert.IsType<NotFoundObjectResult>(controller.GetReceiptRender(new ShellPrintByOrderNosInput { OrderNos = new List<string> { "missing" } }).Result);
+    }
+
+    [Fact]
+    public void An_attachment_uploaded_is_listed_and_downloaded()
+    {
+        using var storage = new LiteDbFileStorageService(NullLogger<LiteDbFileStorageService>.Instance);
+        var files = new FileController(storage);
+        var bytes = "处方扫描件"u8.ToArray();
+        var form = new FormFile(new MemoryStream(bytes), 0, bytes.Length, "file", "rx.txt") { Headers = new HeaderDictionary(), ContentType = "text/plain" };
+
+        var upload = Assert.IsType<OkObjectResult>(files.Upload(form, "attachments")).Value!;
+        var storageKey = (string)upload.GetType().GetProperty("storageKey")!.GetValue(upload)!;
+        // The row the attachment page writes beside the stored file.
+        fsql.Insert(new AttachmentEntity { TenantId = db.TenantId, FileName = "rx.txt", Extension = ".txt", StorageKey = storageKey, FileSize = bytes.Length }).ExecuteAffrows();
+
+        var listed = new AttachmentDal().GetAttachmentPageList(new GetAttachmentPageListParam { TenantId = db.TenantId, Keyword = "rx", PagerInfo = new PagerInfo { PageIndex = 1, PageSize = 20 } });
+        var row = Assert.Single(listed.Values);
+        var download = Assert.IsType<FileStreamResult>(files.Download(row.StorageKey));
+        Assert.Equal("text/plain", download.ContentType);
+        using var read = new MemoryStream();
+        download.FileStream.CopyTo(read);
+        Assert.Equal(bytes, read.ToArray());
+        Assert.IsType<NotFoundObjectResult>(files.Download("attachments/none.txt"));
     }
 
     private TradePurchaseDal PurchaseDal()
