@@ -644,9 +644,11 @@ namespace Jalvanor.Erp.Windows.Service.Services.DataPort
             // MappingJson 校验为合法 JSON 字典
             try
             {
-                // The mapping must deserialize to a string-to-string dictionary. Both malformed
-                // JSON and a JSON null are reported as a format error.
-                var probe = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(payload.MappingJson);
+                // The mapping must read as a mapping in either format GetFullMapping knows (the flat
+                // field-to-column dictionary or the fieldToColumn/fieldDefaults object the wizard
+                // saves). Malformed JSON and a non-object are reported as a format error.
+                var probe = new DataImportMappingTemplateDto { MappingJson = payload.MappingJson }
+                    .GetFullMapping(GetFieldMetadata(payload.TargetType).Select(f => f.FieldName).ToList());
                 if (probe == null) throw new InvalidOperationException("映射 JSON 不是字典");
             }
             catch (Exception ex)

@@ -94,6 +94,40 @@ public class DataPortBackupPrintTests(SalesSideDb db)
     }
 
     [Fact]
+    public async Task A_mapping_template_exported_is_imported_back_beside_the_original()
+    {
+        var service = ImportService();
+        var name = "经销商A" + Random.Shared.Next(1000, 9999);
+        // Saved as the import wizard saves it (fieldToColumn / fieldDefaults object).
+        var mapping = DataImportMappingTemplateDto.SerializeMapping(new FieldMapping { FieldToColumn = { ["GoodCode"] = "编码" } });
+        var id = await service.SaveTemplateAsync(new DataImportMappingTemplateDto { TemplateName = name, TargetType = ImportTargetType.Goods, MappingJson = mapping });
+
+        var (bytes, fileName) = (await service.ExportTemplateAsync(id))!.Value;
+        Assert.EndsWith(".json", fileName);
+        var copy = await service.ImportTemplateAsync(new MemoryStream(bytes));
+
+        var templates = await service.GetTemplatesAsync(ImportTargetType.Goods);
+        var imported = Assert.Single(templates, t => t.Id == copy);
+        Assert.StartsWith(name + "（导入", imported.TemplateName);
+        Assert.Equal(mapping, imported.MappingJson);
+        Assert.Contains(templates, t => t.Id == id && t.TemplateName == name);
+    }
+
+    [Fact]
+    public async Task Goods_exported_from_the_list_read_back_as_an_import_file()
+    {
+        var service = ImportService();
+        var goods = new List<GoodsBaseinfoDto> { new() { GoodCode = "700001", GoodName = "板蓝根颗粒", Unit = "袋" } };
+
+        var bytes = new DataExportService().ExportToExcel("商品资料", goods, service.GetFieldMetadata(ImportTargetType.Goods));
+
+        var parsed = await service.ParseAsync(new MemoryStream(bytes), ImportTargetType.Goods, "商品资料.xlsx");
+        var row = Assert.Single(parsed.Rows);
+        Assert.Equal("板蓝根颗粒", row[parsed.AutoMapping.FieldToColumn["GoodName"]]);
+        Assert.Equal("700001", row[parsed.AutoMapping.FieldToColumn["GoodCode"]]);
+    }
+
+    [Fact]
     public async Task A_backup_restored_takes_back_a_change_made_after_it()
     {
         var backupDal = new DbBackupDal();
