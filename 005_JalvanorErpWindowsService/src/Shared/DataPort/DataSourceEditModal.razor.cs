@@ -83,6 +83,7 @@ public partial class DataSourceEditModal: ComponentBase
         Form = NewBlankForm();
         TestResult = null;
         Visible = true;
+        StateHasChanged();
         return Task.CompletedTask;
     }
 
@@ -126,6 +127,7 @@ public partial class DataSourceEditModal: ComponentBase
         finally
         {
             Loading = false;
+            StateHasChanged();
         }
     }
 
