@@ -5,8 +5,13 @@
 // pageNo, pageSize} and answers {list, total, pageNo, pageSize}: keyword matches (contains, case-insensitive) the
 // insurance name, product name, approval number or insurance code; factory matches either manufacturer field; both
 // given → both must match; goodType, when given, must equal the entry's.
+// POST /yb: the insurance platform's transaction endpoint (the address the province channels and the HLJ report
+// service post to). It keeps every message it is sent (GET /yb/received?infno= lists them) and answers from them:
+// 9001 issues a sign_no, 9002 ends it; 2102 settles the sent fee lines (fund pays the sum) and keeps the settlement;
+// 2103 reverses a kept settlement once (unknown or already reversed → infcode -1); any other code is stored, infcode 0.
 using System.Collections.Concurrent;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 
 var port = args.Where(a => a.StartsWith("--port=")).Select(a => int.Parse(a["--port=".Length..])).LastOrDefault(5398);
 var builder = WebApplication.CreateBuilder(args);
@@ -42,6 +47,63 @@ app.MapPost("/catalogue/search", (Query q) =>
     var pageSize = q.PageSize > 0 ? q.PageSize : 20;
     return Results.Json(new { list = rows.Skip((pageNo - 1) * pageSize).Take(pageSize), total = rows.Count, pageNo, pageSize });
 });
+
+var received = new ConcurrentQueue<JsonObject>();
+var signIns = new ConcurrentDictionary<string, string>();        // sign_no → opter
+var settlements = new ConcurrentDictionary<string, JsonObject>(); // setl_id → setlinfo, "reversed" when reversed
+app.MapPost("/yb", async (HttpRequest req) =>
+{
+    var msg = JsonNode.Parse(await new StreamReader(req.Body).ReadToEndAsync())!.AsObject();
+    // The channels send input as a JSON object or as a JSON string (or, encrypted, a string that is no JSON).
+    if (msg["input"] is JsonValue v && v.TryGetValue<string>(out var text))
+        try { msg["input"] = JsonNode.Parse(text); } catch (JsonException) { }
+    received.Enqueue(msg);
+    var infno = (string?)msg["infno"] ?? "";
+    var input = msg["input"] as JsonObject;
+    var now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+    object Fail(string err) => new { infcode = -1, err_msg = err, inf_refmsgid = (string?)msg["msgid"] };
+    object Ok(object output) => new { infcode = 0, err_msg = "", inf_refmsgid = (string?)msg["msgid"], output };
+    switch (infno)
+    {
+        case "9001":
+            var signNo = Guid.NewGuid().ToString("N")[..20];
+            signIns[signNo] = (string?)input?["signIn"]?["opter_no"] ?? (string?)msg["opter"] ?? "";
+            return Results.Json(Ok(new { signinoutb = new { sign_no = signNo, sign_time = now } }));
+        case "9002":
+            return signIns.TryRemove((string?)input?["signOut"]?["sign_no"] ?? (string?)msg["sign_no"] ?? "", out _)
+                ? Results.Json(Ok(new { signoutoutb = new { sign_time = now } })) : Results.Json(Fail("签到编号不存在"));
+        case "2102":
+            var main = input?["druginfo"];
+            var sum = (input?["drugdetail"] as JsonArray ?? new JsonArray())
+                .Sum(d => decimal.TryParse(d?["det_item_fee_sumamt"]?.ToString(), out var a) ? a : 0m);
+            var setl = new JsonObject
+            {
+                ["setl_id"] = "S" + Guid.NewGuid().ToString("N")[..18], ["mdtrt_id"] = "M" + Guid.NewGuid().ToString("N")[..18],
+                ["psn_no"] = (string?)main?["psn_no"], ["psn_name"] = (string?)main?["psn_name"], ["insutype"] = (string?)main?["insutype"],
+                ["mdtrt_cert_type"] = (string?)main?["mdtrt_cert_type"], ["med_type"] = (string?)main?["med_type"],
+                ["medins_setl_id"] = (string?)msg["msgid"], ["setl_time"] = now, ["clr_type"] = "41", ["clr_optins"] = (string?)msg["insuplc_admdvs"],
+                ["medfee_sumamt"] = sum.ToString("0.00"), ["fund_pay_sumamt"] = sum.ToString("0.00"), ["hifp_pay"] = sum.ToString("0.00"),
+                ["acct_pay"] = "0", ["psn_cash_pay"] = "0", ["balc"] = "0"
+            };
+            settlements[(string)setl["setl_id"]!] = setl;
+            return Results.Json(Ok(new { setlinfo = setl, setldetail = new JsonArray(), detlcutinfo = new JsonArray() }));
+        case "2103":
+            var setlId = (string?)input?["data"]?["setl_id"] ?? "";
+            if (!settlements.TryGetValue(setlId, out var orig) || orig["reversed"] != null)
+                return Results.Json(Fail(orig == null ? $"结算记录 {setlId} 不存在" : $"结算记录 {setlId} 已撤销"));
+            orig["reversed"] = now;
+            var back = orig.DeepClone().AsObject();
+            back.Remove("reversed");
+            back["setl_id"] = "S" + Guid.NewGuid().ToString("N")[..18];
+            back["setl_time"] = now;
+            foreach (var k in new[] { "medfee_sumamt", "fund_pay_sumamt", "hifp_pay" })
+                back[k] = (-decimal.Parse((string)orig[k]!)).ToString("0.00");
+            return Results.Json(Ok(new { setlinfo = back, setldetail = new JsonArray() }));
+        default:
+            return Results.Json(Ok(new { }));
+    }
+});
+app.MapGet("/yb/received", (string? infno) => received.Where(m => infno == null || (string?)m["infno"] == infno));
 
 app.Run();
 

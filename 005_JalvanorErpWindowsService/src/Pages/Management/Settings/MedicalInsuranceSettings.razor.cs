@@ -27,25 +27,25 @@ public class MedicalInsuranceSettings : ComponentBase
 
     static readonly Dictionary<string, string> FieldParamMap = new()
     {
-        [nameof(MedicalInsuranceForm.MedicalInstitutionID)] = "Yb.MedicalInstitutionID",
-        [nameof(MedicalInsuranceForm.IsUseCountryYb)] = "Yb.IsUseCountryYb",
-        [nameof(MedicalInsuranceForm.YbAreaName)] = "Yb.AreaName",
-        [nameof(MedicalInsuranceForm.IsUseMixedSettle)] = "Yb.IsUseMixedSettle",
-        [nameof(MedicalInsuranceForm.CountryYbUrl)] = "Yb.CountryUrl",
-        [nameof(MedicalInsuranceForm.CountryYbAppKey)] = "Yb.CountryAppKey",
-        [nameof(MedicalInsuranceForm.CountryYbAppSecret)] = "Yb.CountryAppSecret",
-        [nameof(MedicalInsuranceForm.CountryMdtrtareaAdmvs)] = "Yb.CountryMdtrtareaAdmvs",
-        [nameof(MedicalInsuranceForm.CountryYbMedicalInstitutionName)] = "Yb.CountryMedicalInstitutionName",
-        [nameof(MedicalInsuranceForm.CountryInfver)] = "Yb.CountryInfver",
-        [nameof(MedicalInsuranceForm.CountryCardUrl)] = "Yb.CountryCardUrl",
-        [nameof(MedicalInsuranceForm.CountryCardUser)] = "Yb.CountryCardUser",
-        [nameof(MedicalInsuranceForm.CountryQrCodeUrl)] = "Yb.CountryQrCodeUrl",
-        [nameof(MedicalInsuranceForm.ServiceCode)] = "Yb.ServiceCode",
-        [nameof(MedicalInsuranceForm.ServiceSign)] = "Yb.ServiceSign",
-        [nameof(MedicalInsuranceForm.IsYtMedicalInstitution)] = "Yb.IsYtMedicalInstitution",
-        [nameof(MedicalInsuranceForm.IsSbMedicalInstitution)] = "Yb.IsSbMedicalInstitution",
-        [nameof(MedicalInsuranceForm.IsTlMedicalInstitution)] = "Yb.IsTlMedicalInstitution",
-        [nameof(MedicalInsuranceForm.Isbcydz_2103)] = "Yb.Isbcydz_2103"
+        [nameof(MedicalInsuranceForm.MedicalInstitutionID)] = "MedicalInstitutionID",
+        [nameof(MedicalInsuranceForm.IsUseCountryYb)] = "IsUseCountryYb",
+        [nameof(MedicalInsuranceForm.YbAreaName)] = "YbAreaName",
+        [nameof(MedicalInsuranceForm.IsUseMixedSettle)] = "IsUseMixedSettle",
+        [nameof(MedicalInsuranceForm.CountryYbUrl)] = "CountryYbUrl",
+        [nameof(MedicalInsuranceForm.CountryYbAppKey)] = "CountryYbAppKey",
+        [nameof(MedicalInsuranceForm.CountryYbAppSecret)] = "CountryYbAppSecret",
+        [nameof(MedicalInsuranceForm.CountryMdtrtareaAdmvs)] = "CountryMdtrtareaAdmvs",
+        [nameof(MedicalInsuranceForm.CountryYbMedicalInstitutionName)] = "CountryYbMedicalInstitutionName",
+        [nameof(MedicalInsuranceForm.CountryInfver)] = "CountryInfver",
+        [nameof(MedicalInsuranceForm.CountryCardUrl)] = "CountryCardUrl",
+        [nameof(MedicalInsuranceForm.CountryCardUser)] = "CountryCardUser",
+        [nameof(MedicalInsuranceForm.CountryQrCodeUrl)] = "CountryQrCodeUrl",
+        [nameof(MedicalInsuranceForm.ServiceCode)] = "ServiceCode",
+        [nameof(MedicalInsuranceForm.ServiceSign)] = "ServiceSign",
+        [nameof(MedicalInsuranceForm.IsYtMedicalInstitution)] = "IsYtMedicalInstitution",
+        [nameof(MedicalInsuranceForm.IsSbMedicalInstitution)] = "IsSbMedicalInstitution",
+        [nameof(MedicalInsuranceForm.IsTlMedicalInstitution)] = "IsTlMedicalInstitution",
+        [nameof(MedicalInsuranceForm.Isbcydz_2103)] = "Isbcydz_2103"
     };
 
     protected override async Task OnInitializedAsync()
@@ -105,28 +105,28 @@ public class MedicalInsuranceSettings : ComponentBase
             var paramDict = (await Task.Run(() => DataParamDal.GetDataParamsByCodes(CurrentUser.TenantId, paramCodes)))
                 .ToDictionary(x => x.Code, x => x.Value ?? "");
 
-            form.MedicalInstitutionID = paramDict.GetValueOrDefault("Yb.MedicalInstitutionID", "");
+            form.MedicalInstitutionID = paramDict.GetValueOrDefault("MedicalInstitutionID", "");
             // Only the exact lowercase string "true" reads as checked, so a stored "True" or "1"
             // loads as false. The save method writes "true" or "false", so values this page saved
             // load back the same way.
-            form.IsUseCountryYb = paramDict.GetValueOrDefault("Yb.IsUseCountryYb", "false") == "true";
-            form.YbAreaName = paramDict.GetValueOrDefault("Yb.AreaName", "");
-            form.IsUseMixedSettle = paramDict.GetValueOrDefault("Yb.IsUseMixedSettle", "false") == "true";
-            form.CountryYbUrl = paramDict.GetValueOrDefault("Yb.CountryUrl", "");
-            form.CountryYbAppKey = paramDict.GetValueOrDefault("Yb.CountryAppKey", "");
-            form.CountryYbAppSecret = paramDict.GetValueOrDefault("Yb.CountryAppSecret", "");
-            form.CountryMdtrtareaAdmvs = paramDict.GetValueOrDefault("Yb.CountryMdtrtareaAdmvs", "");
-            form.CountryYbMedicalInstitutionName = paramDict.GetValueOrDefault("Yb.CountryMedicalInstitutionName", "");
-            form.CountryInfver = paramDict.GetValueOrDefault("Yb.CountryInfver", "");
-            form.CountryCardUrl = paramDict.GetValueOrDefault("Yb.CountryCardUrl", "");
-            form.CountryCardUser = paramDict.GetValueOrDefault("Yb.CountryCardUser", "");
-            form.CountryQrCodeUrl = paramDict.GetValueOrDefault("Yb.CountryQrCodeUrl", "");
-            form.ServiceCode = paramDict.GetValueOrDefault("Yb.ServiceCode", "");
-            form.ServiceSign = paramDict.GetValueOrDefault("Yb.ServiceSign", "");
-            form.IsYtMedicalInstitution = paramDict.GetValueOrDefault("Yb.IsYtMedicalInstitution", "false") == "true";
-            form.IsSbMedicalInstitution = paramDict.GetValueOrDefault("Yb.IsSbMedicalInstitution", "false") == "true";
-            form.IsTlMedicalInstitution = paramDict.GetValueOrDefault("Yb.IsTlMedicalInstitution", "false") == "true";
-            form.Isbcydz_2103 = paramDict.GetValueOrDefault("Yb.Isbcydz_2103", "false") == "true";
+            form.IsUseCountryYb = paramDict.GetValueOrDefault("IsUseCountryYb", "false") == "true";
+            form.YbAreaName = paramDict.GetValueOrDefault("YbAreaName", "");
+            form.IsUseMixedSettle = paramDict.GetValueOrDefault("IsUseMixedSettle", "false") == "true";
+            form.CountryYbUrl = paramDict.GetValueOrDefault("CountryYbUrl", "");
+            form.CountryYbAppKey = paramDict.GetValueOrDefault("CountryYbAppKey", "");
+            form.CountryYbAppSecret = paramDict.GetValueOrDefault("CountryYbAppSecret", "");
+            form.CountryMdtrtareaAdmvs = paramDict.GetValueOrDefault("CountryMdtrtareaAdmvs", "");
+            form.CountryYbMedicalInstitutionName = paramDict.GetValueOrDefault("CountryYbMedicalInstitutionName", "");
+            form.CountryInfver = paramDict.GetValueOrDefault("CountryInfver", "");
+            form.CountryCardUrl = paramDict.GetValueOrDefault("CountryCardUrl", "");
+            form.CountryCardUser = paramDict.GetValueOrDefault("CountryCardUser", "");
+            form.CountryQrCodeUrl = paramDict.GetValueOrDefault("CountryQrCodeUrl", "");
+            form.ServiceCode = paramDict.GetValueOrDefault("ServiceCode", "");
+            form.ServiceSign = paramDict.GetValueOrDefault("ServiceSign", "");
+            form.IsYtMedicalInstitution = paramDict.GetValueOrDefault("IsYtMedicalInstitution", "false") == "true";
+            form.IsSbMedicalInstitution = paramDict.GetValueOrDefault("IsSbMedicalInstitution", "false") == "true";
+            form.IsTlMedicalInstitution = paramDict.GetValueOrDefault("IsTlMedicalInstitution", "false") == "true";
+            form.Isbcydz_2103 = paramDict.GetValueOrDefault("Isbcydz_2103", "false") == "true";
         }
         catch (Exception ex)
         {
@@ -142,25 +142,25 @@ public class MedicalInsuranceSettings : ComponentBase
             // overwrites the stored value rather than leaving the old one.
             var values = new Dictionary<string, string>
             {
-                ["Yb.MedicalInstitutionID"] = form.MedicalInstitutionID,
-                ["Yb.IsUseCountryYb"] = form.IsUseCountryYb ? "true" : "false",
-                ["Yb.AreaName"] = form.YbAreaName,
-                ["Yb.IsUseMixedSettle"] = form.IsUseMixedSettle ? "true" : "false",
-                ["Yb.CountryUrl"] = form.CountryYbUrl,
-                ["Yb.CountryAppKey"] = form.CountryYbAppKey,
-                ["Yb.CountryAppSecret"] = form.CountryYbAppSecret,
-                ["Yb.CountryMdtrtareaAdmvs"] = form.CountryMdtrtareaAdmvs,
-                ["Yb.CountryMedicalInstitutionName"] = form.CountryYbMedicalInstitutionName,
-                ["Yb.CountryInfver"] = form.CountryInfver,
-                ["Yb.CountryCardUrl"] = form.CountryCardUrl,
-                ["Yb.CountryCardUser"] = form.CountryCardUser,
-                ["Yb.CountryQrCodeUrl"] = form.CountryQrCodeUrl,
-                ["Yb.ServiceCode"] = form.ServiceCode,
-                ["Yb.ServiceSign"] = form.ServiceSign,
-                ["Yb.IsYtMedicalInstitution"] = form.IsYtMedicalInstitution ? "true" : "false",
-                ["Yb.IsSbMedicalInstitution"] = form.IsSbMedicalInstitution ? "true" : "false",
-                ["Yb.IsTlMedicalInstitution"] = form.IsTlMedicalInstitution ? "true" : "false",
-                ["Yb.Isbcydz_2103"] = form.Isbcydz_2103 ? "true" : "false"
+                ["MedicalInstitutionID"] = form.MedicalInstitutionID,
+                ["IsUseCountryYb"] = form.IsUseCountryYb ? "true" : "false",
+                ["YbAreaName"] = form.YbAreaName,
+                ["IsUseMixedSettle"] = form.IsUseMixedSettle ? "true" : "false",
+                ["CountryYbUrl"] = form.CountryYbUrl,
+                ["CountryYbAppKey"] = form.CountryYbAppKey,
+                ["CountryYbAppSecret"] = form.CountryYbAppSecret,
+                ["CountryMdtrtareaAdmvs"] = form.CountryMdtrtareaAdmvs,
+                ["CountryYbMedicalInstitutionName"] = form.CountryYbMedicalInstitutionName,
+                ["CountryInfver"] = form.CountryInfver,
+                ["CountryCardUrl"] = form.CountryCardUrl,
+                ["CountryCardUser"] = form.CountryCardUser,
+                ["CountryQrCodeUrl"] = form.CountryQrCodeUrl,
+                ["ServiceCode"] = form.ServiceCode,
+                ["ServiceSign"] = form.ServiceSign,
+                ["IsYtMedicalInstitution"] = form.IsYtMedicalInstitution ? "true" : "false",
+                ["IsSbMedicalInstitution"] = form.IsSbMedicalInstitution ? "true" : "false",
+                ["IsTlMedicalInstitution"] = form.IsTlMedicalInstitution ? "true" : "false",
+                ["Isbcydz_2103"] = form.Isbcydz_2103 ? "true" : "false"
             };
 
             // All codes go to the store in one call for the current tenant. The success message is
@@ -365,7 +365,7 @@ public class MedicalInsuranceSettings : ComponentBase
             b.OpenComponent<Select<string, string>>(0);
             b.AddAttribute(1, "Placeholder", "请选择");
             b.AddAttribute(2, "Style", "width: 100%;");
-            // The value bound here is an option's Code, not its display text. So Yb.AreaName
+            // The value bound here is an option's Code, not its display text. So YbAreaName
             // stores the area code even though the property is named as a name.
             b.AddAttribute(3, "Value", form.YbAreaName);
             b.AddAttribute(4, "ValueChanged", EventCallback.Factory.Create<string>(this, v => form.YbAreaName = v));

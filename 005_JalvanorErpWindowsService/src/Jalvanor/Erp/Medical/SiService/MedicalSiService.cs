@@ -337,7 +337,7 @@ namespace Jalvanor.Erp.Medical.SiService
             para.sign_no = output.signinoutb.sign_no;
 
             //保存签到时间
-            _signInDal.UpdateSignInfo(CurrentUser.Id?.ToString() ?? string.Empty, output.signinoutb.sign_no, output.signinoutb.sign_time);
+            _signInDal.UpdateSignInfo(CurrentUser.UserCode, output.signinoutb.sign_no, output.signinoutb.sign_time);
 
 
             return output.signinoutb.sign_no;
