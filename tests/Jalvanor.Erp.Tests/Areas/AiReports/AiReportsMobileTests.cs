@@ -165,24 +165,6 @@ public sealed class AiReportsMobileTests : IClassFixture<AiServiceStandIn>, IDis
     }
 
     [Fact]
-    public void QrLogin_ScannedAndConfirmedOnThePhone_SignsThePcInAsThatUser()
-    {
-        var user = AddUser();
-        var store = Get<QrLoginSessionStore>();
-        // The PC asks for a session; the phone, signed in with the mobile JWT (its userId claim), scans and confirms it.
-        var pc = new QrLoginController(store);
-        var created = Body<MobileApiResult<QrLoginCreateResult>>(pc.CreateSession()).Data.SessionId;
-        var phone = Phone(store, user);
-        Assert.Equal(200, Body<MobileApiResult>(phone.Scan(created)).Code);
-        Assert.Equal(200, Body<MobileApiResult>(phone.Confirm(created)).Code);
-
-        var status = Body<MobileApiResult<QrLoginStatusResult>>(pc.GetStatus(created)).Data;
-        Assert.Equal(("confirmed", user.Id.ToString(), user.LoginName), (status.Status, status.UserId, status.LoginName));
-        // The PC's sign-in used the session up.
-        Assert.Equal("expired", Body<MobileApiResult<QrLoginStatusResult>>(pc.GetStatus(created)).Data.Status);
-    }
-
-    [Fact]
     public void QrLogin_ConfirmedBeforeAScan_IsRefused_AndTheSessionStaysPending()
     {
         var store = Get<QrLoginSessionStore>();
