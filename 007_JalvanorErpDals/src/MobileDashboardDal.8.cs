@@ -113,23 +113,24 @@ namespace Jalvanor.Erp.Dals
             var staffGuids = new List<Guid>();
             foreach (var sid in staffIds)
             {
-                // Keys that are not GUIDs are skipped here and can only get a name from the sales
-                // rows.
+                // Keys that are not GUIDs are user codes (what the POS writes); they are matched on UserCode below.
                 if (Guid.TryParse(sid, out var g)) staffGuids.Add(g);
             }
             var staffNameMap = new Dictionary<string, string>();
-            if (staffGuids.Count > 0)
+            if (staffIds.Count > 0)
             {
+                // CashierId holds the user code or the user id, as AnalysisDal's cashier join reads it.
                 var users = Orm.Select<UserAccountEntity>()
                     .Where(u => u.TenantId == tenantId)
-                    .Where(u => staffGuids.Contains(u.Id))
-                    .ToList(u => new { u.Id, u.UserName });
+                    .Where(u => staffGuids.Contains(u.Id) || staffIds.Contains(u.UserCode))
+                    .ToList(u => new { u.Id, u.UserCode, u.UserName });
                 foreach (var u in users)
                 {
                     // The user id goes through the same normalization as the sales keys so the
                     // lookup matches.
                     var normalized = NormalizeStaffKey(u.Id.ToString());
                     staffNameMap[normalized] = u.UserName ?? string.Empty;
+                    if (!string.IsNullOrWhiteSpace(u.UserCode)) staffNameMap[NormalizeStaffKey(u.UserCode)] = u.UserName ?? string.Empty;
                 }
             }
 

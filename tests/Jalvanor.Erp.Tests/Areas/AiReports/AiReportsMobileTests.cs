@@ -162,6 +162,8 @@ public sealed class AiReportsMobileTests : IClassFixture<AiServiceStandIn>, IDis
         var row = System.Text.Json.JsonSerializer.SerializeToElement(Assert.Single(items));
         decimal Figure(string name) => row.GetProperty(name).GetDecimal();
         Assert.Equal((5m, 50m, 20m, 30m, 60m), (Figure("SaleQty"), Figure("SaleAmt"), Figure("CostAmt"), Figure("GrossProfit"), Figure("GrossProfitRate")));
+        // The phone's staff figures name the cashier: the till stores the user code as CashierId, and no name.
+        Assert.Contains(Get<MobileDashboardDal>().GetStaffPerformance(1).Items, s => s.StaffId == db.User.UserCode && s.StaffName == "管理员");
     }
 
     [Fact]
