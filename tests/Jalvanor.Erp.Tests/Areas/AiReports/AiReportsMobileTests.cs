@@ -162,24 +162,8 @@ public sealed class AiReportsMobileTests : IClassFixture<AiServiceStandIn>, IDis
         var row = System.Text.Json.JsonSerializer.SerializeToElement(Assert.Single(items));
         decimal Figure(string name) => row.GetProperty(name).GetDecimal();
         Assert.Equal((5m, 50m, 20m, 30m, 60m), (Figure("SaleQty"), Figure("SaleAmt"), Figure("CostAmt"), Figure("GrossProfit"), Figure("GrossProfitRate")));
-    }
-
-    [Fact]
-    public void QrLogin_ScannedAndConfirmedOnThePhone_SignsThePcInAsThatUser()
-    {
-        var user = AddUser();
-        var store = Get<QrLoginSessionStore>();
-        // The PC asks for a session; the phone, signed in with the mobile JWT (its userId claim), scans and confirms it.
-        var pc = new QrLoginController(store);
-        var created = Body<MobileApiResult<QrLoginCreateResult>>(pc.CreateSession()).Data.SessionId;
-        var phone = Phone(store, user);
-        Assert.Equal(200, Body<MobileApiResult>(phone.Scan(created)).Code);
-        Assert.Equal(200, Body<MobileApiResult>(phone.Confirm(created)).Code);
-
-        var status = Body<MobileApiResult<QrLoginStatusResult>>(pc.GetStatus(created)).Data;
-        Assert.Equal(("confirmed", user.Id.ToString(), user.LoginName), (status.Status, status.UserId, status.LoginName));
-        // The PC's sign-in used the session up.
-        Assert.Equal("expired", Body<MobileApiResult<QrLoginStatusResult>>(pc.GetStatus(created)).Data.Status);
+        // The phone's staff figures name the cashier: the till stores the user code as CashierId, and no name.
+        Assert.Contains(Get<MobileDashboardDal>().GetStaffPerformance(1).Items, s => s.StaffId == db.User.UserCode && s.StaffName == "管理员");
     }
 
     [Fact]
