@@ -120,4 +120,36 @@ public sealed class GoodsWarehouseSupplierTests : IDisposable
         Assert.Equal(404, Assert.IsType<MobileApiResult>(Assert.IsType<OkObjectResult>(api.GetByBarcode("0000000000000")).Value).Code);
         Assert.Equal(400, Assert.IsType<MobileApiResult>(Assert.IsType<OkObjectResult>(api.Search(" ")).Value).Code);
     }
+    [Fact]
+    public async Task DICodes_SavedByTheGoodsEditPage_MatchAPosScan_AndAReplaceDropsTheOldOnes()
+    {
+        var dal = Get<GoodsBaseinfoDal>();
+        var goods = new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = dal.CreateGoodCode(new CreateGoodCodeParam { TenantId = db.TenantId }), GoodName = "阿莫西林胶囊", Unit = "盒", GoodType = GoodsType.XiYao, State = GoodsStatus.Available };
+        dal.CreateGoodsBaseinfoEntity(goods);
+        // GoodsEdit: after the save, UpsertGoodsDICodes(tenant, id, DICodeItems, true); the reload reads GetDICodeMappings.
+        var bll = Get<Jalvanor.Erp.Blls.GoodsBaseinfoBll>();
+        bll.UpsertGoodsDICodes(db.TenantId, goods.Id, [new() { DICode = "8123456", PackageLevel = 1 }, new() { DICode = " 8123457 ", PackageLevel = 2, PackageQty = 10 }], true);
+        Assert.Equal(["8123456", "8123457"], bll.GetDICodeMappings(db.TenantId, goods.Id).Select(m => m.DICode.Trim()));
+        Assert.Equal("8123456,8123457", dal.GetDICodeByGoodsId(db.TenantId, goods.Id));
+        // The POS scan box matches a DI code to the goods.
+        var cart = Get<Jalvanor.Erp.Windows.Service.Services.PosCartService>();
+        Assert.Equal(goods.GoodCode, await cart.TryMatchDICodeAsync("8123457"));
+
+        bll.UpsertGoodsDICodes(db.TenantId, goods.Id, [new() { DICode = "8123458" }], true);
+        Assert.Equal("8123458", Assert.Single(bll.GetDICodeMappings(db.TenantId, goods.Id)).DICode);
+        Assert.Null(await cart.TryMatchDICodeAsync("8123457"));
+    }
+
+    [Fact]
+    public void QuickAddModal_SavesUnderTheUsersTenant_AndRefusesTheSameApprovalNumberAndPack()
+    {
+        var dal = Get<GoodsBaseinfoDal>();
+        // GoodsQuickAddModal.OnSaveClick: a form with no Id or tenant, a fresh code, SaveGoodsBaseinfo.
+        GoodsBaseinfoDto Form() => new() { GoodCode = dal.CreateGoodCode(new CreateGoodCodeParam { TenantId = db.TenantId }), GoodName = "连花清瘟胶囊", ProductName = "连花清瘟胶囊", Aprvno = "国药准字Z20040063", Spec = "0.35g*24粒", Unit = "盒", PackageQty = 1, GoodType = GoodsType.ZhongChengYao };
+        var saved = dal.SaveGoodsBaseinfo(new CreateGoodsBaseinfoParam { GoodsBaseinfo = Form() });
+        Assert.Equal(db.TenantId, OrmDb.Instance.Fsql.Select<GoodsBaseinfoEntity>().Where(x => x.GoodCode == saved.GoodCode).First().TenantId);
+        // DetectDuplicateAsync finds it by its approval number; a second save of the same pack is refused.
+        Assert.Equal(saved.GoodCode, Assert.Single(dal.GetGoodsBaseinfoListNoImage(new GetGoodsBaseinfoListParam { Aprvno = "国药准字Z20040063", PagerInfo = new PagerInfo { PageIndex = 1, PageSize = 1 } }).Values).GoodCode);
+        Assert.Contains("禁止重复导入", Assert.ThrowsAny<Exception>(() => dal.SaveGoodsBaseinfo(new CreateGoodsBaseinfoParam { GoodsBaseinfo = Form() })).Message);
+    }
 }
