@@ -236,6 +236,8 @@ namespace Jalvanor.Erp.Dals
         {
             var goods = Orm.Select<GoodsBaseinfoEntity>().Where(x => x.TenantId == TenantId && x.GoodCode == batch.GoodCode).First();
             var dto = goods != null ? goods.Adapt<GoodsBatchDto>() : new GoodsBatchDto();
+            // The batch's unstored goods fields would blank the goods' values: fill them from the goods first.
+            if (goods != null) (batch.GoodName, batch.Factory, batch.PackageSpec, batch.SalePrice, batch.ChaiLingSalePrice) = (goods.GoodName, goods.Factory, goods.PackageSpec, goods.SalePrice, goods.ChaiLingSalePrice);
             return batch.Adapt(dto);
         }
     }

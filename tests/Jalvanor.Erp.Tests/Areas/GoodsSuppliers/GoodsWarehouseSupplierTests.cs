@@ -1,3 +1,4 @@
+using Jalvanor.Erp.Blls;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Repository;
 using Jalvanor.Erp.Models;
@@ -127,7 +128,7 @@ public sealed class GoodsWarehouseSupplierTests : IDisposable
         var goods = new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = dal.CreateGoodCode(new CreateGoodCodeParam { TenantId = db.TenantId }), GoodName = "阿莫西林胶囊", Unit = "盒", GoodType = GoodsType.XiYao, State = GoodsStatus.Available };
         dal.CreateGoodsBaseinfoEntity(goods);
         // GoodsEdit: after the save, UpsertGoodsDICodes(tenant, id, DICodeItems, true); the reload reads GetDICodeMappings.
-        var bll = Get<Jalvanor.Erp.Blls.GoodsBaseinfoBll>();
+        var bll = Get<GoodsBaseinfoBll>();
         bll.UpsertGoodsDICodes(db.TenantId, goods.Id, [new() { DICode = "8123456", PackageLevel = 1 }, new() { DICode = " 8123457 ", PackageLevel = 2, PackageQty = 10 }], true);
         Assert.Equal(["8123456", "8123457"], bll.GetDICodeMappings(db.TenantId, goods.Id).Select(m => m.DICode.Trim()));
         Assert.Equal("8123456,8123457", dal.GetDICodeByGoodsId(db.TenantId, goods.Id));
@@ -151,5 +152,24 @@ public sealed class GoodsWarehouseSupplierTests : IDisposable
         // DetectDuplicateAsync finds it by its approval number; a second save of the same pack is refused.
         Assert.Equal(saved.GoodCode, Assert.Single(dal.GetGoodsBaseinfoListNoImage(new GetGoodsBaseinfoListParam { Aprvno = "国药准字Z20040063", PagerInfo = new PagerInfo { PageIndex = 1, PageSize = 1 } }).Values).GoodCode);
         Assert.Contains("禁止重复导入", Assert.ThrowsAny<Exception>(() => dal.SaveGoodsBaseinfo(new CreateGoodsBaseinfoParam { GoodsBaseinfo = Form() })).Message);
+    }
+    [Fact]
+    public void SplitPack_SetOnTheGoodsEditPage_IsSplitOnTheChaiLingPage_AndOfferedByThePosWithTheGoodsNameAndPrice()
+    {
+        var fsql = OrmDb.Instance.Fsql;
+        var dal = Get<GoodsBaseinfoDal>();
+        // GoodsEdit's 包装与拆零 tab: allowed, 粒, 24 a box, 0.80 a piece.
+        var code = dal.CreateGoodCode(new CreateGoodCodeParam { TenantId = db.TenantId });
+        dal.CreateGoodsBaseinfoEntity(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "头孢克肟胶囊", Unit = "盒", GoodType = GoodsType.XiYao, State = GoodsStatus.Available, SalePrice = 18m, IsAllowChaiLing = true, ChaiLingUnit = "粒", ChaiLingRate = 24, ChaiLingSalePrice = 0.8m, StockQuantity = 3 });
+        fsql.Insert(new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = "CL1", StockQuantity = 3, CostPrice = 12m, Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) }).ExecuteAffrows();
+
+        // GoodsChaiLingEdit: found by name, one box split (two people), then the POS 拆零 panel lists the pieces.
+        var bll = Get<GoodsChaiLingBll>();
+        var picked = Assert.Single(bll.GetChaiLingableBatchesByKeyword("头孢", 50));
+        Assert.Equal(("头孢克肟胶囊", 3), (picked.GoodName, picked.StockQuantity));
+        Assert.True(bll.CreateChaiLing(code, "CL1", DateTime.Now, 1, "u1", "张三", "u2", "李四", "").Success);
+        var (pos, total) = bll.GetSellableChaiLingPagedBatches("头孢", 1, 20);
+        Assert.Equal(1, total);
+        Assert.Equal(("头孢克肟胶囊", 24, 0.8m, "粒"), (pos[0].GoodName, pos[0].StockQuantity, pos[0].ChaiLingSalePrice, pos[0].ChaiLingUnit));
     }
 }
