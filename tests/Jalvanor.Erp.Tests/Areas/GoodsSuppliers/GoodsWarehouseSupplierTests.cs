@@ -172,4 +172,26 @@ public sealed class GoodsWarehouseSupplierTests : IDisposable
         Assert.Equal(1, total);
         Assert.Equal(("头孢克肟胶囊", 24, 0.8m, "粒"), (pos[0].GoodName, pos[0].StockQuantity, pos[0].ChaiLingSalePrice, pos[0].ChaiLingUnit));
     }
+    [Fact]
+    public void SupplierAccount_CountsApprovedInsAndReturnsOfThePeriod_LessThePaymentsTheReconciliationPageRecords()
+    {
+        var fsql = OrmDb.Instance.Fsql;
+        var dal = Get<SupplierDal>();
+        var supplier = new SupplierDto { Id = Guid.NewGuid(), TenantId = db.TenantId, SupplierCode = "S9101", SupplierName = "九州通医药" };
+        dal.SaveSupplier(new CreateSupplierParam { TenantId = db.TenantId, Supplier = supplier });
+        void In(string no, decimal amt, AuditStatus st, int daysAgo) => fsql.Insert(new TradeBuyinMainEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = no, SupplierId = supplier.Id.ToString(), TotalAmt = amt, AuditStatus = st, OrderTime = DateTime.Now.AddDays(-daysAgo) }).ExecuteAffrows();
+        In("RK1", 100m, AuditStatus.Approved, 3);
+        In("RK2", 50m, AuditStatus.Approved, 1);
+        In("RK3", 999m, AuditStatus.Pending, 1);      // not approved: not owed
+        In("RK4", 70m, AuditStatus.Approved, 90);     // before the period
+        fsql.Insert(new TradeRtnoutMainEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = "TH1", SupplierId = supplier.Id.ToString(), TotalAmt = 30m, AuditStatus = AuditStatus.Approved, OrderTime = DateTime.Now.AddDays(-1) }).ExecuteAffrows();
+        // 登记付款 on the page.
+        dal.RecordPayment(db.TenantId, supplier.Id, supplier.SupplierName, supplier.SupplierCode, 40m, 1, "现金", "", "", "admin");
+
+        var (items, total, sum) = dal.GetReconciliationList(db.TenantId, "九州", 0, DateTime.Today.AddDays(-30), DateTime.Now.AddMinutes(1), 1, 20);
+        var row = Assert.Single(items);
+        Assert.Equal((150m, 2, 30m, 120m, 40m, 80m, 1), (row.BuyinTotal, row.BuyinCount, row.ReturnTotal, row.NetPayable, row.PaidAmount, row.UnpaidAmount, row.Status));
+        Assert.Equal((1L, 80m), (total, sum.TotalUnpaid));
+        Assert.Empty(dal.GetReconciliationList(db.TenantId, "九州", 3, DateTime.Today.AddDays(-30), DateTime.Now.AddMinutes(1), 1, 20).Items);
+    }
 }
