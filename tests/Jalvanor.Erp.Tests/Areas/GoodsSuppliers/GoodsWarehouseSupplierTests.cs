@@ -1,3 +1,4 @@
+using Jalvanor.Erp.Blls;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Repository;
 using Jalvanor.Erp.Models;
@@ -119,5 +120,78 @@ public sealed class GoodsWarehouseSupplierTests : IDisposable
 
         Assert.Equal(404, Assert.IsType<MobileApiResult>(Assert.IsType<OkObjectResult>(api.GetByBarcode("0000000000000")).Value).Code);
         Assert.Equal(400, Assert.IsType<MobileApiResult>(Assert.IsType<OkObjectResult>(api.Search(" ")).Value).Code);
+    }
+    [Fact]
+    public async Task DICodes_SavedByTheGoodsEditPage_MatchAPosScan_AndAReplaceDropsTheOldOnes()
+    {
+        var dal = Get<GoodsBaseinfoDal>();
+        var goods = new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = dal.CreateGoodCode(new CreateGoodCodeParam { TenantId = db.TenantId }), GoodName = "阿莫西林胶囊", Unit = "盒", GoodType = GoodsType.XiYao, State = GoodsStatus.Available };
+        dal.CreateGoodsBaseinfoEntity(goods);
+        // GoodsEdit: after the save, UpsertGoodsDICodes(tenant, id, DICodeItems, true); the reload reads GetDICodeMappings.
+        var bll = Get<GoodsBaseinfoBll>();
+        bll.UpsertGoodsDICodes(db.TenantId, goods.Id, [new() { DICode = "8123456", PackageLevel = 1 }, new() { DICode = " 8123457 ", PackageLevel = 2, PackageQty = 10 }], true);
+        Assert.Equal(["8123456", "8123457"], bll.GetDICodeMappings(db.TenantId, goods.Id).Select(m => m.DICode.Trim()));
+        Assert.Equal("8123456,8123457", dal.GetDICodeByGoodsId(db.TenantId, goods.Id));
+        // The POS scan box matches a DI code to the goods.
+        var cart = Get<Jalvanor.Erp.Windows.Service.Services.PosCartService>();
+        Assert.Equal(goods.GoodCode, await cart.TryMatchDICodeAsync("8123457"));
+
+        bll.UpsertGoodsDICodes(db.TenantId, goods.Id, [new() { DICode = "8123458" }], true);
+        Assert.Equal("8123458", Assert.Single(bll.GetDICodeMappings(db.TenantId, goods.Id)).DICode);
+        Assert.Null(await cart.TryMatchDICodeAsync("8123457"));
+    }
+
+    [Fact]
+    public void QuickAddModal_SavesUnderTheUsersTenant_AndRefusesTheSameApprovalNumberAndPack()
+    {
+        var dal = Get<GoodsBaseinfoDal>();
+        // GoodsQuickAddModal.OnSaveClick: a form with no Id or tenant, a fresh code, SaveGoodsBaseinfo.
+        GoodsBaseinfoDto Form() => new() { GoodCode = dal.CreateGoodCode(new CreateGoodCodeParam { TenantId = db.TenantId }), GoodName = "连花清瘟胶囊", ProductName = "连花清瘟胶囊", Aprvno = "国药准字Z20040063", Spec = "0.35g*24粒", Unit = "盒", PackageQty = 1, GoodType = GoodsType.ZhongChengYao };
+        var saved = dal.SaveGoodsBaseinfo(new CreateGoodsBaseinfoParam { GoodsBaseinfo = Form() });
+        Assert.Equal(db.TenantId, OrmDb.Instance.Fsql.Select<GoodsBaseinfoEntity>().Where(x => x.GoodCode == saved.GoodCode).First().TenantId);
+        // DetectDuplicateAsync finds it by its approval number; a second save of the same pack is refused.
+        Assert.Equal(saved.GoodCode, Assert.Single(dal.GetGoodsBaseinfoListNoImage(new GetGoodsBaseinfoListParam { Aprvno = "国药准字Z20040063", PagerInfo = new PagerInfo { PageIndex = 1, PageSize = 1 } }).Values).GoodCode);
+        Assert.Contains("禁止重复导入", Assert.ThrowsAny<Exception>(() => dal.SaveGoodsBaseinfo(new CreateGoodsBaseinfoParam { GoodsBaseinfo = Form() })).Message);
+    }
+    [Fact]
+    public void SplitPack_SetOnTheGoodsEditPage_IsSplitOnTheChaiLingPage_AndOfferedByThePosWithTheGoodsNameAndPrice()
+    {
+        var fsql = OrmDb.Instance.Fsql;
+        var dal = Get<GoodsBaseinfoDal>();
+        // GoodsEdit's 包装与拆零 tab: allowed, 粒, 24 a box, 0.80 a piece.
+        var code = dal.CreateGoodCode(new CreateGoodCodeParam { TenantId = db.TenantId });
+        dal.CreateGoodsBaseinfoEntity(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "头孢克肟胶囊", Unit = "盒", GoodType = GoodsType.XiYao, State = GoodsStatus.Available, SalePrice = 18m, IsAllowChaiLing = true, ChaiLingUnit = "粒", ChaiLingRate = 24, ChaiLingSalePrice = 0.8m, StockQuantity = 3 });
+        fsql.Insert(new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = "CL1", StockQuantity = 3, CostPrice = 12m, Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) }).ExecuteAffrows();
+
+        // GoodsChaiLingEdit: found by name, one box split (two people), then the POS 拆零 panel lists the pieces.
+        var bll = Get<GoodsChaiLingBll>();
+        var picked = Assert.Single(bll.GetChaiLingableBatchesByKeyword("头孢", 50));
+        Assert.Equal(("头孢克肟胶囊", 3), (picked.GoodName, picked.StockQuantity));
+        Assert.True(bll.CreateChaiLing(code, "CL1", DateTime.Now, 1, "u1", "张三", "u2", "李四", "").Success);
+        var (pos, total) = bll.GetSellableChaiLingPagedBatches("头孢", 1, 20);
+        Assert.Equal(1, total);
+        Assert.Equal(("头孢克肟胶囊", 24, 0.8m, "粒"), (pos[0].GoodName, pos[0].StockQuantity, pos[0].ChaiLingSalePrice, pos[0].ChaiLingUnit));
+    }
+    [Fact]
+    public void SupplierAccount_CountsApprovedInsAndReturnsOfThePeriod_LessThePaymentsTheReconciliationPageRecords()
+    {
+        var fsql = OrmDb.Instance.Fsql;
+        var dal = Get<SupplierDal>();
+        var supplier = new SupplierDto { Id = Guid.NewGuid(), TenantId = db.TenantId, SupplierCode = "S9101", SupplierName = "九州通医药" };
+        dal.SaveSupplier(new CreateSupplierParam { TenantId = db.TenantId, Supplier = supplier });
+        void In(string no, decimal amt, AuditStatus st, int daysAgo) => fsql.Insert(new TradeBuyinMainEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = no, SupplierId = supplier.Id.ToString(), TotalAmt = amt, AuditStatus = st, OrderTime = DateTime.Now.AddDays(-daysAgo) }).ExecuteAffrows();
+        In("RK1", 100m, AuditStatus.Approved, 3);
+        In("RK2", 50m, AuditStatus.Approved, 1);
+        In("RK3", 999m, AuditStatus.Pending, 1);      // not approved: not owed
+        In("RK4", 70m, AuditStatus.Approved, 90);     // before the period
+        fsql.Insert(new TradeRtnoutMainEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = "TH1", SupplierId = supplier.Id.ToString(), TotalAmt = 30m, AuditStatus = AuditStatus.Approved, OrderTime = DateTime.Now.AddDays(-1) }).ExecuteAffrows();
+        // 登记付款 on the page.
+        dal.RecordPayment(db.TenantId, supplier.Id, supplier.SupplierName, supplier.SupplierCode, 40m, 1, "现金", "", "", "admin");
+
+        var (items, total, sum) = dal.GetReconciliationList(db.TenantId, "九州", 0, DateTime.Today.AddDays(-30), DateTime.Now.AddMinutes(1), 1, 20);
+        var row = Assert.Single(items);
+        Assert.Equal((150m, 2, 30m, 120m, 40m, 80m, 1), (row.BuyinTotal, row.BuyinCount, row.ReturnTotal, row.NetPayable, row.PaidAmount, row.UnpaidAmount, row.Status));
+        Assert.Equal((1L, 80m), (total, sum.TotalUnpaid));
+        Assert.Empty(dal.GetReconciliationList(db.TenantId, "九州", 3, DateTime.Today.AddDays(-30), DateTime.Now.AddMinutes(1), 1, 20).Items);
     }
 }
