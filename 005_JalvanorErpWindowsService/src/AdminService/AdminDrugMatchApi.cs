@@ -26,7 +26,7 @@ namespace Jalvanor.Erp.Windows.Service.AdminService
             AllowTrailingCommas = true,
         };
 
-        private const string AdminBaseUrl = "https://admin.cloudhost.example";
+        private static readonly string AdminBaseUrl = Environment.GetEnvironmentVariable("QWX_ADMIN_CLOUD_URL") ?? "https://admin.cloudhost.example";
 
         /// <summary>药监局分页搜索</summary>
         public async Task<YaojianSearchResultDto> SearchYaojianAsync(string? name, string? aprvno, string? factory, int pageIndex = 1, int pageSize = 20)
