@@ -5,6 +5,7 @@ using Jalvanor.Erp.Dals.Medical;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
 using Jalvanor.Erp.Medical.SiService.HeiLongJiang;
 using Jalvanor.Erp.Models.Common.Definitions;
+using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
@@ -14,6 +15,9 @@ using Jalvanor.Erp.Models.YiBao;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Tests.Web;
+using Jalvanor.Erp.Windows.Service.Pages.Pos;
+using Jalvanor.Erp.Windows.Service.Quartz;
+using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Services.Medical;
 using Jalvanor.Erp.Windows.Service.Services.SystemContext;
 using Melvonor.Mis.Web;
@@ -163,13 +167,14 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     public void Sign_in_9001_goes_out_as_a_bridge_message_and_keeps_the_platforms_sign_no()
     {
         var para = new SiInterfaceParameter();
+        var before = platform.Received("9001").Count;
         var signNo = Get<IMedicalSiService>().Login(ref para);
 
         Assert.Equal("", para.Error ?? "");
         var post = shell.Messages.Single(m => m.Action == BridgeActions.YbPost).Payload;
         Assert.Equal("9001", (string)post["Infno"]!);
         Assert.Equal(db.User.UserCode, (string)JObject.Parse((string)post["InputJson"]!)["signIn"]!["opter_no"]!);
-        Assert.Single(platform.Received("9001"));
+        Assert.Equal(before + 1, platform.Received("9001").Count);
         Assert.False(string.IsNullOrEmpty(signNo));
         Assert.Equal(signNo, Get<YbSignInDal>().GetUserByCode(db.User.UserCode).SignNo);
     }
@@ -200,5 +205,44 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
         // The platform reverses a settlement once: a second reversal is refused and nothing more is written.
         var again = new SiInterfaceParameter { SaleNo = saleNo, SettlementNumber = para.SettlementNumber, HospitalNumber = para.HospitalNumber };
         Assert.Throws<Exception>(() => si.CalcSaleDrugAmountUnDo(ref again));
+    }
+
+    [Fact]
+    public async Task A_sale_of_insured_goods_is_queued_and_YiBaoJob_uploads_it_after_signing_in()
+    {
+        // Reporting as the HLJ report service needs it: the area's config row and the switches (sale records only).
+        await Get<YbReportConfigDal>().SaveAsync(new YbReportConfigEntity { AreaCode = "HLJ", AreaName = "黑龙江", Enabled = true, Url = platform.Url, AppSecret = "0123456789abcdef" });
+        SaveSettings(new() { ["YbReportEnabled"] = "1", ["YbReportAutoEnabled"] = "1", ["YbReportEnableSale"] = "1" });
+        var code = "Y" + Random.Shared.Next(10000, 99999);
+        var goods = new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "阿莫西林胶囊", Unit = "盒",
+            GoodType = GoodsType.XiYao, SalePrice = 12m, StockQuantity = 5, MedicalInsuranceCode = "XJ01CAA040A001010104463" };
+        var batch = new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = "B" + code, StockQuantity = 5,
+            CostPrice = 4m, Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) };
+        OrmDb.Instance.Fsql.Insert(goods).ExecuteAffrows();
+        OrmDb.Instance.Fsql.Insert(batch).ExecuteAffrows();
+
+        // A cash sale at the till (PosMain → PosCheckout); saving it queues the bill for reporting.
+        Get<IPosTerminalContext>().Set("POS-YB", "test-machine");
+        var session = Get<PosSaleSessionService>();
+        await session.NewTransactionAsync();
+        session.AddDetail(Get<PosCartService>().BuildSaleDetail(goods, batch, false, null, session.Main!.OrderNo, null, null));
+        session.RecalcSaleAmounts();
+        session.SetCashReceived(20m);
+        var checkout = Get<PosCheckoutService>();
+        Assert.True(checkout.ConfirmPayment(session, PayType.Cash, string.Empty, 0m, string.Empty));
+        var (saved, error) = await checkout.VerifyAndSaveOrderAsync(session);
+        Assert.True(saved, error);
+        checkout.PostSaleProcessing(session);
+        var orderNo = session.LastCompletedOrderNo;
+        var queued = OrmDb.Instance.Fsql.Select<YbUploadQueueEntity>().Where(q => q.BillCode == orderNo && q.ReportType == YbReportType.Sale).First();
+        Assert.Equal("pending", queued.UploadStatus);
+
+        await ActivatorUtilities.CreateInstance<YiBaoJob>(scope.ServiceProvider).Execute(null!);
+
+        Assert.Equal("success", OrmDb.Instance.Fsql.Select<YbUploadQueueEntity>().Where(q => q.Id == queued.Id).First().UploadStatus);
+        var sent = Assert.Single(platform.Received("3505"), m => (string?)m["input"]!["selinfo"]!["rtal_docno"] == orderNo);
+        Assert.Equal(("XJ01CAA040A001010104463", code, "1", "2"), ((string)sent["input"]!["selinfo"]!["med_list_codg"]!, (string)sent["input"]!["selinfo"]!["fixmedins_hilist_id"]!,
+            (string)sent["input"]!["selinfo"]!["sel_retn_cnt"]!, (string)sent["input"]!["selinfo"]!["mdtrt_setl_type"]!));
+        Assert.False(string.IsNullOrEmpty((string?)sent["sign_no"])); // the sign_no the platform's 9001 reply issued
     }
 }

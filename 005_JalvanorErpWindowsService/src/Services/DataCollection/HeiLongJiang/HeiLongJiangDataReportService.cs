@@ -121,9 +121,10 @@ namespace Jalvanor.Erp.Windows.Service.Services.DataCollection.HeiLongJiang
 
                 // Only infcode "0" counts as signed in. An empty infcode, which comes from a
                 // network error or an empty reply, is a failure.
-                var (infcode, err_msg, _) = await Post(param.ToString());
+                var (infcode, err_msg, json) = await Post(param.ToString());
                 if (infcode == "0")
                 {
+                    SignNo = JObject.Parse(json)["output"]?["signinoutb"]?["sign_no"]?.ToString() ?? string.Empty;
                     Log("签到", SignNo, "签到成功");
                     return true;
                 }
