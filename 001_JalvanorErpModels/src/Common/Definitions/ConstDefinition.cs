@@ -72,6 +72,10 @@ namespace Jalvanor.Erp.Models.Common.Definitions
         public static string DatalibPackUnit { get; } = "PackUnit";
         public static string DatalibPackUnitName { get; } = "包装单位";
 
+        /// <summary>医保区域（Code 为 MedicalSiServiceFactory 按 YbAreaName 识别的省份名）</summary>
+        public static string DatalibYbArea { get; } = "YbArea";
+        public static string DatalibYbAreaName { get; } = "医保区域";
+
         /// <summary>质量情况</summary>
         public static string DatalibQltyCase { get; } = "QltyCase";
         public static string DatalibQltyCaseName { get; } = "质量状况";

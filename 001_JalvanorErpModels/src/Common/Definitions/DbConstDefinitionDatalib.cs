@@ -7,7 +7,7 @@ namespace Jalvanor.Erp.Models.Common.Definitions
     /// Built-in lookup entries grouped by DataType. Within a group, IndexNo starts at 1 and sets
     /// display order. The fourth block of each Id names the group: 0000 is goods category, 0007
     /// face case, 0008 verify result, 0009 unqualified reason, 0010 pack case, 0011 quality state,
-    /// 0012 pack unit, 0013 solution and 0014 return reason. The last block counts entries within
+    /// 0012 pack unit, 0013 solution, 0014 return reason and 0015 insurance area. The last block counts entries within
     /// the group. Ids must stay unique across all groups, so a new group needs a fourth block that
     /// is not yet used.
     /// </summary>
@@ -154,6 +154,15 @@ namespace Jalvanor.Erp.Models.Common.Definitions
         /// </summary>
         public static DatalibEntity DatalibSolutionHG => new DatalibEntity { Id = Guid.Parse("00000000-0000-0000-0013-000000000001"), IndexNo = 1, Code = ConstDefinition.DatalibSolutionHG, Value = ConstDefinition.DatalibSolutionHGName, DataType = ConstDefinition.DatalibSolution, DataTypeName = ConstDefinition.DatalibSolutionName, ParentId = Guid.Empty, AllowEdit = true, AllowDelete = false, IsDefault = true, TenantId = TenantId };
         public static DatalibEntity DatalibSolutionBHG => new DatalibEntity { Id = Guid.Parse("00000000-0000-0000-0013-000000000002"), IndexNo = 2, Code = ConstDefinition.DatalibSolutionBHG, Value = ConstDefinition.DatalibSolutionBHGName, DataType = ConstDefinition.DatalibSolution, DataTypeName = ConstDefinition.DatalibSolutionName, ParentId = Guid.Empty, AllowEdit = true, AllowDelete = false, IsDefault = false, TenantId = TenantId };
+        /// <summary>
+        /// Insurance areas offered by the insurance settings page (医保区域); the chosen Code is saved as YbAreaName, so
+        /// each Code is the province name MedicalSiServiceFactory maps to its province service.
+        /// </summary>
+        public static DatalibEntity DatalibYbAreaHeiLongJiang => new DatalibEntity { Id = Guid.Parse("00000000-0000-0000-0015-000000000001"), IndexNo = 1, Code = "黑龙江", Value = "黑龙江", DataType = ConstDefinition.DatalibYbArea, DataTypeName = ConstDefinition.DatalibYbAreaName, ParentId = Guid.Empty, AllowEdit = false, AllowDelete = false, IsDefault = false, TenantId = TenantId };
+        public static DatalibEntity DatalibYbAreaGansu => new DatalibEntity { Id = Guid.Parse("00000000-0000-0000-0015-000000000002"), IndexNo = 2, Code = "甘肃", Value = "甘肃", DataType = ConstDefinition.DatalibYbArea, DataTypeName = ConstDefinition.DatalibYbAreaName, ParentId = Guid.Empty, AllowEdit = false, AllowDelete = false, IsDefault = false, TenantId = TenantId };
+        public static DatalibEntity DatalibYbAreaXinJiangBingTuan => new DatalibEntity { Id = Guid.Parse("00000000-0000-0000-0015-000000000003"), IndexNo = 3, Code = "新疆兵团", Value = "新疆兵团", DataType = ConstDefinition.DatalibYbArea, DataTypeName = ConstDefinition.DatalibYbAreaName, ParentId = Guid.Empty, AllowEdit = false, AllowDelete = false, IsDefault = false, TenantId = TenantId };
+        public static DatalibEntity DatalibYbAreaChongQing => new DatalibEntity { Id = Guid.Parse("00000000-0000-0000-0015-000000000004"), IndexNo = 4, Code = "重庆", Value = "重庆", DataType = ConstDefinition.DatalibYbArea, DataTypeName = ConstDefinition.DatalibYbAreaName, ParentId = Guid.Empty, AllowEdit = false, AllowDelete = false, IsDefault = false, TenantId = TenantId };
+        public static DatalibEntity DatalibYbAreaSiChuan => new DatalibEntity { Id = Guid.Parse("00000000-0000-0000-0015-000000000005"), IndexNo = 5, Code = "四川", Value = "四川", DataType = ConstDefinition.DatalibYbArea, DataTypeName = ConstDefinition.DatalibYbAreaName, ParentId = Guid.Empty, AllowEdit = false, AllowDelete = false, IsDefault = false, TenantId = TenantId };
         
     }
 }

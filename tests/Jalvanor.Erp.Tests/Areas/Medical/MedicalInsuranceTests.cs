@@ -158,6 +158,14 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     public void Saved_area_chooses_the_province_service_and_an_empty_one_the_not_configured()
     {
         Assert.IsType<HeiLongJiangSiService>(Get<IMedicalSiServiceFactory>().Create());
+        // Every area the page's 医保区域 list offers (the tenant's "YbArea" data, seeded) chooses a province service.
+        var offered = Get<DatalibDal>().GetDatalibByType(db.TenantId, "YbArea").Select(a => a.Code).ToList();
+        Assert.Equal(new[] { "黑龙江", "甘肃", "新疆兵团", "重庆", "四川" }, offered);
+        foreach (var area in offered)
+        {
+            SaveSettings(new() { ["YbAreaName"] = area });
+            Assert.IsNotType<NotConfiguredMedicalSiService>(Get<IMedicalSiServiceFactory>().Create());
+        }
 
         SaveSettings(new() { ["YbAreaName"] = "" });
         Assert.IsType<NotConfiguredMedicalSiService>(Get<IMedicalSiServiceFactory>().Create());
