@@ -9,6 +9,9 @@
 // service post to). It keeps every message it is sent (GET /yb/received?infno= lists them) and answers from them:
 // 9001 issues a sign_no, 9002 ends it; 2102 settles the sent fee lines (fund pays the sum) and keeps the settlement;
 // 2103 reverses a kept settlement once (unknown or already reversed → infcode -1); any other code is stored, infcode 0.
+// Catalogue downloads: POST /yb/catalogue/{infno} publishes catalogue lines (text, one tab-separated row a line, as in
+// the platform's files, oldest version first); 1301…1315 answer the lines published after the row that carries the sent
+// version (data.ver, "0" = all) as a file (file_qury_no, filename, data_cnt), which 9102 then hands out as text.
 using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -49,6 +52,14 @@ app.MapPost("/catalogue/search", (Query q) =>
 });
 
 var received = new ConcurrentQueue<JsonObject>();
+var catalogues = new ConcurrentDictionary<string, List<string>>(); // infno → published catalogue lines
+var files = new ConcurrentDictionary<string, string>();            // file_qury_no → file text
+app.MapPost("/yb/catalogue/{infno}", async (string infno, HttpRequest req) =>
+{
+    var lines = (await new StreamReader(req.Body).ReadToEndAsync()).Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd('\r'));
+    catalogues.AddOrUpdate(infno, _ => lines.ToList(), (_, old) => old.Concat(lines).ToList());
+    return Results.Ok(new { infno, total = catalogues[infno].Count });
+});
 var signIns = new ConcurrentDictionary<string, string>();        // sign_no → opter
 var settlements = new ConcurrentDictionary<string, JsonObject>(); // setl_id → setlinfo, "reversed" when reversed
 app.MapPost("/yb", async (HttpRequest req) =>
@@ -99,6 +110,17 @@ app.MapPost("/yb", async (HttpRequest req) =>
             foreach (var k in new[] { "medfee_sumamt", "fund_pay_sumamt", "hifp_pay" })
                 back[k] = (-decimal.Parse((string)orig[k]!)).ToString("0.00");
             return Results.Json(Ok(new { setlinfo = back, setldetail = new JsonArray() }));
+        case "1301" or "1302" or "1303" or "1305" or "1306" or "1307" or "1309" or "1314" or "1315":
+            var published = catalogues.GetValueOrDefault(infno) ?? new List<string>();
+            var ver = (string?)input?["data"]?["ver"] ?? "0";
+            var newer = published.Skip(published.FindLastIndex(l => l.Split('\t').Contains(ver)) + 1).ToList();
+            if (newer.Count == 0) return Results.Json(Ok(new { data_cnt = "0", file_qury_no = "", filename = "" }));
+            var fileNo = Guid.NewGuid().ToString("N");
+            files[fileNo] = string.Join("\n", newer);
+            return Results.Json(Ok(new { data_cnt = newer.Count.ToString(), file_qury_no = fileNo, filename = $"{infno}_{fileNo}.txt" }));
+        case "9102":
+            return files.TryGetValue((string?)input?["fsDownloadIn"]?["file_qury_no"] ?? "", out var file)
+                ? Results.Text(file) : Results.Json(Fail("文件不存在"));
         default:
             return Results.Json(Ok(new { }));
     }

@@ -231,8 +231,11 @@ public partial class ShellDataApiController : ControllerBase
         };
 
     [HttpPost("medical/yb-calllog")]
-    public ActionResult<ShellApiAck> InsertYbCallLog([FromBody] YbcallLog? dto)
+    public ActionResult<ShellApiAck> InsertYbCallLog([FromBody] System.Text.Json.JsonElement? body)
     {
+        // YbcallLog repeats its base entity's members in lower case (oinfno / Oinfno …), which the web JSON options
+        // (case-insensitive) refuse as colliding names (500 on every post): the body the shell's Newtonsoft wrote is read back with Newtonsoft.
+        var dto = body is { ValueKind: System.Text.Json.JsonValueKind.Object } json ? Newtonsoft.Json.JsonConvert.DeserializeObject<YbcallLog>(json.GetRawText()) : null;
         // A null body is answered with a failed ack, still on a normal response, so the shell must
         // read Ok rather than the status code.
         if (dto == null)

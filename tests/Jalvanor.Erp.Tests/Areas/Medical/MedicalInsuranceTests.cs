@@ -1,4 +1,5 @@
 using System.Net.Sockets;
+using System.Text;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Audit;
 using Jalvanor.Erp.Dals.Medical;
@@ -9,12 +10,14 @@ using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Models.ShellApi;
 using Jalvanor.Erp.Models.WebBridge;
 using Jalvanor.Erp.Models.WebBridge.YbSdk;
 using Jalvanor.Erp.Models.YiBao;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Tests.Web;
+using Jalvanor.Erp.Windows.Service.Controllers;
 using Jalvanor.Erp.Windows.Service.Pages.Pos;
 using Jalvanor.Erp.Windows.Service.Quartz;
 using Jalvanor.Erp.Windows.Service.Services;
@@ -54,6 +57,13 @@ public sealed class YbPlatformStandIn : IDisposable
         return JArray.Parse(http.GetStringAsync($"{Url}/received?infno={infno}").Result);
     }
 
+    /// <summary>Publishes catalogue lines on the platform (POST /yb/catalogue/{infno}).</summary>
+    public void Publish(string infno, params string[] lines)
+    {
+        using var http = new HttpClient();
+        http.PostAsync($"{Url}/catalogue/{infno}", new StringContent(string.Join("\n", lines))).Result.EnsureSuccessStatusCode();
+    }
+
     public void Dispose() => process.Dispose();
 }
 
@@ -67,6 +77,9 @@ public sealed class ShellStandIn(string platformUrl) : IJSRuntime
 {
     public List<(string Action, JObject Payload)> Messages { get; } = new();
 
+    /// <summary>POST api/shell-data/medical/yb-calllog with the body the shell's InsertYbCallLogRequest writes (Newtonsoft).</summary>
+    public Func<string, ShellApiAck>? PostCallLog { get; set; }
+
     public ValueTask<TValue> InvokeAsync<TValue>(string identifier, object?[]? args) =>
         InvokeAsync<TValue>(identifier, CancellationToken.None, args);
 
@@ -79,7 +92,8 @@ public sealed class ShellStandIn(string platformUrl) : IJSRuntime
         object result = action == BridgeActions.YbInitCardBus ? new YbInitCardBusBridgeResult { Success = true, ReturnValue = true, ParaJson = (string)payload["ParaJson"]! }
             : action == BridgeActions.YbIsEncryption ? new YbIsEncryptionBridgeResult { Success = true, Result = false }
             : action == BridgeActions.YbPrint ? new YbPrintBridgeResult { Success = true, ParaJson = (string)payload["ParaJson"]! } // the receipt
-            : action == BridgeActions.YbPost ? Post(payload) : throw new NotSupportedException(action);
+            : action == BridgeActions.YbPost ? Post(payload)
+            : action == BridgeActions.YbDownLoad ? DownLoad(payload) : throw new NotSupportedException(action);
         var answer = JsonConvert.SerializeObject(new { success = true, payload = JsonConvert.SerializeObject(result) });
         return ValueTask.FromResult((TValue)(object)answer);
     }
@@ -92,13 +106,27 @@ public sealed class ShellStandIn(string platformUrl) : IJSRuntime
         para.infno = infno;
         if (infno == "2102")
         {
-            new YbCallLogDal().Insert(new YbcallLog { state = 1, oinfno = infno, omsgid = msgid, psn_no = para.PersonalCode, time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
+            var ack = PostCallLog!(JsonConvert.SerializeObject(new YbcallLog { state = 1, oinfno = infno, omsgid = msgid, psn_no = para.PersonalCode, time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") }));
+            if (!ack.Ok) throw new InvalidOperationException(ack.Error);
             para.MSGID = msgid;
         }
-        var body = new JObject { ["infno"] = infno, ["msgid"] = msgid, ["sign_no"] = (string)req["SignNo"], ["insuplc_admdvs"] = (string)req["InsuplcAdmdvs"], ["input"] = (string)req["InputJson"] };
+        return new YbPostBridgeResult { Success = true, ReturnValue = Encoding.UTF8.GetString(Send(req, msgid)), ParaJson = JsonConvert.SerializeObject(para) };
+    }
+
+    /// <summary>As the HLJ channel's DownLoad: the platform's 9102 answer (the file) is saved, its path is the result.</summary>
+    private YbDownLoadBridgeResult DownLoad(JObject req)
+    {
+        var content = Send(req, "H0001" + DateTime.Now.ToString("yyyyMMddHHmmssfff"));
+        var path = Path.Combine(Path.GetTempPath(), $"ybdload_{Guid.NewGuid():N}.txt");
+        File.WriteAllBytes(path, content);
+        return new YbDownLoadBridgeResult { Success = true, ReturnValue = content.Length > 0, Result = path, ParaJson = (string)req["ParaJson"]! };
+    }
+
+    private byte[] Send(JObject req, string msgid)
+    {
+        var body = new JObject { ["infno"] = (string)req["Infno"], ["msgid"] = msgid, ["sign_no"] = (string)req["SignNo"], ["insuplc_admdvs"] = (string)req["InsuplcAdmdvs"], ["input"] = (string)req["InputJson"] };
         using var http = new HttpClient();
-        var reply = http.PostAsync(platformUrl, new StringContent(body.ToString(), System.Text.Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
-        return new YbPostBridgeResult { Success = true, ReturnValue = reply, ParaJson = JsonConvert.SerializeObject(para) };
+        return http.PostAsync(platformUrl, new StringContent(body.ToString(), Encoding.UTF8, "application/json")).Result.Content.ReadAsByteArrayAsync().Result;
     }
 }
 
@@ -123,6 +151,10 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
         root = services.BuildServiceProvider();
         ((HostedSystemContext)root.GetRequiredService<ISystemContext>()).Refresh();
         scope = root.CreateScope();
+        // The call log reaches the controller bound with the program's JSON options, as model binding reads the body.
+        var json = root.GetRequiredService<Microsoft.Extensions.Options.IOptions<Microsoft.AspNetCore.Mvc.JsonOptions>>().Value.JsonSerializerOptions;
+        shell.PostCallLog = body => ActivatorUtilities.CreateInstance<ShellDataApiController>(scope.ServiceProvider)
+            .InsertYbCallLog(System.Text.Json.JsonSerializer.Deserialize<System.Text.Json.JsonElement?>(body, json)).Value!;
         audit = AmbientAuditContext.Push(db.User.ToAuditContext());
         var fsql = OrmDb.Instance.Fsql;
         if (!fsql.Select<UserAccountEntity>().Where(u => u.UserCode == db.User.UserCode).Any())
@@ -252,5 +284,40 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
         Assert.Equal(("XJ01CAA040A001010104463", code, "1", "2"), ((string)sent["input"]!["selinfo"]!["med_list_codg"]!, (string)sent["input"]!["selinfo"]!["fixmedins_hilist_id"]!,
             (string)sent["input"]!["selinfo"]!["sel_retn_cnt"]!, (string)sent["input"]!["selinfo"]!["mdtrt_setl_type"]!));
         Assert.False(string.IsNullOrEmpty((string?)sent["sign_no"])); // the sign_no the platform's 9001 reply issued
+    }
+
+    // Passes once the catalogue version can be written (checked with TenantId added to that INSERT): the given SQL in
+    // SYbdirectoryversionDal.UpdateDirectoryVersion leaves out TenantId, which BaseEntity declares NOT NULL, and MariaDB
+    // (strict mode) refuses the row, so the download throws after storing its rows. Given SQL stays: the lead decides.
+    [Fact(Skip = "SYbdirectoryversionDal.UpdateDirectoryVersion: given INSERT omits the NOT NULL TenantId (notes-wt16b)")]
+    public void A_catalogue_download_is_stored_with_its_version_and_the_next_asks_only_for_newer_rows()
+    {
+        // Two western-medicine rows as the platform's 1301 file lays them out (84+ tab-separated fields; 81-83 version).
+        static string Row(string code, string name, string ver)
+        {
+            var f = Enumerable.Repeat("", 92).ToArray();
+            (f[0], f[1], f[61], f[81], f[82], f[83]) = (code, name, "国药准字H19983011", "2026-12-01 08:00:00", ver, "西药" + ver);
+            return string.Join('\t', f);
+        }
+        var code = "XA" + Guid.NewGuid().ToString("N")[..8];
+        platform.Publish("1301", Row(code + "1", "阿莫西林胶囊", "V" + code + "1"), Row(code + "2", "头孢克肟片", "V" + code + "2"));
+        var si = Get<IMedicalSiService>();
+
+        var para = new SiInterfaceParameter();
+        para.Input.infno = "1301"; // as YbDownloadAllPage's 下载 button
+        si.GetInformationRoute(ref para);
+
+        Assert.Equal("", para.Error ?? "");
+        Assert.Equal(2, para.recordCounts);
+        var stored = OrmDb.Instance.Fsql.Select<Yb1301Entity>().Where(x => x.med_list_codg.StartsWith(code)).OrderBy(x => x.med_list_codg).ToList();
+        Assert.Equal(new[] { "阿莫西林胶囊", "头孢克肟片" }, stored.Select(x => x.drug_prodname));
+        Assert.Equal("西药V" + code + "2", Get<SYbdirectoryversionDal>().GetDirectoryVersion("西药中成药目录下载")); // the version name (col 83) is what 1301 sends as ver
+
+        // The next download sends the stored version: the platform has nothing newer, nothing more is stored.
+        var again = new SiInterfaceParameter();
+        again.Input.infno = "1301";
+        si.GetInformationRoute(ref again);
+        Assert.Equal(0, again.recordCounts);
+        Assert.Equal("西药V" + code + "2", (string)platform.Received("1301").Last()["input"]!["data"]!["ver"]!);
     }
 }

@@ -363,6 +363,9 @@ public class MedicalInsuranceSettings : ComponentBase
         builder.AddAttribute(3, "ChildContent", (RenderFragment)(b =>
         {
             b.OpenComponent<Select<string, string>>(0);
+            // Keyed on the loaded list: AntDesign's Select does not show a Value set after its first render with
+            // SelectOptions (the saved area stayed blank on reload), so it is built anew once the areas are loaded.
+            b.SetKey(areaOptions);
             b.AddAttribute(1, "Placeholder", "请选择");
             b.AddAttribute(2, "Style", "width: 100%;");
             // The value bound here is an option's Code, not its display text. So YbAreaName

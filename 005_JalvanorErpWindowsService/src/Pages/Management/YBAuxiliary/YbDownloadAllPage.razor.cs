@@ -203,7 +203,9 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
             {
                 // para is passed by ref, and its Output is read only after the task finishes. An
                 // error reported in Output.Error stops here and leaves the previous rows in place.
-                Si.GetData($"{ActiveTab}-接口查询", ref para);
+                // No GetData member exists: GetInformationRoute answers the catalogue queries by para.infno (1304, 1312,
+                // 1316-1319), RxcircDrugQuery the electronic-prescription drugs (7209, para.Obj).
+                if (ActiveTab == "7209") Si.RxcircDrugQuery(ref para); else Si.GetInformationRoute(ref para);
             });
 
             if (!string.IsNullOrEmpty(para.Output.Error))
@@ -410,7 +412,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
 
                 await Task.Run(() =>
                 {
-                    Si.GetData($"下载-{ActiveTab}", ref para);
+                    // GetInformationRoute downloads the DownloadTabs catalogues (130x → 9102 file) by para.infno and stores them.
+                    Si.GetInformationRoute(ref para);
                 });
 
                 if (!string.IsNullOrEmpty(para.Output.Error))
