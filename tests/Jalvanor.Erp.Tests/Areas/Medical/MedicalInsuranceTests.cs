@@ -1,19 +1,26 @@
 using System.Net.Sockets;
+using System.Text;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Audit;
 using Jalvanor.Erp.Dals.Medical;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
 using Jalvanor.Erp.Medical.SiService.HeiLongJiang;
 using Jalvanor.Erp.Models.Common.Definitions;
+using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Models.ShellApi;
 using Jalvanor.Erp.Models.WebBridge;
 using Jalvanor.Erp.Models.WebBridge.YbSdk;
 using Jalvanor.Erp.Models.YiBao;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Tests.Web;
+using Jalvanor.Erp.Windows.Service.Controllers;
+using Jalvanor.Erp.Windows.Service.Pages.Pos;
+using Jalvanor.Erp.Windows.Service.Quartz;
+using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Services.Medical;
 using Jalvanor.Erp.Windows.Service.Services.SystemContext;
 using Melvonor.Mis.Web;
@@ -50,6 +57,13 @@ public sealed class YbPlatformStandIn : IDisposable
         return JArray.Parse(http.GetStringAsync($"{Url}/received?infno={infno}").Result);
     }
 
+    /// <summary>Publishes catalogue lines on the platform (POST /yb/catalogue/{infno}).</summary>
+    public void Publish(string infno, params string[] lines)
+    {
+        using var http = new HttpClient();
+        http.PostAsync($"{Url}/catalogue/{infno}", new StringContent(string.Join("\n", lines))).Result.EnsureSuccessStatusCode();
+    }
+
     public void Dispose() => process.Dispose();
 }
 
@@ -63,6 +77,9 @@ public sealed class ShellStandIn(string platformUrl) : IJSRuntime
 {
     public List<(string Action, JObject Payload)> Messages { get; } = new();
 
+    /// <summary>POST api/shell-data/medical/yb-calllog with the body the shell's InsertYbCallLogRequest writes (Newtonsoft).</summary>
+    public Func<string, ShellApiAck>? PostCallLog { get; set; }
+
     public ValueTask<TValue> InvokeAsync<TValue>(string identifier, object?[]? args) =>
         InvokeAsync<TValue>(identifier, CancellationToken.None, args);
 
@@ -75,7 +92,8 @@ public sealed class ShellStandIn(string platformUrl) : IJSRuntime
         object result = action == BridgeActions.YbInitCardBus ? new YbInitCardBusBridgeResult { Success = true, ReturnValue = true, ParaJson = (string)payload["ParaJson"]! }
             : action == BridgeActions.YbIsEncryption ? new YbIsEncryptionBridgeResult { Success = true, Result = false }
             : action == BridgeActions.YbPrint ? new YbPrintBridgeResult { Success = true, ParaJson = (string)payload["ParaJson"]! } // the receipt
-            : action == BridgeActions.YbPost ? Post(payload) : throw new NotSupportedException(action);
+            : action == BridgeActions.YbPost ? Post(payload)
+            : action == BridgeActions.YbDownLoad ? DownLoad(payload) : throw new NotSupportedException(action);
         var answer = JsonConvert.SerializeObject(new { success = true, payload = JsonConvert.SerializeObject(result) });
         return ValueTask.FromResult((TValue)(object)answer);
     }
@@ -88,13 +106,27 @@ public sealed class ShellStandIn(string platformUrl) : IJSRuntime
         para.infno = infno;
         if (infno == "2102")
         {
-            new YbCallLogDal().Insert(new YbcallLog { state = 1, oinfno = infno, omsgid = msgid, psn_no = para.PersonalCode, time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
+            var ack = PostCallLog!(JsonConvert.SerializeObject(new YbcallLog { state = 1, oinfno = infno, omsgid = msgid, psn_no = para.PersonalCode, time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") }));
+            if (!ack.Ok) throw new InvalidOperationException(ack.Error);
             para.MSGID = msgid;
         }
-        var body = new JObject { ["infno"] = infno, ["msgid"] = msgid, ["sign_no"] = (string)req["SignNo"], ["insuplc_admdvs"] = (string)req["InsuplcAdmdvs"], ["input"] = (string)req["InputJson"] };
+        return new YbPostBridgeResult { Success = true, ReturnValue = Encoding.UTF8.GetString(Send(req, msgid)), ParaJson = JsonConvert.SerializeObject(para) };
+    }
+
+    /// <summary>As the HLJ channel's DownLoad: the platform's 9102 answer (the file) is saved, its path is the result.</summary>
+    private YbDownLoadBridgeResult DownLoad(JObject req)
+    {
+        var content = Send(req, "H0001" + DateTime.Now.ToString("yyyyMMddHHmmssfff"));
+        var path = Path.Combine(Path.GetTempPath(), $"ybdload_{Guid.NewGuid():N}.txt");
+        File.WriteAllBytes(path, content);
+        return new YbDownLoadBridgeResult { Success = true, ReturnValue = content.Length > 0, Result = path, ParaJson = (string)req["ParaJson"]! };
+    }
+
+    private byte[] Send(JObject req, string msgid)
+    {
+        var body = new JObject { ["infno"] = (string)req["Infno"], ["msgid"] = msgid, ["sign_no"] = (string)req["SignNo"], ["insuplc_admdvs"] = (string)req["InsuplcAdmdvs"], ["input"] = (string)req["InputJson"] };
         using var http = new HttpClient();
-        var reply = http.PostAsync(platformUrl, new StringContent(body.ToString(), System.Text.Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
-        return new YbPostBridgeResult { Success = true, ReturnValue = reply, ParaJson = JsonConvert.SerializeObject(para) };
+        return http.PostAsync(platformUrl, new StringContent(body.ToString(), Encoding.UTF8, "application/json")).Result.Content.ReadAsByteArrayAsync().Result;
     }
 }
 
@@ -119,6 +151,10 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
         root = services.BuildServiceProvider();
         ((HostedSystemContext)root.GetRequiredService<ISystemContext>()).Refresh();
         scope = root.CreateScope();
+        // The call log reaches the controller bound with the program's JSON options, as model binding reads the body.
+        var json = root.GetRequiredService<Microsoft.Extensions.Options.IOptions<Microsoft.AspNetCore.Mvc.JsonOptions>>().Value.JsonSerializerOptions;
+        shell.PostCallLog = body => ActivatorUtilities.CreateInstance<ShellDataApiController>(scope.ServiceProvider)
+            .InsertYbCallLog(System.Text.Json.JsonSerializer.Deserialize<System.Text.Json.JsonElement?>(body, json)).Value!;
         audit = AmbientAuditContext.Push(db.User.ToAuditContext());
         var fsql = OrmDb.Instance.Fsql;
         if (!fsql.Select<UserAccountEntity>().Where(u => u.UserCode == db.User.UserCode).Any())
@@ -154,6 +190,14 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     public void Saved_area_chooses_the_province_service_and_an_empty_one_the_not_configured()
     {
         Assert.IsType<HeiLongJiangSiService>(Get<IMedicalSiServiceFactory>().Create());
+        // Every area the page's 医保区域 list offers (the tenant's "YbArea" data, seeded) chooses a province service.
+        var offered = Get<DatalibDal>().GetDatalibByType(db.TenantId, "YbArea").Select(a => a.Code).ToList();
+        Assert.Equal(new[] { "黑龙江", "甘肃", "新疆兵团", "重庆", "四川" }, offered);
+        foreach (var area in offered)
+        {
+            SaveSettings(new() { ["YbAreaName"] = area });
+            Assert.IsNotType<NotConfiguredMedicalSiService>(Get<IMedicalSiServiceFactory>().Create());
+        }
 
         SaveSettings(new() { ["YbAreaName"] = "" });
         Assert.IsType<NotConfiguredMedicalSiService>(Get<IMedicalSiServiceFactory>().Create());
@@ -163,13 +207,14 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     public void Sign_in_9001_goes_out_as_a_bridge_message_and_keeps_the_platforms_sign_no()
     {
         var para = new SiInterfaceParameter();
+        var before = platform.Received("9001").Count;
         var signNo = Get<IMedicalSiService>().Login(ref para);
 
         Assert.Equal("", para.Error ?? "");
         var post = shell.Messages.Single(m => m.Action == BridgeActions.YbPost).Payload;
         Assert.Equal("9001", (string)post["Infno"]!);
         Assert.Equal(db.User.UserCode, (string)JObject.Parse((string)post["InputJson"]!)["signIn"]!["opter_no"]!);
-        Assert.Single(platform.Received("9001"));
+        Assert.Equal(before + 1, platform.Received("9001").Count);
         Assert.False(string.IsNullOrEmpty(signNo));
         Assert.Equal(signNo, Get<YbSignInDal>().GetUserByCode(db.User.UserCode).SignNo);
     }
@@ -200,5 +245,79 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
         // The platform reverses a settlement once: a second reversal is refused and nothing more is written.
         var again = new SiInterfaceParameter { SaleNo = saleNo, SettlementNumber = para.SettlementNumber, HospitalNumber = para.HospitalNumber };
         Assert.Throws<Exception>(() => si.CalcSaleDrugAmountUnDo(ref again));
+    }
+
+    [Fact]
+    public async Task A_sale_of_insured_goods_is_queued_and_YiBaoJob_uploads_it_after_signing_in()
+    {
+        // Reporting as the HLJ report service needs it: the area's config row and the switches (sale records only).
+        await Get<YbReportConfigDal>().SaveAsync(new YbReportConfigEntity { AreaCode = "HLJ", AreaName = "黑龙江", Enabled = true, Url = platform.Url, AppSecret = "0123456789abcdef" });
+        SaveSettings(new() { ["YbReportEnabled"] = "1", ["YbReportAutoEnabled"] = "1", ["YbReportEnableSale"] = "1" });
+        var code = "Y" + Random.Shared.Next(10000, 99999);
+        var goods = new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "阿莫西林胶囊", Unit = "盒",
+            GoodType = GoodsType.XiYao, SalePrice = 12m, StockQuantity = 5, MedicalInsuranceCode = "XJ01CAA040A001010104463" };
+        var batch = new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = "B" + code, StockQuantity = 5,
+            CostPrice = 4m, Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) };
+        OrmDb.Instance.Fsql.Insert(goods).ExecuteAffrows();
+        OrmDb.Instance.Fsql.Insert(batch).ExecuteAffrows();
+
+        // A cash sale at the till (PosMain → PosCheckout); saving it queues the bill for reporting.
+        Get<IPosTerminalContext>().Set("POS-YB", "test-machine");
+        var session = Get<PosSaleSessionService>();
+        await session.NewTransactionAsync();
+        session.AddDetail(Get<PosCartService>().BuildSaleDetail(goods, batch, false, null, session.Main!.OrderNo, null, null));
+        session.RecalcSaleAmounts();
+        session.SetCashReceived(20m);
+        var checkout = Get<PosCheckoutService>();
+        Assert.True(checkout.ConfirmPayment(session, PayType.Cash, string.Empty, 0m, string.Empty));
+        var (saved, error) = await checkout.VerifyAndSaveOrderAsync(session);
+        Assert.True(saved, error);
+        checkout.PostSaleProcessing(session);
+        var orderNo = session.LastCompletedOrderNo;
+        var queued = OrmDb.Instance.Fsql.Select<YbUploadQueueEntity>().Where(q => q.BillCode == orderNo && q.ReportType == YbReportType.Sale).First();
+        Assert.Equal("pending", queued.UploadStatus);
+
+        await ActivatorUtilities.CreateInstance<YiBaoJob>(scope.ServiceProvider).Execute(null!);
+
+        Assert.Equal("success", OrmDb.Instance.Fsql.Select<YbUploadQueueEntity>().Where(q => q.Id == queued.Id).First().UploadStatus);
+        var sent = Assert.Single(platform.Received("3505"), m => (string?)m["input"]!["selinfo"]!["rtal_docno"] == orderNo);
+        Assert.Equal(("XJ01CAA040A001010104463", code, "1", "2"), ((string)sent["input"]!["selinfo"]!["med_list_codg"]!, (string)sent["input"]!["selinfo"]!["fixmedins_hilist_id"]!,
+            (string)sent["input"]!["selinfo"]!["sel_retn_cnt"]!, (string)sent["input"]!["selinfo"]!["mdtrt_setl_type"]!));
+        Assert.False(string.IsNullOrEmpty((string?)sent["sign_no"])); // the sign_no the platform's 9001 reply issued
+    }
+
+    // Passes once the catalogue version can be written (checked with TenantId added to that INSERT): the given SQL in
+    // SYbdirectoryversionDal.UpdateDirectoryVersion leaves out TenantId, which BaseEntity declares NOT NULL, and MariaDB
+    // (strict mode) refuses the row, so the download throws after storing its rows. Given SQL stays: the lead decides.
+    [Fact(Skip = "SYbdirectoryversionDal.UpdateDirectoryVersion: given INSERT omits the NOT NULL TenantId (notes-wt16b)")]
+    public void A_catalogue_download_is_stored_with_its_version_and_the_next_asks_only_for_newer_rows()
+    {
+        // Two western-medicine rows as the platform's 1301 file lays them out (84+ tab-separated fields; 81-83 version).
+        static string Row(string code, string name, string ver)
+        {
+            var f = Enumerable.Repeat("", 92).ToArray();
+            (f[0], f[1], f[61], f[81], f[82], f[83]) = (code, name, "国药准字H19983011", "2026-12-01 08:00:00", ver, "西药" + ver);
+            return string.Join('\t', f);
+        }
+        var code = "XA" + Guid.NewGuid().ToString("N")[..8];
+        platform.Publish("1301", Row(code + "1", "阿莫西林胶囊", "V" + code + "1"), Row(code + "2", "头孢克肟片", "V" + code + "2"));
+        var si = Get<IMedicalSiService>();
+
+        var para = new SiInterfaceParameter();
+        para.Input.infno = "1301"; // as YbDownloadAllPage's 下载 button
+        si.GetInformationRoute(ref para);
+
+        Assert.Equal("", para.Error ?? "");
+        Assert.Equal(2, para.recordCounts);
+        var stored = OrmDb.Instance.Fsql.Select<Yb1301Entity>().Where(x => x.med_list_codg.StartsWith(code)).OrderBy(x => x.med_list_codg).ToList();
+        Assert.Equal(new[] { "阿莫西林胶囊", "头孢克肟片" }, stored.Select(x => x.drug_prodname));
+        Assert.Equal("西药V" + code + "2", Get<SYbdirectoryversionDal>().GetDirectoryVersion("西药中成药目录下载")); // the version name (col 83) is what 1301 sends as ver
+
+        // The next download sends the stored version: the platform has nothing newer, nothing more is stored.
+        var again = new SiInterfaceParameter();
+        again.Input.infno = "1301";
+        si.GetInformationRoute(ref again);
+        Assert.Equal(0, again.recordCounts);
+        Assert.Equal("西药V" + code + "2", (string)platform.Received("1301").Last()["input"]!["data"]!["ver"]!);
     }
 }
