@@ -30,6 +30,7 @@ using Microsoft.AspNetCore.DataProtection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Quartz;
+using System.Net.Http.Json;
 using Xunit;
 
 namespace Jalvanor.Erp.Tests.Areas.DataPort;
@@ -38,7 +39,8 @@ namespace Jalvanor.Erp.Tests.Areas.DataPort;
 /// Data import, backup and printing as their pages call them: a goods Excel file imported through
 /// DataImportService and the goods provider, listed in the history and reverted; a backup made with
 /// mysqldump and restored over a change; a pending backup uploaded by CloudBackupSyncJob through the
-/// COS client (stand-in handing on to S3) to the local bucket stand-in; a purchase order's A4 print data.
+/// COS client (stand-in handing on to S3) to the local bucket stand-in; a purchase order's A4 print data;
+/// the import page's cloud templates synced from the cloud admin stand-in.
 /// </summary>
 [Collection("SalesSideDb")]
 public class DataPortBackupPrintTests(SalesSideDb db)
@@ -111,6 +113,26 @@ public class DataPortBackupPrintTests(SalesSideDb db)
         Assert.StartsWith(name + "（导入", imported.TemplateName);
         Assert.Equal(mapping, imported.MappingJson);
         Assert.Contains(templates, t => t.Id == id && t.TemplateName == name);
+    }
+
+    [Fact]
+    public async Task Cloud_templates_synced_on_the_import_page_come_from_the_admin_server()
+    {
+        var port = ChildProgram.FreePort();
+        using var admin = new ChildProgram("stubs/AdminCloud", "AdminCloud", new Dictionary<string, string>(), $"--port={port}");
+        await admin.WaitForHttpAsync($"http://127.0.0.1:{port}/api/import-template/list", TimeSpan.FromSeconds(30));
+        // CloudImportTemplateApi reads the address once, on its first call; no other test calls it.
+        Environment.SetEnvironmentVariable("QWX_ADMIN_CLOUD_URL", $"http://127.0.0.1:{port}");
+        var id = Guid.NewGuid();
+        var mapping = DataImportMappingTemplateDto.SerializeMapping(new FieldMapping { FieldToColumn = { ["GoodCode"] = "商品编号" } });
+        using var http = new HttpClient();
+        (await http.PostAsJsonAsync($"http://127.0.0.1:{port}/import-template",
+            new { id, templateName = "海典商品导出", targetType = ImportTargetType.Goods, mappingJson = mapping })).EnsureSuccessStatusCode();
+
+        // What 「同步云端模板」 (OnSyncCloudTemplatesClick) puts into the page's cloud template list.
+        var cloud = Assert.Single(await ImportService().GetCloudTemplatesAsync(ImportTargetType.Goods));
+        Assert.Equal((id, "海典商品导出", mapping, true, "云端模板"), (cloud.Id, cloud.TemplateName, cloud.MappingJson, cloud.IsCloud, cloud.CreatorName));
+        Assert.Empty(await ImportService().GetCloudTemplatesAsync(ImportTargetType.Member));
     }
 
     [Fact]
