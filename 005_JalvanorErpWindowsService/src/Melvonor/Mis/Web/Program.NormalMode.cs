@@ -105,6 +105,9 @@ namespace Melvonor.Mis.Web
 
             app.UseSecurityHardeningEarly();
             app.UseStaticFiles();
+            // The goods image library's thumbnails (GoodsImageRegister: /ai-thumb/{goodCode}/{file}) are the stored images.
+            app.UseStaticFiles(new StaticFileOptions { RequestPath = "/ai-thumb",
+                FileProvider = new Microsoft.Extensions.FileProviders.PhysicalFileProvider(app.Services.GetRequiredService<ImageRecognitionService>().ImageStorageRoot) });
             app.UseRouting();
             app.UseAuthentication();
             // Placed after authentication: the resolver trusts the merchantId claim of a signed-in user.
