@@ -171,18 +171,10 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
 
     private T Get<T>() where T : notnull => scope.ServiceProvider.GetRequiredService<T>();
 
-    /// <summary>Saved as MedicalInsuranceSettings saves them (DataParamDal), the built-in definitions put in first (see TraceTests).</summary>
+    /// <summary>Saved as MedicalInsuranceSettings saves them, then read again by the program's system context.</summary>
     private void SaveSettings(Dictionary<string, string> values)
     {
-        var fsql = OrmDb.Instance.Fsql;
-        foreach (var param in DbConstDefinitionDataParam.AllDataParams.Where(p => values.ContainsKey(p.Code)))
-            if (!fsql.Select<DataParamEntity>().Where(p => p.TenantId == db.TenantId && p.Code == param.Code).Any())
-            {
-                var row = Mapster.TypeAdapter.Adapt<DataParamEntity>(param);
-                row.TenantId = db.TenantId;
-                fsql.Insert(row).ExecuteAffrows();
-            }
-        Get<DataParamDal>().BatchSaveDataParams(db.TenantId, values);
+        ProgramSettings.Save(scope.ServiceProvider, db.TenantId, values);
         Get<ISystemContext>().RefreshSettings();
     }
 

@@ -96,22 +96,7 @@ public sealed class TraceTests : IClassFixture<TracePlatformStandIn>, IDisposabl
 
     private T Get<T>() where T : notnull => scope.ServiceProvider.GetRequiredService<T>();
 
-    /// <summary>
-    /// Saved as the settings pages save them. The fresh database holds no parameter rows (AutoUpdate seeds none, and a row
-    /// BatchSaveDataParams inserts has no ValueDataType, so it reads as unset): the built-in definitions are put in first.
-    /// </summary>
-    private void SaveSettings(Dictionary<string, string> values)
-    {
-        var fsql = OrmDb.Instance.Fsql;
-        foreach (var param in DbConstDefinitionDataParam.AllDataParams.Where(p => values.ContainsKey(p.Code)))
-            if (!fsql.Select<DataParamEntity>().Where(p => p.TenantId == db.TenantId && p.Code == param.Code).Any())
-            {
-                var row = Mapster.TypeAdapter.Adapt<DataParamEntity>(param);
-                row.TenantId = db.TenantId;
-                fsql.Insert(row).ExecuteAffrows();
-            }
-        Get<DataParamDal>().BatchSaveDataParams(db.TenantId, values);
-    }
+    private void SaveSettings(Dictionary<string, string> values) => ProgramSettings.Save(scope.ServiceProvider, db.TenantId, values);
 
     private static string Code() => string.Concat(Guid.NewGuid().ToByteArray().Concat(Guid.NewGuid().ToByteArray()).Select(b => (b % 10).ToString()))[..20];
 
