@@ -1,10 +1,8 @@
 using AntDesign;
 using Jalvanor.Erp.CommonUtils;
 using Jalvanor.Erp.Dals;
-using Jalvanor.Erp.Medical.Abstractions.Contracts;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
 using Jalvanor.Erp.Medical.Abstractions.SDK.Context;
-using Jalvanor.Erp.Medical.Abstractions.SDK.Inps.Actions;
 using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.YiBao;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
@@ -326,21 +324,21 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
             decimal medfee = bl.Sum(b => ParseDec(b.medfee_sumamt));
             decimal fund = bl.Sum(b => ParseDec(b.fund_pay_sumamt));
             decimal acct = bl.Sum(b => ParseDec(b.acct_pay));
-            // Field values go through Kh before being put into the raw markup this dialog renders.
-            var clr = string.IsNullOrEmpty(row.ClrTypeName) ? "" : " · " + Kh(row.ClrTypeName);
-            var hz = string.IsNullOrEmpty(row.Insutype) ? "" : "<span style='background:#f6ffed;color:#389e0d;border:1px solid #d9f7be;border-radius:4px;padding:1px 8px;'>险种 " + Kh(row.Insutype) + "</span>";
+            // Field values go through Esc before being put into the raw markup this dialog renders.
+            var clr = string.IsNullOrEmpty(row.ClrTypeName) ? "" : " · " + Esc(row.ClrTypeName);
+            var hz = string.IsNullOrEmpty(row.Insutype) ? "" : "<span style='background:#f6ffed;color:#389e0d;border:1px solid #d9f7be;border-radius:4px;padding:1px 8px;'>险种 " + Esc(row.Insutype) + "</span>";
             var html = "<div style='font-size:13px;color:#262626;'>"
                      + "<div style='display:flex;flex-wrap:wrap;gap:6px;margin-bottom:14px;'>"
-                     + "<span style='background:#f0f5ff;color:#2f54eb;border:1px solid #d6e4ff;border-radius:4px;padding:1px 8px;'>清算类别 " + Kh(row.ClrType) + clr + "</span>"
+                     + "<span style='background:#f0f5ff;color:#2f54eb;border:1px solid #d6e4ff;border-radius:4px;padding:1px 8px;'>清算类别 " + Esc(row.ClrType) + clr + "</span>"
                      + hz
-                     + "<span style='background:#fff7e6;color:#d46b08;border:1px solid #ffe7ba;border-radius:4px;padding:1px 8px;'>机构 " + Kh(row.SetlOptins) + "</span>"
+                     + "<span style='background:#fff7e6;color:#d46b08;border:1px solid #ffe7ba;border-radius:4px;padding:1px 8px;'>机构 " + Esc(row.SetlOptins) + "</span>"
                      + "</div>"
                      + $"<div style='color:#8c8c8c;margin-bottom:12px;'>对账区间　{ReconStartDate:yyyy-MM-dd} ~ {ReconEndDate:yyyy-MM-dd}</div>"
                      + "<div style='background:#fafafa;border:1px solid #f0f0f0;border-radius:8px;padding:2px 14px;'>"
-                     + Ki("交易笔数", cnt.ToString(), false, false)
-                     + Ki("医疗费总额", "¥" + medfee.ToString("N2"), true, true)
-                     + Ki("基金支付总额", "¥" + fund.ToString("N2"), false, true)
-                     + Ki("个人账户支付", "¥" + acct.ToString("N2"), true, true)
+                     + CmpRow("交易笔数", cnt.ToString(), false, false)
+                     + CmpRow("医疗费总额", "¥" + medfee.ToString("N2"), true, true)
+                     + CmpRow("基金支付总额", "¥" + fund.ToString("N2"), false, true)
+                     + CmpRow("个人账户支付", "¥" + acct.ToString("N2"), true, true)
                      + "</div>"
                      + "<div style='margin-top:12px;color:#bfbfbf;font-size:12px;line-height:1.6;'>以上为本组将上报医保中心的清算汇总，确认无误后点「确定」发起对总账。</div>"
                      + "</div>";
@@ -384,7 +382,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
                 // responsive. Results are read back from para after it finishes.
                 await Task.Run(() =>
                 {
-                    new CrsRecHandler(para).DoPublish();
+                    Si.GetReconciliationPrice(ref para);
                 });
 
                 if (!string.IsNullOrEmpty(para.Output.Error))
@@ -418,9 +416,9 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
                     // 医保返回对账平衡 → 自动将该组所有订单标记为「已对平」
                     if (row.StmtRslt == "0")
                     {
-                        var ids = row.BillLogs.Select(r => r.mdtrt_id).Where(id => !string.IsNullOrEmpty(id)).ToList();
-                        int count = await Task.Run(() => ProofService.MarkMatched(ids));
-                        // ProofedCount takes the count returned by MarkMatched rather than the
+                        var ids = row.BillLogs.Where(r => !string.IsNullOrEmpty(r.mdtrt_id)).Select(r => r.Id.ToString()).ToList();
+                        int count = await Task.Run(() => BillLogDal.BatchMarkProofed(ids));
+                        // ProofedCount takes the count returned by BatchMarkProofed rather than the
                         // number of bills. Bills without an mdtrt_id are not sent but are still
                         // shown locally as state 1.
                         row.ProofedCount = count;

@@ -7,11 +7,9 @@ using Microsoft.JSInterop;
 using Jalvanor.Erp.Dals.Medical;
 using Jalvanor.Erp.Models.YiBao;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
-using Jalvanor.Erp.Windows.Service.Models;
 using Jalvanor.Erp.Windows.Service.Services;
 using Newtonsoft.Json.Linq;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
-using Jalvanor.Erp.Medical.SDK;
 
 namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary;
 
@@ -158,7 +156,7 @@ public partial class YbSettlementCenterPage
         // field. That result is what BuildDetailCompare reads, and null is treated as an empty
         // list.
         output.Output.YbBillLog = row.BillLogs.Select(MapEntityToDto).ToList();
-        await Task.Run(() => interfaceHelper.Invoke(output));
+        await Task.Run(() => Si.GetDetailItem(ref output));
         if (!string.IsNullOrEmpty(output.Output.Error)) return output.Output.Error;
         BuildDetailCompare(row, output.Output.YbBillLog ?? new List<YbBillLog>());
         return string.Empty;
@@ -334,7 +332,7 @@ public partial class YbSettlementCenterPage
             try { output.Settlement.TotalAmt = Convert.ToDecimal(selected.MedfeeSumamt); } catch { /* MedfeeSumamt 为空或非数字时保留默认值 */ }
             try { output.Settlement.TotalCount = Convert.ToInt32(selected.Psntime); } catch { /* Psntime 为空或非整数时保留默认值 */ }
 
-            await Task.Run(() => interfaceHelper.Invoke(output));
+            await Task.Run(() => Si.LiquidationApplication(ref output));
             if (!string.IsNullOrEmpty(output.Output.Error))
             {
                 await Message.Error("清算申请失败: " + output.Output.Error);
@@ -375,7 +373,7 @@ public partial class YbSettlementCenterPage
             output.TimeRange.StartTime = PendingStartDate ?? DateInitService.GetMonthStart();
             output.TimeRange.EndTime = PendingEndDate ?? DateInitService.GetTodayEnd();
 
-            await Task.Run(() => interfaceHelper.Invoke(output));
+            await Task.Run(() => Si.LiquidationApplicationUndo(ref output));
             if (!string.IsNullOrEmpty(output.Output.Error))
             {
                 await Message.Error("撤销清算失败: " + output.Output.Error);
@@ -403,7 +401,7 @@ public partial class YbSettlementCenterPage
             output.Input.sign_no = CurrentUser.SignNo;
             output.Input.YearMonth = CheckYearMonth ?? string.Empty;
             output.Settlement.ClrType = CheckClrType ?? string.Empty;
-            await Task.Run(() => interfaceHelper.Invoke(output));
+            await Task.Run(() => Si.LiquidationCheckResult(ref output));
             if (!string.IsNullOrEmpty(output.Output.Error)) { await Message.Error("查询失败: " + output.Output.Error); return; }
             CheckTableData = new();
             // listObject takes precedence over Obj. Serializing and parsing again lets either

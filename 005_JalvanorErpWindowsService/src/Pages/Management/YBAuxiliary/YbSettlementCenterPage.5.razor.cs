@@ -160,6 +160,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
         {
             public string ClrType { get; set; } = "";
             public string Setlym { get; set; } = "";
+            public string FundAppySum { get; set; } = "";
             public string FixmedinsSetlCnt { get; set; } = "";
             public string MedfeeSumamt { get; set; } = "";
             public string FundPaySumamt { get; set; } = "";
