@@ -274,3 +274,54 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
         }
     }
 }
+
+namespace __Blazor.Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary.YbPage1201
+{
+    using global::Microsoft.AspNetCore.Components;
+    using global::Microsoft.AspNetCore.Components.Rendering;
+    using global::System.Linq.Expressions;
+    using global::BootstrapBlazor.Components;
+    #pragma warning disable 1591
+    /// <summary>
+    /// Helpers that open the table columns of YbPage1201 (text, width, then the bound field); the unused argument after
+    /// seq stands for the table's rows, from which TItem is passed down.
+    /// </summary>
+    internal static class TypeInference
+    {
+        public static void CreateTableColumn_0<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int __arg1, int __seq2, Alignment __arg2, int __seq3, TValue __arg3, int __seq4, EventCallback<TValue> __arg4, int __seq5, Expression<Func<TValue>> __arg5, int __seq6, RenderFragment<TableColumnContext<TItem, TValue>> __arg6)
+        {
+            __builder.OpenComponent<TableColumn<TItem, TValue>>(seq);
+            __builder.AddAttribute(__seq0, "Text", __arg0);
+            __builder.AddAttribute(__seq1, "Width", __arg1);
+            __builder.AddAttribute(__seq2, "Align", __arg2);
+            __builder.AddAttribute(__seq3, "Field", __arg3);
+            __builder.AddAttribute(__seq4, "FieldChanged", __arg4);
+            __builder.AddAttribute(__seq5, "FieldExpression", __arg5);
+            __builder.AddAttribute(__seq6, "Template", __arg6);
+            __builder.CloseComponent();
+        }
+
+        public static void CreateTableColumn_1<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int __arg1, int __seq2, TValue __arg2, int __seq3, EventCallback<TValue> __arg3, int __seq4, Expression<Func<TValue>> __arg4)
+        {
+            __builder.OpenComponent<TableColumn<TItem, TValue>>(seq);
+            __builder.AddAttribute(__seq0, "Text", __arg0);
+            __builder.AddAttribute(__seq1, "Width", __arg1);
+            __builder.AddAttribute(__seq2, "Field", __arg2);
+            __builder.AddAttribute(__seq3, "FieldChanged", __arg3);
+            __builder.AddAttribute(__seq4, "FieldExpression", __arg4);
+            __builder.CloseComponent();
+        }
+
+        public static void CreateTableColumn_2<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int __arg1, int __seq2, TValue __arg2, int __seq3, EventCallback<TValue> __arg3, int __seq4, Expression<Func<TValue>> __arg4)
+            => CreateTableColumn_1(__builder, seq, __syntheticArg0, __seq0, __arg0, __seq1, __arg1, __seq2, __arg2, __seq3, __arg3, __seq4, __arg4);
+
+        public static void CreateTableColumn_3<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int __arg1, int __seq2, TValue __arg2, int __seq3, EventCallback<TValue> __arg3, int __seq4, Expression<Func<TValue>> __arg4)
+            => CreateTableColumn_1(__builder, seq, __syntheticArg0, __seq0, __arg0, __seq1, __arg1, __seq2, __arg2, __seq3, __arg3, __seq4, __arg4);
+
+        public static void CreateTableColumn_4<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int __arg1, int __seq2, TValue __arg2, int __seq3, EventCallback<TValue> __arg3, int __seq4, Expression<Func<TValue>> __arg4)
+            => CreateTableColumn_1(__builder, seq, __syntheticArg0, __seq0, __arg0, __seq1, __arg1, __seq2, __arg2, __seq3, __arg3, __seq4, __arg4);
+
+        public static void CreateTableColumn_5<TItem, TValue>(RenderTreeBuilder __builder, int seq, IEnumerable<TItem> __syntheticArg0, int __seq0, string __arg0, int __seq1, int __arg1, int __seq2, TValue __arg2, int __seq3, EventCallback<TValue> __arg3, int __seq4, Expression<Func<TValue>> __arg4)
+            => CreateTableColumn_1(__builder, seq, __syntheticArg0, __seq0, __arg0, __seq1, __arg1, __seq2, __arg2, __seq3, __arg3, __seq4, __arg4);
+    }
+}

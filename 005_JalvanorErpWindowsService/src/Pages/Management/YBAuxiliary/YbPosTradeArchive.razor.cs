@@ -1,10 +1,8 @@
-using Jalvanor.Erp.Blls.Medical;
 using System.Text.Json;
 using BootstrapBlazor.Components;
 using Jalvanor.Erp.CommonUtils;
 using Jalvanor.Erp.Dals.Medical;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
-using Jalvanor.Erp.Medical.Helpers;
 using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.YiBao;

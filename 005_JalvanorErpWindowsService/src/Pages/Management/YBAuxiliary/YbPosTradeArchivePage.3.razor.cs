@@ -1,18 +1,14 @@
 using AntDesign;
-using Jalvanor.Erp.Blls.Services;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Medical;
 using Jalvanor.Erp.Licensing;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
-using Jalvanor.Erp.Medical.Abstractions.SDK.Business;
 using Jalvanor.Erp.Medical.Abstractions.SDK.Context;
 using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.YiBao;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
-using Jalvanor.Erp.Models.YiBao.SdkDto.Request;
 using Jalvanor.Erp.Windows.Service.Services;
-using Jalvanor.Erp.Windows.Service.Utils;
 using Microsoft.AspNetCore.Components;
 using Newtonsoft.Json;
 
@@ -395,7 +391,7 @@ public partial class YbPosTradeArchivePage : ComponentBase
             para.Input.sign_no = CurrentUser.SignNo;
             para.Person.PersonalCode = selected.PsnNo ?? string.Empty;
 
-            await Task.Run(() => YbServiceBusiness.Insert(para));
+            await Task.Run(() => Si.ReversalTransaction(ref para));
             // The insurance call reports failure through Output.Error instead of throwing;
             // returning here leaves the call-log state at 1, so the row stays selectable for
             // another attempt.
@@ -559,7 +555,7 @@ public partial class YbPosTradeArchivePage : ComponentBase
                 para.insuplc_admdvs = vManualInsuplcAdmdvs.Trim();
             }
 
-            await Task.Run(() => YbServiceBusiness.Insert(para));
+            await Task.Run(() => Si.ReversalTransaction(ref para));
             if (!string.IsNullOrEmpty(para.Output.Error))
             {
                 await Message.Error("冲正失败: " + para.Output.Error);
@@ -568,7 +564,7 @@ public partial class YbPosTradeArchivePage : ComponentBase
 
             // After a manual reversal the local state update runs off the UI thread; its bool
             // result is not checked, so success is reported once the centre accepts.
-            await Task.Run<bool>(UpdateManualReversalState);
+            await Task.Run<bool>(MarkManualReversed);
             await Message.Success("冲正成功");
             vManualModalVisible = false;
             await LoadReversal();
@@ -703,7 +699,7 @@ public partial class YbPosTradeArchivePage : ComponentBase
             para.TimeRange.EndTime = vEndTime.Value.Date.AddDays(1).AddSeconds(-1);
             para.Input.med_type = vMedType ?? string.Empty;
 
-            await Task.Run(() => YbServiceBusiness.VisitInfo(para));
+            await Task.Run(() => Si.MedicalInfoQuery(ref para));
             if (!string.IsNullOrEmpty(para.Output.Error))
             {
                 await Message.Error("查询失败: " + para.Output.Error);

@@ -1,13 +1,10 @@
 using BootstrapBlazor.Components;
-using Jalvanor.Erp.Blls.Interfaces;
 using Jalvanor.Erp.Dals.Medical;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
 using Jalvanor.Erp.Medical.Abstractions.SDK.Context;
-using Jalvanor.Erp.Medical.Abstractions.SDK.Dto;
 using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
-using Jalvanor.Erp.Windows.Service.Medical;
 using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Services.Medical;
 using Jalvanor.Erp.Windows.Service.Services.Medical.HeiLongJiang;
@@ -62,9 +59,9 @@ public partial class YbPosTradeArchivePage : ComponentBase
             para.Person.PersonalCode = vPersonalCode?.Trim() ?? string.Empty;
             para.Settlement.HospitalNumber = vHospitalNumber?.Trim() ?? string.Empty;
 
-            // ExecuteSiInterface runs on a worker thread so the call to the insurance centre does
+            // DiagnosisInfoQuery runs on a worker thread so the call to the insurance centre does
             // not block the render thread; results and errors come back through para.Output.
-            await Task.Run(() => SiDataInterfaceService.ExecuteSiInterface(para));
+            await Task.Run(() => Si.DiagnosisInfoQuery(ref para));
 
             if (!string.IsNullOrEmpty(para.Output.Error))
             {
@@ -312,7 +309,7 @@ public partial class YbPosTradeArchivePage : ComponentBase
             para.Settlement.SettlementNumber = SettleIsStandard ? (vSettlementNumber?.Trim() ?? string.Empty) : string.Empty;
             para.Billing.IsStandard = SettleIsStandard;
 
-            await Task.Run(() => SiDataInterfaceService.ExecuteSiInterface(para));
+            await Task.Run(() => Si.SettlementInfoQuery(ref para));
 
             if (!string.IsNullOrEmpty(para.Output.Error))
             {
@@ -345,7 +342,7 @@ public partial class YbPosTradeArchivePage : ComponentBase
                 try
                 {
                     var records = BillLogDal.ListByPsnNo(
-                        vPersonalCode?.Trim() ?? string.Empty);
+                        vPersonalCode?.Trim() ?? string.Empty, null, null);
 
                     // Local records are keyed by MedicalRecordNumber; when several share a number,
                     // only the first is kept for matching, and records with an empty number can

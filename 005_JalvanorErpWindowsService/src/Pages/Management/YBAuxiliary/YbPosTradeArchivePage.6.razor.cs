@@ -84,11 +84,7 @@ public partial class YbPosTradeArchivePage : ComponentBase
 
             // The interface call fills para in place through the ref argument, so para.Output is
             // read only after this completes.
-            await Task.Run(() =>
-            {
-                var stdDll = DllHelper.LoadDll();
-                stdDll.Value(ref para);
-            });
+            await Task.Run(() => Si.CostDetailQuery(ref para));
 
             if (!string.IsNullOrEmpty(para.Output.Error))
             {

@@ -9,22 +9,16 @@ using FreeSql;
 using FreeSql.Internal.CommonProvider;
 using Jalvanor.Erp.CommonUtils;
 using Jalvanor.Erp.Models;
-using Jalvanor.Erp.Medical.Services;
 using Jalvanor.Erp.Medical.Abstractions;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
-using Jalvanor.Erp.Medical.Enums.SiLogManage;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.YiBao.Dtos;
-using Jalvanor.Erp.Models.YiBao.Enums;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
-using Jalvanor.Erp.Models.YiBao.SdkDto.Yb5204;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
-using Jalvanor.Medical.Services;
-using Jalvanor.Medical.Services.SDK;
 using Jalvanor.Erp.Blls;
 
 namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
@@ -213,7 +207,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
 
                 // The service call runs on a worker thread so the circuit is not blocked. It
                 // writes its results into para.Output and does not return them.
-                await Task.Run(() => HandOffsiteClaimParaService.GetFeedetail(para));
+                await Task.Run(() => Si.PsnDiseMedicalRecordsquery(ref para));
 
                 // An error text in the output ends the query early. The table data and the total
                 // count are left as they were, and the finally block still clears the loading

@@ -149,7 +149,7 @@ public partial class YbPosTradeArchivePage : ComponentBase
 
             // The interface call is synchronous, so it runs on a pool thread to avoid blocking the
             // circuit's render thread.
-            await Task.Run(() => para.Run());
+            await Task.Run(() => Si.PsnAccumulativeInfoquery(ref para));
 
             // Any non-empty error text counts as a failure, and the previous page stays in the
             // table. The finally block still clears the loading flag.

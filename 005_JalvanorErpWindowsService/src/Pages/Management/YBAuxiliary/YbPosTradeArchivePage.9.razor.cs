@@ -146,7 +146,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
                 // Runs the blocking interface call off the render thread so the loading overlay
                 // stays visible while it waits. The call reports failure through para.Output.Error
                 // rather than by throwing.
-                await Task.Run(() => { Si.Invoke(para); });
+                await Task.Run(() => { Si.PsnDesignatedHospitals(ref para); });
 
                 if (!string.IsNullOrEmpty(para.Output.Error))
                 {
