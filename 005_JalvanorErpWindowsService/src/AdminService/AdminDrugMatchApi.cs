@@ -74,7 +74,7 @@ namespace Jalvanor.Erp.Windows.Service.AdminService
 
         // ---------- 内部 HTTP 助手 ----------
 
-        private async Task<T?> GetAsync<T>(string path) where T : class
+        internal async Task<T?> GetAsync<T>(string path) where T : class
         {
             var client = HttpClientFactory.CreateClient();
             client.BaseAddress = new Uri(AdminBaseUrl);

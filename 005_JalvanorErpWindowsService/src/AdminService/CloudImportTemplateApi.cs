@@ -1,8 +1,3 @@
-using Microsoft.Extensions.Logging;
-using System.Net.Http;
-using System.Net.Http.Json;
-using System.Text.Json;
-
 namespace Jalvanor.Erp.Windows.Service.AdminService
 {
     /// <summary>
@@ -10,50 +5,19 @@ namespace Jalvanor.Erp.Windows.Service.AdminService
     /// </summary>
     public class CloudImportTemplateApi
     {
-        private readonly IHttpClientFactory HttpClientFactory;
-        private readonly ILogger<CloudImportTemplateApi> Logger;
+        // The cloud admin server's GET with its {code, error, data} reply, as the drug-match client calls it.
+        private readonly AdminDrugMatchApi Admin;
 
-        public CloudImportTemplateApi(IHttpClientFactory httpClientFactory, ILogger<CloudImportTemplateApi> logger)
+        public CloudImportTemplateApi(AdminDrugMatchApi admin)
         {
-            HttpClientFactory = httpClientFactory;
-            Logger = logger;
+            Admin = admin;
         }
-
-        private static readonly JsonSerializerOptions JsonOptions = new()
-        {
-            PropertyNameCaseInsensitive = true,
-            AllowTrailingCommas = true,
-        };
-
-        private static readonly string AdminBaseUrl =
-            Environment.GetEnvironmentVariable("QWX_ADMIN_CLOUD_URL") ?? "https://admin.cloudhost.example";
 
         /// <summary>某导入对象（Goods/Member/...）的云端映射模板</summary>
         public async Task<List<CloudImportTemplateItem>> GetTemplatesAsync(string targetType)
         {
             var path = "/api/import-template/list?targetType=" + Uri.EscapeDataString(targetType ?? "");
-            var client = HttpClientFactory.CreateClient();
-            client.BaseAddress = new Uri(AdminBaseUrl);
-            client.Timeout = TimeSpan.FromSeconds(30);
-
-            var resp = await client.GetAsync(path);
-            resp.EnsureSuccessStatusCode();
-
-            var wrapper = await resp.Content.ReadFromJsonAsync<AdminApiResponse<List<CloudImportTemplateItem>>>(JsonOptions);
-            if (wrapper is null || wrapper.Code != 200)
-            {
-                var err = wrapper?.Error ?? "未知错误";
-                Logger.LogError("Admin {Path} 返回错误: {Error}", path, err);
-                throw new Exception($"Admin API 返回错误: {err}");
-            }
-            return wrapper.Data ?? new List<CloudImportTemplateItem>();
-        }
-
-        private class AdminApiResponse<T>
-        {
-            public int Code { get; set; }
-            public string? Error { get; set; }
-            public T? Data { get; set; }
+            return await Admin.GetAsync<List<CloudImportTemplateItem>>(path) ?? new List<CloudImportTemplateItem>();
         }
 
         /// <summary>云端映射模板</summary>

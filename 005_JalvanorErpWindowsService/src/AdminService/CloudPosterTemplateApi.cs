@@ -1,8 +1,3 @@
-using Microsoft.Extensions.Logging;
-using System.Net.Http;
-using System.Net.Http.Json;
-using System.Text.Json;
-
 namespace Jalvanor.Erp.Windows.Service.AdminService
 {
     /// <summary>
@@ -10,62 +5,26 @@ namespace Jalvanor.Erp.Windows.Service.AdminService
     /// </summary>
     public class CloudPosterTemplateApi
     {
-        private readonly IHttpClientFactory HttpClientFactory;
-        private readonly ILogger<CloudPosterTemplateApi> Logger;
+        // The cloud admin server's GET with its {code, error, data} reply, as the drug-match client calls it.
+        private readonly AdminDrugMatchApi Admin;
 
-        public CloudPosterTemplateApi(IHttpClientFactory httpClientFactory, ILogger<CloudPosterTemplateApi> logger)
+        public CloudPosterTemplateApi(AdminDrugMatchApi admin)
         {
-            HttpClientFactory = httpClientFactory;
-            Logger = logger;
+            Admin = admin;
         }
-
-        private static readonly JsonSerializerOptions JsonOptions = new()
-        {
-            PropertyNameCaseInsensitive = true,
-            AllowTrailingCommas = true,
-        };
-
-        private static readonly string AdminBaseUrl =
-            Environment.GetEnvironmentVariable("QWX_ADMIN_CLOUD_URL") ?? "https://admin.cloudhost.example";
 
         /// <summary>模板列表（sceneType 为空 = 全部场景）</summary>
         public async Task<List<CloudPosterTemplateItem>> GetListAsync(string? sceneType)
         {
             var path = "/api/poster-template/list?sceneType=" + Uri.EscapeDataString(sceneType ?? "");
-            return await GetAsync<List<CloudPosterTemplateItem>>(path) ?? new List<CloudPosterTemplateItem>();
+            return await Admin.GetAsync<List<CloudPosterTemplateItem>>(path) ?? new List<CloudPosterTemplateItem>();
         }
 
         /// <summary>模板完整内容（画布 JSON + 动态字段）</summary>
         public async Task<CloudPosterTemplateDetail> GetDetailAsync(Guid id)
         {
-            var dto = await GetAsync<CloudPosterTemplateDetail>($"/api/poster-template/detail?id={id}");
+            var dto = await Admin.GetAsync<CloudPosterTemplateDetail>($"/api/poster-template/detail?id={id}");
             return dto ?? throw new Exception("云端模板不存在");
-        }
-
-        private async Task<T?> GetAsync<T>(string path) where T : class
-        {
-            var client = HttpClientFactory.CreateClient();
-            client.BaseAddress = new Uri(AdminBaseUrl);
-            client.Timeout = TimeSpan.FromSeconds(30);
-
-            var resp = await client.GetAsync(path);
-            resp.EnsureSuccessStatusCode();
-
-            var wrapper = await resp.Content.ReadFromJsonAsync<AdminApiResponse<T>>(JsonOptions);
-            if (wrapper is null || wrapper.Code != 200)
-            {
-                var err = wrapper?.Error ?? "未知错误";
-                Logger.LogError("Admin {Path} 返回错误: {Error}", path, err);
-                throw new Exception($"Admin API 返回错误: {err}");
-            }
-            return wrapper.Data;
-        }
-
-        private class AdminApiResponse<T>
-        {
-            public int Code { get; set; }
-            public string? Error { get; set; }
-            public T? Data { get; set; }
         }
 
         /// <summary>模板列表项（画廊卡片）</summary>

@@ -59,7 +59,7 @@ public class DataPortBackupPrintTests(SalesSideDb db)
             db.User,
             new DataSourceManagerService(new DataImportDataSourceDal(R<DataImportDataSourceEntity>(), db.User),
                 new DataPortCryptoService(DataProtectionProvider.Create("tests")), new DataSourceDbReader()),
-            new CloudImportTemplateApi(http, NullLogger<CloudImportTemplateApi>.Instance));
+            new CloudImportTemplateApi(new AdminDrugMatchApi(http, NullLogger<AdminDrugMatchApi>.Instance)));
     }
 
     [Fact]
