@@ -51,10 +51,11 @@ namespace Jalvanor.Erp.Dals
 
             // Null arguments are stored as empty strings; the result reflects only the insert.
             int n = Orm.Ado.ExecuteNonQuery(
-                "insert into qwx_s_ybdirectoryversion (Id, DirectoryType, DirectoryVersion, DirectoryName, DirectoryUpdateDate) values (?id, ?type, ?ver, ?verName, ?updateDate)",
+                "insert into qwx_s_ybdirectoryversion (Id, TenantId, DirectoryType, DirectoryVersion, DirectoryName, DirectoryUpdateDate) values (?id, ?tenantId, ?type, ?ver, ?verName, ?updateDate)",
                 new
                 {
                     id = Guid.NewGuid().ToString(),
+                    tenantId = OrmDb.GetCurrentTenantIdOrEmpty(),
                     type = directoryType ?? "",
                     ver = versionNum ?? "",
                     verName = versionName ?? "",

@@ -278,10 +278,7 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
         Assert.False(string.IsNullOrEmpty((string?)sent["sign_no"])); // the sign_no the platform's 9001 reply issued
     }
 
-    // Passes once the catalogue version can be written (checked with TenantId added to that INSERT): the given SQL in
-    // SYbdirectoryversionDal.UpdateDirectoryVersion leaves out TenantId, which BaseEntity declares NOT NULL, and MariaDB
-    // (strict mode) refuses the row, so the download throws after storing its rows. Given SQL stays: the lead decides.
-    [Fact(Skip = "SYbdirectoryversionDal.UpdateDirectoryVersion: given INSERT omits the NOT NULL TenantId (notes-wt16b)")]
+    [Fact]
     public void A_catalogue_download_is_stored_with_its_version_and_the_next_asks_only_for_newer_rows()
     {
         // Two western-medicine rows as the platform's 1301 file lays them out (84+ tab-separated fields; 81-83 version).
