@@ -8,7 +8,10 @@
 // POST /yb: the insurance platform's transaction endpoint (the address the province channels and the HLJ report
 // service post to). It keeps every message it is sent (GET /yb/received?infno= lists them) and answers from them:
 // 9001 issues a sign_no, 9002 ends it; 2102 settles the sent fee lines (fund pays the sum) and keeps the settlement;
-// 2103 reverses a kept settlement once (unknown or already reversed → infcode -1); any other code is stored, infcode 0.
+// 2103 reverses a kept settlement once (unknown or already reversed → infcode -1) and keeps the reversal; 3201 (3260:
+// no insurance type, account pay counted in the fund) totals the kept settlements of the clearing type in the period and
+// answers stmt_rslt 0 when the sent totals equal them, else 1; 3203 keeps a clearing application and issues its
+// clr_appy_evt_id, 3204 withdraws one (unknown → infcode -1); any other code is stored, infcode 0.
 // Catalogue downloads: POST /yb/catalogue/{infno} publishes catalogue lines (text, one tab-separated row a line, as in
 // the platform's files, oldest version first); 1301…1315 answer the lines published after the row that carries the sent
 // version (data.ver, "0" = all) as a file (file_qury_no, filename, data_cnt), which 9102 then hands out as text.
@@ -62,6 +65,7 @@ app.MapPost("/yb/catalogue/{infno}", async (string infno, HttpRequest req) =>
 });
 var signIns = new ConcurrentDictionary<string, string>();        // sign_no → opter
 var settlements = new ConcurrentDictionary<string, JsonObject>(); // setl_id → setlinfo, "reversed" when reversed
+var clearings = new ConcurrentDictionary<string, JsonNode?>();      // clr_appy_evt_id → application as sent
 app.MapPost("/yb", async (HttpRequest req) =>
 {
     var msg = JsonNode.Parse(await new StreamReader(req.Body).ReadToEndAsync())!.AsObject();
@@ -109,6 +113,7 @@ app.MapPost("/yb", async (HttpRequest req) =>
             back["setl_time"] = now;
             foreach (var k in new[] { "medfee_sumamt", "fund_pay_sumamt", "hifp_pay" })
                 back[k] = (-decimal.Parse((string)orig[k]!)).ToString("0.00");
+            settlements[(string)back["setl_id"]!] = back;
             return Results.Json(Ok(new { setlinfo = back, setldetail = new JsonArray() }));
         case "1301" or "1302" or "1303" or "1305" or "1306" or "1307" or "1309" or "1314" or "1315":
             var published = catalogues.GetValueOrDefault(infno) ?? new List<string>();
@@ -118,6 +123,26 @@ app.MapPost("/yb", async (HttpRequest req) =>
             var fileNo = Guid.NewGuid().ToString("N");
             files[fileNo] = string.Join("\n", newer);
             return Results.Json(Ok(new { data_cnt = newer.Count.ToString(), file_qury_no = fileNo, filename = $"{infno}_{fileNo}.txt" }));
+        case "3201" or "3260":
+            var stmt = input?["data"];
+            var (from, to) = ((string?)stmt?["stmt_begndate"] ?? "", ((string?)stmt?["stmt_enddate"] ?? "") + " 23:59:59");
+            var kept = settlements.Values.Where(x => string.CompareOrdinal((string?)x["setl_time"], from) >= 0 && string.CompareOrdinal((string?)x["setl_time"], to) <= 0
+                && (string?)x["clr_type"] == (string?)stmt?["clr_type"] && (infno == "3260" || (string?)x["insutype"] == (string?)stmt?["insutype"])).ToList();
+            decimal Total(string k) => kept.Sum(x => decimal.Parse((string)x[k]!));
+            var fund = Total("fund_pay_sumamt") + (infno == "3260" ? Total("acct_pay") : 0);
+            var even = kept.Count == (int?)stmt?["fixmedins_setl_cnt"] && Total("medfee_sumamt") == (decimal?)stmt?["medfee_sumamt"]
+                && fund == (decimal?)stmt?["fund_pay_sumamt"] && (infno == "3260" || Total("acct_pay") == (decimal?)stmt?["acct_pay"]);
+            return Results.Json(Ok(new { stmtinfo = new {
+                clr_type = (string?)stmt?["clr_type"], insutype = (string?)stmt?["insutype"], setl_optins = (string?)stmt?["setl_optins"],
+                fixmedins_setl_cnt = kept.Count, medfee_sumamt = Total("medfee_sumamt"), fund_pay_sumamt = fund, acct_pay = Total("acct_pay"),
+                stmt_rslt = even ? "0" : "1", stmt_rslt_dscr = even ? "对账平" : "对账不平" } }));
+        case "3203":
+            var evtId = "C" + Guid.NewGuid().ToString("N")[..18];
+            clearings[evtId] = input?["data"]?.DeepClone();
+            return Results.Json(Ok(new { result = new { clr_appy_evt_id = evtId } }));
+        case "3204":
+            return clearings.TryRemove((string?)input?["data"]?["clr_appy_evt_id"] ?? "", out _)
+                ? Results.Json(Ok(new { })) : Results.Json(Fail("清算申请事件不存在"));
         case "9102":
             return files.TryGetValue((string?)input?["fsDownloadIn"]?["file_qury_no"] ?? "", out var file)
                 ? Results.Text(file) : Results.Json(Fail("文件不存在"));

@@ -240,6 +240,44 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     }
 
     [Fact]
+    public void The_settlement_centre_reconciles_with_the_platform_and_applies_for_clearing()
+    {
+        var si = Get<IMedicalSiService>();
+        var sale = new SiInterfaceParameter { SaleNo = "XS" + DateTime.Now.ToString("HHmmssfff"), PersonalCode = "P230100002", Name = "李四", insuplc_admdvs = "230102", mdtrt_cert_type = "01", insutype = "310", med_type = "41", IsUseMixedSettle = true, PrintModel = new YbSettlementPrintDto() };
+        sale.saleList = new() { new SaleInfo { Id = Guid.NewGuid(), GoodCode = "G2", ProjectCode = "XA02", SalePrice = 8m, Quantity = 3 } };
+        si.CalcSaleDrugAmount(ref sale);
+        Assert.Equal("", sale.Error ?? "");
+
+        // 对总账, as the page's row for clearing type 41 under 230100 (all insurance types): the month's bills it holds.
+        var (start, end) = (new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1), DateTime.Today.AddDays(1).AddSeconds(-1));
+        var bills = Get<YbReconciliationDal>().ListBillLogsForReconciliation(start, end, string.Empty, false).Where(b => b.clr_type == "41").ToList();
+        SiInterfaceParameter Reconcile(IEnumerable<YbBillLogEntity> sent)
+        {
+            var para = new SiInterfaceParameter();
+            (para.Input.infno, para.TimeRange.StartTime, para.TimeRange.EndTime, para.Settlement.ClrType, para.Person.SBJBJG) = ("3201", start, end, "41", "230100");
+            para.Output.YbBillLog = sent.Select(b => new YbBillLog { medfee_sumamt = b.medfee_sumamt, fund_pay_sumamt = b.fund_pay_sumamt, acct_pay = b.acct_pay, cash_payamt = b.cash_payamt }).ToList();
+            si.GetReconciliationPrice(ref para);
+            return para;
+        }
+        var balanced = Reconcile(bills);
+        Assert.Equal(("", "0"), (balanced.Error ?? "", ((List<stmtinfo>)balanced.Output.Obj).Single().stmt_rslt));
+        Assert.Equal("1", ((List<stmtinfo>)Reconcile(bills.Skip(1)).Output.Obj).Single().stmt_rslt); // a bill the platform holds is missing
+
+        // 提交清算申请 for the pending group, as the page hands it on; the group is then covered and leaves the list.
+        var group = Get<YbReconciliationDal>().ListPendingGroupedByClrType(start, end, "2301").Single(g => g.ClrType == "41");
+        var apply = new SiInterfaceParameter();
+        (apply.Settlement.ClrType, apply.TimeRange.StartTime, apply.TimeRange.EndTime, apply.Output.recordCounts) = ("41", start, end, group.Psntime);
+        apply.Output.YbBillLog = new() { new YbBillLog { medfee_sumamt = group.MedfeeSumamt.ToString(), fund_pay_sumamt = group.FundAppySum.ToString(), acct_pay = group.AcctPay.ToString(), cash_payamt = group.CashPayamt.ToString() } };
+        si.LiquidationApplication(ref apply);
+
+        Assert.Equal("", apply.Error ?? "");
+        var stored = OrmDb.Instance.Fsql.Select<YbLiquidationApplyEntity>().Where(a => a.clr_appy_evt_id == apply.clr_appy_evt_id).First();
+        Assert.Equal((group.MedfeeSumamt, group.Psntime.ToString(), false), (stored.medfee_sumamt, stored.psntime, stored.is_undo));
+        Assert.Equal(group.MedfeeSumamt, (decimal)platform.Received("3203").Last()["input"]!["data"]!["medfee_sumamt"]!);
+        Assert.DoesNotContain(Get<YbReconciliationDal>().ListPendingGroupedByClrType(start, end, "2301"), g => g.ClrType == "41");
+    }
+
+    [Fact]
     public async Task A_sale_of_insured_goods_is_queued_and_YiBaoJob_uploads_it_after_signing_in()
     {
         // Reporting as the HLJ report service needs it: the area's config row and the switches (sale records only).

@@ -331,6 +331,10 @@ public partial class YbSettlementCenterPage
             // TotalCount at its default.
             try { output.Settlement.TotalAmt = Convert.ToDecimal(selected.MedfeeSumamt); } catch { /* MedfeeSumamt 为空或非数字时保留默认值 */ }
             try { output.Settlement.TotalCount = Convert.ToInt32(selected.Psntime); } catch { /* Psntime 为空或非整数时保留默认值 */ }
+            // The application (Post_3203 and the stored row) reads the group's totals from the bill logs and its count
+            // from recordCounts: the group's figures are handed on under those names.
+            output.Output.recordCounts = selected.Psntime;
+            output.Output.YbBillLog = new() { new YbBillLog { medfee_sumamt = selected.MedfeeSumamt.ToString(), fund_pay_sumamt = selected.FundAppySum.ToString(), acct_pay = selected.AcctPay.ToString(), cash_payamt = selected.CashPayamt.ToString() } };
 
             await Task.Run(() => Si.LiquidationApplication(ref output));
             if (!string.IsNullOrEmpty(output.Output.Error))
