@@ -9,9 +9,10 @@
 // service post to). It keeps every message it is sent (GET /yb/received?infno= lists them) and answers from them:
 // 9001 issues a sign_no, 9002 ends it; 2102 settles the sent fee lines (fund pays the sum) and keeps the settlement;
 // 2103 reverses a kept settlement once (unknown or already reversed → infcode -1) and keeps the reversal; 3201 (3260:
-// no insurance type, account pay counted in the fund) totals the kept settlements of the clearing type in the period and
+// no insurance type, account pay counted in the fund) totals the kept settlements (not those 2601 reversed) of the clearing type in the period and
 // answers stmt_rslt 0 when the sent totals equal them, else 1; 3203 keeps a clearing application and issues its
-// clr_appy_evt_id, 3204 withdraws one (unknown → infcode -1); any other code is stored, infcode 0.
+// clr_appy_evt_id, 3204 withdraws one (unknown → infcode -1); 2601 reverses a message it was sent once (a settlement
+// with it; unknown or already reversed → infcode -1); any other code is stored, infcode 0.
 // Catalogue downloads: POST /yb/catalogue/{infno} publishes catalogue lines (text, one tab-separated row a line, as in
 // the platform's files, oldest version first); 1301…1315 answer the lines published after the row that carries the sent
 // version (data.ver, "0" = all) as a file (file_qury_no, filename, data_cnt), which 9102 then hands out as text.
@@ -66,6 +67,7 @@ app.MapPost("/yb/catalogue/{infno}", async (string infno, HttpRequest req) =>
 var signIns = new ConcurrentDictionary<string, string>();        // sign_no → opter
 var settlements = new ConcurrentDictionary<string, JsonObject>(); // setl_id → setlinfo, "reversed" when reversed
 var clearings = new ConcurrentDictionary<string, JsonNode?>();      // clr_appy_evt_id → application as sent
+var reversedMsgs = new ConcurrentDictionary<string, string>();      // omsgid → time reversed by 2601
 app.MapPost("/yb", async (HttpRequest req) =>
 {
     var msg = JsonNode.Parse(await new StreamReader(req.Body).ReadToEndAsync())!.AsObject();
@@ -126,7 +128,7 @@ app.MapPost("/yb", async (HttpRequest req) =>
         case "3201" or "3260":
             var stmt = input?["data"];
             var (from, to) = ((string?)stmt?["stmt_begndate"] ?? "", ((string?)stmt?["stmt_enddate"] ?? "") + " 23:59:59");
-            var kept = settlements.Values.Where(x => string.CompareOrdinal((string?)x["setl_time"], from) >= 0 && string.CompareOrdinal((string?)x["setl_time"], to) <= 0
+            var kept = settlements.Values.Where(x => x["voided"] == null && string.CompareOrdinal((string?)x["setl_time"], from) >= 0 && string.CompareOrdinal((string?)x["setl_time"], to) <= 0
                 && (string?)x["clr_type"] == (string?)stmt?["clr_type"] && (infno == "3260" || (string?)x["insutype"] == (string?)stmt?["insutype"])).ToList();
             decimal Total(string k) => kept.Sum(x => decimal.Parse((string)x[k]!));
             var fund = Total("fund_pay_sumamt") + (infno == "3260" ? Total("acct_pay") : 0);
@@ -136,6 +138,12 @@ app.MapPost("/yb", async (HttpRequest req) =>
                 clr_type = (string?)stmt?["clr_type"], insutype = (string?)stmt?["insutype"], setl_optins = (string?)stmt?["setl_optins"],
                 fixmedins_setl_cnt = kept.Count, medfee_sumamt = Total("medfee_sumamt"), fund_pay_sumamt = fund, acct_pay = Total("acct_pay"),
                 stmt_rslt = even ? "0" : "1", stmt_rslt_dscr = even ? "对账平" : "对账不平" } }));
+        case "2601":
+            var omsgid = (string?)input?["data"]?["omsgid"] ?? "";
+            if (!received.Any(m => (string?)m["msgid"] == omsgid && (string?)m["infno"] == (string?)input?["data"]?["oinfno"]) || !reversedMsgs.TryAdd(omsgid, now))
+                return Results.Json(Fail(reversedMsgs.ContainsKey(omsgid) ? $"交易 {omsgid} 已冲正" : $"交易 {omsgid} 不存在"));
+            foreach (var st in settlements.Values.Where(x => (string?)x["medins_setl_id"] == omsgid)) (st["reversed"], st["voided"]) = (now, now);
+            return Results.Json(Ok(new { }));
         case "3203":
             var evtId = "C" + Guid.NewGuid().ToString("N")[..18];
             clearings[evtId] = input?["data"]?.DeepClone();

@@ -240,6 +240,31 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     }
 
     [Fact]
+    public void A_manual_reversal_2601_voids_the_settlement_once_and_logs_it()
+    {
+        var si = Get<IMedicalSiService>();
+        var sale = new SiInterfaceParameter { SaleNo = "XS" + DateTime.Now.ToString("HHmmssfff"), PersonalCode = "P230100003", Name = "王五", mdtrt_cert_type = "01", insutype = "310", med_type = "41", IsUseMixedSettle = true, PrintModel = new YbSettlementPrintDto() };
+        sale.saleList = new() { new SaleInfo { Id = Guid.NewGuid(), GoodCode = "G3", ProjectCode = "XA03", SalePrice = 6m, Quantity = 1 } };
+        si.CalcSaleDrugAmount(ref sale);
+        var msgid = Get<YbBillLogDal>().Get(sale.SaleNo, sale.SettlementNumber, 0).medins_setl_id;
+
+        // The archive's 手工冲正 form: original infno, message id and person number.
+        SiInterfaceParameter Reverse()
+        {
+            var para = new SiInterfaceParameter { infno = "2102", MSGID = msgid, PersonalCode = "P230100003" };
+            si.ReversalTransaction(ref para);
+            return para;
+        }
+        Assert.Equal("", Reverse().Error ?? "");
+        var log = OrmDb.Instance.Fsql.Select<YbChongzhengLogEntity>().Where(l => l.omsgid == msgid).ToList();
+        Assert.Equal(("6.00", "P230100003"), (Assert.Single(log).medfee_sumamt, log[0].psn_no));
+        Assert.Equal(3, Get<YbBillLogDal>().Get(sale.SaleNo, sale.SettlementNumber, 0).YbProofState);
+
+        Assert.Contains("已冲正", Reverse().Error); // the platform reverses a message once
+        Assert.Single(OrmDb.Instance.Fsql.Select<YbChongzhengLogEntity>().Where(l => l.omsgid == msgid).ToList());
+    }
+
+    [Fact]
     public void The_settlement_centre_reconciles_with_the_platform_and_applies_for_clearing()
     {
         var si = Get<IMedicalSiService>();
