@@ -12,7 +12,10 @@
 // no insurance type, account pay counted in the fund) totals the kept settlements (not those 2601 reversed) of the clearing type in the period and
 // answers stmt_rslt 0 when the sent totals equal them, else 1; 3203 keeps a clearing application and issues its
 // clr_appy_evt_id, 3204 withdraws one (unknown → infcode -1); 2601 reverses a message it was sent once (a settlement
-// with it; unknown or already reversed → infcode -1); any other code is stored, infcode 0.
+// with it; unknown or already reversed → infcode -1); 3508/3509/3510/3511 (stock, stock change, purchase, sale) and
+// 3512/3513 (purchase, sale trace codes) list the records sent by 3501/3502/3503/3505, one row a trace code, the
+// fields named as the queries name them (medins_list_codg, when sent, picks one goods item); any other code is stored,
+// infcode 0.
 // Catalogue downloads: POST /yb/catalogue/{infno} publishes catalogue lines (text, one tab-separated row a line, as in
 // the platform's files, oldest version first); 1301…1315 answer the lines published after the row that carries the sent
 // version (data.ver, "0" = all) as a file (file_qury_no, filename, data_cnt), which 9102 then hands out as text.
@@ -144,6 +147,22 @@ app.MapPost("/yb", async (HttpRequest req) =>
                 return Results.Json(Fail(reversedMsgs.ContainsKey(omsgid) ? $"交易 {omsgid} 已冲正" : $"交易 {omsgid} 不存在"));
             foreach (var st in settlements.Values.Where(x => (string?)x["medins_setl_id"] == omsgid)) (st["reversed"], st["voided"]) = (now, now);
             return Results.Json(Ok(new { }));
+        case "3508" or "3509" or "3510" or "3511" or "3512" or "3513":
+            var upload = infno switch { "3508" => "3501", "3509" => "3502", "3510" or "3512" => "3503", _ => "3505" };
+            var goodsCode = (string?)input?["data"]?["medins_list_codg"] ?? "";
+            static string Camel(string k) => string.Concat(k.Split('_').Select((w, i) => i == 0 || w.Length == 0 ? w : char.ToUpperInvariant(w[0]) + w[1..]));
+            var rows = received.Where(m => (string?)m["infno"] == upload)
+                .SelectMany(m => (m["input"] as JsonObject)?.Select(p => p.Value).OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
+                .Where(r => goodsCode == "" || (string?)r["fixmedins_hilist_id"] == goodsCode)
+                .SelectMany(r => (r["drugtracinfo"] as JsonArray is { Count: > 0 } codes ? codes.Select(c => (string?)c?["drug_trac_codg"]) : new string?[] { null })
+                    .Select(code =>
+                    {
+                        var row = new JsonObject();
+                        foreach (var (k, v) in r) if (v is JsonValue) row[Camel(k)] = v.DeepClone();
+                        (row["medinsListCodg"], row["medinsListName"], row["drugTracCodg"]) = ((string?)r["fixmedins_hilist_id"], (string?)r["fixmedins_hilist_name"], code);
+                        return (JsonNode)row;
+                    }));
+            return Results.Json(Ok(new JsonArray(rows.ToArray())));
         case "3203":
             var evtId = "C" + Guid.NewGuid().ToString("N")[..18];
             clearings[evtId] = input?["data"]?.DeepClone();

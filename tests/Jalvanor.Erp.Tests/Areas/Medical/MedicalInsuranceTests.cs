@@ -339,6 +339,37 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
         Assert.Equal(("XJ01CAA040A001010104463", code, "1", "2"), ((string)sent["input"]!["selinfo"]!["med_list_codg"]!, (string)sent["input"]!["selinfo"]!["fixmedins_hilist_id"]!,
             (string)sent["input"]!["selinfo"]!["sel_retn_cnt"]!, (string)sent["input"]!["selinfo"]!["mdtrt_setl_type"]!));
         Assert.False(string.IsNullOrEmpty((string?)sent["sign_no"])); // the sign_no the platform's 9001 reply issued
+
+        // The stock trace archive's 销售 tab (3511) then lists the sale the platform holds for the goods item.
+        var query = new SiInterfaceParameter { GoodCode = code };
+        (query.Input.infno, query.TimeRange.StartTime, query.TimeRange.EndTime) = ("3511", DateTime.Today, DateTime.Today.AddDays(1));
+        Get<IMedicalSiService>().SellInfoQuery(ref query);
+        Assert.Equal("", query.Error ?? "");
+        var row = (DtoOutput_3511)Assert.Single(query.listObject);
+        Assert.Equal((code, "XJ01CAA040A001010104463", 1m), (row.medinsListCodg, row.medListCodg, row.selRetnCnt));
+    }
+
+    [Fact]
+    public void Goods_with_an_insurance_code_are_uploaded_3301_and_leave_the_pending_list()
+    {
+        var code = "C" + Random.Shared.Next(10000, 99999);
+        OrmDb.Instance.Fsql.Insert(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "布洛芬缓释胶囊", Unit = "盒", GoodType = GoodsType.XiYao, SalePrice = 15m }).ExecuteAffrows();
+        OrmDb.Instance.Fsql.Insert(new GoodsBaseinfoYibaoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, MedicalInsuranceCode = "XN02BEB071A001020100994" }).ExecuteAffrows();
+        var dal = Get<GoodsBaseinfoDal>();
+
+        // 上传到医保（全部）, as YbDownloadComparisonPage does it.
+        var pending = dal.GetPendingUploadList();
+        Assert.Contains(pending, g => g.GoodCode == code);
+        var para = new SiInterfaceParameter();
+        para.Input.infno = "3301";
+        para.GoodsBaseinfoList = pending.Select(x => Mapster.TypeAdapter.Adapt<GoodsBaseinfoDto>(x)).ToList();
+        Get<IMedicalSiService>().UploadInformation(ref para);
+        Assert.Equal("", para.Error ?? "");
+        Assert.True(dal.MarkMedicalUploadSuccessBatch(pending.Select(x => x.GoodCode)) > 0);
+
+        var sent = platform.Received("3301").Last()["input"]!["data"]!.Single(d => (string?)d!["fixmedins_hilist_id"] == code)!;
+        Assert.Equal(("XN02BEB071A001020100994", "101", "布洛芬缓释胶囊"), ((string)sent["med_list_codg"]!, (string)sent["list_type"]!, (string)sent["fixmedins_hilist_name"]!));
+        Assert.DoesNotContain(dal.GetPendingUploadList(), g => g.GoodCode == code);
     }
 
     [Fact]
