@@ -196,7 +196,7 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     }
 
     [Fact]
-    public void Sign_in_9001_goes_out_as_a_bridge_message_and_keeps_the_platforms_sign_no()
+    public void Sign_in_9001_goes_out_as_a_bridge_message_and_keeps_the_platforms_sign_no_until_sign_out_9002()
     {
         var para = new SiInterfaceParameter();
         var before = platform.Received("9001").Count;
@@ -209,6 +209,18 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
         Assert.Equal(before + 1, platform.Received("9001").Count);
         Assert.False(string.IsNullOrEmpty(signNo));
         Assert.Equal(signNo, Get<YbSignInDal>().GetUserByCode(db.User.UserCode).SignNo);
+
+        // 签退 (9002) with that sign_no, as YbPage9001 sends it; the platform ends a sign-in once.
+        SiInterfaceParameter SignOut()
+        {
+            var off = new SiInterfaceParameter();
+            (off.Input.infno, off.Input.sign_no) = ("9001", signNo);
+            Get<IMedicalSiService>().Logout(ref off);
+            return off;
+        }
+        Assert.Equal("", SignOut().Error ?? "");
+        Assert.Equal(signNo, (string)platform.Received("9002").Last()["input"]!["signOut"]!["sign_no"]!);
+        Assert.False(string.IsNullOrEmpty(SignOut().Error));
     }
 
     [Fact]

@@ -393,7 +393,7 @@ public class YbPage9001 : ComponentBase
             // page.
             para.Input.sign_no = CurrentUser.SignNo;
 
-            await Task.Run(() => { Si.LoginOff(ref para); });
+            await Task.Run(() => { Si.Logout(ref para); });
 
             if (!string.IsNullOrEmpty(para.Output.Error))
             {
