@@ -4,6 +4,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
 using Jalvanor.Erp.Tests.Web;
+using MySqlConnector;
 using Xunit;
 
 namespace Jalvanor.Erp.Tests.Areas.AiReports;
@@ -14,12 +15,7 @@ public class MobileApiHostTests(RunningService host) : IClassFixture<RunningServ
     [Fact]
     public async Task QrLogin_ScannedAndConfirmedByThePhone_SignsThePcInAsThePhonesUser()
     {
-        // Tokens are issued once the enterprise is registered; then the phone signs in as the app does: login name and the upper-case MD5 of the password.
-        await host.RegisterAsync("13800138020", "二十号药房");
-        var password = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("123456")));
-        var login = await (await host.Service.PostAsJsonAsync("/api/mobile/auth/login/password", new { loginName = "admin", password }))
-            .Content.ReadFromJsonAsync<JsonObject>();
-        Assert.True((int)login["code"] == 200, (string)login["message"]);
+        var login = await SignInAsync();
         var token = (string)login["data"]["token"];
 
         // The PC asks for a session and polls it; the phone scans the code and confirms with its JWT.
@@ -39,4 +35,56 @@ public class MobileApiHostTests(RunningService host) : IClassFixture<RunningServ
         // The PC's sign-in used the session up.
         Assert.Equal("expired", (string)(await Status())["status"]);
     }
+
+    [Fact]
+    public async Task RxLogs_ListTheTenantsPrescriptions_SplitIntoLinkedAndUnlinked()
+    {
+        var login = await SignInAsync();
+        async Task<JsonNode> RxLogs(string query)
+        {
+            using var request = new HttpRequestMessage(HttpMethod.Get, "/api/mobile/medical/rx-logs" + query);
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", (string)login["data"]["token"]);
+            var body = await (await host.Service.SendAsync(request)).Content.ReadFromJsonAsync<JsonObject>();
+            Assert.True((int)body["code"] == 200, (string)body["message"]);
+            return body["data"];
+        }
+        Assert.Equal(0, (int)(await RxLogs(""))["totalCount"]);
+
+        // Two prescriptions as the insurance e-prescription flow logs them: one already sold (核销), one not; and another tenant's.
+        var tenantId = (string)(await host.Service.GetFromJsonAsync<JsonObject>("/api/SysEntpInfo/system-info"))["tenantId"];
+        using (var conn = new MySqlConnection($"Server=127.0.0.1;Port=3306;User ID=root;Password={RunningService.Password};Database={host.DbName}"))
+        {
+            conn.Open();
+            foreach (var (rxno, name, saleNo, tenant) in new[] { ("RX001", "张三丰", "XS001", tenantId), ("RX002", "李四", "", tenantId), ("RX003", "王五", "", "other-tenant") })
+            {
+                using var insert = new MySqlCommand("INSERT INTO qwx_trd_ybrxbilllog (ID, hiRxno, patnName, SaleNo, prscTime, TenantId) VALUES (@id, @rxno, @name, @sale, @time, @tenant)", conn);
+                foreach (var (key, value) in new[] { ("@id", Guid.NewGuid().ToString()), ("@rxno", rxno), ("@name", name), ("@sale", saleNo), ("@time", "2026-12-0" + rxno[^1] + " 10:00:00"), ("@tenant", tenant) })
+                    insert.Parameters.AddWithValue(key, value);
+                insert.ExecuteNonQuery();
+            }
+        }
+
+        var all = await RxLogs("");
+        Assert.Equal((2, 1, 1), ((int)all["totalCount"], (int)all["linkedCount"], (int)all["unlinkedCount"]));
+        Assert.Equal(new[] { "RX002", "RX001" }, all["items"].AsArray().Select(i => (string)i["hiRxno"]));
+        var unlinked = (await RxLogs("?status=unlinked"))["items"].AsArray();
+        Assert.Equal(("RX002", "待核销"), ((string)Assert.Single(unlinked)["hiRxno"], (string)unlinked[0]["statusText"]));
+        Assert.Equal("RX001", (string)Assert.Single((await RxLogs("?kw=" + Uri.EscapeDataString("张三丰")))["items"].AsArray())["hiRxno"]);
+    }
+
+    /// <summary>
+    /// Tokens are issued once the enterprise is registered (once a service); then the phone signs in as the app does: login
+    /// name and the upper-case MD5 of the password.
+    /// </summary>
+    private async Task<JsonObject> SignInAsync()
+    {
+        await Registered.GetValue(host, h => h.RegisterAsync("13800138020", "二十号药房"));
+        var password = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("123456")));
+        var login = await (await host.Service.PostAsJsonAsync("/api/mobile/auth/login/password", new { loginName = "admin", password }))
+            .Content.ReadFromJsonAsync<JsonObject>();
+        Assert.True((int)login["code"] == 200, (string)login["message"]);
+        return login;
+    }
+
+    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<RunningService, Task<JsonObject>> Registered = new();
 }
