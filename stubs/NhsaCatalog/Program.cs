@@ -14,8 +14,9 @@
 // clr_appy_evt_id, 3204 withdraws one (unknown → infcode -1); 2601 reverses a message it was sent once (a settlement
 // with it; unknown or already reversed → infcode -1); 3508/3509/3510/3511 (stock, stock change, purchase, sale) and
 // 3512/3513 (purchase, sale trace codes) list the records sent by 3501/3502/3503/3505, one row a trace code, the
-// fields named as the queries name them (medins_list_codg, when sent, picks one goods item); any other code is stored,
-// infcode 0.
+// fields named as the queries name them (medins_list_codg, when sent, picks one goods item); 5201 lists a person's
+// visits (psn_no, mdtrt_id) and 5203 (5260: by visit) a settlement, 5204 its fee lines, from the settlements it keeps;
+// any other code is stored, infcode 0.
 // Catalogue downloads: POST /yb/catalogue/{infno} publishes catalogue lines (text, one tab-separated row a line, as in
 // the platform's files, oldest version first); 1301…1315 answer the lines published after the row that carries the sent
 // version (data.ver, "0" = all) as a file (file_qury_no, filename, data_cnt), which 9102 then hands out as text.
@@ -71,6 +72,7 @@ var signIns = new ConcurrentDictionary<string, string>();        // sign_no → 
 var settlements = new ConcurrentDictionary<string, JsonObject>(); // setl_id → setlinfo, "reversed" when reversed
 var clearings = new ConcurrentDictionary<string, JsonNode?>();      // clr_appy_evt_id → application as sent
 var reversedMsgs = new ConcurrentDictionary<string, string>();      // omsgid → time reversed by 2601
+var feeLines = new ConcurrentDictionary<string, JsonArray>();       // setl_id → the fee lines 2102 settled
 app.MapPost("/yb", async (HttpRequest req) =>
 {
     var msg = JsonNode.Parse(await new StreamReader(req.Body).ReadToEndAsync())!.AsObject();
@@ -106,6 +108,7 @@ app.MapPost("/yb", async (HttpRequest req) =>
                 ["acct_pay"] = "0", ["psn_cash_pay"] = "0", ["balc"] = "0"
             };
             settlements[(string)setl["setl_id"]!] = setl;
+            feeLines[(string)setl["setl_id"]!] = (input?["drugdetail"] as JsonArray)?.DeepClone().AsArray() ?? new JsonArray();
             return Results.Json(Ok(new { setlinfo = setl, setldetail = new JsonArray(), detlcutinfo = new JsonArray() }));
         case "2103":
             var setlId = (string?)input?["data"]?["setl_id"] ?? "";
@@ -163,6 +166,22 @@ app.MapPost("/yb", async (HttpRequest req) =>
                         return (JsonNode)row;
                     }));
             return Results.Json(Ok(new JsonArray(rows.ToArray())));
+        case "5201" or "5203" or "5260" or "5204":
+            var q5 = input?["data"];
+            bool Is(JsonObject x, string k) => string.IsNullOrEmpty((string?)q5?[k]) || (string?)x[k] == (string?)q5?[k];
+            var found = settlements.Values.Where(x => x["voided"] == null && Is(x, "psn_no") && Is(x, "mdtrt_id") && Is(x, "med_type") && (infno == "5201" || Is(x, "setl_id"))).ToList();
+            if (infno == "5201")
+                return Results.Json(Ok(new { mdtrtinfo = found.Select(x => new { mdtrt_id = (string?)x["mdtrt_id"], psn_no = (string?)x["psn_no"], psn_name = (string?)x["psn_name"],
+                    med_type = (string?)x["med_type"], insutype = (string?)x["insutype"], begntime = (string?)x["setl_time"], endtime = (string?)x["setl_time"] }) }));
+            if (infno == "5260") return Results.Json(Ok(new { setlinfo = found }));
+            if (found.Count == 0) return Results.Json(Fail("未找到结算记录"));
+            if (infno == "5203") return Results.Json(Ok(new { setlinfo = found[0], setldetail = new JsonArray() }));
+            return Results.Json(Ok(new JsonArray(feeLines.GetValueOrDefault((string)found[0]["setl_id"]!, new JsonArray()).Select((l, i) =>
+            {
+                var line = l!.DeepClone().AsObject();
+                (line["feedetl_sn"], line["hilist_code"], line["setl_id"], line["mdtrt_id"]) = ((i + 1).ToString(), (string?)l["med_list_codg"], (string?)found[0]["setl_id"], (string?)found[0]["mdtrt_id"]);
+                return (JsonNode)line;
+            }).ToArray())));
         case "3203":
             var evtId = "C" + Guid.NewGuid().ToString("N")[..18];
             clearings[evtId] = input?["data"]?.DeepClone();

@@ -277,6 +277,40 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     }
 
     [Fact]
+    public void The_trade_archive_finds_the_visit_settlement_and_fee_lines_on_the_platform()
+    {
+        var si = Get<IMedicalSiService>();
+        var sale = new SiInterfaceParameter { SaleNo = "XS" + DateTime.Now.ToString("HHmmssfff"), PersonalCode = "P230100004", Name = "赵六", mdtrt_cert_type = "01", insutype = "310", med_type = "41", IsUseMixedSettle = true, PrintModel = new YbSettlementPrintDto() };
+        sale.saleList = new() { new SaleInfo { Id = Guid.NewGuid(), GoodCode = "G4", ProjectCode = "XA04", SalePrice = 9.5m, Quantity = 2 } };
+        si.CalcSaleDrugAmount(ref sale);
+        var bill = Get<YbBillLogDal>().Get(sale.SaleNo, sale.SettlementNumber, 0);
+
+        // 就诊信息 (5201) by person and day, as YbPosTradeArchivePage asks.
+        var visits = new SiInterfaceParameter { PersonalCode = "P230100004" };
+        (visits.Input.infno, visits.TimeRange.StartTime, visits.TimeRange.EndTime) = ("5201", DateTime.Today, DateTime.Today.AddDays(1).AddSeconds(-1));
+        si.MedicalInfoQuery(ref visits);
+        Assert.Equal(bill.mdtrt_id, ((mdtrtinfo)Assert.Single(visits.listObject)).mdtrt_id);
+
+        // 结算信息, standard (5203) and the province's own (5260), and 费用明细 (5204), by visit and settlement.
+        SiInterfaceParameter Query(string infno, bool standard)
+        {
+            var para = new SiInterfaceParameter { PersonalCode = "P230100004", HospitalNumber = bill.mdtrt_id, SettlementNumber = standard ? bill.setl_id : "", IsStandard = standard };
+            para.Input.infno = infno;
+            return para;
+        }
+        var standard = Query("5203", true);
+        si.SettlementInfoQuery(ref standard);
+        Assert.Equal(("", "19.00"), (standard.Error ?? "", ((setlinfo)standard.Obj).medfee_sumamt.ToString("0.00")));
+        var regional = Query("15203", false);
+        si.SettlementInfoQuery(ref regional);
+        Assert.Equal(bill.setl_id, ((setlinfo_15203)Assert.Single(regional.listObject)).setl_id);
+        var fees = Query("5204", true);
+        si.CostDetailQuery(ref fees);
+        var line = (DtoResult_5204)Assert.Single(fees.listObject);
+        Assert.Equal(("XA04", 19.00m), (line.hilist_code, line.det_item_fee_sumamt));
+    }
+
+    [Fact]
     public void The_settlement_centre_reconciles_with_the_platform_and_applies_for_clearing()
     {
         var si = Get<IMedicalSiService>();
