@@ -7,16 +7,16 @@
 // given → both must match; goodType, when given, must equal the entry's.
 // POST /yb: the insurance platform's transaction endpoint (the address the province channels and the HLJ report
 // service post to). It keeps every message it is sent (GET /yb/received?infno= lists them) and answers from them:
-// 9001 issues a sign_no, 9002 ends it; 2102 settles the sent fee lines (fund pays the sum) and keeps the settlement;
-// 2103 reverses a kept settlement once (unknown or already reversed → infcode -1) and keeps the reversal; 3201 (3260:
-// no insurance type, account pay counted in the fund) totals the kept settlements (not those 2601 reversed) of the clearing type in the period and
-// answers stmt_rslt 0 when the sent totals equal them, else 1; 3203 keeps a clearing application and issues its
-// clr_appy_evt_id, 3204 withdraws one (unknown → infcode -1); 2601 reverses a message it was sent once (a settlement
-// with it; unknown or already reversed → infcode -1); 3508/3509/3510/3511 (stock, stock change, purchase, sale) and
-// 3512/3513 (purchase, sale trace codes) list the records sent by 3501/3502/3503/3505, one row a trace code, the
-// fields named as the queries name them (medins_list_codg, when sent, picks one goods item); 5201 lists a person's
-// visits (psn_no, mdtrt_id) and 5203 (5260: by visit) a settlement, 5204 its fee lines, from the settlements it keeps;
-// any other code is stored, infcode 0.
+// 9001 issues a sign_no, 9002 ends it; 2102 settles the sent fee lines (fund pays the sum; the clearing type is the
+// medical type) and keeps the settlement; 2103 reverses a kept settlement once (unknown or already reversed → infcode
+// -1) and keeps the reversal; 3201 (3260: no insurance type, account pay counted in the fund) totals the kept
+// settlements (not those 2601 reversed) of the clearing type in the period and answers stmt_rslt 0 when the sent
+// totals equal them, else 1; 3203 keeps a clearing application and issues its clr_appy_evt_id, 3204 withdraws one
+// (unknown → infcode -1); 2601 reverses a message it was sent once (a settlement with it; unknown or already reversed
+// → infcode -1); 3508/3509/3510/3511 (stock, stock change, purchase, sale) and 3512/3513 (purchase, sale trace codes)
+// list the records sent by 3501/3502/3503/3505, one row a trace code, the fields named as the queries name them
+// (medins_list_codg, when sent, picks one goods item); 5201 lists a person's visits (psn_no, mdtrt_id) and 5203 (5260:
+// by visit) a settlement, 5204 its fee lines, from the settlements it keeps; any other code is stored, infcode 0.
 // Catalogue downloads: POST /yb/catalogue/{infno} publishes catalogue lines (text, one tab-separated row a line, as in
 // the platform's files, oldest version first); 1301…1315 answer the lines published after the row that carries the sent
 // version (data.ver, "0" = all) as a file (file_qury_no, filename, data_cnt), which 9102 then hands out as text.
@@ -103,7 +103,7 @@ app.MapPost("/yb", async (HttpRequest req) =>
                 ["setl_id"] = "S" + Guid.NewGuid().ToString("N")[..18], ["mdtrt_id"] = "M" + Guid.NewGuid().ToString("N")[..18],
                 ["psn_no"] = (string?)main?["psn_no"], ["psn_name"] = (string?)main?["psn_name"], ["insutype"] = (string?)main?["insutype"],
                 ["mdtrt_cert_type"] = (string?)main?["mdtrt_cert_type"], ["med_type"] = (string?)main?["med_type"],
-                ["medins_setl_id"] = (string?)msg["msgid"], ["setl_time"] = now, ["clr_type"] = "41", ["clr_optins"] = (string?)msg["insuplc_admdvs"],
+                ["medins_setl_id"] = (string?)msg["msgid"], ["setl_time"] = now, ["clr_type"] = (string?)main?["med_type"] ?? "41", ["clr_optins"] = (string?)msg["insuplc_admdvs"],
                 ["medfee_sumamt"] = sum.ToString("0.00"), ["fund_pay_sumamt"] = sum.ToString("0.00"), ["hifp_pay"] = sum.ToString("0.00"),
                 ["acct_pay"] = "0", ["psn_cash_pay"] = "0", ["balc"] = "0"
             };

@@ -311,6 +311,25 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     }
 
     [Fact]
+    public void The_interface_test_page_posts_a_code_as_typed_and_cancels_a_settlement_once()
+    {
+        var si = Get<IMedicalSiService>();
+        var sale = new SiInterfaceParameter { SaleNo = "XS" + DateTime.Now.ToString("HHmmssfff"), PersonalCode = "P230100005", Name = "钱七", mdtrt_cert_type = "01", insutype = "310", med_type = "14", IsUseMixedSettle = true, PrintModel = new YbSettlementPrintDto() };
+        sale.saleList = new() { new SaleInfo { Id = Guid.NewGuid(), GoodCode = "G5", ProjectCode = "XA05", SalePrice = 3m, Quantity = 1 } };
+        si.CalcSaleDrugAmount(ref sale);
+        var bill = Get<YbBillLogDal>().Get(sale.SaleNo, sale.SettlementNumber, 0);
+
+        // 统一接口调用: the typed input goes out as it is, the answer comes back as text.
+        var typed = si.DebugPostByInput("5203", JsonConvert.SerializeObject(new { data = new { setl_id = bill.setl_id, psn_no = "P230100005" } }), "", "");
+        Assert.Equal("3.00", (string)JObject.Parse(typed)["output"]!["setlinfo"]!["medfee_sumamt"]!);
+
+        // 撤销结算 (2103) by settlement id: done once, then the platform's refusal is shown. (A 门诊慢特病 visit, cleared apart
+        // from the 药店购药 the settlement centre's test reconciles: this cancel is not on the local books.)
+        Assert.DoesNotContain("【错误】", si.DebugCancelSettlement2103(bill.setl_id, bill.mdtrt_id, "P230100005", "", ""));
+        Assert.Contains("已撤销", si.DebugCancelSettlement2103(bill.setl_id, bill.mdtrt_id, "P230100005", "", ""));
+    }
+
+    [Fact]
     public void The_settlement_centre_reconciles_with_the_platform_and_applies_for_clearing()
     {
         var si = Get<IMedicalSiService>();
