@@ -7,12 +7,8 @@ namespace Top.Api.Response
     {
         public ResultDomain Result { get; set; }
 
-        public class ResultDomain
+        public class ResultDomain : TopResult
         {
-            public bool ResponseSuccess { get; set; }
-            public bool Success { get; set; }
-            public string MsgCode { get; set; }
-            public string MsgInfo { get; set; }
             public ModelDomain Model { get; set; }
         }
 
@@ -61,12 +57,8 @@ namespace Top.Api.Response
     {
         public ResultDomain Result { get; set; }
 
-        public class ResultDomain
+        public class ResultDomain : TopResult
         {
-            public bool ResponseSuccess { get; set; }
-            public bool Success { get; set; }
-            public string MsgCode { get; set; }
-            public string MsgInfo { get; set; }
             public BillUpOutDetailDtoDomain Model { get; set; }
         }
 
@@ -116,12 +108,8 @@ namespace Top.Api.Response
     {
         public ResultDomain Result { get; set; }
 
-        public class ResultDomain
+        public class ResultDomain : TopResult
         {
-            public bool ResponseSuccess { get; set; }
-            public bool Success { get; set; }
-            public string MsgCode { get; set; }
-            public string MsgInfo { get; set; }
             public List<TopEntInfoRespDtoDomain> Model { get; set; }
         }
 
@@ -148,12 +136,8 @@ namespace Top.Api.Response
     {
         public ResultDomain Result { get; set; }
 
-        public class ResultDomain
+        public class ResultDomain : TopResult
         {
-            public bool ResponseSuccess { get; set; }
-            public bool Success { get; set; }
-            public string MsgCode { get; set; }
-            public string MsgInfo { get; set; }
             public List<CodeRelationDtoDomain> ModelList { get; set; }
         }
 
@@ -214,21 +198,13 @@ namespace Top.Api.Response
         }
     }
 
-    public class AlibabaAlihealthDrugtraceTopLsydUploadinoutbillResponse : TopResponse
+    public class AlibabaAlihealthDrugtraceTopLsydUploadinoutbillResponse : TopResultResponse
     {
-        public bool ResponseSuccess { get; set; }
-        public bool Success { get; set; }
-        public string MsgCode { get; set; }
-        public string MsgInfo { get; set; }
         public string Model { get; set; }
     }
 
-    public class AlibabaAlihealthDrugtraceTopLsydUploadretailResponse : TopResponse
+    public class AlibabaAlihealthDrugtraceTopLsydUploadretailResponse : TopResultResponse
     {
-        public bool ResponseSuccess { get; set; }
-        public bool Success { get; set; }
-        public string MsgCode { get; set; }
-        public string MsgInfo { get; set; }
         public string Model { get; set; }
     }
 
@@ -236,12 +212,8 @@ namespace Top.Api.Response
     {
         public ResultDomain Result { get; set; }
 
-        public class ResultDomain
+        public class ResultDomain : TopResult
         {
-            public bool ResponseSuccess { get; set; }
-            public bool Success { get; set; }
-            public string MsgCode { get; set; }
-            public string MsgInfo { get; set; }
             public ModelDomain Model { get; set; }
         }
 
@@ -282,12 +254,8 @@ namespace Top.Api.Response
         }
     }
 
-    public class AlibabaAlihealthDrugtraceTopLsydListbillprocesspartsuccessResponse : TopResponse
+    public class AlibabaAlihealthDrugtraceTopLsydListbillprocesspartsuccessResponse : TopResultResponse
     {
-        public bool ResponseSuccess { get; set; }
-        public bool Success { get; set; }
-        public string MsgCode { get; set; }
-        public string MsgInfo { get; set; }
         public ModelDomain Model { get; set; }
 
         public class ModelDomain
@@ -307,12 +275,8 @@ namespace Top.Api.Response
         }
     }
 
-    public class AlibabaAlihealthDrugtraceTopLsydQuerycodeactiveResponse : TopResponse
+    public class AlibabaAlihealthDrugtraceTopLsydQuerycodeactiveResponse : TopResultResponse
     {
-        public bool ResponseSuccess { get; set; }
-        public bool Success { get; set; }
-        public string MsgCode { get; set; }
-        public string MsgInfo { get; set; }
         public List<string> Models { get; set; }
     }
 
@@ -320,12 +284,8 @@ namespace Top.Api.Response
     {
         public ResultDomain Result { get; set; }
 
-        public class ResultDomain
+        public class ResultDomain : TopResult
         {
-            public bool ResponseSuccess { get; set; }
-            public bool Success { get; set; }
-            public string MsgCode { get; set; }
-            public string MsgInfo { get; set; }
             public List<CodeFullInfoDtoDomain> Models { get; set; }
         }
 
@@ -394,21 +354,13 @@ namespace Top.Api.Response
         }
     }
 
-    public class AlibabaAlihealthDrugGetbarcodeBytraccodeResponse : TopResponse
+    public class AlibabaAlihealthDrugGetbarcodeBytraccodeResponse : TopResultResponse
     {
-        public bool ResponseSuccess { get; set; }
-        public bool Success { get; set; }
-        public string MsgCode { get; set; }
-        public string MsgInfo { get; set; }
         public string Model { get; set; }
     }
 
-    public class AlibabaAlihealthDrugUpdatebarcodeBytraccodeResponse : TopResponse
+    public class AlibabaAlihealthDrugUpdatebarcodeBytraccodeResponse : TopResultResponse
     {
-        public bool ResponseSuccess { get; set; }
-        public bool Success { get; set; }
-        public string MsgCode { get; set; }
-        public string MsgInfo { get; set; }
         public string Model { get; set; }
     }
 
@@ -416,12 +368,8 @@ namespace Top.Api.Response
     {
         public ResultDomain Result { get; set; }
 
-        public class ResultDomain
+        public class ResultDomain : TopResult
         {
-            public bool ResponseSuccess { get; set; }
-            public bool Success { get; set; }
-            public string MsgCode { get; set; }
-            public string MsgInfo { get; set; }
             public List<BillCodeDomain> ModelList { get; set; }
         }
 
@@ -435,12 +383,8 @@ namespace Top.Api.Response
     {
         public ResultDomain Result { get; set; }
 
-        public class ResultDomain
+        public class ResultDomain : TopResult
         {
-            public bool ResponseSuccess { get; set; }
-            public bool Success { get; set; }
-            public string MsgCode { get; set; }
-            public string MsgInfo { get; set; }
             public ModelDomain Model { get; set; }
         }
 
@@ -468,12 +412,8 @@ namespace Top.Api.Response
     {
         public ResultDomain Result { get; set; }
 
-        public class ResultDomain
+        public class ResultDomain : TopResult
         {
-            public bool ResponseSuccess { get; set; }
-            public bool Success { get; set; }
-            public string MsgCode { get; set; }
-            public string MsgInfo { get; set; }
             public ModelDomain Model { get; set; }
         }
 
@@ -561,12 +501,8 @@ namespace Top.Api.Response
     {
         public ResultDomain Result { get; set; }
 
-        public class ResultDomain
+        public class ResultDomain : TopResult
         {
-            public bool ResponseSuccess { get; set; }
-            public bool Success { get; set; }
-            public string MsgCode { get; set; }
-            public string MsgInfo { get; set; }
             public ModelDomain Model { get; set; }
         }
 
@@ -589,12 +525,8 @@ namespace Top.Api.Response
     {
         public ResultDomain Result { get; set; }
 
-        public class ResultDomain
+        public class ResultDomain : TopResult
         {
-            public bool ResponseSuccess { get; set; }
-            public bool Success { get; set; }
-            public string MsgCode { get; set; }
-            public string MsgInfo { get; set; }
             public TopEntInfoRespDtoDomain Model { get; set; }
         }
 
@@ -621,12 +553,8 @@ namespace Top.Api.Response
     {
         public ResultDomain Result { get; set; }
 
-        public class ResultDomain
+        public class ResultDomain : TopResult
         {
-            public bool ResponseSuccess { get; set; }
-            public bool Success { get; set; }
-            public string MsgCode { get; set; }
-            public string MsgInfo { get; set; }
             public string EndDate { get; set; }
         }
     }
@@ -635,12 +563,8 @@ namespace Top.Api.Response
     {
         public ResultDomain Result { get; set; }
 
-        public class ResultDomain
+        public class ResultDomain : TopResult
         {
-            public bool ResponseSuccess { get; set; }
-            public bool Success { get; set; }
-            public string MsgCode { get; set; }
-            public string MsgInfo { get; set; }
             public ModelDomain Model { get; set; }
         }
 
@@ -654,12 +578,8 @@ namespace Top.Api.Response
     {
         public ResultDomain Result { get; set; }
 
-        public class ResultDomain
+        public class ResultDomain : TopResult
         {
-            public bool ResponseSuccess { get; set; }
-            public bool Success { get; set; }
-            public string MsgCode { get; set; }
-            public string MsgInfo { get; set; }
             public ModelDomain Model { get; set; }
         }
 

@@ -15,4 +15,22 @@ namespace Top.Api
 
         [JsonIgnore] public bool IsError => !string.IsNullOrEmpty(ErrCode) || !string.IsNullOrEmpty(SubErrCode);
     }
+
+    /// <summary>The outcome flags the trace-code API puts in every result (and at the top of some responses).</summary>
+    public abstract class TopResult
+    {
+        public bool ResponseSuccess { get; set; }
+        public bool Success { get; set; }
+        public string MsgCode { get; set; }
+        public string MsgInfo { get; set; }
+    }
+
+    /// <summary>A response that carries the outcome flags itself.</summary>
+    public abstract class TopResultResponse : TopResponse
+    {
+        public bool ResponseSuccess { get; set; }
+        public bool Success { get; set; }
+        public string MsgCode { get; set; }
+        public string MsgInfo { get; set; }
+    }
 }
