@@ -9,11 +9,13 @@ public class PosCheckoutService
 {
     private readonly Erp.Blls.SaleBll _saleBll;
     private readonly ModelCreatorService _modelCreator;
+    private readonly Payment.HuifuPayService _payService;
 
-    public PosCheckoutService(Erp.Blls.SaleBll saleBll, ModelCreatorService modelCreator)
+    public PosCheckoutService(Erp.Blls.SaleBll saleBll, ModelCreatorService modelCreator, Payment.HuifuPayService payService)
     {
         _saleBll = saleBll ?? throw new ArgumentNullException(nameof(saleBll));
         _modelCreator = modelCreator ?? throw new ArgumentNullException(nameof(modelCreator));
+        _payService = payService ?? throw new ArgumentNullException(nameof(payService));
     }
 
     /// <summary>
@@ -90,6 +92,15 @@ public class PosCheckoutService
         if (!isOk)
         {
             return (false, "订单校验失败，请检查商品是否有效");
+        }
+
+        // 聚合支付启用时，扫码部分先经汇付扣款（ConfirmElecPayment 记下的付款码），成功才算已收款；
+        // 处理中的留给 HuifuPayCompensationJob 补查，本单已有成功（含人工确认）流水时不再扣。
+        if (session.Main!.ElecPayAmt > 0 && await _payService.IsEnabledAsync()
+            && await _payService.GetSuccessTransactionAsync(session.Main.OrderNo, true) is null)
+        {
+            var pay = await _payService.MicropayAsync(session.Main.OrderNo, session.Main.ElecPayAmt, session.ElecPayAuthCode, session.Main.PosCode);
+            if (!pay.IsSuccess) return (false, "扫码收款未完成，本单未收款：" + pay.Message);
         }
 
         // 再保存
