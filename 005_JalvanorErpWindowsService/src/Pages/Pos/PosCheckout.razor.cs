@@ -8,13 +8,14 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos;
 /// <summary>
 /// 结算页：收银主页（PosMain）把购物车留在本电路的 PosSaleSessionService 里再跳转过来；
 /// 这里选支付方式、收款、经 PosCheckoutService 保存销售单，成功后显示收款成功页并倒计时回到 /pos/main。
-/// Tabs follow PosCheckoutService.MapPayTabToPayType: 0 现金, 1 扫码, 2 会员卡, 3 积分兑换; 6 银行卡 (not in the map, so it is taken as a tender first).
+/// Tabs follow PosCheckoutService.MapPayTabToPayType: 0 现金, 1 扫码, 2 会员卡, 3 积分兑换; 6 银行卡 (not in the map, so it is taken as a tender first);
+/// 7 医保 (method=medical): PosMedicalInsurancePanel driven by PosYbSettlementHandler, whose fund and account share is then a tender.
 /// </summary>
 [Layout(typeof(PosLayout))]
 [Route("/pos/checkout")]
 public partial class PosCheckout : ComponentBase, IDisposable
 {
-    private const int TabCash = 0, TabScan = 1, TabMember = 2, TabPoints = 3, TabBankCard = 6;
+    private const int TabCash = 0, TabScan = 1, TabMember = 2, TabPoints = 3, TabBankCard = 6, TabMedical = 7;
 
     [Inject] private PosSaleSessionService Session { get; set; }
     [Inject] private PosCheckoutService Checkout { get; set; }
@@ -23,8 +24,9 @@ public partial class PosCheckout : ComponentBase, IDisposable
     [Inject] private ICurrentUser CurrentUser { get; set; }
     [Inject] private ISystemContext SystemContext { get; set; }
     [Inject] private NavigationManager Navigation { get; set; }
+    [Inject] private PosYbSettlementHandler Yb { get; set; }
 
-    /// <summary>scan = 进入即选扫码收款（PosMain 的扫码结算）。</summary>
+    /// <summary>scan = 进入即选扫码收款（PosMain 的扫码结算）；medical = 医保结算。</summary>
     [SupplyParameterFromQuery(Name = "method")]
     public string? Method { get; set; }
 
@@ -40,6 +42,7 @@ public partial class PosCheckout : ComponentBase, IDisposable
     private int Countdown;
     private string PrintError = string.Empty;
     private bool ShowMedGuide;
+    private bool ShowAdmdvsPicker;
     private System.Threading.Timer? CountdownTimer;
 
     private bool HasMember => Session.Member is not null;
@@ -47,12 +50,14 @@ public partial class PosCheckout : ComponentBase, IDisposable
     private bool IsCashPayment => Session.Main?.CashPayAmt > 0;
     private string StoreName => SystemContext.EntpInfo?.EntpName ?? string.Empty;
     private bool CashEditable => SystemContext.Settings?.IsEditSettlementWay ?? true;
+    private bool IsHeiLongJiang => SystemContext.Settings?.YbAreaName == "黑龙江";
 
     private string PayMethodLabel => ActiveTab switch
     {
         TabScan => "扫码支付",
         TabMember => "会员卡",
         TabBankCard => "银行卡",
+        TabMedical => "医保",
         _ => "现金"
     };
 
@@ -60,7 +65,7 @@ public partial class PosCheckout : ComponentBase, IDisposable
     private bool CanConfirm => !Submitting && (Session.IsSplitTender && Session.RemainingPayable <= 0 || ActiveTab switch
     {
         TabMember => HasMember && MemberPayAmount >= Session.RemainingPayable && MemberPayAmount <= Session.Member!.Balance,
-        TabPoints => false,
+        TabPoints or TabMedical => false,
         TabScan or TabBankCard => true,
         _ => Session.CashReceived >= Session.RemainingPayable
     });
@@ -82,6 +87,7 @@ public partial class PosCheckout : ComponentBase, IDisposable
         Session.RecalcSaleAmounts();
         Session.ResetTenders();
         if (Method == "scan") ActiveTab = TabScan;
+        if (Method == "medical") ActiveTab = TabMedical;
     }
 
     private void SelectTab(int tab)
@@ -133,6 +139,17 @@ public partial class PosCheckout : ComponentBase, IDisposable
 
     private void OnUndoLastTender() => Session.RemoveLastTender();
 
+    // ── 医保 ──
+    private void YbChanged() => _ = InvokeAsync(StateHasChanged);
+
+    /// <summary>结算完成后的「确认医保部分」：统筹与个账记为一笔医保收款，余下的个人现金在现金页另收，无余额即完成。</summary>
+    private async Task OnAddYbAsTender()
+    {
+        Session.AddTender(PayType.YiBao, Yb.FundPayAmount + Yb.AccountPayAmount, Yb.SettlementNo);
+        if (Session.RemainingPayable > 0) ActiveTab = TabCash;
+        else await OnConfirmAsync();
+    }
+
     // ── 确认收款 ──
     private async Task OnConfirmAsync()
     {
@@ -151,6 +168,9 @@ public partial class PosCheckout : ComponentBase, IDisposable
                 ErrorMessage = "实收金额不足，请补足或用其他方式补差";
                 return;
             }
+            if (Yb.SettlementDone)
+                (Session.Main!.IsYbSettlement, Session.Main.YbSetlId, Session.Main.YbMdtrtId, Session.Main.YbPsnNo, Session.Main.YbPayAmt, Session.Main.YbPerPayAmt)
+                    = (true, Yb.SettlementNo, Yb.PreSettleMdtrtId, Yb.PatientPsnNo, Yb.FundPayAmount + Yb.AccountPayAmount, Yb.CashPayAmount);
             var (success, error) = await Checkout.VerifyAndSaveOrderAsync(Session);
             if (!success)
             {

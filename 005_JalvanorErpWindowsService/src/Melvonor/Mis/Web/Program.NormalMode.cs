@@ -404,6 +404,7 @@ namespace Melvonor.Mis.Web
             services.AddScoped<Jalvanor.Erp.Medical.Abstractions.SDK.IMedicalSiChannel, BridgedSiChannel>();
             services.AddScoped<IMedicalSiServiceFactory, MedicalSiServiceFactory>();
             services.AddScoped(sp => sp.GetRequiredService<IMedicalSiServiceFactory>().Create());
+            services.AddTransient<PosYbSettlementHandler>();
             services.AddSingleton<Jalvanor.Erp.Windows.Service.Services.DataCollection.IMedicalDataCollectionService, Jalvanor.Erp.Windows.Service.Services.DataCollection.MedicalDataCollectionService>();
             services.AddScoped<Jalvanor.Erp.Windows.Service.Services.DataCollection.IMedicalDataReportService, Jalvanor.Erp.Windows.Service.Services.DataCollection.HeiLongJiang.HeiLongJiangDataReportService>();
             services.AddSingleton<Jalvanor.Erp.Windows.Service.Services.Nhsa.NhsaLookupService>();
