@@ -181,12 +181,12 @@ namespace Jalvanor.Erp.Dals
         }
 
         /// <summary>
-        /// 可售的拆零批次分页：启用、有库存、未过期。
+        /// POS 拆零面板的整件批次分页（拆零的来源）：启用、有库存、未过期。
         /// </summary>
         public (List<GoodsBatchDto> Items, long Total) GetSellableChaiLingPagedBatches(string keyword, int pageIndex, int pageSize)
         {
             var today = DateTime.Today;
-            var query = ChaiLingableQuery(keyword, true).Where(x => x.UsefulDate >= today).Count(out var total);
+            var query = ChaiLingableQuery(keyword, false).Where(x => x.UsefulDate >= today).Count(out var total);
             return (query.Page(pageIndex, pageSize).ToList().Select(ToDto).ToList(), total);
         }
 

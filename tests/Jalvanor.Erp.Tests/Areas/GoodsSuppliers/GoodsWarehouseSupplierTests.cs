@@ -163,14 +163,14 @@ public sealed class GoodsWarehouseSupplierTests : IDisposable
         dal.CreateGoodsBaseinfoEntity(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "头孢克肟胶囊", Unit = "盒", GoodType = GoodsType.XiYao, State = GoodsStatus.Available, SalePrice = 18m, IsAllowChaiLing = true, ChaiLingUnit = "粒", ChaiLingRate = 24, ChaiLingSalePrice = 0.8m, StockQuantity = 3 });
         fsql.Insert(new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = "CL1", StockQuantity = 3, CostPrice = 12m, Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) }).ExecuteAffrows();
 
-        // GoodsChaiLingEdit: found by name, one box split (two people), then the POS 拆零 panel lists the pieces.
+        // GoodsChaiLingEdit: found by name, one box split (two people), then the POS 拆零 panel offers the boxes left to split.
         var bll = Get<GoodsChaiLingBll>();
         var picked = Assert.Single(bll.GetChaiLingableBatchesByKeyword("头孢", 50));
         Assert.Equal(("头孢克肟胶囊", 3), (picked.GoodName, picked.StockQuantity));
         Assert.True(bll.CreateChaiLing(code, "CL1", DateTime.Now, 1, "u1", "张三", "u2", "李四", "").Success);
         var (pos, total) = bll.GetSellableChaiLingPagedBatches("头孢", 1, 20);
         Assert.Equal(1, total);
-        Assert.Equal(("头孢克肟胶囊", 24, 0.8m, "粒"), (pos[0].GoodName, pos[0].StockQuantity, pos[0].ChaiLingSalePrice, pos[0].ChaiLingUnit));
+        Assert.Equal(("头孢克肟胶囊", 2, 0.8m, "粒"), (pos[0].GoodName, pos[0].StockQuantity, pos[0].ChaiLingSalePrice, pos[0].ChaiLingUnit));
     }
     [Fact]
     public void SupplierAccount_CountsApprovedInsAndReturnsOfThePeriod_LessThePaymentsTheReconciliationPageRecords()
