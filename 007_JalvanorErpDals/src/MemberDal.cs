@@ -119,13 +119,16 @@ namespace Jalvanor.Erp.Dals
         {
             if (string.IsNullOrWhiteSpace(keyword)) return new List<MemberDto>();
             keyword = keyword.Trim();
-            return Orm.Select<MemberEntity>()
+            var members = Orm.Select<MemberEntity>()
                 .Where(x => x.TenantId == TenantId && x.IsDeleted == false)
                 .Where(x => x.MemberCode == keyword || x.CardNo == keyword || x.Phone.Contains(keyword)
                     || x.MemberName.Contains(keyword) || x.MemberDoCode.Contains(keyword))
                 .OrderBy(x => x.MemberCode)
                 .Take(20)
                 .ToList<MemberDto>();
+            // Stored as the member pages write it (0.95 = 95%); the POS reads a percentage (95).
+            members.ForEach(m => m.DiscountRate *= 100);
+            return members;
         }
 
         public MemberStatisticsDto GetMemberStatistics()

@@ -73,7 +73,7 @@ namespace Jalvanor.Erp.Models.Entites
         /// <summary>
         /// 打折比率
         /// </summary>
-        [Column(DbType = "decimal" , IsNullable = true)]
+        [Column(DbType = "decimal(10,4)" , IsNullable = true)]
         [Description("打折比率")]
         public decimal DiscountRate { get; set; } = 0;
         /// <summary>
