@@ -93,7 +93,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos
         // ==========================================
         // 重渲染优化快照
         // ==========================================
-        private int SnapDetailCount;
+        // -1: the first render (the finished sale's lines, while OnInitializedAsync starts the next) is not snapshotted.
+        private int SnapDetailCount = -1;
         private bool SnapIsEditingQty;
         private bool SnapIsEditingPrice;
         private bool SnapShowMemberSearch;

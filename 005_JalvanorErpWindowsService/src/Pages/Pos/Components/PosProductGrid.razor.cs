@@ -18,7 +18,9 @@ public class PosProductGrid : ComponentBase
     // 编辑态输入框引用
     private ElementReference QtyInputRef;
     private ElementReference PriceInputRef;
-    private int SnapItemCount;
+    // -1: the first render does not pass through ShouldRender, so nothing of it is in the snapshot (PosMain's first
+    // render still shows the finished sale's lines while it starts the next one).
+    private int SnapItemCount = -1;
     private int SnapSelectedIndex = -1;
     private bool SnapIsEditingQty;
     private bool SnapIsEditingPrice;
