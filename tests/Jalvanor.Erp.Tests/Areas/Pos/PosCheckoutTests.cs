@@ -1,0 +1,144 @@
+using Jalvanor.Erp.Dals;
+using Jalvanor.Erp.Dals.Audit;
+using Jalvanor.Erp.Models.Common.Enums;
+using Jalvanor.Erp.Models.Common.Interfaces;
+using Jalvanor.Erp.Models.Dtos;
+using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Models.Params;
+using Jalvanor.Erp.Models.WebBridge;
+using Jalvanor.Erp.Tests.Areas.LicensingPayments;
+using Jalvanor.Erp.Tests.Areas.Medical;
+using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Jalvanor.Erp.Windows.Service.Pages.Pos.Components;
+using Jalvanor.Erp.Windows.Service.Services;
+using Jalvanor.Erp.Windows.Service.Services.Payment;
+using Jalvanor.Erp.Windows.Service.Services.SystemContext;
+using Melvonor.Mis.Web;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.JSInterop;
+using Xunit;
+
+namespace Jalvanor.Erp.Tests.Areas.Pos;
+
+/// <summary>
+/// PosCheckout's jobs through the services RunNormalMode registers (one scope for one cashier's circuit): the scan tender
+/// charged through Huifu against the gateway stand-in, the member level's discount, the insurance settlement's handler.
+/// </summary>
+[Collection("SalesSideDb")]
+public sealed class PosCheckoutTests : IClassFixture<StandIns>, IClassFixture<YbPlatformStandIn>, IDisposable
+{
+    private readonly SalesSideDb db;
+    private readonly StandIns gateway;
+    private readonly ShellStandIn shell;
+    private readonly ServiceProvider root;
+    private readonly IServiceScope scope;
+    private readonly IDisposable audit;
+    private readonly IFreeSql fsql = OrmDb.Instance.Fsql;
+
+    public PosCheckoutTests(SalesSideDb db, StandIns gateway, YbPlatformStandIn platform)
+    {
+        (this.db, this.gateway) = (db, gateway);
+        shell = new ShellStandIn(platform.Url);
+        var services = new ServiceCollection().AddLogging();
+        Program.AddNormalModeServices(services, new ConfigurationBuilder().Build());
+        services.AddSingleton<ICurrentUser>(db.User).AddScoped<IJSRuntime>(_ => shell);
+        root = services.BuildServiceProvider();
+        ((HostedSystemContext)root.GetRequiredService<ISystemContext>()).Refresh();
+        scope = root.CreateScope();
+        Get<IPosTerminalContext>().Set("POS-CK", "test-machine");
+        audit = AmbientAuditContext.Push(db.User.ToAuditContext());
+    }
+
+    public void Dispose()
+    {
+        audit.Dispose();
+        scope.Dispose();
+        root.Dispose();
+    }
+
+    private T Get<T>() where T : notnull => scope.ServiceProvider.GetRequiredService<T>();
+
+    /// <summary>One item of <paramref name="price"/> in PosMain's cart, recalculated as PosCheckout opens.</summary>
+    private async Task<PosSaleSessionService> Cart(decimal price, MemberDto? member = null)
+    {
+        var code = "K" + Random.Shared.Next(100000, 999999);
+        var goods = new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "维生素C片", Unit = "瓶",
+            GoodType = GoodsType.XiYao, SalePrice = price, LastBuyinPrice = 4m, StockQuantity = 5 };
+        var batch = new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = "B" + code, StockQuantity = 5,
+            CostPrice = 4m, Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) };
+        fsql.Insert(goods).ExecuteAffrows();
+        fsql.Insert(batch).ExecuteAffrows();
+        var session = Get<PosSaleSessionService>();
+        await session.NewTransactionAsync();
+        session.Member = member;
+        session.AddDetail(Get<PosCartService>().BuildSaleDetail(goods, batch, false, member, session.Main!.OrderNo, null, null));
+        session.RecalcSaleAmounts();
+        return session;
+    }
+
+    [Fact]
+    public async Task ScanTender_WithHuifuEnabled_LeftProcessingByTheGateway_IsNotSavedAsPaid()
+    {
+        // The payment settings page's merchant settings, the gateway address pointing at the stand-in.
+        var (privateKey, publicKey) = HuifuSignature.GenerateMerchantKeyPair();
+        using (var http = new HttpClient())
+            await Get<PayMerchantConfigDal>().SaveConfigAsync(new PayMerchantConfigEntity { Enabled = true, SysId = "6666000100000000", ProductId = "TEST",
+                HuifuId = "6666000100000001", GatewayUrl = gateway.GatewayUrl, PrivateKey = PayCredentialProtector.Protect(privateKey), MerchPublicKey = publicKey,
+                HuifuPublicKey = await http.GetStringAsync(gateway.GatewayUrl + "/public-key") });
+        var session = await Cart(12.5m);
+        var checkout = Get<PosCheckoutService>();
+
+        Assert.True(checkout.ConfirmPayment(session, PayType.Elec, "134567890123456789", 0m, string.Empty));
+        var (saved, error) = await checkout.VerifyAndSaveOrderAsync(session);
+
+        Assert.False(saved);
+        Assert.Contains("处理中", error);
+        var orderNo = session.Main!.OrderNo;
+        Assert.False(fsql.Select<TradeSaleMainEntity>().Where(m => m.OrderNo == orderNo).Any());
+        var flow = Assert.Single(fsql.Select<PayTransactionEntity>().Where(t => t.OrderNo == orderNo).ToList());
+        Assert.Equal(("P", 12.5m), (flow.TransStat, flow.TransAmt));
+    }
+
+    [Fact]
+    public async Task MemberOfA95PercentLevel_PaysNineteenForATwentyYuanItem()
+    {
+        // 会员价 on, as the settings page saves it.
+        ProgramSettings.Save(scope.ServiceProvider, db.TenantId, new() { ["IsMemberPrice"] = "1" });
+        Get<ISystemContext>().RefreshSettings();
+        var memberDal = Get<MemberDal>();
+        var member = memberDal.SaveMember(new CreateMemberParam { TenantId = db.TenantId, Member = new MemberDto { Id = Guid.NewGuid(), MemberLevel = 3,
+            MemberCode = memberDal.CreateMemberCode(new CreateMemberCodeParam { TenantId = db.TenantId }), MemberName = "孙八", DiscountRate = 1m } });
+        // The level page saves 0.95 for the level and puts it on the level's members.
+        memberDal.SaveLevelConfigs([new MemberLevelConfigEntity { LevelCode = 3, LevelName = "银卡", DiscountRate = 0.95m }]);
+        var session = await Cart(20m, Assert.Single(memberDal.PosQuickSearchMember(member.MemberCode)));
+        session.SetCashExact();
+
+        var checkout = Get<PosCheckoutService>();
+        Assert.True(checkout.ConfirmPayment(session, PayType.Cash, string.Empty, 0m, string.Empty));
+        Assert.True((await checkout.VerifyAndSaveOrderAsync(session)).success);
+
+        var orderNo = session.Main!.OrderNo;
+        Assert.Equal(19m, fsql.Select<TradeSaleMainEntity>().Where(m => m.OrderNo == orderNo).First().TotalAmt);
+    }
+
+    [Fact]
+    public async Task InsuranceSettlement_SignsIn_ThenAsksTheShellToReadTheCard()
+    {
+        if (!fsql.Select<UserAccountEntity>().Where(u => u.UserCode == db.User.UserCode).Any())
+            fsql.Insert(new UserAccountEntity { UserCode = db.User.UserCode, UserName = db.User.UserName, TenantId = db.TenantId }).ExecuteAffrows();
+        ProgramSettings.Save(scope.ServiceProvider, db.TenantId, new() { ["YbAreaName"] = "黑龙江", ["MedicalInstitutionID"] = "H23010000001" });
+        Get<ISystemContext>().RefreshSettings();
+        var session = await Cart(20m);
+        var yb = Get<PosYbSettlementHandler>();
+
+        // PosCheckout?method=medical: 开始医保结算, then 读社保卡.
+        await yb.StartPreSettleAsync(session.Main!.OrderNo, session.TotalPayable, session.Details, () => { });
+        Assert.True(yb.YbOperateActive, yb.ErrorMessage);
+        await yb.ReadCardAsync("SocialSecurityCard", string.Empty, () => { });
+
+        Assert.Equal(BridgeActions.YbReadYBCardV2, shell.Messages.Last().Action);
+        // The stand-in shell has no card reader: the read fails and the panel offers a retry from there.
+        Assert.Equal((PosMedicalInsurancePanel.YbStep.ReadCard, true), (yb.FailedStep, yb.CanRetryFromFailed));
+    }
+}
