@@ -185,10 +185,13 @@ public class AdminEntpInfoService
         catch { return null; }
     }
 
+    /// <summary>The registration portal (QWX_REG_PORTAL_URL, else the code's address); the login page's 「注册企业」 opens it too.</summary>
+    public static string PortalUrl => Environment.GetEnvironmentVariable("QWX_REG_PORTAL_URL") ?? "https://admin.vendor-portal.example";
+
     private HttpClient CreateAdminClient()
     {
         var client = HttpClientFactory.CreateClient();
-        client.BaseAddress = new Uri(Environment.GetEnvironmentVariable("QWX_REG_PORTAL_URL") ?? "https://admin.vendor-portal.example");
+        client.BaseAddress = new Uri(PortalUrl);
         client.Timeout = TimeSpan.FromSeconds(30);
         return client;
     }

@@ -1,7 +1,10 @@
 // Sign-in page: posts the login name and the upper-case MD5 of the password to /api/auth/login; a cashier picks
 // their name from /api/auth/cashiers and signs in with /api/auth/pin-login straight to the POS (/pos/main);
-// 「注册企业」 opens the registration portal and hands its "registered" message to /api/SysEntpInfo/pull-registered,
-// as the desktop shell's register window does.
+// 扫码登录 shows the code of /api/auth/qr-create and follows /api/auth/qr-status until the phone confirms (the
+// status call signs the browser in); 动态密码登录 posts the phone's 6-digit code to /api/auth/totp-login.
+// 「注册企业」 in the desktop client asks the shell for its register window (OpenRegisterPopup), which hands the
+// portal's "registered" message to /api/SysEntpInfo/pull-registered and reloads this page when closed; in a browser
+// it opens the portal and hands that message on itself.
 (function () {
     'use strict';
 
@@ -85,11 +88,62 @@
         }
     });
 
+    var qrImage = document.getElementById('qrImage'), qrMsg = document.getElementById('qrMessage'), qrTimer = null;
+    var qrTexts = { Pending: '请用手机端扫码登录', Scanned: '已扫码，请在手机上确认', Expired: '二维码已过期，请刷新二维码' };
+    async function qrStart() {
+        clearTimeout(qrTimer);
+        qrMsg.className = 'login-msg';
+        try {
+            var body = await (await fetch('/api/auth/qr-create', { method: 'POST', credentials: 'same-origin' })).json();
+            if (!body || !body.success) { qrMsg.textContent = (body && body.message) || '生成二维码失败'; return; }
+            qrImage.src = body.qrImageData;
+            qrPoll(body.sessionId);
+        } catch (err) {
+            qrMsg.textContent = '生成二维码失败: ' + err.message;
+        }
+    }
+    async function qrPoll(sessionId) {
+        try {
+            var body = await (await fetch('/api/auth/qr-status/' + encodeURIComponent(sessionId), { credentials: 'same-origin' })).json();
+            if (body.status === 'Confirmed') { window.location.href = '/dashboard'; return; }
+            qrMsg.textContent = qrTexts[body.status] || body.status;
+            qrMsg.className = body.status === 'Expired' ? 'login-msg' : 'login-msg ok';
+            if (body.status !== 'Expired') qrTimer = setTimeout(function () { qrPoll(sessionId); }, 2000);
+        } catch (err) {
+            qrMsg.textContent = '查询扫码状态失败: ' + err.message;
+        }
+    }
+    document.getElementById('qrRefresh').addEventListener('click', function (e) { e.preventDefault(); qrStart(); });
+    qrStart();
+
+    var totpForm = document.getElementById('totpForm'), totpMsg = document.getElementById('totpMessage');
+    totpForm.addEventListener('submit', async function (e) {
+        e.preventDefault();
+        totpMsg.className = 'login-msg';
+        try {
+            var res = await fetch('/api/auth/totp-login', {
+                method: 'POST', credentials: 'same-origin', headers: { 'Content-Type': 'application/json' },
+                body: JSON.stringify({ loginName: totpForm.loginName.value.trim(), totpCode: totpForm.totpCode.value.trim() })
+            });
+            var body = await res.json();
+            if (body && body.success) { window.location.href = '/dashboard'; return; }
+            totpMsg.textContent = (body && body.message) || ('登录失败 (HTTP ' + res.status + ')');
+        } catch (err) {
+            totpMsg.textContent = '登录失败: ' + err.message;
+        }
+    });
+
     var reg = document.getElementById('registerLink');
     var portal = (form.dataset.portal || '').replace(/\/+$/, '');
-    reg.addEventListener('click', function (e) {
+    reg.addEventListener('click', async function (e) {
         e.preventDefault();
         var url = portal + '/register?tenantId=' + encodeURIComponent(form.dataset.tenant || '') + '&machineCode=';
+        if (window.webviewBridge && window.webviewBridge.isAvailable()) {
+            var answer = JSON.parse((await window.webviewBridge.call('OpenRegisterPopup', JSON.stringify({ Url: url, TenantId: form.dataset.tenant || '' }))) || '{}');
+            var opened = answer.success && answer.payload ? JSON.parse(answer.payload) : null;
+            if (!opened || !opened.Opened) show('打开注册窗口失败: ' + ((opened && opened.Error) || answer.error || ''));
+            return;
+        }
         window.open(url, 'qwxRegister', 'width=520,height=680');
     });
     window.addEventListener('message', async function (e) {
