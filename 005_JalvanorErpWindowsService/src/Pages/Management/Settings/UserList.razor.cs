@@ -577,6 +577,12 @@ public class UserList : ComponentBase
                 cell.AddMarkupContent(245, "重置密码");
                 cell.CloseElement();
 
+                cell.OpenElement(263, "a");
+                cell.AddAttribute(264, "class", item.Row.State ? "btn-action-delete" : "btn-action-edit");
+                cell.AddAttribute(265, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnToggleState(item.Row)));
+                cell.AddContent(266, item.Row.State ? "禁用" : "启用");
+                cell.CloseElement();
+
                 cell.OpenComponent<PermView>(247);
                 cell.AddAttribute(248, "Action", "Delete");
                 cell.AddAttribute(249, "ChildContent", new RenderFragment(perm =>
@@ -736,6 +742,29 @@ public class UserList : ComponentBase
         catch (Exception ex)
         {
             await Message.Error("重置密码失败: " + ex.Message);
+        }
+    }
+
+    async Task OnToggleState(UserAccountDto row)
+    {
+        try
+        {
+            var param = ModelCreator.Create<ToggleUserStateParam>();
+            param.Id = row.Id;
+            param.State = !row.State;
+            if (await Task.Run(() => SysUserAccountDal.ToggleUserState(param)))
+            {
+                await Message.Success($"已{(param.State ? "启用" : "禁用")}「{row.UserName}」");
+                await BindingDataSource();
+            }
+            else
+            {
+                await Message.Error("操作失败");
+            }
+        }
+        catch (Exception ex)
+        {
+            await Message.Error("操作失败: " + ex.Message);
         }
     }
 
