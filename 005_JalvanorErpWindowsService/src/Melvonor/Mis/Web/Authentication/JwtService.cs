@@ -57,6 +57,7 @@ public class JwtService
             new Claim(JwtRegisteredClaimNames.Sub, username),
             new Claim(JwtRegisteredClaimNames.Jti, Guid.NewGuid().ToString()),
             new Claim("userId", userId),
+            new Claim("loginName", username),
             new Claim("tenantId", tenantId)
         };
         if (!string.IsNullOrWhiteSpace(userName))
