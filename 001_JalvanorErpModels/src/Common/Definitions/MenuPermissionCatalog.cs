@@ -104,7 +104,7 @@ public static class MenuPermissionCatalog
 
         new("Medical", "医保服务", "health_and_safety", null,
         [
-            new MenuPageDef("Medical.Settings", "医保设置", "/management/medical/settings", MenuAction.Edit),
+            new MenuPageDef("Medical.Settings", "医保设置", "/management/settings/medical-insurance", MenuAction.Edit),
             // 医保签到/考勤、刷卡交易、对账清算已补齐演示页，挂上导航避免死链
             new MenuPageDef("Medical.SignIn", "签到及药师考勤", "/management/yb/login-logout")
             ,new MenuPageDef("Medical.PosTradeArchive", "医保刷卡信息", "/management/yb/pos-trade-archive")
