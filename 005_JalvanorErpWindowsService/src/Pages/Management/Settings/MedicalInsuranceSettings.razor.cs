@@ -20,6 +20,7 @@ public class MedicalInsuranceSettings : ComponentBase
     [Inject] private ICurrentUser CurrentUser { get; set; }
     [Inject] private DatalibDal DatalibDal { get; set; }
     [Inject] private DataParamDal DataParamDal { get; set; }
+    [Inject] private YbReportConfigDal YbReportConfigDal { get; set; }
     [Inject] private AppMessageService Message { get; set; }
 
     private MedicalInsuranceForm form = new();
@@ -45,8 +46,24 @@ public class MedicalInsuranceSettings : ComponentBase
         [nameof(MedicalInsuranceForm.IsYtMedicalInstitution)] = "IsYtMedicalInstitution",
         [nameof(MedicalInsuranceForm.IsSbMedicalInstitution)] = "IsSbMedicalInstitution",
         [nameof(MedicalInsuranceForm.IsTlMedicalInstitution)] = "IsTlMedicalInstitution",
-        [nameof(MedicalInsuranceForm.Isbcydz_2103)] = "Isbcydz_2103"
+        [nameof(MedicalInsuranceForm.Isbcydz_2103)] = "Isbcydz_2103",
+        [nameof(MedicalInsuranceForm.YbReportEnabled)] = "YbReportEnabled",
+        [nameof(MedicalInsuranceForm.YbReportAutoEnabled)] = "YbReportAutoEnabled",
+        [nameof(MedicalInsuranceForm.YbReportEnableBuy)] = "YbReportEnableBuy",
+        [nameof(MedicalInsuranceForm.YbReportEnableRBuy)] = "YbReportEnableRBuy",
+        [nameof(MedicalInsuranceForm.YbReportEnableSale)] = "YbReportEnableSale",
+        [nameof(MedicalInsuranceForm.YbReportEnableRSale)] = "YbReportEnableRSale",
+        [nameof(MedicalInsuranceForm.YbReportEnableStockChange)] = "YbReportEnableStockChange",
+        [nameof(MedicalInsuranceForm.YbReportEnableFeedetail)] = "YbReportEnableFeedetail",
+        [nameof(MedicalInsuranceForm.YbReportEnableCheck)] = "YbReportEnableCheck",
+        [nameof(MedicalInsuranceForm.YbReportIntervalSeconds)] = "YbReportIntervalSeconds",
+        [nameof(MedicalInsuranceForm.YbReportStartTime)] = "YbReportStartTime"
     };
+
+    /// <summary>
+    /// The report config row the collection service's only handler (HeiLongJiangDataReportService) reads.
+    /// </summary>
+    const string ReportAreaCode = "HLJ", ReportAreaName = "黑龙江";
 
     protected override async Task OnInitializedAsync()
     {
@@ -127,6 +144,23 @@ public class MedicalInsuranceSettings : ComponentBase
             form.IsSbMedicalInstitution = paramDict.GetValueOrDefault("IsSbMedicalInstitution", "false") == "true";
             form.IsTlMedicalInstitution = paramDict.GetValueOrDefault("IsTlMedicalInstitution", "false") == "true";
             form.Isbcydz_2103 = paramDict.GetValueOrDefault("Isbcydz_2103", "false") == "true";
+            form.YbReportEnabled = paramDict.GetValueOrDefault("YbReportEnabled", "false") == "true";
+            form.YbReportAutoEnabled = paramDict.GetValueOrDefault("YbReportAutoEnabled", "false") == "true";
+            form.YbReportEnableBuy = paramDict.GetValueOrDefault("YbReportEnableBuy", "false") == "true";
+            form.YbReportEnableRBuy = paramDict.GetValueOrDefault("YbReportEnableRBuy", "false") == "true";
+            form.YbReportEnableSale = paramDict.GetValueOrDefault("YbReportEnableSale", "false") == "true";
+            form.YbReportEnableRSale = paramDict.GetValueOrDefault("YbReportEnableRSale", "false") == "true";
+            form.YbReportEnableStockChange = paramDict.GetValueOrDefault("YbReportEnableStockChange", "false") == "true";
+            form.YbReportEnableFeedetail = paramDict.GetValueOrDefault("YbReportEnableFeedetail", "false") == "true";
+            form.YbReportEnableCheck = paramDict.GetValueOrDefault("YbReportEnableCheck", "false") == "true";
+            form.YbReportIntervalSeconds = paramDict.GetValueOrDefault("YbReportIntervalSeconds", "");
+            form.YbReportStartTime = paramDict.GetValueOrDefault("YbReportStartTime", "");
+
+            var report = await YbReportConfigDal.GetByAreaAsync(ReportAreaCode);
+            form.YbReportConfigEnabled = report?.Enabled ?? false;
+            form.YbReportUrl = report?.Url ?? "";
+            form.YbReportAppSecret = report?.AppSecret ?? "";
+            form.YbReportAppServiceSign = report?.AppServiceSign ?? "";
         }
         catch (Exception ex)
         {
@@ -160,12 +194,28 @@ public class MedicalInsuranceSettings : ComponentBase
                 ["IsYtMedicalInstitution"] = form.IsYtMedicalInstitution ? "true" : "false",
                 ["IsSbMedicalInstitution"] = form.IsSbMedicalInstitution ? "true" : "false",
                 ["IsTlMedicalInstitution"] = form.IsTlMedicalInstitution ? "true" : "false",
-                ["Isbcydz_2103"] = form.Isbcydz_2103 ? "true" : "false"
+                ["Isbcydz_2103"] = form.Isbcydz_2103 ? "true" : "false",
+                ["YbReportEnabled"] = form.YbReportEnabled ? "true" : "false",
+                ["YbReportAutoEnabled"] = form.YbReportAutoEnabled ? "true" : "false",
+                ["YbReportEnableBuy"] = form.YbReportEnableBuy ? "true" : "false",
+                ["YbReportEnableRBuy"] = form.YbReportEnableRBuy ? "true" : "false",
+                ["YbReportEnableSale"] = form.YbReportEnableSale ? "true" : "false",
+                ["YbReportEnableRSale"] = form.YbReportEnableRSale ? "true" : "false",
+                ["YbReportEnableStockChange"] = form.YbReportEnableStockChange ? "true" : "false",
+                ["YbReportEnableFeedetail"] = form.YbReportEnableFeedetail ? "true" : "false",
+                ["YbReportEnableCheck"] = form.YbReportEnableCheck ? "true" : "false",
+                ["YbReportIntervalSeconds"] = form.YbReportIntervalSeconds,
+                ["YbReportStartTime"] = form.YbReportStartTime
             };
 
             // All codes go to the store in one call for the current tenant. The success message is
             // shown only if that call returns without throwing.
             await Task.Run(() => DataParamDal.BatchSaveDataParams(CurrentUser.TenantId, values));
+            await YbReportConfigDal.SaveAsync(new Models.Entites.YbReportConfigEntity
+            {
+                AreaCode = ReportAreaCode, AreaName = ReportAreaName, Enabled = form.YbReportConfigEnabled,
+                Url = form.YbReportUrl, AppSecret = form.YbReportAppSecret, AppServiceSign = form.YbReportAppServiceSign
+            });
             await Message.Success("保存成功");
         }
         catch (Exception ex)
@@ -258,16 +308,35 @@ public class MedicalInsuranceSettings : ComponentBase
             AddCheckbox(fields, 3, "门诊统筹", form.Isbcydz_2103, v => form.Isbcydz_2103 = v, () => form.Isbcydz_2103);
         });
 
-        builder.OpenElement(5, "div");
-        builder.AddAttribute(6, "class", "flex justify-center gap-4");
-        builder.OpenComponent<Button>(7);
-        builder.AddAttribute(8, "Type", "primary");
-        builder.AddAttribute(9, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnSaveClick));
-        builder.AddAttribute(10, "ChildContent", (RenderFragment)(b => b.AddContent(0, "保存")));
+        AddSection(builder, 5, "进销存上报（" + ReportAreaName + "）", "grid grid-cols-3 gap-4", fields =>
+        {
+            AddCheckbox(fields, 0, "上报总开关", form.YbReportEnabled, v => form.YbReportEnabled = v, () => form.YbReportEnabled);
+            AddCheckbox(fields, 1, "自动上报", form.YbReportAutoEnabled, v => form.YbReportAutoEnabled = v, () => form.YbReportAutoEnabled);
+            AddCheckbox(fields, 2, "启用上报参数", form.YbReportConfigEnabled, v => form.YbReportConfigEnabled = v, () => form.YbReportConfigEnabled);
+            AddCheckbox(fields, 3, "采购入库", form.YbReportEnableBuy, v => form.YbReportEnableBuy = v, () => form.YbReportEnableBuy);
+            AddCheckbox(fields, 4, "采购退出", form.YbReportEnableRBuy, v => form.YbReportEnableRBuy = v, () => form.YbReportEnableRBuy);
+            AddCheckbox(fields, 5, "销售", form.YbReportEnableSale, v => form.YbReportEnableSale = v, () => form.YbReportEnableSale);
+            AddCheckbox(fields, 6, "销售退入", form.YbReportEnableRSale, v => form.YbReportEnableRSale = v, () => form.YbReportEnableRSale);
+            AddCheckbox(fields, 7, "库存变更", form.YbReportEnableStockChange, v => form.YbReportEnableStockChange = v, () => form.YbReportEnableStockChange);
+            AddCheckbox(fields, 8, "费用明细", form.YbReportEnableFeedetail, v => form.YbReportEnableFeedetail = v, () => form.YbReportEnableFeedetail);
+            AddCheckbox(fields, 9, "盘点", form.YbReportEnableCheck, v => form.YbReportEnableCheck = v, () => form.YbReportEnableCheck);
+            AddTextInput(fields, 10, "上报接口地址", "请输入上报接口地址", form.YbReportUrl, v => form.YbReportUrl = v, () => form.YbReportUrl);
+            AddTextInput(fields, 11, "商户秘钥", "请输入商户秘钥", form.YbReportAppSecret, v => form.YbReportAppSecret = v, () => form.YbReportAppSecret, isPassword: true);
+            AddTextInput(fields, 12, "签名私钥", "SM2私钥，可不填", form.YbReportAppServiceSign, v => form.YbReportAppServiceSign = v, () => form.YbReportAppServiceSign, isPassword: true);
+            AddTextInput(fields, 13, "定时上报间隔（秒）", "最小60秒", form.YbReportIntervalSeconds, v => form.YbReportIntervalSeconds = v, () => form.YbReportIntervalSeconds);
+            AddTextInput(fields, 14, "上报起始时间", "yyyy-MM-dd HH:mm:ss，空为不限制", form.YbReportStartTime, v => form.YbReportStartTime = v, () => form.YbReportStartTime);
+        });
+
+        builder.OpenElement(6, "div");
+        builder.AddAttribute(7, "class", "flex justify-center gap-4");
+        builder.OpenComponent<Button>(8);
+        builder.AddAttribute(9, "Type", "primary");
+        builder.AddAttribute(10, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnSaveClick));
+        builder.AddAttribute(11, "ChildContent", (RenderFragment)(b => b.AddContent(0, "保存")));
         builder.CloseComponent();
-        builder.OpenComponent<Button>(11);
-        builder.AddAttribute(12, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnResetClick));
-        builder.AddAttribute(13, "ChildContent", (RenderFragment)(b => b.AddContent(0, "重置")));
+        builder.OpenComponent<Button>(12);
+        builder.AddAttribute(13, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnResetClick));
+        builder.AddAttribute(14, "ChildContent", (RenderFragment)(b => b.AddContent(0, "重置")));
         builder.CloseComponent();
         builder.CloseElement();
     }
@@ -420,5 +489,20 @@ public class MedicalInsuranceSettings : ComponentBase
         public bool IsUseMixedSettle { get; set; }
         public bool Isbcydz_2103 { get; set; }
         public string YbAreaName { get; set; } = "";
+        public bool YbReportEnabled { get; set; }
+        public bool YbReportAutoEnabled { get; set; }
+        public bool YbReportEnableBuy { get; set; }
+        public bool YbReportEnableRBuy { get; set; }
+        public bool YbReportEnableSale { get; set; }
+        public bool YbReportEnableRSale { get; set; }
+        public bool YbReportEnableStockChange { get; set; }
+        public bool YbReportEnableFeedetail { get; set; }
+        public bool YbReportEnableCheck { get; set; }
+        public string YbReportIntervalSeconds { get; set; } = "";
+        public string YbReportStartTime { get; set; } = "";
+        public bool YbReportConfigEnabled { get; set; }
+        public string YbReportUrl { get; set; } = "";
+        public string YbReportAppSecret { get; set; } = "";
+        public string YbReportAppServiceSign { get; set; } = "";
     }
 }
