@@ -1,3 +1,4 @@
+using Jalvanor.Erp.CommonUtils.Ai;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Dtos;
@@ -103,6 +104,12 @@ public partial class SupplierEdit
         {
             await Message.Warning("供货商名称不能为空！");
             return;
+        }
+
+        // A blank short code is filled with the name's pinyin initials, as the goods page does; a typed one is kept.
+        if (string.IsNullOrWhiteSpace(SupplierForm.SupplierDoCode))
+        {
+            SupplierForm.SupplierDoCode = PinyinHelper.GetFirstLetters(SupplierForm.SupplierName, 16);
         }
 
         if (string.IsNullOrWhiteSpace(SupplierForm.SupplierCode))
