@@ -364,6 +364,7 @@ namespace Melvonor.Mis.Web
             services.AddScoped<IDataImportProvider, PurchaseMainImportProvider>();
             services.AddScoped<IDataImportProvider, SaleDetailImportProvider>();
             services.AddScoped<IDataImportProvider, SaleMainImportProvider>();
+            services.AddScoped<IDataImportProvider, SupplierImportProvider>();
             services.AddScoped<DataPortProviderRegistry>();
             services.AddScoped<DataSourceManagerService>();
             services.AddSingleton<DataPortCryptoService>();
