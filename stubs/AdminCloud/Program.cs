@@ -4,6 +4,8 @@
 // with their image addresses (POST /drug) and files (POST /files/{name}, served again at GET /files/{name}). It answers the
 // program's calls from that store in the admin's { code, error, data } wrapper: /api/import-template/list,
 // /api/poster-template/list and /detail, /api/drug/search-yaojian, match-yaojian, match-image and match-yaojian-batch.
+// The Huifu merchant onboarding (/api/huifu-merchant/*) reports the shop as not open and refuses to apply or to hand out
+// credentials: no merchant is ever opened.
 using System.Collections.Concurrent;
 
 var port = args.Where(a => a.StartsWith("--port=")).Select(a => int.Parse(a["--port=".Length..])).LastOrDefault(5399);
@@ -43,6 +45,11 @@ app.MapGet("/api/poster-template/list", (string? sceneType) =>
 app.MapGet("/api/poster-template/detail", (Guid id) => posters.TryGetValue(id, out var p)
     ? Ok(new { p.Id, p.Name, p.CanvasWidth, p.CanvasHeight, p.TemplateJson, DynamicFields = p.DynamicFields ?? new() })
     : Results.Json(new { code = 404, error = "模板不存在", data = (object?)null }));
+
+IResult Refuse(string error) => Results.Json(new { code = 403, error, data = (object?)null }, statusCode: 403);
+app.MapPost("/api/huifu-merchant/status", () => Ok(new { canTrade = false }));
+app.MapPost("/api/huifu-merchant/apply", () => Refuse("线上收款开通服务不可用（云端管理服务的替身不办理商户进件）"));
+app.MapPost("/api/huifu-merchant/credentials", () => Refuse("线上收款尚未开通，无法下发收款参数"));
 
 app.MapGet("/api/drug/search-yaojian", (string? name, string? aprvno, string? factory, int? pageIndex, int? pageSize) =>
 {

@@ -1,8 +1,7 @@
 // Stand-in for the payment gateway (outside service, can't be had): the Huifu gateway (`https://api.huifu.com`, the
-// 网关地址 of 系统设置 → 聚合支付) and the Huifu merchant onboarding of the cloud admin (`QWX_ADMIN_CLOUD_URL`,
-// /api/huifu-merchant/*). Every trade call (pay, query, close, refund, refund query, bill query) answers
-// trans_stat "P" (processing: nothing is ever paid or refunded); onboarding reports the merchant as not open and
-// refuses to apply or to hand out credentials. Replies are signed with a key pair made in memory at start; its public
+// 网关地址 of 系统设置 → 聚合支付). Every trade call (pay, query, close, refund, refund query, bill query) answers
+// trans_stat "P" (processing: nothing is ever paid or refunded). The merchant onboarding is the cloud admin's
+// (stubs/AdminCloud). Replies are signed with a key pair made in memory at start; its public
 // half (GET /public-key) is what the settings page's 汇付公钥 must hold for the replies to verify.
 // Listens on 127.0.0.1 (--port=, default 5395).
 using System.Security.Cryptography;
@@ -17,11 +16,6 @@ var app = builder.Build();
 using var key = RSA.Create(2048);
 
 app.MapGet("/public-key", () => Convert.ToBase64String(key.ExportSubjectPublicKeyInfo()));
-
-IResult Refuse(string error) => Results.Json(new { code = 403, error, data = (object?)null }, statusCode: 403);
-app.MapPost("/api/huifu-merchant/status", () => Results.Json(new { code = 200, error = (string?)null, data = new { canTrade = false } }));
-app.MapPost("/api/huifu-merchant/apply", () => Refuse("线上收款开通服务不可用（云端管理服务的替身不办理商户进件）"));
-app.MapPost("/api/huifu-merchant/credentials", () => Refuse("线上收款尚未开通，无法下发收款参数"));
 
 app.MapPost("/{**path}", async (HttpRequest request) =>
 {
