@@ -160,8 +160,9 @@ namespace Jalvanor.Erp.Windows.Service.Services
             if (string.IsNullOrWhiteSpace(templateJson))
                 throw new InvalidOperationException("模板 JSON 为空，无法出图。");
 
-            string webRoot = WebHostEnv.WebRootPath ?? string.Empty;
-            string renderHtmlPath = Path.Combine(webRoot, "poster-render.html");
+            // Through the web root's file provider: from the build output it is the project's wwwroot (static web
+            // assets), after publish the published one.
+            string renderHtmlPath = WebHostEnv.WebRootFileProvider.GetFileInfo("poster-render.html").PhysicalPath ?? string.Empty;
             if (!File.Exists(renderHtmlPath))
                 throw new InvalidOperationException("缺少渲染页 wwwroot/poster-render.html，请确认发布包完整。");
 
