@@ -95,15 +95,18 @@ public class DbBackupService
         }
     }
 
-    /// <summary>扫描备份目录，为没有记录的备份文件补登一条记录；返回补登条数。</summary>
+    /// <summary>扫描备份目录，为没有记录的本库备份文件（当前库名_yyyyMMddHHmmss.zip）补登一条记录；返回补登条数。</summary>
     public int ReconcileMissingRecords(string tenantId)
     {
         if (!Directory.Exists(BackupDirectory)) return 0;
         var known = BackupDal.GetAllFilePaths();
+        var database = GetDatabaseName();
         var added = 0;
-        foreach (var file in Directory.GetFiles(BackupDirectory, "*.zip"))
+        foreach (var file in Directory.GetFiles(BackupDirectory, database + "_*.zip"))
         {
-            if (known.Contains(file)) continue;
+            // The stamp keeps out another database whose name starts with this one's (qwx_h5_… beside qwx_…).
+            if (known.Contains(file) || !DateTime.TryParseExact(Path.GetFileNameWithoutExtension(file)[(database.Length + 1)..],
+                    "yyyyMMddHHmmss", null, System.Globalization.DateTimeStyles.None, out _)) continue;
             var info = new FileInfo(file);
             BackupDal.InsertRecord(new DbBackupRecordEntity
             {
