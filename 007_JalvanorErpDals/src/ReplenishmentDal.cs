@@ -239,12 +239,17 @@ namespace Jalvanor.Erp.Dals
                 .GroupBy(d => d.GoodCode ?? string.Empty)
                 .ToDictionary(g => g.Key, g => g.Sum(d => d.PurchaseQuantity));
 
-            // 最近一次进货的批次给出供货商
+            // 最近一次进货的批次给出供货商；批次不存供货商名称，按 SupplierId 取供货商资料的名称
             var lastSupplier = Uow.Orm.Select<GoodsBatchEntity>()
                 .Where(b => b.TenantId == tenantId && b.IsDeleted == false && b.LastBuyinTime != null)
-                .ToList(b => new { b.GoodCode, b.SupplierId, b.SupplierName, b.LastBuyinTime })
+                .ToList(b => new { b.GoodCode, b.SupplierId, b.LastBuyinTime })
                 .GroupBy(b => b.GoodCode ?? string.Empty)
                 .ToDictionary(g => g.Key, g => g.OrderByDescending(b => b.LastBuyinTime).First());
+            var supplierIds = lastSupplier.Values.Select(b => b.SupplierId).Where(id => !string.IsNullOrEmpty(id)).Distinct().ToList();
+            var supplierNames = supplierIds.Count == 0 ? new Dictionary<string, string>() : Uow.Orm.Select<SupplierEntity>()
+                .Where(s => s.TenantId == tenantId && supplierIds.Contains(s.Id.ToString()))
+                .ToList(s => new { Id = s.Id.ToString(), s.SupplierName })
+                .ToDictionary(s => s.Id, s => s.SupplierName, StringComparer.OrdinalIgnoreCase);
 
             var result = new List<ReplenishmentSuggestionDto>();
             foreach (var g in goods)
@@ -288,7 +293,7 @@ namespace Jalvanor.Erp.Dals
                     EstimatedCost = suggested * g.LastBuyinPrice,
                     Urgency = urgency,
                     LastSupplierId = supplier?.SupplierId,
-                    LastSupplierName = supplier?.SupplierName,
+                    LastSupplierName = supplier?.SupplierId != null && supplierNames.TryGetValue(supplier.SupplierId, out var supplierName) ? supplierName : null,
                 });
             }
             return onlyNeedOrder ? result.Where(d => d.SuggestedOrderQty > 0) : result;
