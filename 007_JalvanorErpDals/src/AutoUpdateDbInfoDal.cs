@@ -10,7 +10,7 @@ using System.Text;
 namespace Jalvanor.Erp.Dals
 {
     /// <summary>
-    /// 数据库自动升级：同步表结构，并补齐新库可用所需的基础数据（系统信息、数据字典、权限、内置角色、管理员）。
+    /// 数据库自动升级：同步表结构，并补齐新库可用所需的基础数据（系统信息、数据字典、打印模板设置、权限、内置角色、管理员）。
     /// 每一项只在缺失时写入，可重复执行。
     /// </summary>
     public class AutoUpdateDbInfoDal : BaseDal
@@ -90,6 +90,7 @@ namespace Jalvanor.Erp.Dals
             DbConstDefinitionDataParam.TenantId = tenantId;
             ConstDefinitionPermission.TenantId = tenantId;
             ConstDefinitionPrintTemplateAlicas.TenantId = tenantId;
+            DbConstDefinitionDefault.TenantId = tenantId;
 
             // 数据字典：内置条目（固定 Id）
             var datalibs = typeof(DbConstDefinitionDatalib).GetProperties(BindingFlags.Public | BindingFlags.Static)
@@ -113,6 +114,19 @@ namespace Jalvanor.Erp.Dals
                 d.TenantId = tenantId;
                 d.CreationTime = DateTime.Now;
                 Orm.Insert(d).ExecuteAffrows();
+            }
+
+            // 打印模板设置：内置条目（固定 Id）；模板文件随桌面端发布（Resources/ReportTemplates）
+            var templates = typeof(DbConstDefinitionDefault).GetProperties(BindingFlags.Public | BindingFlags.Static)
+                .Where(p => p.PropertyType == typeof(PrintTemplateSettingEntity))
+                .Select(p => (PrintTemplateSettingEntity)p.GetValue(null))
+                .ToList();
+            var templateIds = templates.Select(t => t.Id).ToList();
+            var haveTemplates = Orm.Select<PrintTemplateSettingEntity>().Where(it => templateIds.Contains(it.Id)).ToList(it => it.Id);
+            foreach (var t in templates.Where(t => !haveTemplates.Contains(t.Id)))
+            {
+                t.CreationTime = DateTime.Now;
+                Orm.Insert(t).ExecuteAffrows();
             }
 
             // 权限：由菜单目录生成，Id 由 Code 派生
