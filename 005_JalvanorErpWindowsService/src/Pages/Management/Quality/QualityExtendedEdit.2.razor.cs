@@ -474,8 +474,9 @@ public partial class QualityExtendedEdit : ComponentBase
                 case "staff-exam":
                     if (!isEdit) bodycheckEntity.Id = Guid.NewGuid();
                     // The health-check record is saved through its own data class with the DTO,
-                    // without mapping to an entity and without the isEdit flag.
-                    await Task.Run(() => GspBodycheckDal.Create(new Jalvanor.Erp.Models.Params.Common.BaseParam<Jalvanor.Erp.Models.Dtos.GspBodycheckDto> { Model = bodycheckEntity }));
+                    // without mapping to an entity and without the isEdit flag; that class sets the
+                    // row's tenant from the parameter, so the signed-in user's tenant goes with it.
+                    await Task.Run(() => GspBodycheckDal.Create(new Jalvanor.Erp.Models.Params.Common.BaseParam<Jalvanor.Erp.Models.Dtos.GspBodycheckDto> { TenantId = CurrentUser.TenantId, Model = bodycheckEntity }));
                     break;
                 case "receiving-record":
                     if (!isEdit) receivingEntity.Id = Guid.NewGuid();
