@@ -1,0 +1,59 @@
+using Bunit;
+using Bunit.TestDoubles;
+using Jalvanor.Erp.Dals;
+using Jalvanor.Erp.Models.Common.Interfaces;
+using Jalvanor.Erp.Models.Params.Common;
+using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Jalvanor.Erp.Windows.Service.Pages.Management.Quality;
+using Jalvanor.Erp.Windows.Service.Services.SystemContext;
+using Melvonor.Mis.Web;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Jalvanor.Erp.Tests.Areas.Quality;
+
+/// <summary>QualityExtendedEdit (issue 30) rendered in the services RunNormalMode registers, filled in and saved as a user does.</summary>
+[Collection("SalesSideDb")]
+public sealed class QualityExtendedEditPageTests : BunitContext
+{
+    private readonly SalesSideDb db;
+
+    public QualityExtendedEditPageTests(SalesSideDb db)
+    {
+        this.db = db;
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        Program.AddNormalModeServices(Services, new ConfigurationBuilder().Build());
+        Services.AddSingleton<NavigationManager>(new BunitNavigationManager(this)).AddSingleton(JSInterop.JSRuntime)
+            .AddSingleton(Microsoft.AspNetCore.Builder.WebApplication.CreateBuilder().Environment).AddSingleton<ICurrentUser>(db.User);
+        ((HostedSystemContext)Services.GetRequiredService<ISystemContext>()).Refresh();
+    }
+
+    /// <summary>A staff medical check (员工体检记录's 新增, then 编辑): saved under the user's tenant, so the list shows it, and loaded back into the form.</summary>
+    [Fact]
+    public async Task A_medical_check_entered_on_the_page_is_listed_and_opens_again_for_edit()
+    {
+        var nav = Services.GetRequiredService<NavigationManager>();
+        AngleSharp.Dom.IElement Field(IRenderedComponent<QualityExtendedEdit> page, string label, string tag = "input") =>
+            page.FindAll(".edit-field").Single(f => f.QuerySelector("label")?.TextContent == label).QuerySelector(tag)!;
+        void Type(IRenderedComponent<QualityExtendedEdit> page, string label, string text) { Field(page, label).Input(text); Field(page, label).Change(text); }
+        var hospital = "市人民医院" + Guid.NewGuid().ToString("N")[..6];
+
+        nav.NavigateTo("/management/quality/staff-medical/edit");
+        var page = Render<QualityExtendedEdit>();
+        Type(page, "医院", hospital);
+        page.FindAll("button").Single(b => b.TextContent == "化验及辅助检查").Click();
+        Type(page, "乙型肝炎", "阴性");
+        await page.FindAll("button").Single(b => b.TextContent.Trim() == "保存").ClickAsync(new());
+        Assert.EndsWith("/management/quality/staff-medical", nav.Uri);
+
+        var saved = Assert.Single(Services.GetRequiredService<GspBodycheckDal>().GetGspBodycheckList(new BaseGetParam { TenantId = db.TenantId }).Values, c => c.Hospital == hospital);
+        Assert.Equal("阴性", saved.HBsAg);
+
+        nav.NavigateTo($"/management/quality/staff-medical/edit/{saved.Id}");
+        var edit = Render<QualityExtendedEdit>(p => p.Add(e => e.Id, saved.Id.ToString()));
+        edit.WaitForAssertion(() => Assert.Equal(hospital, Field(edit, "医院").GetAttribute("value")));
+        Assert.Contains("编辑员工体检记录", edit.Markup);
+    }
+}
