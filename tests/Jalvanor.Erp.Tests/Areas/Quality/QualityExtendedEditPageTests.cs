@@ -42,6 +42,7 @@ public sealed class QualityExtendedEditPageTests : BunitContext
 
         nav.NavigateTo("/management/quality/staff-medical/edit");
         var page = Render<QualityExtendedEdit>();
+        page.WaitForAssertion(() => Field(page, "医院"));
         Type(page, "医院", hospital);
         page.FindAll("button").Single(b => b.TextContent == "化验及辅助检查").Click();
         Type(page, "乙型肝炎", "阴性");
