@@ -151,7 +151,7 @@ namespace Jalvanor.Erp.Dals
 
         /// <summary>
         /// Pages the batch query and fills each row from its goods record first, then from the batch
-        /// (the batch's Id, supplier, dates, stock and prices win).
+        /// (the batch's Id, supplier, dates, stock and prices win); the trading unit follows the batch's split flag.
         /// </summary>
         private PageList<GoodsBatchDto> ToBatchPage(FreeSql.ISelect<GoodsBatchEntity> query, BaseGetParam input)
         {
@@ -162,8 +162,9 @@ namespace Jalvanor.Erp.Dals
                 .GroupBy(x => x.GoodCode).ToDictionary(g => g.Key, g => g.First());
             var list = batches.Select(b =>
             {
-                var dto = goods.TryGetValue(b.GoodCode, out var g) ? g.Adapt<GoodsBatchDto>() : new GoodsBatchDto();
-                return b.Adapt(dto, BatchOverGoods);
+                var dto = b.Adapt(goods.TryGetValue(b.GoodCode, out var g) ? g.Adapt<GoodsBatchDto>() : new GoodsBatchDto(), BatchOverGoods);
+                dto.GoodsUnit = (b.IsChaiLing ? g?.ChaiLingUnit : g?.Unit) ?? string.Empty; // 交易单位: the goods' unit, the split unit for a split pack
+                return dto;
             }).ToList();
             return new PageList<GoodsBatchDto>(list, input) { TotalCount = total };
         }
