@@ -227,7 +227,13 @@ namespace Jalvanor.Erp.Dals
         public void SaveOrUpdate(BatchShelfRelationEntity entity)
         {
             // The tenant comes from entity.TenantId rather than UseTenant, so the caller must set
-            // it. Goods, batch and shelf together form the uniqueness key.
+            // it. An edited row (BatchShelfManage's 编辑, which may move the batch to another shelf)
+            // is updated whole by its id; otherwise goods, batch and shelf together form the key.
+            if (Orm.Select<BatchShelfRelationEntity>().Any(a => a.Id == entity.Id && a.IsDeleted == false && a.TenantId == entity.TenantId))
+            {
+                Update(entity);
+                return;
+            }
             var existing = Orm.Select<BatchShelfRelationEntity>()
                 .Where(a => a.IsDeleted == false &&
                             a.TenantId == entity.TenantId &&
