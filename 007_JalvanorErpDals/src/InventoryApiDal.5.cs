@@ -169,6 +169,8 @@ namespace Jalvanor.Erp.Dals
             foreach (var entity in detailEntities)
             {
                 var dto = entity.Adapt<InventoryDetailDto>();
+                // The entity's Quantity is the difference, which Adapt wrote over the DTO's Quantity, an alias of AfterQuantity.
+                dto.AfterQuantity = entity.AfterQuantity;
 
                 // 默认值兜底
                 if (dto.Round <= 0) dto.Round = 1;
