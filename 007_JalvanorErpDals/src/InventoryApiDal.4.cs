@@ -129,17 +129,38 @@ namespace Jalvanor.Erp.Dals
         }
 
         /// <summary>
+        /// 重新同步批次库存：盘点单的商品级明细（无批号，手机端全盘与 InventoryFullExpansionJob 所写）换成这些商品
+        /// 现有库存的批次明细，如 CreateCheck 所展开（未盘）；无库存商品的商品级明细随之去掉。返回替换掉的行数。
+        /// </summary>
+        public int ResyncCheckBatches(Guid id)
+        {
+            var main = Orm.Select<TradeInventoryMainEntity>().Where(m => m.Id == id).First();
+            var codes = Orm.Select<TradeInventoryDetailEntity>()
+                .Where(d => d.OrderNo == main.OrderNo && d.TenantId == main.TenantId && d.IsDeleted == false && (d.BatchNo ?? string.Empty) == string.Empty)
+                .ToList(d => d.GoodCode);
+            if (codes.Count == 0) return 0;
+            Orm.Delete<TradeInventoryDetailEntity>().Where(d => d.OrderNo == main.OrderNo && d.TenantId == main.TenantId && (d.BatchNo ?? string.Empty) == string.Empty)
+                .WithTransaction(ActiveTransaction).ExecuteAffrows();
+            ExpandInventoryDetails(main.OrderNo, main.InventoryRound, main.TenantId, main.InventoryType, null, null, false, codes);
+            return codes.Count;
+        }
+
+        /// <summary>
         /// 展开盘点明细：从批次库存查询符合条件的商品，写入 tb_trade_inventory_detail
         /// </summary>
         private void ExpandInventoryDetails(
             string orderNo, int round, string tenantId,
             string inventoryType, string? categoryFilter, string? cycleStrategy,
-            bool includeZeroStock)
+            bool includeZeroStock, List<string>? goodCodes = null)
         {
             ISelect<GoodsBatchEntity, GoodsBaseinfoEntity> query = Orm.Select<GoodsBatchEntity>()
                 .From<GoodsBaseinfoEntity>()
                 .LeftJoin((b, gb) => b.GoodCode == gb.GoodCode)
                 .Where((b, gb) => b.IsDeleted == false && b.TenantId == tenantId);
+            if (goodCodes != null)
+            {
+                query = query.Where((b, gb) => goodCodes.Contains(b.GoodCode));
+            }
 
             // 不含零库存时只展开有库存的批次
             if (!includeZeroStock)

@@ -637,6 +637,24 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
             StateHasChanged();
         }
 
+        /// <summary>重新同步批次库存（审核时批次库存校验失败所指的一步）：商品级明细（无批号）换成这些商品现有库存的批次明细，
+        /// 如新建盘点单所展开，随即存入盘点单；换上的批次需重新盘点。</summary>
+        private async Task OnResyncBatchClick()
+        {
+            if (!Guid.TryParse(Id, out var id)) return;
+            if (await ConfirmSvc.Show("把商品级明细（无批号）换成这些商品现有库存的批次明细？\n换上的批次需重新盘点，无库存商品的商品级明细将去掉。", "重新同步批次库存", ConfirmButtons.YesNo) != ConfirmResult.Yes) return;
+            try
+            {
+                var n = await Task.Run(() => InventoryApiDal.ResyncCheckBatches(id));
+                await Message.Success($"已把 {n} 行商品级明细同步为批次明细");
+                await LoadData();
+            }
+            catch (Exception ex)
+            {
+                await Message.Error("同步失败: " + ex.Message);
+            }
+        }
+
         /// <summary>盲盘开关：开启后账面数量/成本价/盘盈亏统一脱敏，防止照抄账面。不调保存。</summary>
         private bool vBlind;
         private void OnBlindToggle()
