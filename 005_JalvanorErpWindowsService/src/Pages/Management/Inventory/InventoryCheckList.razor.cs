@@ -77,6 +77,7 @@ public partial class InventoryCheckList
     private static bool IsOpen(TradeInventoryMainEntity row) =>
         row.AuditStatus != AuditStatus.Approved && row.InventoryStatus != InventoryStatus.Cancelled;
 
+    /// <summary>未审核、未取消的盘点单的盘点进度。</summary>
     private static string StatusName(InventoryStatus status) => status switch
     {
         InventoryStatus.Draft => "未开始",
@@ -84,9 +85,6 @@ public partial class InventoryCheckList
         InventoryStatus.Locked => "暂停",
         InventoryStatus.Submitted => "盘点结束",
         InventoryStatus.WaitingRecount => "待复盘",
-        InventoryStatus.Approved => "已审核",
-        InventoryStatus.Completed => "已完成",
-        InventoryStatus.Cancelled => "已取消",
         _ => status.ToString()
     };
 
