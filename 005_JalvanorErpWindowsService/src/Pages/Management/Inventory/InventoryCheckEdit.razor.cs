@@ -537,6 +537,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
                 BatchNo = batch.BatchNo ?? string.Empty,
                 IsChaiLing = batch.IsChaiLing,
                 TradingUnit = batch.GoodsUnit ?? string.Empty,  // 交易单位来自批次 GoodsUnit
+                GoodsUnit = batch.GoodsUnit,  // 表格「单位」列所读
                 SupplierId = batch.SupplierId,
                 SupplierName = batch.SupplierName,
                 MftDate = batch.MftDate,
