@@ -45,6 +45,7 @@ public sealed class QualityExtendedEditPageTests : BunitContext
         page.WaitForAssertion(() => Field(page, "医院"));
         Type(page, "医院", hospital);
         page.FindAll("button").Single(b => b.TextContent == "化验及辅助检查").Click();
+        page.WaitForAssertion(() => Field(page, "乙型肝炎"));
         Type(page, "乙型肝炎", "阴性");
         await page.FindAll("button").Single(b => b.TextContent.Trim() == "保存").ClickAsync(new());
         Assert.EndsWith("/management/quality/staff-medical", nav.Uri);
