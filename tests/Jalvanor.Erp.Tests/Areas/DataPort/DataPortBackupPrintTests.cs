@@ -62,28 +62,32 @@ public class DataPortBackupPrintTests(SalesSideDb db)
             new CloudImportTemplateApi(new AdminDrugMatchApi(http, NullLogger<AdminDrugMatchApi>.Instance)));
     }
 
+    /// <summary>The template the import page offers for download, filled in as a user would (row, header, value), then parsed and imported.</summary>
+    internal static async Task<ImportBatchResult> ImportFilledTemplateAsync(DataImportService service, string targetType, string fileName, params (int row, string header, string value)[] cells)
+    {
+        using var book = new XLWorkbook(new MemoryStream(service.BuildTemplate(targetType)));
+        var sheet = book.Worksheet(1);
+        var headers = sheet.Row(1).CellsUsed().ToDictionary(c => c.GetString().Trim('*', ' '), c => c.Address.ColumnNumber);
+        foreach (var (row, header, value) in cells) sheet.Cell(row, headers[header]).Value = value;
+        var file = new MemoryStream();
+        book.SaveAs(file);
+        file.Position = 0;
+
+        var parsed = await service.ParseAsync(file, targetType, fileName);
+        return await service.ExecuteAsync(new DataImportService.ImportRequest
+        {
+            TargetType = targetType, FileName = fileName, FileHash = parsed.FileHash, FileSize = parsed.FileSize,
+            Headers = parsed.Headers, Rows = parsed.Rows, Mapping = parsed.AutoMapping, Strategy = ImportConflictStrategy.UpsertSkip
+        });
+    }
+
     [Fact]
     public async Task A_goods_excel_is_imported_listed_in_the_history_and_reverted()
     {
         var service = ImportService();
         var code = Random.Shared.Next(100000, 999999).ToString();
-        // The template the page offers for download, filled in as a user would.
-        using var book = new XLWorkbook(new MemoryStream(service.BuildTemplate(ImportTargetType.Goods)));
-        var sheet = book.Worksheet(1);
-        var headers = sheet.Row(1).CellsUsed().ToDictionary(c => c.GetString().Trim('*', ' '), c => c.Address.ColumnNumber);
-        sheet.Cell(2, headers["商品编码"]).Value = code;
-        sheet.Cell(2, headers["商品名称"]).Value = "阿莫西林胶囊";
-        sheet.Cell(2, headers["主单位"]).Value = "盒";
-        var file = new MemoryStream();
-        book.SaveAs(file);
-        file.Position = 0;
 
-        var parsed = await service.ParseAsync(file, ImportTargetType.Goods, "goods.xlsx");
-        var result = await service.ExecuteAsync(new DataImportService.ImportRequest
-        {
-            TargetType = ImportTargetType.Goods, FileName = "goods.xlsx", FileHash = parsed.FileHash, FileSize = parsed.FileSize,
-            Headers = parsed.Headers, Rows = parsed.Rows, Mapping = parsed.AutoMapping, Strategy = ImportConflictStrategy.UpsertSkip
-        });
+        var result = await ImportFilledTemplateAsync(service, ImportTargetType.Goods, "goods.xlsx", (2, "商品编码", code), (2, "商品名称", "阿莫西林胶囊"), (2, "主单位", "盒"));
         Assert.Equal(1, result.SuccessCount);
         Assert.True(fsql.Select<GoodsBaseinfoEntity>().Any(g => g.GoodCode == code && g.TenantId == db.TenantId));
 

@@ -1,16 +1,23 @@
+using System.Reflection;
 using Jalvanor.Erp.Blls;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Repository;
 using Jalvanor.Erp.Models;
+using Jalvanor.Erp.Models.Common.DataPort;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Models.Params.Common;
+using Jalvanor.Erp.Tests.Areas.DataPort;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Windows.Service.Controllers.Mobile;
+using Jalvanor.Erp.Windows.Service.Pages.Management.Supplier;
+using Jalvanor.Erp.Windows.Service.Services;
+using Jalvanor.Erp.Windows.Service.Services.DataPort;
 using Melvonor.Mis.Web;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -20,8 +27,8 @@ namespace Jalvanor.Erp.Tests.Areas.GoodsSuppliers;
 
 /// <summary>
 /// Goods, warehouses/shelves and suppliers, through the DALs their pages call (GoodsEditQita, GoodsList, GoodsFirstApproval,
-/// WarehouseManage, BatchShelfManage, SupplierEdit, SupplierFirstApproval*) and the mobile goods API, as RunNormalMode's
-/// container hands them out.
+/// WarehouseManage, BatchShelfManage, SupplierEdit, SupplierFirstApproval*), the import wizard's service (供货商资料) and the
+/// mobile goods API, as RunNormalMode's container hands them out.
 /// </summary>
 [Collection("SalesSideDb")]
 public sealed class GoodsWarehouseSupplierTests : IDisposable
@@ -47,6 +54,12 @@ public sealed class GoodsWarehouseSupplierTests : IDisposable
     }
 
     private T Get<T>() where T : notnull => scope.ServiceProvider.GetRequiredService<T>();
+
+    private sealed class Navigation : NavigationManager
+    {
+        public Navigation() => Initialize("http://127.0.0.1/", "http://127.0.0.1/management/supplier/edit");
+        protected override void NavigateToCore(string uri, NavigationOptions options) => Uri = ToAbsoluteUri(uri).ToString();
+    }
 
     [Fact]
     public void Goods_CreatedByTheEditPage_IsFoundByItsPinyinCode_CountedByType_AndFirstApproved()
@@ -193,5 +206,42 @@ public sealed class GoodsWarehouseSupplierTests : IDisposable
         Assert.Equal((150m, 2, 30m, 120m, 40m, 80m, 1), (row.BuyinTotal, row.BuyinCount, row.ReturnTotal, row.NetPayable, row.PaidAmount, row.UnpaidAmount, row.Status));
         Assert.Equal((1L, 80m), (total, sum.TotalUnpaid));
         Assert.Empty(dal.GetReconciliationList(db.TenantId, "九州", 3, DateTime.Today.AddDays(-30), DateTime.Now.AddMinutes(1), 1, 20).Items);
+    }
+
+    [Fact]
+    public async Task A_supplier_file_imports_the_good_row_and_refuses_the_row_without_a_name()
+    {
+        // The wizard's template for 供货商资料: a good row, and a row without the name.
+        var result = await DataPortBackupPrintTests.ImportFilledTemplateAsync(Get<DataImportService>(), ImportTargetType.Supplier, "suppliers.xlsx",
+            (2, "供货商编码", "I0001"), (2, "供货商名称", "上药控股有限公司"), (2, "企业联系电话", "021-12345678"), (3, "供货商编码", "I0002"));
+
+        Assert.Equal((1, 1), (result.SuccessCount, result.FailedCount));
+        Assert.Contains("供货商名称", result.Rows.Single(r => r.Status == ImportRowStatus.Failed).ErrorMessage);
+        // The supplier list page finds it.
+        var listed = Assert.Single(Get<SupplierDal>().GetSupplierList(new GetSupplierParam { TenantId = db.TenantId, Keyword = "上药控股", PagerInfo = new PagerInfo { PageIndex = 1, PageSize = 20 } }).Values);
+        Assert.Equal(("I0001", "021-12345678"), (listed.SupplierCode, listed.ContactPersonPhone));
+    }
+
+    [Fact]
+    public async Task A_supplier_saved_on_the_edit_page_is_found_by_its_short_code()
+    {
+        // The page's services; outside a circuit, the navigation and the messages (no AntDesign message service) are the test's.
+        var page = new SupplierEdit();
+        var (navigation, messages) = (new Navigation(), new AppMessageService());
+        foreach (var p in typeof(SupplierEdit).GetProperties(BindingFlags.Instance | BindingFlags.NonPublic).Where(p => p.IsDefined(typeof(InjectAttribute))))
+            p.SetValue(page, p.PropertyType == typeof(NavigationManager) ? navigation : p.PropertyType == typeof(AppMessageService) ? messages : scope.ServiceProvider.GetRequiredService(p.PropertyType));
+        Task Call(string name) => (Task)typeof(SupplierEdit).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(page, null)!;
+        await Call("OnInitializedAsync");
+        // 新增 with the required fields filled and 简码 left empty.
+        var form = (SupplierDto)typeof(SupplierEdit).GetField("SupplierForm", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(page)!;
+        (form.SupplierName, form.CocialCreditCode, form.BusinessLicenseNumber, form.LegalRepresentative) = ("国药控股湖北", "91420000MA4K000000", "鄂AA0270001", "张三");
+        await Call("OnSaveClick");
+        Assert.True(navigation.Uri.EndsWith("/management/supplier"), string.Join("; ", messages.Messages.Select(m => m.Content)));
+
+        var dal = Get<SupplierDal>();
+        // The keyword lookup (SupplierDal.cs 493-508) and the supplier list's search both match the short code.
+        var found = dal.GetSupplierByKeyword(new GetSupplierAccountParam { TenantId = db.TenantId, SupplierKeyword = "GYKGHB" });
+        Assert.Equal(("国药控股湖北", "GYKGHB"), (found?.SupplierName, found?.SupplierDoCode));
+        Assert.Equal(found.Id, Assert.Single(dal.GetSupplierList(new GetSupplierParam { TenantId = db.TenantId, Keyword = "GYKG", PagerInfo = new PagerInfo { PageIndex = 1, PageSize = 20 } }).Values).Id);
     }
 }

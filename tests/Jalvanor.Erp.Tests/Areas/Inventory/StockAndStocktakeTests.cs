@@ -22,8 +22,9 @@ using Xunit;
 namespace Jalvanor.Erp.Tests.Areas.Inventory;
 
 /// <summary>
-/// Warnings, destruction, inventory correction, shelf moves and a full stocktake through the services RunNormalMode
-/// registers, in the container the program builds ([Transaction] runs through AspectCore's proxies); stock checked before and after.
+/// Warnings, destruction, inventory correction, shelf moves and stocktakes (the list's sheets, 重新同步批次库存, a partial sheet's
+/// batches from the batch drawer, the mobile full stocktake) through the services RunNormalMode registers, in the container the
+/// program builds ([Transaction] runs through AspectCore's proxies); stock checked before and after.
 /// </summary>
 [Collection("SalesSideDb")]
 public sealed class StockAndStocktakeTests : IDisposable
@@ -67,6 +68,43 @@ public sealed class StockAndStocktakeTests : IDisposable
 
     private int BatchStock(string code, string batchNo) => fsql.Select<GoodsBatchEntity>().Where(x => x.GoodCode == code && x.BatchNo == batchNo && x.IsChaiLing == false).First().StockQuantity;
     private int GoodsStock(string code) => fsql.Select<GoodsBaseinfoEntity>().Where(x => x.GoodCode == code).First().StockQuantity;
+
+    /// <summary>The list's 新建; CreateCheck numbers sheets by the second, so a second another sheet took is waited out.</summary>
+    private Guid CreateCheck(string inventoryType)
+    {
+        while (fsql.Select<TradeInventoryMainEntity>().Any(m => m.OrderNo == $"PD{DateTime.Now:yyyyMMddHHmmss}")) Thread.Sleep(50);
+        return Get<InventoryApiDal>().CreateCheck(inventoryType, null);
+    }
+
+    /// <summary>InventoryCheckEdit's 审核通过: the sheet as the page loads it, then AuditInventoryMain.</summary>
+    private void Post(Guid id)
+    {
+        var (main, details) = Get<InventoryApiDal>().GetCheckDetailAsDto(id);
+        var param = Get<ModelCreatorService>().Create<AuditInventoryParam>();
+        (main.AuditorId, main.AuditTime) = (db.User.Id.ToString(), DateTime.Now);
+        param.Info = new InventoryInfoDto { Main = main, Details = details };
+        param.AuditStatus = AuditStatus.Approved;
+        Get<TradeInventoryDal>().AuditInventoryMain(param);
+    }
+
+    /// <summary>InventoryCheckEdit's 保存盘点单 (the sheet as the page loads it, counted by <paramref name="count"/>), then its 审核通过.</summary>
+    private List<InventoryDetailDto> SaveAndPost(Guid id, Action<List<InventoryDetailDto>> count, bool post = true)
+    {
+        var (main, details) = Get<InventoryApiDal>().GetCheckDetailAsDto(id);
+        count(details);
+        main.ResponsiblePersonId = db.User.Id.ToString();
+        var save = Get<ModelCreatorService>().Create<CreateInventoryParam>();
+        save.Info = new InventoryInfoDto { Main = main, Details = details };
+        Get<TradeInventoryDal>().CreateInventoryMain(save);
+        if (post) Post(id);
+        return Get<InventoryApiDal>().GetCheckDetailAsDto(id).detailList;
+    }
+
+    private static void Count(List<InventoryDetailDto> details, string code, int found)
+    {
+        var line = details.Single(d => d.GoodCode == code);
+        (line.AfterQuantity, line.CountStatus) = (found, CountStatus.Yes);
+    }
 
     [Fact]
     public void Warnings_ListExpiredAndLowStockBatches_AndCountThem()
@@ -183,14 +221,8 @@ public sealed class StockAndStocktakeTests : IDisposable
             Assert.Equal(200, ((MobileApiResult)((OkObjectResult)mobile.Submit(created.Id)).Value!).Code);
             Assert.Equal(0, GoodsStock(code));
 
-            // Posted as InventoryCheckEdit's 审核通过 does: the sheet as the page loads it, then AuditInventoryMain.
-            var (mainDto, details) = Get<InventoryApiDal>().GetCheckDetailAsDto(id);
-            var param = Get<ModelCreatorService>().Create<AuditInventoryParam>();
-            mainDto.AuditorId = db.User.Id.ToString();
-            mainDto.AuditTime = DateTime.Now;
-            param.Info = new InventoryInfoDto { Main = mainDto, Details = details };
-            param.AuditStatus = AuditStatus.Approved;
-            Get<TradeInventoryDal>().AuditInventoryMain(param);
+            // Posted from the sheet as InventoryCheckEdit's 审核通过 does.
+            Post(id);
 
             Assert.Equal(AuditStatus.Approved, fsql.Select<TradeInventoryMainEntity>().Where(m => m.Id == id).First().AuditStatus);
             Assert.Equal((4, 4), (GoodsStock(code), BatchStock(code, "")));
@@ -198,6 +230,74 @@ public sealed class StockAndStocktakeTests : IDisposable
         finally
         {
             fsql.Delete<GoodsBaseinfoEntity>().Where(g => g.GoodCode.StartsWith(prefix)).ExecuteAffrows();
+            // Quartz logs through a static set to the logger factory of the container whose scheduler started (this test's,
+            // disposed after it): a later test's ISchedulerFactory would be built logging into it.
+            Quartz.Logging.LogContext.SetCurrentLogProvider(Microsoft.Extensions.Logging.Abstractions.NullLoggerFactory.Instance);
         }
+    }
+
+    [Fact]
+    public void FullSheet_FromTheList_CountedAndPosted_MovesTheBatch()
+    {
+        var code = AddGoods("阿莫西林胶囊", 0, ("B1", 10, DateTime.Today.AddYears(1)));
+        var id = CreateCheck("全盘");
+        Assert.Contains(Get<InventoryApiDal>().GetCheckList(null, DateTime.Today, DateTime.Today, 1, 50).items, m => m.Id == id);
+
+        var line = SaveAndPost(id, d => Count(d, code, 7)).Single(d => d.GoodCode == code);
+
+        Assert.Equal(("B1", "盒", 10, 7), (line.BatchNo, line.TradingUnit, line.PreQuantity, line.AfterQuantity));
+        Assert.Equal(7, BatchStock(code, "B1"));
+    }
+
+    [Fact]
+    public async Task GoodsLevelSheet_Resynced_CountsAndPosts_ForGoodsWithStock()
+    {
+        var code = AddGoods("感冒灵颗粒", 0, ("B1", 6, DateTime.Today.AddYears(1)));
+        var mobile = ActivatorUtilities.CreateInstance<MobileInventoryController>(scope.ServiceProvider);
+        var created = ((MobileApiResult<MobileCreateInventoryResult>)((OkObjectResult)await mobile.Create(new MobileCreateInventoryRequest(), Get<ISchedulerFactory>())).Value!).Data!;
+        var id = Guid.Parse(created.Id);
+        Assert.Equal("", Get<InventoryApiDal>().GetCheckDetailAsDto(id).detailList.Single(d => d.GoodCode == code).BatchNo);
+
+        Assert.True(Get<InventoryApiDal>().ResyncCheckBatches(id) > 0);
+        SaveAndPost(id, d => Count(d, code, 9));
+
+        Assert.Equal(9, BatchStock(code, "B1"));
+        Assert.Equal(AuditStatus.Approved, fsql.Select<TradeInventoryMainEntity>().Where(m => m.Id == id).First().AuditStatus);
+    }
+
+    [Fact]
+    public void PartialSheet_BatchFromTheDrawer_IsSaved()
+    {
+        var code = AddGoods("板蓝根颗粒", 0, ("B1", 4, DateTime.Today.AddYears(1)));
+        var id = CreateCheck("临时清点");
+        var batch = Assert.Single(Get<GoodsBatchDal>().GetGoodsBatchList(new GetGoodsBatchinfoListParam { TenantId = db.TenantId, Keyword = code }).Values);
+
+        // As the page's OnBatchAdded fills the line.
+        var saved = SaveAndPost(id, d => d.Add(new InventoryDetailDto { Id = Guid.NewGuid(), GoodCode = code, BatchNo = batch.BatchNo, TradingUnit = batch.GoodsUnit,
+            MftDate = batch.MftDate, UsefulDate = batch.UsefulDate, PreQuantity = batch.StockQuantity, AfterQuantity = 3, CountStatus = CountStatus.Yes, Round = 1 }), post: false);
+
+        Assert.Equal(("B1", "盒", 3), (saved.Single().BatchNo, saved.Single().TradingUnit, saved.Single().AfterQuantity));
+    }
+
+    [Fact]
+    public void ShelfMove_EditedRowTakesTheNewShelf()
+    {
+        var code = AddGoods("维C银翘片", 0, ("B1", 5, DateTime.Today.AddYears(1)));
+        var q = new BaseGetParam { TenantId = db.TenantId };
+        var dal = Get<BatchShelfRelationDal>();
+        string Shelf(string shelfCode)
+        {
+            var shelf = new WarehouseShelfEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, ShelfCode = shelfCode, ShelfName = shelfCode };
+            Get<WarehouseShelfDal>().Insert(shelf);
+            return shelf.Id.ToString();
+        }
+        dal.SaveOrUpdate(new BatchShelfRelationEntity { TenantId = db.TenantId, GoodCode = code, BatchNo = "B1", ShelfId = Shelf("A-" + code), ShelfCode = "A-" + code, Quantity = 5, IsPrimary = true });
+        var row = Assert.Single(dal.GetByGoodAndBatch(q, code, "B1"));
+
+        // BatchShelfManage's 编辑: the row's form with another shelf picked.
+        dal.SaveOrUpdate(new BatchShelfRelationEntity { Id = row.Id, TenantId = db.TenantId, GoodCode = code, BatchNo = "B1", ShelfId = Shelf("B-" + code), ShelfCode = "B-" + code, Quantity = 5, IsPrimary = true });
+
+        Assert.Equal(row.Id, Assert.Single(dal.GetByGoodAndBatch(q, code, "B1")).Id);
+        Assert.Equal("B-" + code, dal.ResolveShelf(q, code, "B1").ShelfCode);
     }
 }

@@ -80,6 +80,17 @@ public sealed class ShellStandIn(string platformUrl) : IJSRuntime
     /// <summary>POST api/shell-data/medical/yb-calllog with the body the shell's InsertYbCallLogRequest writes (Newtonsoft).</summary>
     public Func<string, ShellApiAck>? PostCallLog { get; set; }
 
+    /// <summary>The services RunNormalMode registers, this shell at the far end of the JS runtime, the signed-in user; the system context read.</summary>
+    public ServiceProvider NormalModeServices(ICurrentUser user)
+    {
+        var services = new ServiceCollection().AddLogging();
+        Program.AddNormalModeServices(services, new ConfigurationBuilder().Build());
+        services.AddSingleton<ICurrentUser>(user).AddScoped<IJSRuntime>(_ => this);
+        var root = services.BuildServiceProvider();
+        ((HostedSystemContext)root.GetRequiredService<ISystemContext>()).Refresh();
+        return root;
+    }
+
     public ValueTask<TValue> InvokeAsync<TValue>(string identifier, object?[]? args) =>
         InvokeAsync<TValue>(identifier, CancellationToken.None, args);
 
@@ -145,11 +156,7 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     {
         (this.db, this.platform) = (db, platform);
         shell = new ShellStandIn(platform.Url);
-        var services = new ServiceCollection().AddLogging();
-        Program.AddNormalModeServices(services, new ConfigurationBuilder().Build());
-        services.AddSingleton<ICurrentUser>(db.User).AddScoped<IJSRuntime>(_ => shell);
-        root = services.BuildServiceProvider();
-        ((HostedSystemContext)root.GetRequiredService<ISystemContext>()).Refresh();
+        root = shell.NormalModeServices(db.User);
         scope = root.CreateScope();
         // The call log reaches the controller bound with the program's JSON options, as model binding reads the body.
         var json = root.GetRequiredService<Microsoft.Extensions.Options.IOptions<Microsoft.AspNetCore.Mvc.JsonOptions>>().Value.JsonSerializerOptions;
@@ -170,6 +177,28 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     }
 
     private T Get<T>() where T : notnull => scope.ServiceProvider.GetRequiredService<T>();
+
+    /// <summary>
+    /// A cash sale at the till (PosMain → PosCheckout) of goods put in with their batch; saving it queues the bill for
+    /// reporting. Its order number.
+    /// </summary>
+    internal static async Task<string> CashSaleAsync(IServiceProvider services, string terminal, GoodsBaseinfoEntity goods, GoodsBatchEntity batch)
+    {
+        OrmDb.Instance.Fsql.Insert(goods).ExecuteAffrows();
+        OrmDb.Instance.Fsql.Insert(batch).ExecuteAffrows();
+        services.GetRequiredService<IPosTerminalContext>().Set(terminal, "test-machine");
+        var session = services.GetRequiredService<PosSaleSessionService>();
+        await session.NewTransactionAsync();
+        session.AddDetail(services.GetRequiredService<PosCartService>().BuildSaleDetail(goods, batch, false, null, session.Main!.OrderNo, null, null));
+        session.RecalcSaleAmounts();
+        session.SetCashReceived(20m);
+        var checkout = services.GetRequiredService<PosCheckoutService>();
+        Assert.True(checkout.ConfirmPayment(session, PayType.Cash, string.Empty, 0m, string.Empty));
+        var (saved, error) = await checkout.VerifyAndSaveOrderAsync(session);
+        Assert.True(saved, error);
+        checkout.PostSaleProcessing(session);
+        return session.LastCompletedOrderNo;
+    }
 
     /// <summary>Saved as MedicalInsuranceSettings saves them, then read again by the program's system context.</summary>
     private void SaveSettings(Dictionary<string, string> values)
@@ -378,22 +407,8 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
             GoodType = GoodsType.XiYao, SalePrice = 12m, StockQuantity = 5, MedicalInsuranceCode = "XJ01CAA040A001010104463" };
         var batch = new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = "B" + code, StockQuantity = 5,
             CostPrice = 4m, Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) };
-        OrmDb.Instance.Fsql.Insert(goods).ExecuteAffrows();
-        OrmDb.Instance.Fsql.Insert(batch).ExecuteAffrows();
 
-        // A cash sale at the till (PosMain → PosCheckout); saving it queues the bill for reporting.
-        Get<IPosTerminalContext>().Set("POS-YB", "test-machine");
-        var session = Get<PosSaleSessionService>();
-        await session.NewTransactionAsync();
-        session.AddDetail(Get<PosCartService>().BuildSaleDetail(goods, batch, false, null, session.Main!.OrderNo, null, null));
-        session.RecalcSaleAmounts();
-        session.SetCashReceived(20m);
-        var checkout = Get<PosCheckoutService>();
-        Assert.True(checkout.ConfirmPayment(session, PayType.Cash, string.Empty, 0m, string.Empty));
-        var (saved, error) = await checkout.VerifyAndSaveOrderAsync(session);
-        Assert.True(saved, error);
-        checkout.PostSaleProcessing(session);
-        var orderNo = session.LastCompletedOrderNo;
+        var orderNo = await CashSaleAsync(scope.ServiceProvider, "POS-YB", goods, batch);
         var queued = OrmDb.Instance.Fsql.Select<YbUploadQueueEntity>().Where(q => q.BillCode == orderNo && q.ReportType == YbReportType.Sale).First();
         Assert.Equal("pending", queued.UploadStatus);
 

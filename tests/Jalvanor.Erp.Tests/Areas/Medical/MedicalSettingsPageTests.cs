@@ -1,19 +1,12 @@
 using System.Reflection;
 using Bunit;
-using Bunit.TestDoubles;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Audit;
 using Jalvanor.Erp.Models.Common.Enums;
-using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Windows.Service.Pages.Management.Settings;
 using Jalvanor.Erp.Windows.Service.Quartz;
-using Jalvanor.Erp.Windows.Service.Services;
-using Jalvanor.Erp.Windows.Service.Services.SystemContext;
-using Melvonor.Mis.Web;
-using Microsoft.AspNetCore.Components;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -21,23 +14,16 @@ namespace Jalvanor.Erp.Tests.Areas.Medical;
 
 /// <summary>医保设置's 进销存上报 section (issue 27) rendered in the services RunNormalMode registers, filled in and saved as a user does.</summary>
 [Collection("SalesSideDb")]
-public sealed class MedicalSettingsPageTests : BunitContext, IClassFixture<YbPlatformStandIn>
+public sealed class MedicalSettingsPageTests : NormalModePageContext, IClassFixture<YbPlatformStandIn>
 {
-    private readonly SalesSideDb db;
     private readonly YbPlatformStandIn platform;
 
-    public MedicalSettingsPageTests(SalesSideDb db, YbPlatformStandIn platform)
+    public MedicalSettingsPageTests(SalesSideDb db, YbPlatformStandIn platform) : base(db)
     {
-        (this.db, this.platform) = (db, platform);
-        JSInterop.Mode = JSRuntimeMode.Loose;
+        this.platform = platform;
         // The form's rows and the area select measure the window and themselves after rendering.
         JSInterop.Setup<AntDesign.JsInterop.Window>(_ => true).SetResult(new());
         JSInterop.Setup<AntDesign.JsInterop.DomRect>(_ => true).SetResult(new());
-        Program.AddNormalModeServices(Services, new ConfigurationBuilder().Build());
-        // bUnit's browser stand-ins (JS runtime, navigation) over the server's, the host environment, the signed-in user.
-        Services.AddSingleton<NavigationManager>(new BunitNavigationManager(this)).AddSingleton(JSInterop.JSRuntime)
-            .AddSingleton(Microsoft.AspNetCore.Builder.WebApplication.CreateBuilder().Environment).AddSingleton<ICurrentUser>(db.User);
-        ((HostedSystemContext)Services.GetRequiredService<ISystemContext>()).Refresh();
     }
 
     [Fact]
@@ -62,25 +48,12 @@ public sealed class MedicalSettingsPageTests : BunitContext, IClassFixture<YbPla
         // A cash sale of insured goods at the till (PosMain → PosCheckout), which queues the bill for reporting.
         using var scope = Services.CreateScope();
         using var audit = AmbientAuditContext.Push(db.User.ToAuditContext());
-        T Get<T>() where T : notnull => scope.ServiceProvider.GetRequiredService<T>();
         var code = "S" + Random.Shared.Next(10000, 99999);
         var goods = new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "布洛芬缓释胶囊", Unit = "盒",
             GoodType = GoodsType.XiYao, SalePrice = 15m, StockQuantity = 5, MedicalInsuranceCode = "XN02BEB003E002010100483" };
-        OrmDb.Instance.Fsql.Insert(goods).ExecuteAffrows();
         var batch = new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = "B" + code, StockQuantity = 5,
             CostPrice = 5m, Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) };
-        OrmDb.Instance.Fsql.Insert(batch).ExecuteAffrows();
-        Get<IPosTerminalContext>().Set("POS-YB27", "test-machine");
-        var session = Get<PosSaleSessionService>();
-        await session.NewTransactionAsync();
-        session.AddDetail(Get<PosCartService>().BuildSaleDetail(goods, batch, false, null, session.Main!.OrderNo, null, null));
-        session.RecalcSaleAmounts();
-        session.SetCashReceived(20m);
-        var checkout = Get<PosCheckoutService>();
-        Assert.True(checkout.ConfirmPayment(session, PayType.Cash, string.Empty, 0m, string.Empty));
-        Assert.True((await checkout.VerifyAndSaveOrderAsync(session)).Item1);
-        checkout.PostSaleProcessing(session);
-        var orderNo = session.LastCompletedOrderNo;
+        var orderNo = await MedicalInsuranceTests.CashSaleAsync(scope.ServiceProvider, "POS-YB27", goods, batch);
 
         // The job paces itself once a minute in a static field: another test's run of it must not hold this one back, nor this one theirs.
         var pace = typeof(YiBaoJob).GetField("LastRunUtc", BindingFlags.NonPublic | BindingFlags.Static)!;

@@ -12,11 +12,7 @@ using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Windows.Service.Pages.Pos.Components;
 using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Services.Payment;
-using Jalvanor.Erp.Windows.Service.Services.SystemContext;
-using Melvonor.Mis.Web;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.JSInterop;
 using Xunit;
 
 namespace Jalvanor.Erp.Tests.Areas.Pos;
@@ -40,11 +36,7 @@ public sealed class PosCheckoutTests : IClassFixture<StandIns>, IClassFixture<Yb
     {
         (this.db, this.gateway) = (db, gateway);
         shell = new ShellStandIn(platform.Url);
-        var services = new ServiceCollection().AddLogging();
-        Program.AddNormalModeServices(services, new ConfigurationBuilder().Build());
-        services.AddSingleton<ICurrentUser>(db.User).AddScoped<IJSRuntime>(_ => shell);
-        root = services.BuildServiceProvider();
-        ((HostedSystemContext)root.GetRequiredService<ISystemContext>()).Refresh();
+        root = shell.NormalModeServices(db.User);
         scope = root.CreateScope();
         Get<IPosTerminalContext>().Set("POS-CK", "test-machine");
         audit = AmbientAuditContext.Push(db.User.ToAuditContext());

@@ -1,14 +1,9 @@
 using Bunit;
-using Bunit.TestDoubles;
 using Jalvanor.Erp.Dals;
-using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Params.Common;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Windows.Service.Pages.Management.Quality;
-using Jalvanor.Erp.Windows.Service.Services.SystemContext;
-using Melvonor.Mis.Web;
 using Microsoft.AspNetCore.Components;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -16,19 +11,9 @@ namespace Jalvanor.Erp.Tests.Areas.Quality;
 
 /// <summary>QualityExtendedEdit (issue 30) rendered in the services RunNormalMode registers, filled in and saved as a user does.</summary>
 [Collection("SalesSideDb")]
-public sealed class QualityExtendedEditPageTests : BunitContext
+public sealed class QualityExtendedEditPageTests : NormalModePageContext
 {
-    private readonly SalesSideDb db;
-
-    public QualityExtendedEditPageTests(SalesSideDb db)
-    {
-        this.db = db;
-        JSInterop.Mode = JSRuntimeMode.Loose;
-        Program.AddNormalModeServices(Services, new ConfigurationBuilder().Build());
-        Services.AddSingleton<NavigationManager>(new BunitNavigationManager(this)).AddSingleton(JSInterop.JSRuntime)
-            .AddSingleton(Microsoft.AspNetCore.Builder.WebApplication.CreateBuilder().Environment).AddSingleton<ICurrentUser>(db.User);
-        ((HostedSystemContext)Services.GetRequiredService<ISystemContext>()).Refresh();
-    }
+    public QualityExtendedEditPageTests(SalesSideDb db) : base(db) { }
 
     /// <summary>A staff medical check (员工体检记录's 新增, then 编辑): saved under the user's tenant, so the list shows it, and loaded back into the form.</summary>
     [Fact]

@@ -1,19 +1,13 @@
 using Bunit;
-using Bunit.TestDoubles;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Audit;
 using Jalvanor.Erp.Dals.Repository;
 using Jalvanor.Erp.Dals.Repository.Trade;
 using Jalvanor.Erp.Models.Common.Enums;
-using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Windows.Service.Pages.Management.Trace;
 using Jalvanor.Erp.Windows.Service.Quartz;
-using Jalvanor.Erp.Windows.Service.Services.SystemContext;
-using Melvonor.Mis.Web;
-using Microsoft.AspNetCore.Components;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -21,21 +15,11 @@ namespace Jalvanor.Erp.Tests.Areas.Trace;
 
 /// <summary>码上放心设置 (issue 27) rendered in the services RunNormalMode registers, typed into and saved as a user does.</summary>
 [Collection("SalesSideDb")]
-public sealed class TraceSettingsPageTests : BunitContext, IClassFixture<TracePlatformStandIn>
+public sealed class TraceSettingsPageTests : NormalModePageContext, IClassFixture<TracePlatformStandIn>
 {
-    private readonly SalesSideDb db;
     private readonly TracePlatformStandIn platform;
 
-    public TraceSettingsPageTests(SalesSideDb db, TracePlatformStandIn platform)
-    {
-        (this.db, this.platform) = (db, platform);
-        JSInterop.Mode = JSRuntimeMode.Loose;
-        Program.AddNormalModeServices(Services, new ConfigurationBuilder().Build());
-        // bUnit's browser stand-ins (JS runtime, navigation) over the server's, the host environment, the signed-in user.
-        Services.AddSingleton<NavigationManager>(new BunitNavigationManager(this)).AddSingleton(JSInterop.JSRuntime)
-            .AddSingleton(Microsoft.AspNetCore.Builder.WebApplication.CreateBuilder().Environment).AddSingleton<ICurrentUser>(db.User);
-        ((HostedSystemContext)Services.GetRequiredService<ISystemContext>()).Refresh();
-    }
+    public TraceSettingsPageTests(SalesSideDb db, TracePlatformStandIn platform) : base(db) => this.platform = platform;
 
     [Fact]
     public async Task Keys_and_switches_saved_on_the_page_are_what_TraceUploadJob_reads_to_upload_a_sale()
