@@ -740,7 +740,7 @@ public class PosSaleSessionService
         // The phone number doubles as the card number, and as the name when no name is given.
         newMember.MemberName = string.IsNullOrWhiteSpace(name) ? phone : name;
         newMember.MemberLevel = 0;
-        newMember.DiscountRate = 100;
+        newMember.DiscountRate = 1;
         newMember.Balance = 0;
         newMember.CurrIntegral = 0;
         newMember.TotalIntegral = 0;
@@ -749,7 +749,10 @@ public class PosSaleSessionService
 
         var createParam = ModelCreator.Create<CreateMemberParam>();
         createParam.Member = newMember;
-        return await Task.Run(() => MemberDal.SaveMember(createParam));
+        var saved = await Task.Run(() => MemberDal.SaveMember(createParam));
+        // Stored as the member pages write it (1 = no discount); the POS reads a percentage (100).
+        saved.DiscountRate *= 100;
+        return saved;
     }
 
     public async Task ClearAsync()
