@@ -25,6 +25,7 @@ public partial class PosCheckout : ComponentBase, IDisposable
     [Inject] private ISystemContext SystemContext { get; set; }
     [Inject] private NavigationManager Navigation { get; set; }
     [Inject] private PosYbSettlementHandler Yb { get; set; }
+    [Inject] private Services.Payment.HuifuPayService Pay { get; set; }
 
     /// <summary>scan = 进入即选扫码收款（PosMain 的扫码结算）；medical = 医保结算。</summary>
     [SupplyParameterFromQuery(Name = "method")]
@@ -38,6 +39,8 @@ public partial class PosCheckout : ComponentBase, IDisposable
     private bool Submitting;
     private string SubmitStepText = string.Empty;
     private string ErrorMessage = string.Empty;
+    /// <summary>The scan payment this page's save left processing; while set the scan tab offers 人工确认收款.</summary>
+    private string ProcessingReqSeqId = string.Empty;
     private bool Completed;
     private int Countdown;
     private string PrintError = string.Empty;
@@ -176,6 +179,7 @@ public partial class PosCheckout : ComponentBase, IDisposable
             {
                 PosCheckoutService.RollbackPayment(Session);
                 ErrorMessage = error;
+                ProcessingReqSeqId = Checkout.ProcessingReqSeqId;
                 return;
             }
             Checkout.PostSaleProcessing(Session);
@@ -195,6 +199,14 @@ public partial class PosCheckout : ComponentBase, IDisposable
             Submitting = false;
             SubmitStepText = string.Empty;
         }
+    }
+
+    /// <summary>收银员兜底：扫码收款长时间处理中，核实到账后人工确认收款，再保存本单（已有人工确认流水，不再扣款）。</summary>
+    private async Task OnManualConfirmAsync()
+    {
+        if (!await Pay.ConfirmManuallyAsync(ProcessingReqSeqId)) return;
+        ProcessingReqSeqId = string.Empty;
+        await OnConfirmAsync();
     }
 
     private void OnPrintError(string message) => _ = InvokeAsync(() =>
