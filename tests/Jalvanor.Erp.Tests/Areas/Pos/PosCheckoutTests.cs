@@ -19,7 +19,7 @@ namespace Jalvanor.Erp.Tests.Areas.Pos;
 
 /// <summary>
 /// PosCheckout's jobs through the services RunNormalMode registers (one scope for one cashier's circuit): the scan tender
-/// charged through Huifu against the gateway stand-in, the member level's discount, the insurance settlement's handler.
+/// charged through Huifu against the gateway stand-in and confirmed by hand, the member level's discount, the insurance settlement's handler.
 /// </summary>
 [Collection("SalesSideDb")]
 public sealed class PosCheckoutTests : IClassFixture<StandIns>, IClassFixture<YbPlatformStandIn>, IDisposable
@@ -69,15 +69,38 @@ public sealed class PosCheckoutTests : IClassFixture<StandIns>, IClassFixture<Yb
         return session;
     }
 
+    /// <summary>The payment settings page's merchant settings (聚合支付 enabled), the gateway address pointing at the stand-in.</summary>
+    private async Task EnableHuifu()
+    {
+        var (privateKey, publicKey) = HuifuSignature.GenerateMerchantKeyPair();
+        using var http = new HttpClient();
+        await Get<PayMerchantConfigDal>().SaveConfigAsync(new PayMerchantConfigEntity { Enabled = true, SysId = "6666000100000000", ProductId = "TEST",
+            HuifuId = "6666000100000001", GatewayUrl = gateway.GatewayUrl, PrivateKey = PayCredentialProtector.Protect(privateKey), MerchPublicKey = publicKey,
+            HuifuPublicKey = await http.GetStringAsync(gateway.GatewayUrl + "/public-key") });
+    }
+
+    /// <summary>A ¥20.00 item sold for cash, 会员价 on, to the member as the POS holds them; the saved sale's total.</summary>
+    private async Task<decimal> TwentyYuanItemPaidBy(MemberDto posMember)
+    {
+        ProgramSettings.Save(scope.ServiceProvider, db.TenantId, new() { ["IsMemberPrice"] = "1" });
+        Get<ISystemContext>().RefreshSettings();
+        var session = await Cart(20m, posMember);
+        session.SetCashExact();
+        var checkout = Get<PosCheckoutService>();
+        Assert.True(checkout.ConfirmPayment(session, PayType.Cash, string.Empty, 0m, string.Empty));
+        Assert.True((await checkout.VerifyAndSaveOrderAsync(session)).success);
+        var orderNo = session.Main!.OrderNo;
+        return fsql.Select<TradeSaleMainEntity>().Where(m => m.OrderNo == orderNo).First().TotalAmt;
+    }
+
+    private MemberDto SaveMember(MemberDal memberDal, int level, string name) => memberDal.SaveMember(new CreateMemberParam { TenantId = db.TenantId,
+        Member = new MemberDto { Id = Guid.NewGuid(), MemberLevel = level, MemberCode = memberDal.CreateMemberCode(new CreateMemberCodeParam { TenantId = db.TenantId }),
+            MemberName = name, DiscountRate = 1m } });
+
     [Fact]
     public async Task ScanTender_WithHuifuEnabled_LeftProcessingByTheGateway_IsNotSavedAsPaid()
     {
-        // The payment settings page's merchant settings, the gateway address pointing at the stand-in.
-        var (privateKey, publicKey) = HuifuSignature.GenerateMerchantKeyPair();
-        using (var http = new HttpClient())
-            await Get<PayMerchantConfigDal>().SaveConfigAsync(new PayMerchantConfigEntity { Enabled = true, SysId = "6666000100000000", ProductId = "TEST",
-                HuifuId = "6666000100000001", GatewayUrl = gateway.GatewayUrl, PrivateKey = PayCredentialProtector.Protect(privateKey), MerchPublicKey = publicKey,
-                HuifuPublicKey = await http.GetStringAsync(gateway.GatewayUrl + "/public-key") });
+        await EnableHuifu();
         var session = await Cart(12.5m);
         var checkout = Get<PosCheckoutService>();
 
@@ -93,25 +116,55 @@ public sealed class PosCheckoutTests : IClassFixture<StandIns>, IClassFixture<Yb
     }
 
     [Fact]
-    public async Task MemberOfA95PercentLevel_PaysNineteenForATwentyYuanItem()
+    public async Task ScanTender_LeftProcessing_ConfirmedByHandByTheCashier_IsSavedOnceWithoutChargingAgain()
     {
-        // 会员价 on, as the settings page saves it.
-        ProgramSettings.Save(scope.ServiceProvider, db.TenantId, new() { ["IsMemberPrice"] = "1" });
-        Get<ISystemContext>().RefreshSettings();
-        var memberDal = Get<MemberDal>();
-        var member = memberDal.SaveMember(new CreateMemberParam { TenantId = db.TenantId, Member = new MemberDto { Id = Guid.NewGuid(), MemberLevel = 3,
-            MemberCode = memberDal.CreateMemberCode(new CreateMemberCodeParam { TenantId = db.TenantId }), MemberName = "孙八", DiscountRate = 1m } });
-        // The level page saves 0.95 for the level and puts it on the level's members.
-        memberDal.SaveLevelConfigs([new MemberLevelConfigEntity { LevelCode = 3, LevelName = "银卡", DiscountRate = 0.95m }]);
-        var session = await Cart(20m, Assert.Single(memberDal.PosQuickSearchMember(member.MemberCode)));
-        session.SetCashExact();
-
+        await EnableHuifu();
+        var session = await Cart(12.5m);
         var checkout = Get<PosCheckoutService>();
-        Assert.True(checkout.ConfirmPayment(session, PayType.Cash, string.Empty, 0m, string.Empty));
+        Assert.True(checkout.ConfirmPayment(session, PayType.Elec, "134567890123456789", 0m, string.Empty));
+        Assert.False((await checkout.VerifyAndSaveOrderAsync(session)).success);
+        PosCheckoutService.RollbackPayment(session);
+
+        // The checkout's 人工确认收款 (PosCheckout.OnManualConfirmAsync): the processing flow confirmed by hand, then the scan tender confirmed again.
+        Assert.True(await Get<HuifuPayService>().ConfirmManuallyAsync(checkout.ProcessingReqSeqId));
+        Assert.True(checkout.ConfirmPayment(session, PayType.Elec, "134567890123456789", 0m, string.Empty));
         Assert.True((await checkout.VerifyAndSaveOrderAsync(session)).success);
 
         var orderNo = session.Main!.OrderNo;
-        Assert.Equal(19m, fsql.Select<TradeSaleMainEntity>().Where(m => m.OrderNo == orderNo).First().TotalAmt);
+        Assert.Equal(1, fsql.Select<TradeSaleMainEntity>().Where(m => m.OrderNo == orderNo).Count());
+        var flow = Assert.Single(fsql.Select<PayTransactionEntity>().Where(t => t.OrderNo == orderNo).ToList());
+        Assert.Equal(("S", true, 12.5m), (flow.TransStat, flow.IsManualConfirm, flow.TransAmt));
+    }
+
+    [Fact]
+    public async Task MemberOfA95PercentLevel_PaysNineteenForATwentyYuanItem()
+    {
+        var memberDal = Get<MemberDal>();
+        var member = SaveMember(memberDal, 3, "孙八");
+        // The level page saves 0.95 for the level and puts it on the level's members.
+        memberDal.SaveLevelConfigs([new MemberLevelConfigEntity { LevelCode = 3, LevelName = "银卡", DiscountRate = 0.95m }]);
+
+        Assert.Equal(19m, await TwentyYuanItemPaidBy(Assert.Single(memberDal.PosQuickSearchMember(member.MemberCode))));
+    }
+
+    [Fact]
+    public async Task MemberSavedOnA95PercentLevel_PaysNineteenForATwentyYuanItem()
+    {
+        var memberDal = Get<MemberDal>();
+        // The level page has 银卡 at 0.95; the edit page then saves a member on that card with its form's rate 1.0.
+        memberDal.SaveLevelConfigs([new MemberLevelConfigEntity { LevelCode = 1, LevelName = "银卡", DiscountRate = 0.95m }]);
+        var member = SaveMember(memberDal, 1, "周九");
+
+        Assert.Equal(19m, await TwentyYuanItemPaidBy(Assert.Single(memberDal.PosQuickSearchMember(member.MemberCode))));
+    }
+
+    [Fact]
+    public async Task MemberQuickRegisteredAtThePos_IsStoredWithoutDiscount_AndPaysFullPrice()
+    {
+        var member = await Get<PosSaleSessionService>().QuickRegisterMemberAsync("139" + Random.Shared.Next(10000000, 99999999), "吴十");
+
+        Assert.Equal(1m, Get<MemberDal>().GetMemberEntityById(member.Id).DiscountRate);
+        Assert.Equal(20m, await TwentyYuanItemPaidBy(member));
     }
 
     [Fact]
