@@ -1,4 +1,5 @@
 using AspectCore.Extensions.DependencyInjection;
+using Bunit;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Audit;
 using Jalvanor.Erp.Models.Common.Enums;
@@ -9,6 +10,7 @@ using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Models.Params.Common;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Windows.Service.Controllers.Mobile;
+using Jalvanor.Erp.Windows.Service.Pages.Management.Inventory;
 using Jalvanor.Erp.Windows.Service.Quartz;
 using Jalvanor.Erp.Windows.Service.Services;
 using Melvonor.Mis.Web;
@@ -248,6 +250,22 @@ public sealed class StockAndStocktakeTests : IDisposable
         Assert.Equal(("B1", "盒", 10, 7), (line.BatchNo, line.TradingUnit, line.PreQuantity, line.AfterQuantity));
         Assert.Equal(7, BatchStock(code, "B1"));
     }
+
+    /// <summary>盘点管理 after the web save (which leaves the sheet's status as it was): the counted sheet shows 盘点中.</summary>
+    [Fact]
+    public void FullSheet_CountedAndSavedOnTheWeb_ShowsCountingInTheList()
+    {
+        var code = AddGoods("布洛芬缓释胶囊", 0, ("B1", 5, DateTime.Today.AddYears(1)));
+        var id = CreateCheck("全盘");
+        SaveAndPost(id, d => Count(d, code, 4), post: false);
+        var orderNo = fsql.Select<TradeInventoryMainEntity>().Where(m => m.Id == id).First().OrderNo;
+
+        using var pages = new ListPages(db);
+        var list = pages.Render<InventoryCheckList>();
+        list.WaitForAssertion(() => Assert.Equal("盘点中", list.FindAll("tr").Single(r => r.TextContent.Contains(orderNo)).QuerySelector(".ant-tag")!.TextContent.Trim()));
+    }
+
+    private sealed class ListPages(SalesSideDb db) : NormalModePageContext(db);
 
     [Fact]
     public async Task GoodsLevelSheet_Resynced_CountsAndPosts_ForGoodsWithStock()

@@ -77,15 +77,16 @@ public partial class InventoryCheckList
     private static bool IsOpen(TradeInventoryMainEntity row) =>
         row.AuditStatus != AuditStatus.Approved && row.InventoryStatus != InventoryStatus.Cancelled;
 
-    /// <summary>未审核、未取消的盘点单的盘点进度。</summary>
-    private static string StatusName(InventoryStatus status) => status switch
+    /// <summary>未审核、未取消的盘点单的盘点进度；网页保存只记已盘明细数（TotalCountedItems）、不改状态，未开始的单已有盘过的明细即为盘点中。</summary>
+    private static string StatusName(TradeInventoryMainEntity row) =>
+        (row.InventoryStatus == InventoryStatus.Draft && row.TotalCountedItems > 0 ? InventoryStatus.Counting : row.InventoryStatus) switch
     {
         InventoryStatus.Draft => "未开始",
         InventoryStatus.Counting => "盘点中",
         InventoryStatus.Locked => "暂停",
         InventoryStatus.Submitted => "盘点结束",
         InventoryStatus.WaitingRecount => "待复盘",
-        _ => status.ToString()
+        var status => status.ToString()
     };
 
     /// <summary>全盘按现有库存的批次展开明细；临时清点不展开，在盘点页逐个添加批次。</summary>
