@@ -43,4 +43,31 @@ public sealed class QualityExtendedEditPageTests : NormalModePageContext
         edit.WaitForAssertion(() => Assert.Equal(hospital, Field(edit, "医院").GetAttribute("value")));
         Assert.Contains("编辑员工体检记录", edit.Markup);
     }
+
+    /// <summary>批次启禁售 loads and saves nothing, so its page offers no 保存.</summary>
+    [Fact]
+    public void Batch_prohibition_offers_no_save()
+    {
+        Services.GetRequiredService<NavigationManager>().NavigateTo("/management/quality/edit/batch-prohibition");
+        var page = Render<QualityExtendedEdit>();
+        page.WaitForAssertion(() => Assert.Contains("新增批次启禁售", page.Markup));
+        Assert.DoesNotContain(page.FindAll("button"), b => b.TextContent.Trim() == "保存");
+    }
+
+    /// <summary>The save checks no field, so the forms that had "*" marks (仪器设备; 药品, 批号) mark none.</summary>
+    [Fact]
+    public void No_field_is_marked_required()
+    {
+        var nav = Services.GetRequiredService<NavigationManager>();
+        // The forms' selects and text areas measure themselves after rendering; the text areas' JS answer is a type of their own: stubbed.
+        JSInterop.Setup<AntDesign.JsInterop.DomRect>(_ => true).SetResult(new());
+        ComponentFactories.AddStub<AntDesign.TextArea>();
+        foreach (var (kind, label) in new[] { ("device-maintenance", "仪器设备"), ("defective-drug", "批号") })
+        {
+            nav.NavigateTo($"/management/quality/edit/{kind}");
+            var page = Render<QualityExtendedEdit>();
+            page.WaitForAssertion(() => Assert.Contains(page.FindAll(".edit-field label"), l => l.TextContent == label));
+            Assert.DoesNotContain(page.FindAll(".edit-field label"), l => l.TextContent.Contains('*'));
+        }
+    }
 }
