@@ -20,7 +20,7 @@ namespace Jalvanor.Erp.Tests.Areas.Settings;
 
 /// <summary>
 /// The user list's 禁用/启用 (SysUserAccountDal.ToggleUserState) against the login (AuthController) through the services
-/// RunNormalMode registers, and the 账套管理 page's code: a set made by the provisioner child, listed, deleted and dropped.
+/// RunNormalMode registers, and the 账套管理 page's code: a set made by the provisioner child, listed, deleted and dropped; another tenant's set not listed.
 /// </summary>
 [Collection("SalesSideDb")]
 public sealed class UserStateAccountSetTests(SalesSideDb db)
@@ -67,11 +67,11 @@ public sealed class UserStateAccountSetTests(SalesSideDb db)
         {
             (dbName, var exitCode) = await AccountSetList.ProvisionAsync("二号门店", false, db.TenantId);
             Assert.Equal(AccountSetProvisioner.ExitOk, exitCode);
-            var row = Assert.Single(AccountSetList.LoadSets(), r => r.DbName == dbName);
+            var row = Assert.Single(AccountSetList.LoadSets(db.TenantId), r => r.DbName == dbName);
             Assert.Equal(("二号门店", false, AccountSetStatus.Ready, false), (row.DisplayName, row.IsTraining, row.Status, row.IsRunning));
 
             AccountSetList.DeleteSet(dbName);
-            Assert.DoesNotContain(AccountSetList.LoadSets(), r => r.DbName == dbName);
+            Assert.DoesNotContain(AccountSetList.LoadSets(db.TenantId), r => r.DbName == dbName);
             using var conn = new MySqlConnection($"Server=127.0.0.1;Port=3306;User ID=root;Password={SalesSideDb.Password}");
             conn.Open();
             using var schemata = new MySqlCommand("SELECT COUNT(*) FROM information_schema.schemata WHERE schema_name = @db", conn);
@@ -87,6 +87,27 @@ public sealed class UserStateAccountSetTests(SalesSideDb db)
                 AccountSetRegistry.DeleteRow(dbName);
                 AccountSetRegistry.DropDatabase(dbName);
             }
+        }
+    }
+
+    /// <summary>账套管理 on a server shared with another installation: its set, registered for its own tenant, is not listed.</summary>
+    [Fact]
+    public void AccountSet_RegisteredForAnotherTenant_IsNotListed()
+    {
+        var other = "ralnelia_o" + Guid.NewGuid().ToString("N")[..10];
+        // As the service starts (LoadAccountSet), then as the other installation's provisioner child registers its set.
+        AccountSetRegistry.EnsureReady(db.DbName, db.TenantId);
+        AccountSetRegistry.Upsert(new AccountSetRow { DbName = other, DisplayName = "他店账套", TenantId = Guid.NewGuid().ToString(), Status = AccountSetStatus.Ready });
+        try
+        {
+            var sets = AccountSetList.LoadSets(db.TenantId);
+            Assert.Contains(sets, r => r.DbName == db.DbName && r.IsRunning);
+            Assert.DoesNotContain(sets, r => r.DbName == other);
+        }
+        finally
+        {
+            AccountSetRegistry.DeleteRow(other);
+            AccountSetRegistry.DeleteRow(db.DbName);
         }
     }
 }

@@ -28,11 +28,11 @@ public partial class AccountSetList : ComponentBase
 
     protected override async Task OnInitializedAsync() => await OnRefreshClick();
 
-    /// <summary>The registered sets; the one this service runs on (its connection's database) is marked running.</summary>
-    public static List<AccountSetVm> LoadSets()
+    /// <summary>The tenant's registered sets (the register is shared by the installations on the server); the one this service runs on (its connection's database) is marked running.</summary>
+    public static List<AccountSetVm> LoadSets(string tenantId)
     {
         var running = RunningDbName();
-        return AccountSetRegistry.ListAll().Select(r => new AccountSetVm
+        return AccountSetRegistry.ListAll().Where(r => r.TenantId == tenantId).Select(r => new AccountSetVm
         {
             DbName = r.DbName, DisplayName = r.DisplayName, IsTraining = r.SetType == AccountSetType.Training,
             Status = r.Status, CreationTime = r.CreationTime, IsRunning = r.DbName == running,
@@ -69,7 +69,7 @@ public partial class AccountSetList : ComponentBase
     {
         try
         {
-            TableData = await Task.Run(LoadSets);
+            TableData = await Task.Run(() => LoadSets(CurrentUser.TenantId));
         }
         catch (Exception ex)
         {
