@@ -210,7 +210,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
 
         private RenderFragment BuildTableColumns(PurchaseAnalysisItem context) => builder =>
         {
-            // The value binding is GoodCode only to satisfy the column's value parameters. The
+            // The field binding is GoodCode only to satisfy the column's field parameters. The
             // template replaces the cell content with the computed row number.
             AddColumn<string>(builder, 0, "序号", 60, Alignment.Center,
                 context.GoodCode, value => context.GoodCode = value, () => context.GoodCode,
@@ -272,7 +272,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                     b.CloseElement();
                 });
 
-            // BuyAmt is bound here only to satisfy the column's value parameters. The cell shows
+            // BuyAmt is bound here only to satisfy the column's field parameters. The cell shows
             // the average computed in the template.
             AddColumn<decimal>(builder, 7, "平均单价", 120, Alignment.Right,
                 context.BuyAmt, value => context.BuyAmt = value, () => context.BuyAmt,
@@ -306,7 +306,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
             // at 0. Columns can therefore reuse 0..7 without clashing in the render diff.
             builder.OpenRegion(sequence);
             builder.OpenComponent<TableColumn<PurchaseAnalysisItem, TValue>>(0);
-            builder.AddAttribute(1, "DisplayText", text);
+            builder.AddAttribute(1, "Text", text);
             builder.AddAttribute(2, "Width", (int?)width);
             // Align is only passed when given, so columns without it keep the table column's own
             // default alignment.
@@ -314,10 +314,10 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
             {
                 builder.AddAttribute(3, "Align", align);
             }
-            builder.AddAttribute(4, "Value", value);
-            builder.AddAttribute(5, "ValueChanged", EventCallback.Factory.Create<TValue>(this, setValue));
-            builder.AddAttribute(6, "ValueExpression", valueExpression);
-            // Columns without a template fall back to the table's default display of Value.
+            builder.AddAttribute(4, "Field", value);
+            builder.AddAttribute(5, "FieldChanged", EventCallback.Factory.Create<TValue>(this, setValue));
+            builder.AddAttribute(6, "FieldExpression", valueExpression);
+            // Columns without a template fall back to the table's default display of Field.
             if (template != null)
             {
                 builder.AddAttribute(7, "Template", template);
