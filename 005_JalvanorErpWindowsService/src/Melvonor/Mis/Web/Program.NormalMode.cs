@@ -297,6 +297,7 @@ namespace Melvonor.Mis.Web
             services.AddScoped<ShortageRegistrationDal>();
             services.AddScoped<StockChangeDetailDal>();
             services.AddScoped<SupplierDal>();
+            services.AddScoped<SupplierScorecardDal>();
             services.AddScoped<SysEntpInfoDal>();
             services.AddScoped<SysRoleDal>();
             services.AddScoped<SysUserAccountDal>();
