@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Jalvanor.Erp.Dals;
+using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Dtos;
+using Jalvanor.Erp.Models.Params;
+using Jalvanor.Erp.Windows.Service.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -12,11 +15,14 @@ namespace Jalvanor.Erp.Windows.Service.Shared
 {
     /// <summary>
     /// 商品品类栏：全部 / 各商品类型 / 未分类，带数量。选中值：null = 全部，0 = 未分类，其余 = (int)GoodsType。
-    /// 未传 ExternalStats 时自行读取 GoodsBaseinfoDal.GetGoodsTypeStats()。
+    /// 未传 ExternalStats 时自行读取 GoodsBaseinfoDal.GetGoodsTypeStats()，其「全部」按商品首营列表（唯一不传的调用方）自己的筛选计数：
+    /// 未选类型时仅药品（GetGoodsFirstApvtableParam.IsYaoPinOnly）。
     /// </summary>
     public class GoodsTypeSelector : ComponentBase
     {
         [Inject] private GoodsBaseinfoDal GoodsBaseinfoDal { get; set; } = default!;
+        [Inject] private GoodsFirstApvtableDal GoodsFirstApvtableDal { get; set; } = default!;
+        [Inject] private ModelCreatorService ModelCreator { get; set; } = default!;
 
         [Parameter] public int? SelectedType { get; set; }
         [Parameter] public List<GoodsTypeStatItem>? ExternalStats { get; set; }
@@ -27,7 +33,12 @@ namespace Jalvanor.Erp.Windows.Service.Shared
         protected override async Task OnInitializedAsync()
         {
             if (ExternalStats == null)
+            {
                 ownStats = await Task.Run(() => GoodsBaseinfoDal.GetGoodsTypeStats());
+                var param = ModelCreator.Create<GetGoodsFirstApvtableParam>();
+                param.PagerInfo = new PagerInfo { PageIndex = 1, PageSize = 1 };
+                ownStats.First(s => s.Type == "all").Count = (int)(await Task.Run(() => GoodsFirstApvtableDal.GetGoodsFirstApvtableList(param))).TotalCount;
+            }
         }
 
         /// <summary>统计项的 Type（"all" / "none" / GoodsType 名称）→ 选中值</summary>
