@@ -1,3 +1,4 @@
+using Bunit;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Repository;
 using Jalvanor.Erp.Dals.Repository.Trade;
@@ -9,6 +10,8 @@ using Jalvanor.Erp.Models.InputParams;
 using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Models.Params.Common;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Jalvanor.Erp.Windows.Service.Pages.Management.Analysis;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Jalvanor.Erp.Tests.Areas.Purchase;
@@ -17,13 +20,15 @@ namespace Jalvanor.Erp.Tests.Areas.Purchase;
 /// The purchase chain as the purchase pages and the mobile purchase-order / receiving / buy-in / return
 /// controllers call it: order → receipt and acceptance (extracted from the order) → purchase-in (from the
 /// receipt) → return (from the returnable purchase-ins), with the batch stock at each step; a reject
-/// entered on its page; an order generated from the replenishment plan.
+/// entered on its page; an order generated from the replenishment plan; what 采购分析, 供货商评分 and ABC分类 make of them.
 /// </summary>
 [Collection("SalesSideDb")]
 public class PurchaseChainTests(SalesSideDb db)
 {
     private readonly IFreeSql fsql = OrmDb.Instance.Fsql;
     private readonly string supplierId = Guid.NewGuid().ToString();
+
+    private sealed class PageHost(SalesSideDb db) : NormalModePageContext(db);
 
     private sealed record Set(TradePurchaseDal Po, TradeTakeoverDal To, TradeBuyinDal In, TradeRejectDal Rj, TradeRtnoutDal Out, ReplenishmentDal Plan);
 
@@ -155,5 +160,75 @@ public class PurchaseChainTests(SalesSideDb db)
         var result = await d.Plan.GenerateAutoPurchaseOrdersAsync(new GenerateAutoPurchaseOrderParam { TenantId = db.TenantId, PurchaserId = db.User.Id.ToString(), Items = new() { item } });
         var line = Assert.Single(d.Po.GetPurchaseDetailList(new GetPurchaseListParam { TenantId = db.TenantId, OrderNo = Assert.Single(result.OrderNos) }).Values);
         Assert.Equal((goods, 3), (line.GoodCode, line.PurchaseQuantity));
+    }
+
+    private Task PurchaseIn(Set d, string goods, decimal amount, DateTime time)
+        => d.In.SaveAndAuditBuyinAsync(new CreateBuyinParam { TenantId = db.TenantId, Info = new BuyinInfoDto { Main = new BuyinMainDto { OrderNo = OrderNo(OrderType.Buyin), SupplierId = supplierId, OrderTime = time }, Details = new() { new BuyinListDto { GoodCode = goods, BatchNo = "A" + Guid.NewGuid().ToString("N")[..6], TradingUnit = "盒", Quantity = 10, QualifiedQuantity = 10, Price = amount / 10, TotalAmt = amount, MftDate = time.Date.AddMonths(-1), UsefulDate = time.Date.AddYears(2) } } } }, AuditStatus.Approved);
+
+    [Fact]
+    public async Task Purchase_analysis_page_renders_the_rows_of_two_purchases()
+    {
+        var d = Dals();
+        var (a, b) = (NewGoods(), NewGoods());
+        await PurchaseIn(d, a, 80m, DateTime.Now);
+        await PurchaseIn(d, b, 30m, DateTime.Now);
+
+        using var host = new PageHost(db);
+        var page = host.Render<PurchaseAnalysisList>();
+
+        page.WaitForAssertion(() => Assert.True(page.Markup.Contains(a) && page.Markup.Contains(b), page.Markup));
+    }
+
+    [Fact]
+    public async Task Scorecard_scores_two_suppliers_from_their_orders_receipts_and_rejects()
+    {
+        var d = Dals();
+        using var host = new PageHost(db);
+        var tag = Guid.NewGuid().ToString("N")[..6];
+        SupplierDto Supplier(string name, DateTime licence) => host.Services.GetRequiredService<SupplierDal>().SaveSupplier(new CreateSupplierParam { TenantId = db.TenantId,
+            Supplier = new SupplierDto { Id = Guid.NewGuid(), TenantId = db.TenantId, SupplierCode = name + tag, SupplierName = name + tag, LicenseExpiryDate = licence } });
+        var (good, bad) = (Supplier("甲", DateTime.Today.AddYears(1)), Supplier("乙", DateTime.Today.AddDays(-1)));
+        var (g1, g2) = (NewGoods(), NewGoods());
+        // An approved order of 10 at the price, dated days ago, received today (one receipt line per goods).
+        async Task<string> OrderAndReceive(SupplierDto s, string goods, decimal price, int daysAgo)
+        {
+            var po = new PurchaseMainDto { OrderNo = OrderNo(OrderType.Purchase), SupplierId = s.Id.ToString(), OrderTime = DateTime.Now.AddDays(-daysAgo), TotalAmt = 10 * price };
+            await d.Po.SavePurchaseOrderAsync(new CreatePurchaseParam { TenantId = db.TenantId, Info = new PurchaseInfoDto { Main = po, Details = new() { new PurchaseListDto { GoodCode = goods, PurchaseQuantity = 10, Price = price, TotalAmt = 10 * price, TradingUnit = "盒" } } } });
+            await d.Po.AuditPurchaseAsync(new BaseAuditParam<PurchaseMainDto> { TenantId = db.TenantId, Order = po, AuditStatus = AuditStatus.Approved });
+            var line = new TakeoverListDto { GoodCode = goods, BatchNo = "S1", TradingUnit = "盒", Quantity = 10, RecvQuantity = 10, QualifiedQuantity = 10, Price = price, TotalAmt = 10 * price, MftDate = DateTime.Today.AddMonths(-1), UsefulDate = DateTime.Today.AddYears(2) };
+            var to = new TakeoverMainDto { OrderNo = OrderNo(OrderType.Takeover), SupplierId = s.Id.ToString(), PurchaseOrderNo = po.OrderNo, OrderTime = DateTime.Now };
+            d.To.SaveTakeoverOrder(new CreateTakeoverParam { TenantId = db.TenantId, Info = new TakeoverInfoDto { Main = to, Details = new() { line } } });
+            d.To.AuditTakeover(new AuditTakeoverParam { TenantId = db.TenantId, Order = to, OrderList = new() { line }, AuditStatus = AuditStatus.Approved, TakeoverStatus = TakeoverStatus.Taken });
+            return to.OrderNo;
+        }
+        await OrderAndReceive(good, g1, 8m, 0);
+        var late = await OrderAndReceive(bad, g1, 10m, 10);   // 10 days after the order: late
+        await OrderAndReceive(bad, g2, 5m, 0);
+        // 乙's late goods rejected on the reject page.
+        var reject = new RejectMainDto { OrderNo = OrderNo(OrderType.PurchaseReject), SupplierId = bad.Id.ToString(), TakeoverOrderNo = late, OrderTime = DateTime.Now, AuditStatus = AuditStatus.Pending };
+        d.Rj.SaveRejectOrder(reject, new List<RejectListDto> { new() { GoodCode = g1, BatchNo = "S1", TradingUnit = "盒", Quantity = 2, Price = 10m, TotalAmt = 20m } });
+        d.Rj.AuditReject(new BaseAuditParam<RejectMainDto> { TenantId = db.TenantId, Order = reject, AuditStatus = AuditStatus.Approved });
+
+        var rows = host.Services.GetRequiredService<SupplierScorecardDal>().GetScorecards(db.TenantId, tag);
+
+        // 甲: on time, the lowest price, nothing rejected, licence valid. 乙: 1 of 2 on time; 8/10 and 5/5 → 90; 1 of 2 lines rejected; licence expired yesterday.
+        Assert.Equal(new[] { (good.SupplierName, 1, 80m, 1, 1, 1, 100m, 100m, 1, 0, 100m, 100m, 100m, "A"), (bad.SupplierName, 2, 150m, 2, 2, 1, 50m, 90m, 2, 1, 50m, 0m, 47.5m, "D") },
+            rows.Select(r => (r.SupplierName, r.TotalOrderCount, r.TotalPurchaseAmount, r.SkuCount, r.DeliveredCount, r.OnTimeCount, r.DeliveryScore, r.PriceScore, r.TotalReceivedSkus, r.RejectedSkus, r.QualityScore, r.ComplianceScore, r.OverallScore, r.Grade)));
+        Assert.Equal(-1, rows[1].LicenseDaysLeft);
+    }
+
+    [Fact]
+    public async Task Abc_analysis_classes_three_goods_by_their_purchase_in_amount()
+    {
+        var d = Dals();
+        var (a, b, c) = (NewGoods(), NewGoods(), NewGoods());
+        var day = new DateTime(2001, 2, 10, 9, 0, 0);   // a range no other test buys in
+        await PurchaseIn(d, b, 200m, day);
+        await PurchaseIn(d, a, 700m, day);
+        await PurchaseIn(d, c, 100m, day);
+
+        var rows = new PurchaseAnalyticsDal().GetAbcAnalysis(db.TenantId, day.Date, day.Date.AddDays(1));
+
+        Assert.Equal(new[] { (a, 70m, "A"), (b, 90m, "B"), (c, 100m, "C") }, rows.Select(r => (r.GoodCode, r.CumulativeShare, r.AbcClass)));
     }
 }
