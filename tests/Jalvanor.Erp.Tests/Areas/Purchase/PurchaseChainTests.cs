@@ -177,6 +177,7 @@ public class PurchaseChainTests(SalesSideDb db)
         var page = host.Render<PurchaseAnalysisList>();
 
         page.WaitForAssertion(() => Assert.True(page.Markup.Contains(a) && page.Markup.Contains(b), page.Markup));
+        Assert.Contains("¥80.00", page.Markup);   // 进货金额, beside 平均单价 8.0000
     }
 
     [Fact]
