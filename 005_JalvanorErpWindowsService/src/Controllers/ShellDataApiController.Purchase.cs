@@ -48,13 +48,15 @@ public partial class ShellDataApiController
             no => dal.GetRtnoutDetailList(new BaseGetOrderDetailParam { TenantId = CurrentUser.TenantId, OrderNo = no, PagerInfo = PrintPager }).Values.Where(d => d.OrderNo == no));
 
     /// <summary>
-    /// 商品首营审批表：每个商品编码取其最新一张表，没有表的编码不出现在结果里
+    /// 商品首营审批表：每个商品编码取其最新一张表，没有表的编码不出现在结果里；
+    /// 行如首营列表（GetGoodsFirstApvtableList）先取商品档案（名称、规格、批准文号、厂家、价格），再叠上审批表
     /// </summary>
     [HttpGet("print/goods-first-apv")]
     public ActionResult<ShellPrintMainOnlyDto<GoodsFirstApvtableDto>> GetGoodsFirstApvPrint([FromQuery] ShellPrintByGoodCodesInput input, [FromServices] GoodsFirstApvtableDal dal)
     {
         var main = (input?.GoodCodes ?? new List<string>()).Where(c => !string.IsNullOrWhiteSpace(c)).Distinct()
-            .Select(c => dal.GetGoodsFirstApvtableByGoodCode(new GetGoodsFirstApvtableParam { TenantId = CurrentUser.TenantId, GoodCode = c }))
+            .Where(c => dal.GetGoodsFirstApvtableByGoodCode(new GetGoodsFirstApvtableParam { TenantId = CurrentUser.TenantId, GoodCode = c }) != null)
+            .Select(c => dal.GetGoodsFirstApvtableList(new GetGoodsFirstApvtableParam { TenantId = CurrentUser.TenantId, GoodCode = c, IsYaoPinOnly = false, PagerInfo = PrintPager }).Values.FirstOrDefault())
             .Where(x => x != null).ToList();
         return new ShellPrintMainOnlyDto<GoodsFirstApvtableDto> { Main = main };
     }

@@ -2,6 +2,10 @@ using Jalvanor.Erp.Blls;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Medical;
 using Jalvanor.Erp.Models.Common.Definitions;
+using Jalvanor.Erp.Models.Common.Enums;
+using Jalvanor.Erp.Models.Dtos;
+using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Models.Params.Common;
 using Jalvanor.Erp.Models.ShellApi;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Windows.Service.Controllers;
@@ -17,12 +21,17 @@ namespace Jalvanor.Erp.Tests.Areas.DataPort;
 [Collection("SalesSideDb")]
 public class PrintTemplateSeedTests(SalesSideDb db)
 {
+    private ShellDataApiController Controller()
+    {
+        var context = new SalesSideDb.TestSystemContext(db.TenantId);
+        return new ShellDataApiController(OrmDb.Instance.Fsql, new YbCallLogDal(), db.User, context,
+            new PosReceiptTemplateBll(new PosReceiptTemplateDal()), new ReceiptRenderService(context));
+    }
+
     [Fact]
     public void A_new_database_has_each_modules_default_template_and_the_shell_ships_it()
     {
-        var context = new SalesSideDb.TestSystemContext(db.TenantId);
-        var controller = new ShellDataApiController(OrmDb.Instance.Fsql, new YbCallLogDal(), db.User, context,
-            new PosReceiptTemplateBll(new PosReceiptTemplateDal()), new ReceiptRenderService(context));
+        var controller = Controller();
         var shipped = Path.Combine(new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent!.Parent!.Parent!.Parent!.Parent!.FullName,
             "002_JalvanorErpWindows", "Resources", "ReportTemplates");
 
@@ -32,5 +41,18 @@ public class PrintTemplateSeedTests(SalesSideDb db)
             Assert.True(template.Found, module);
             Assert.True(File.Exists(Path.Combine(shipped, template.TemplateFileName)), template.TemplateFileName);
         }
+    }
+
+    /// <summary>商品首营's 打印: the shell's data for a saved approval table carries the goods record's name and spec.</summary>
+    [Fact]
+    public void The_goods_first_approval_print_data_has_the_goods_name_and_spec()
+    {
+        var code = Guid.NewGuid().ToString("N")[..8];
+        OrmDb.Instance.Fsql.Insert(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "阿莫西林胶囊", Spec = "0.25g*24粒", State = GoodsStatus.Normal }).ExecuteAffrows();
+        var dal = new GoodsFirstApvtableDal();
+        dal.Create(new BaseParam<GoodsFirstApvtableDto>(new GoodsFirstApvtableDto { GoodCode = code, BusinessView = "同意经营" }) { TenantId = db.TenantId });
+
+        var row = Assert.Single(Controller().GetGoodsFirstApvPrint(new ShellPrintByGoodCodesInput { GoodCodes = new() { code, "NO-SUCH" } }, dal).Value!.Main);
+        Assert.Equal(("阿莫西林胶囊", "0.25g*24粒", "同意经营"), (row.GoodName, row.Spec, row.BusinessView));
     }
 }
