@@ -118,19 +118,19 @@ namespace Jalvanor.Erp.Dals
         }
 
         /// <summary>
-        /// Orders with the supplier name, newest first. The order number matches by Contains; the
-        /// keyword matches order number or remark; All in AuditStatus means every status.
+        /// Orders with the supplier and purchaser names, newest first. The order number matches by
+        /// Contains; the keyword matches order number or remark; All in AuditStatus means every status.
         /// </summary>
         public PageList<PurchaseMainDto> GetPurchaseMainList(GetPurchaseMainParam input)
         {
-            var rows = MainQuery(input, out var total).ToList<PurchaseMainDto>();
+            var rows = MainQuery(input, out var total).ToList((m, s, u) => new PurchaseMainDto { PurchaserName = u.UserName });
             return new PageList<PurchaseMainDto>(rows, input) { TotalCount = total };
         }
 
         /// <summary>Orders as search rows, each with its lines (used to extract an order into a receipt or purchase-in).</summary>
         public PageList<PurchaseSearchInfoDto> GetPurchaseInfoList(GetPurchaseMainParam input)
         {
-            var rows = MainQuery(input, out var total).ToList<PurchaseSearchInfoDto>();
+            var rows = MainQuery(input, out var total).ToList((m, s, u) => new PurchaseSearchInfoDto { PurchaserName = u.UserName });
             var details = DetailQuery(new GetPurchaseListParam { TenantId = input.TenantId }, rows.Select(r => r.OrderNo).ToList(), out _).ToList<PurchaseListDto>();
             foreach (var r in rows) r.Details = details.Where(d => d.OrderNo == r.OrderNo).OrderBy(d => d.Index).ToList();
             return new PageList<PurchaseSearchInfoDto>(rows, input) { TotalCount = total };
@@ -154,7 +154,7 @@ namespace Jalvanor.Erp.Dals
             return new PageList<PurchaseListDto>(rows, input) { TotalCount = total };
         }
 
-        private ISelect<TradePurchaseMainEntity, SupplierEntity> MainQuery(GetPurchaseMainParam input, out long total)
+        private ISelect<TradePurchaseMainEntity, SupplierEntity, UserAccountEntity> MainQuery(GetPurchaseMainParam input, out long total)
         {
             return Orm.Select<TradePurchaseMainEntity>().UseTenant(input)
                 .WhereIf(input.StartTime != null, it => it.OrderTime >= input.StartTime)
@@ -163,8 +163,9 @@ namespace Jalvanor.Erp.Dals
                 .WhereIf(!string.IsNullOrWhiteSpace(input.SupplierId), it => it.SupplierId == input.SupplierId)
                 .WhereIf(input.AuditStatus != AuditStatus.All, it => it.AuditStatus == input.AuditStatus)
                 .WhereIf(!string.IsNullOrWhiteSpace(input.Keyword), it => it.OrderNo.Contains(input.Keyword) || it.Remark.Contains(input.Keyword))
-                .From<SupplierEntity>()
-                .LeftJoin((m, s) => m.SupplierId == s.Id.ToString())
+                .From<SupplierEntity, UserAccountEntity>()
+                .LeftJoin((m, s, u) => m.SupplierId == s.Id.ToString())
+                .LeftJoin((m, s, u) => Guid.Parse(m.PurchaserId) == u.Id)
                 .UsePage(input, out total)
                 .UseOrderByDescendingDefault(it => it.t1.OrderTime);
         }

@@ -228,7 +228,8 @@ public class DataPortBackupPrintTests(SalesSideDb db)
     public void A_purchase_orders_print_data_has_its_head_rows_and_totals()
     {
         var orderNo = "CG" + Guid.NewGuid().ToString("N")[..10];
-        fsql.Insert(new TradePurchaseMainEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = orderNo, OrderTime = new DateTime(2026, 8, 1), TotalAmt = 37.5m }).ExecuteAffrows();
+        var admin = fsql.Select<UserAccountEntity>().Where(u => u.TenantId == db.TenantId && u.LoginName == "admin").ToOne();
+        fsql.Insert(new TradePurchaseMainEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = orderNo, OrderTime = new DateTime(2026, 8, 1), TotalAmt = 37.5m, PurchaserId = admin.Id.ToString() }).ExecuteAffrows();
         fsql.Insert(new TradePurchaseListEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = orderNo, GoodCode = "000001", PurchaseQuantity = 3, Price = 12.5m, TotalAmt = 37.5m }).ExecuteAffrows();
         var services = new ServiceCollection().AddScoped<TradePurchaseDal>(_ => PurchaseDal()).BuildServiceProvider();
 
@@ -238,6 +239,7 @@ public class DataPortBackupPrintTests(SalesSideDb db)
         var order = Assert.Single(data);
         Assert.Equal(orderNo, order.HeadValues["OrderNo"]);
         Assert.Equal("2026-08-01", order.HeadValues["OrderTime"]);
+        Assert.Equal(admin.UserName, order.HeadValues["PurchaserName"]);
         Assert.Equal("37.50", order.ColumnTotals["Amount"]);
         Assert.Equal("12.50", Assert.Single(order.Rows)["Price"]);
     }
