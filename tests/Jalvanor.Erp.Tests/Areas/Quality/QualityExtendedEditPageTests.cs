@@ -1,19 +1,48 @@
 using Bunit;
 using Jalvanor.Erp.Dals;
+using Jalvanor.Erp.Models.Common.Definitions;
+using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Params.Common;
+using Jalvanor.Erp.Models.WebBridge;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Windows.Service.Pages.Management.Quality;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Jalvanor.Erp.Tests.Areas.Quality;
 
-/// <summary>QualityExtendedEdit (issue 30) rendered in the services RunNormalMode registers, filled in and saved as a user does.</summary>
+/// <summary>QualityExtendedEdit (issue 30) and the quality lists' 打印 (issue 37) rendered in the services RunNormalMode registers, used as a user does.</summary>
 [Collection("SalesSideDb")]
 public sealed class QualityExtendedEditPageTests : NormalModePageContext
 {
     public QualityExtendedEditPageTests(SalesSideDb db) : base(db) { }
+
+    /// <summary>清洁卫生检查 and 仪器设备登记: 打印 hands the selected record to the desktop shell as PrintReport under the module's name.</summary>
+    [Fact]
+    public void Printing_a_sanitation_check_or_a_device_sends_the_selected_record_to_the_shell()
+    {
+        JSInterop.Setup<bool>("webviewBridge.isAvailable").SetResult(true);
+        JSInterop.Setup<string>("webviewBridge.call", _ => true).SetResult("");
+        var tag = Guid.NewGuid().ToString("N")[..8];
+        var check = new GspCleaningInspectionEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, InspectionDate = DateTime.Today, ProcessingMeasures = "货架除尘" + tag };
+        var device = new GspDeviceEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, RegistrationDate = DateTime.Today, DeviceName = "冷藏柜" + tag };
+        Services.GetRequiredService<QualityViewDal>().SaveEntity(check, false);
+        Services.GetRequiredService<QualityViewDal>().SaveEntity(device, false);
+
+        void Print<TPage>(Guid id, string module) where TPage : IComponent
+        {
+            var page = Render<TPage>();
+            page.WaitForAssertion(() => Assert.Contains(tag, page.Markup));
+            page.FindAll("tbody tr, .table-row").Single(r => r.TextContent.Contains(tag)).Click(); // a row, or a card where the table lays out as cards
+            page.FindAll("button").Single(b => b.TextContent.Trim() == "打印").Click();
+            page.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["webviewBridge.call"], i => (string?)i.Arguments[0] == BridgeActions.PrintReport
+                && JsonConvert.DeserializeObject<PrintReportInput>((string)i.Arguments[1]!) is { } sent && sent.ModuleName == module && sent.DataIds.SequenceEqual(new[] { id.ToString() })));
+        }
+        Print<QualitySanitationList>(check.Id, ConstDefinition.PrintTemplateModuleCleaningInspection);
+        Print<QualityDeviceList>(device.Id, ConstDefinition.PrintTemplateModuleDeviceRegister);
+    }
 
     /// <summary>A staff medical check (员工体检记录's 新增, then 编辑): saved under the user's tenant, so the list shows it, and loaded back into the form.</summary>
     [Fact]

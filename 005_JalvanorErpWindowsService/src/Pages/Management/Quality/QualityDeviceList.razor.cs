@@ -1,8 +1,10 @@
 using Jalvanor.Erp.Models;
+using Jalvanor.Erp.Models.Common.Definitions;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Dtos.Base;
 using Jalvanor.Erp.Models.Params.Common;
+using Jalvanor.Erp.Models.WebBridge;
 using Jalvanor.Erp.Windows.Service.Services;
 using Microsoft.AspNetCore.Components;
 
@@ -20,6 +22,7 @@ public partial class QualityDeviceList : ComponentBase
     [Inject] private Dals.GspDeviceDal GspDeviceDal { get; set; } = null!;
     [Inject] private AppMessageService Message { get; set; } = null!;
     [Inject] private NavigationManager Navigation { get; set; } = null!;
+    [Inject] private WebViewBridgeService BridgeService { get; set; } = null!;
 
     private bool vMultiSelect;
     private List<GspDeviceDto> TableData = new();
@@ -133,5 +136,29 @@ public partial class QualityDeviceList : ComponentBase
     }
     #endregion
 
-    private Task OnPrint() => Task.CompletedTask;
+    /// <summary>
+    /// 打印：选中的第一条记录交给桌面客户端按本模块的默认模板打印
+    /// </summary>
+    private async Task OnPrint()
+    {
+        try
+        {
+            var selected = SelectedRows.FirstOrDefault();
+            if (selected == null)
+            {
+                await Message.Warning("请先选择要打印的记录");
+                return;
+            }
+            var input = new PrintReportInput
+            {
+                ModuleName = ConstDefinition.PrintTemplateModuleDeviceRegister,
+                DataIds = new List<string> { selected.Id.ToString() }
+            };
+            await BridgeService.CallAsync<PrintReportResult>(BridgeActions.PrintReport, input);
+        }
+        catch (Exception ex)
+        {
+            await Message.Error($"打印失败: {ex.Message}");
+        }
+    }
 }

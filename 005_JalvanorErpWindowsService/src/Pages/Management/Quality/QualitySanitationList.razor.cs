@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Jalvanor.Erp.Models;
+using Jalvanor.Erp.Models.Common.Definitions;
 using Jalvanor.Erp.Models.Dtos;
+using Jalvanor.Erp.Models.WebBridge;
 using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Shared;
 using Jalvanor.Erp.Windows.Service.Shared.Components;
@@ -32,6 +34,8 @@ public class QualitySanitationList : ComponentBase
     private AppMessageService Message { get; set; } = default!;
     [Inject]
     private NavigationManager Navigation { get; set; } = default!;
+    [Inject]
+    private WebViewBridgeService BridgeService { get; set; } = default!;
 
     #endregion
 
@@ -472,9 +476,30 @@ public class QualitySanitationList : ComponentBase
     }
 
     /// <summary>
-    /// 打印
+    /// 打印：选中的第一条记录交给桌面客户端按本模块的默认模板打印
     /// </summary>
-    private Task OnPrint() => Task.CompletedTask;
+    private async Task OnPrint()
+    {
+        try
+        {
+            var selected = SelectedRows.FirstOrDefault();
+            if (selected == null)
+            {
+                await Message.Warning("请先选择要打印的记录");
+                return;
+            }
+            var input = new PrintReportInput
+            {
+                ModuleName = ConstDefinition.PrintTemplateModuleCleaningInspection,
+                DataIds = new List<string> { selected.Id.ToString() }
+            };
+            await BridgeService.CallAsync<PrintReportResult>(BridgeActions.PrintReport, input);
+        }
+        catch (Exception ex)
+        {
+            await Message.Error($"打印失败: {ex.Message}");
+        }
+    }
 
     #endregion
 }
