@@ -54,6 +54,7 @@ public sealed class DashboardAccountSetTests(SalesSideDb db)
             ["QWX_DB_HOST"] = "127.0.0.1", ["QWX_DB_PORT"] = "3306", ["QWX_DB_NAME"] = db.DbName,
             ["QWX_DB_USER"] = "root", ["QWX_DB_PASSWORD"] = SalesSideDb.Password,
         };
+        AccountSetRegistry.EnsureReady(db.DbName, db.TenantId); // as the service does at start (LoadAccountSet)
         try
         {
             using (var provisioner = new ChildProgram(RunningService.Project, RunningService.Assembly, variables,
@@ -69,6 +70,7 @@ public sealed class DashboardAccountSetTests(SalesSideDb db)
         }
         finally
         {
+            AccountSetRegistry.DeleteRow(db.DbName);
             AccountSetRegistry.DeleteRow(dbName);
             AccountSetRegistry.DropDatabase(dbName);
         }

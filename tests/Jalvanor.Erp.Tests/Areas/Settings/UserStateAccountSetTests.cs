@@ -62,6 +62,7 @@ public sealed class UserStateAccountSetTests(SalesSideDb db)
             ["QWX_DB_HOST"] = "127.0.0.1", ["QWX_DB_PORT"] = "3306", ["QWX_DB_NAME"] = db.DbName, ["QWX_DB_USER"] = "root", ["QWX_DB_PASSWORD"] = SalesSideDb.Password,
         };
         foreach (var (key, value) in variables) Environment.SetEnvironmentVariable(key, value);
+        AccountSetRegistry.EnsureReady(db.DbName, db.TenantId); // as the service does at start (LoadAccountSet)
         string dbName = null;
         try
         {
@@ -82,6 +83,7 @@ public sealed class UserStateAccountSetTests(SalesSideDb db)
         finally
         {
             foreach (var key in variables.Keys) Environment.SetEnvironmentVariable(key, null);
+            AccountSetRegistry.DeleteRow(db.DbName);
             if (dbName != null)
             {
                 AccountSetRegistry.DeleteRow(dbName);
