@@ -123,12 +123,13 @@ public class MedicalInsuranceSettings : ComponentBase
                 .ToDictionary(x => x.Code, x => x.Value ?? "");
 
             form.MedicalInstitutionID = paramDict.GetValueOrDefault("MedicalInstitutionID", "");
-            // Only the exact lowercase string "true" reads as checked, so a stored "True" or "1"
-            // loads as false. The save method writes "true" or "false", so values this page saved
-            // load back the same way.
-            form.IsUseCountryYb = paramDict.GetValueOrDefault("IsUseCountryYb", "false") == "true";
+            // A flag reads as the setting class reads it (CommonGlobalSystemSetting.GetValue<bool>): "true" in
+            // any case, "1" or "yes" is checked, so the seeded "1" of IsUseCountryYb loads checked. The save
+            // method writes "true" or "false", so values this page saved load back the same way.
+            static bool On(string v) => bool.TryParse(v.Trim(), out var b) ? b : v.Trim() == "1" || v.Trim().Equals("yes", StringComparison.OrdinalIgnoreCase);
+            form.IsUseCountryYb = On(paramDict.GetValueOrDefault("IsUseCountryYb", "false"));
             form.YbAreaName = paramDict.GetValueOrDefault("YbAreaName", "");
-            form.IsUseMixedSettle = paramDict.GetValueOrDefault("IsUseMixedSettle", "false") == "true";
+            form.IsUseMixedSettle = On(paramDict.GetValueOrDefault("IsUseMixedSettle", "false"));
             form.CountryYbUrl = paramDict.GetValueOrDefault("CountryYbUrl", "");
             form.CountryYbAppKey = paramDict.GetValueOrDefault("CountryYbAppKey", "");
             form.CountryYbAppSecret = paramDict.GetValueOrDefault("CountryYbAppSecret", "");
@@ -140,19 +141,19 @@ public class MedicalInsuranceSettings : ComponentBase
             form.CountryQrCodeUrl = paramDict.GetValueOrDefault("CountryQrCodeUrl", "");
             form.ServiceCode = paramDict.GetValueOrDefault("ServiceCode", "");
             form.ServiceSign = paramDict.GetValueOrDefault("ServiceSign", "");
-            form.IsYtMedicalInstitution = paramDict.GetValueOrDefault("IsYtMedicalInstitution", "false") == "true";
-            form.IsSbMedicalInstitution = paramDict.GetValueOrDefault("IsSbMedicalInstitution", "false") == "true";
-            form.IsTlMedicalInstitution = paramDict.GetValueOrDefault("IsTlMedicalInstitution", "false") == "true";
-            form.Isbcydz_2103 = paramDict.GetValueOrDefault("Isbcydz_2103", "false") == "true";
-            form.YbReportEnabled = paramDict.GetValueOrDefault("YbReportEnabled", "false") == "true";
-            form.YbReportAutoEnabled = paramDict.GetValueOrDefault("YbReportAutoEnabled", "false") == "true";
-            form.YbReportEnableBuy = paramDict.GetValueOrDefault("YbReportEnableBuy", "false") == "true";
-            form.YbReportEnableRBuy = paramDict.GetValueOrDefault("YbReportEnableRBuy", "false") == "true";
-            form.YbReportEnableSale = paramDict.GetValueOrDefault("YbReportEnableSale", "false") == "true";
-            form.YbReportEnableRSale = paramDict.GetValueOrDefault("YbReportEnableRSale", "false") == "true";
-            form.YbReportEnableStockChange = paramDict.GetValueOrDefault("YbReportEnableStockChange", "false") == "true";
-            form.YbReportEnableFeedetail = paramDict.GetValueOrDefault("YbReportEnableFeedetail", "false") == "true";
-            form.YbReportEnableCheck = paramDict.GetValueOrDefault("YbReportEnableCheck", "false") == "true";
+            form.IsYtMedicalInstitution = On(paramDict.GetValueOrDefault("IsYtMedicalInstitution", "false"));
+            form.IsSbMedicalInstitution = On(paramDict.GetValueOrDefault("IsSbMedicalInstitution", "false"));
+            form.IsTlMedicalInstitution = On(paramDict.GetValueOrDefault("IsTlMedicalInstitution", "false"));
+            form.Isbcydz_2103 = On(paramDict.GetValueOrDefault("Isbcydz_2103", "false"));
+            form.YbReportEnabled = On(paramDict.GetValueOrDefault("YbReportEnabled", "false"));
+            form.YbReportAutoEnabled = On(paramDict.GetValueOrDefault("YbReportAutoEnabled", "false"));
+            form.YbReportEnableBuy = On(paramDict.GetValueOrDefault("YbReportEnableBuy", "false"));
+            form.YbReportEnableRBuy = On(paramDict.GetValueOrDefault("YbReportEnableRBuy", "false"));
+            form.YbReportEnableSale = On(paramDict.GetValueOrDefault("YbReportEnableSale", "false"));
+            form.YbReportEnableRSale = On(paramDict.GetValueOrDefault("YbReportEnableRSale", "false"));
+            form.YbReportEnableStockChange = On(paramDict.GetValueOrDefault("YbReportEnableStockChange", "false"));
+            form.YbReportEnableFeedetail = On(paramDict.GetValueOrDefault("YbReportEnableFeedetail", "false"));
+            form.YbReportEnableCheck = On(paramDict.GetValueOrDefault("YbReportEnableCheck", "false"));
             form.YbReportIntervalSeconds = paramDict.GetValueOrDefault("YbReportIntervalSeconds", "");
             form.YbReportStartTime = paramDict.GetValueOrDefault("YbReportStartTime", "");
 
