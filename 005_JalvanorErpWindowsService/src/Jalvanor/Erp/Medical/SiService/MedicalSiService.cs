@@ -12,6 +12,7 @@ using Jalvanor.Erp.Medical.SiService.Shims;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
 using Jalvanor.Erp.Models.YiBao.SdkDto.OnlinePwd;
+using Jalvanor.Erp.Models.YiBao.SdkDto.Standard;
 using Jalvanor.Erp.Models.YiBao.SdkDto.Yb1304;
 using Jalvanor.Erp.Models.YiBao.SdkDto.Yb1312;
 using Jalvanor.Erp.Models.YiBao.SdkDto.Yb1316;
@@ -531,6 +532,25 @@ namespace Jalvanor.Erp.Medical.SiService
                 }
                 para.recordCounts = output.recordCounts;
                 para.pages = output.pages;
+            }
+            else if (para.infno == "100001")
+            {
+                // The policy items of one settlement, by person, visit and settlement id (YbPage100001).
+                var input = new DtoParam_100001 { psn_No = para.PersonalCode, mdtrt_Id = para.HospitalNumber, setl_Id = para.SettlementNumber };
+                response = si.Post(new DtoParamInput { data = input }, "100001", para.sign_no, para.insuplc_admdvs, ref para);
+
+                var output = GetOutput<List<DtoResult_100001>>(response, ref para);
+
+                if (!string.IsNullOrWhiteSpace(para.Error))
+                    return "";
+
+                if (output == null)
+                {
+                    para.Error = "医保接口返回信息异常！";
+                    return "";
+                }
+
+                para.listObject = output.ConvertAll(s => (object)s);
             }
 
 
