@@ -1,13 +1,17 @@
 using AntDesign;
 using BootstrapBlazor.Components;
+using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Medical;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
 using Jalvanor.Erp.Models.Common.Interfaces;
+using Jalvanor.Erp.Models.Params;
+using Jalvanor.Erp.Models.YiBao.SdkDto;
 using Jalvanor.Erp.Windows.Service.Services;
 using Microsoft.AspNetCore.Components;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
@@ -16,6 +20,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
     {
         #region === 依赖注入 ===
         [Inject] private YbMonCodeDal MonCodeDal { get; set; }
+        [Inject] private GoodsBatchDal GoodsBatchDal { get; set; }
         /// <summary>
         /// Si works against a signed-in session. Every call below checks CurrentUser.SignNo before
         /// using it.
@@ -74,6 +79,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
             /// value shows "否".
             /// </summary>
             public string IsMonCode { get; set; } = "";
+            public int StkQty { get; set; }
+            public bool IsImport { get; set; }
         }
 
         /// <summary>
@@ -123,8 +130,15 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
             await InvokeAsync(StateHasChanged);
             try
             {
-                await Message.Info("批次库存查询功能需要结合本地库存数据，请确保已同步批次信息");
-                ReportTableData = new List<BatchReportItem>();
+                // The local batches with stock (whole packs), each with its goods' insurance code, spec, maker and
+                // unit; a goods item with a trace-code identifier (DICode) counts as trace-coded.
+                var batches = await Task.Run(() => GoodsBatchDal.GetGoodsBatchList(new GetGoodsBatchinfoListParam { TenantId = CurrentUser.TenantId }).Values);
+                ReportTableData = batches.Select(b => new BatchReportItem
+                {
+                    MedListCodg = b.MedicalInsuranceCode ?? "", GoodCode = b.GoodCode ?? "", GoodName = b.GoodName ?? "", BatchNo = b.BatchNo ?? "",
+                    Style = b.Spec ?? "", Factory = b.Factory ?? "", Unit = b.Unit ?? "", IsMonCode = (!string.IsNullOrEmpty(b.DICode)).ToString(),
+                    StkQty = b.StockQuantity, IsImport = b.IsImportedDrug == true
+                }).ToList();
             }
             catch (Exception ex)
             {
@@ -164,6 +178,12 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
                 var para = new SiInterfaceParameter();
                 para.Input.infno = "4301";
                 para.Input.sign_no = CurrentUser.SignNo;
+                // The selected batches are what the report (S3801) sends.
+                para.ListBatch = ReportSelectedRows.Select(r => new YbBatchReportDto
+                {
+                    MedicalInsuranceCode = r.MedListCodg, GoodCode = r.GoodCode, GoodName = r.GoodName, BatchNo = r.BatchNo, Style = r.Style,
+                    Factory = r.Factory, Unit = r.Unit, IsMonCode = r.IsMonCode == "True", StkQty = r.StkQty, IsImport = r.IsImport
+                }).ToList();
 
                 // An unset date leaves TimeRange at whatever SiInterfaceParameter sets by default.
                 if (vStartDate.HasValue)
