@@ -253,6 +253,21 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     }
 
     [Fact]
+    public void The_100001_query_sends_the_person_visit_and_settlement_ids_and_reports_an_answer_without_items()
+    {
+        // As YbPage100001's 查询 prepares it.
+        var para = new SiInterfaceParameter();
+        para.Input.infno = "100001";
+        (para.Person.PersonalCode, para.Settlement.HospitalNumber, para.Settlement.SettlementNumber) = ("P230100006", "MD0001", "ST0001");
+        Get<IMedicalSiService>().GetInformationRoute(ref para);
+
+        Assert.Equal("100001", (string)shell.Messages.Single(m => m.Action == BridgeActions.YbPost).Payload["Infno"]!);
+        var sent = platform.Received("100001").Last()["input"]!["data"]!;
+        Assert.Equal(("P230100006", "MD0001", "ST0001"), ((string)sent["psn_No"]!, (string)sent["mdtrt_Id"]!, (string)sent["setl_Id"]!));
+        Assert.Contains("医保接口返回信息异常", para.Output.Error); // the stand-in answers an empty object, not the item list
+    }
+
+    [Fact]
     public void Settlement_and_its_reversal_are_kept_in_the_call_log_and_bill_log()
     {
         var si = Get<IMedicalSiService>();

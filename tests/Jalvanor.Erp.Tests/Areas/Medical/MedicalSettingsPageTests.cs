@@ -2,10 +2,12 @@ using System.Reflection;
 using Bunit;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Audit;
+using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Windows.Service.Pages.Management.Settings;
+using Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary;
 using Jalvanor.Erp.Windows.Service.Quartz;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -24,6 +26,66 @@ public sealed class MedicalSettingsPageTests : NormalModePageContext, IClassFixt
         // The form's rows and the area select measure the window and themselves after rendering.
         JSInterop.Setup<AntDesign.JsInterop.Window>(_ => true).SetResult(new());
         JSInterop.Setup<AntDesign.JsInterop.DomRect>(_ => true).SetResult(new());
+    }
+
+    [Fact]
+    public async Task On_a_new_database_启用医保_loads_checked_and_a_save_keeps_it_on()
+    {
+        bool Checked(IRenderedComponent<MedicalInsuranceSettings> page) =>
+            page.FindAll(".ant-checkbox-wrapper").Single(e => e.TextContent.Trim() == "启用医保").QuerySelector(".ant-checkbox-checked") != null;
+        var page = Render<MedicalInsuranceSettings>();
+        page.WaitForState(() => Checked(page), TimeSpan.FromSeconds(10)); // the seeded "1", once the stored values are loaded
+
+        await page.FindAll("button").Single(b => b.TextContent.Trim() == "保存").ClickAsync(new());
+        var context = Services.GetRequiredService<ISystemContext>();
+        context.RefreshSettings();
+        Assert.True(context.Settings.IsUseCountryYb);
+        var again = Render<MedicalInsuranceSettings>();
+        again.WaitForState(() => Checked(again), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task The_4301_tab_lists_the_batches_with_stock_and_reports_the_one_selected()
+    {
+        ProgramSettings.Save(Services, db.TenantId, new() { ["YbAreaName"] = "黑龙江", ["MedicalInstitutionID"] = "H23010000001" });
+        Services.GetRequiredService<ISystemContext>().RefreshSettings();
+        var code = "R" + Random.Shared.Next(10000, 99999);
+        OrmDb.Instance.Fsql.Insert(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "氯雷他定片", Unit = "盒",
+            Spec = "10mg*6片", Factory = "华润制药", GoodType = GoodsType.XiYao, SalePrice = 18m, StockQuantity = 7, MedicalInsuranceCode = "XR06AXL034A001010101445", DICode = "81234" }).ExecuteAffrows();
+        OrmDb.Instance.Fsql.Insert(new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = "B" + code, StockQuantity = 7,
+            CostPrice = 6m, Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) }).ExecuteAffrows();
+        // The desktop shell at the far end of the bridge, and the user signed in (as YbPage9001 leaves the sign_no).
+        var shell = new ShellStandIn(platform.Url);
+        JSInterop.Setup<bool>("webviewBridge.isAvailable").SetResult(true);
+        JSInterop.AddInvocationHandler(new ShellBridge(shell));
+        db.User.SignNo = "S4301" + code;
+        try
+        {
+            var page = Render<YbPage4301>();
+            await page.FindAll("button").Single(b => b.TextContent.Trim() == "查询批次").ClickAsync(new());
+            AngleSharp.Dom.IElement? Row() => page.FindAll("tbody tr").SingleOrDefault(r => r.TextContent.Contains("B" + code));
+            page.WaitForState(() => Row() != null);
+            var row = Row()!;
+            Assert.Contains("XR06AXL034A001010101445", row.TextContent);
+            Assert.Contains("10mg*6片", row.TextContent);
+            Assert.Contains("是", row.TextContent); // trace-coded
+            await row.ClickAsync(new());
+            await page.FindAll("button").Single(b => b.TextContent.Trim() == "上报").ClickAsync(new());
+
+            var sent = platform.Received("S3801").Last()["input"]!["data"]!.Single()!;
+            Assert.Equal(("XR06AXL034A001010101445", "氯雷他定片", 7, "盒"), ((string)sent["med_list_codg"]!, (string)sent["medins_list_name"]!, (int)sent["cnt"]!, (string)sent["spec"]!));
+        }
+        finally { db.User.SignNo = null!; }
+    }
+
+    /// <summary>The page's bridge calls (webviewBridge.call) answered by the shell stand-in.</summary>
+    private sealed class ShellBridge(ShellStandIn shell) : JSRuntimeInvocationHandlerBase<string>(i => i.Identifier == "webviewBridge.call", false)
+    {
+        protected override Task<string> HandleAsync(JSRuntimeInvocation invocation)
+        {
+            base.HandleAsync(invocation);
+            return shell.InvokeAsync<string>(invocation.Identifier, invocation.Arguments.ToArray()).AsTask();
+        }
     }
 
     [Fact]
