@@ -51,7 +51,8 @@ public sealed class MedicalSettingsPageTests : NormalModePageContext, IClassFixt
         Services.GetRequiredService<ISystemContext>().RefreshSettings();
         var code = "R" + Random.Shared.Next(10000, 99999);
         OrmDb.Instance.Fsql.Insert(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "氯雷他定片", Unit = "盒",
-            Spec = "10mg*6片", Factory = "华润制药", GoodType = GoodsType.XiYao, SalePrice = 18m, StockQuantity = 7, MedicalInsuranceCode = "XR06AXL034A001010101445", DICode = "81234" }).ExecuteAffrows();
+            Spec = "10mg*6片", Factory = "华润制药", GoodType = GoodsType.XiYao, SalePrice = 18m, StockQuantity = 7, DICode = "81234" }).ExecuteAffrows();
+        OrmDb.Instance.Fsql.Insert(new GoodsBaseinfoYibaoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, MedicalInsuranceCode = "XR06AXL034A001010101445" }).ExecuteAffrows(); // as the goods page keeps it
         OrmDb.Instance.Fsql.Insert(new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = "B" + code, StockQuantity = 7,
             CostPrice = 6m, Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) }).ExecuteAffrows();
         // The desktop shell at the far end of the bridge, and the user signed in (as YbPage9001 leaves the sign_no).

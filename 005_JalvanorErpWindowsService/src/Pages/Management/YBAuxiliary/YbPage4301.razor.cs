@@ -5,6 +5,7 @@ using Jalvanor.Erp.Dals.Medical;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Params;
+using Jalvanor.Erp.Models.Params.Common;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
 using Jalvanor.Erp.Windows.Service.Services;
 using Microsoft.AspNetCore.Components;
@@ -21,6 +22,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
         #region === 依赖注入 ===
         [Inject] private YbMonCodeDal MonCodeDal { get; set; }
         [Inject] private GoodsBatchDal GoodsBatchDal { get; set; }
+        [Inject] private GoodsBaseinfoYibaoDal YibaoDal { get; set; }
         /// <summary>
         /// Si works against a signed-in session. Every call below checks CurrentUser.SignNo before
         /// using it.
@@ -131,11 +133,13 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
             try
             {
                 // The local batches with stock (whole packs), each with its goods' insurance code, spec, maker and
-                // unit; a goods item with a trace-code identifier (DICode) counts as trace-coded.
+                // unit; a goods item with a trace-code identifier (DICode) counts as trace-coded. The insurance code is
+                // the goods' insurance row (GoodsBaseinfoYibaoDal, where the goods page keeps it), else the goods' own.
                 var batches = await Task.Run(() => GoodsBatchDal.GetGoodsBatchList(new GetGoodsBatchinfoListParam { TenantId = CurrentUser.TenantId }).Values);
+                var ybCodes = (await Task.Run(() => YibaoDal.GetList(new BaseGetParam { TenantId = CurrentUser.TenantId }).Values)).ToLookup(y => y.GoodCode, y => y.MedicalInsuranceCode);
                 ReportTableData = batches.Select(b => new BatchReportItem
                 {
-                    MedListCodg = b.MedicalInsuranceCode ?? "", GoodCode = b.GoodCode ?? "", GoodName = b.GoodName ?? "", BatchNo = b.BatchNo ?? "",
+                    MedListCodg = (ybCodes.Contains(b.GoodCode) ? ybCodes[b.GoodCode].First() : b.MedicalInsuranceCode) ?? "", GoodCode = b.GoodCode ?? "", GoodName = b.GoodName ?? "", BatchNo = b.BatchNo ?? "",
                     Style = b.Spec ?? "", Factory = b.Factory ?? "", Unit = b.Unit ?? "", IsMonCode = (!string.IsNullOrEmpty(b.DICode)).ToString(),
                     StkQty = b.StockQuantity, IsImport = b.IsImportedDrug == true
                 }).ToList();
