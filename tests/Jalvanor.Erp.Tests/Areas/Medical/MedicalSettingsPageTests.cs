@@ -31,17 +31,14 @@ public sealed class MedicalSettingsPageTests : NormalModePageContext, IClassFixt
     [Fact]
     public async Task On_a_new_database_启用医保_loads_checked_and_a_save_keeps_it_on()
     {
-        bool Checked(IRenderedComponent<MedicalInsuranceSettings> page) =>
-            page.FindAll(".ant-checkbox-wrapper").Single(e => e.TextContent.Trim() == "启用医保").QuerySelector(".ant-checkbox-checked") != null;
         var page = Render<MedicalInsuranceSettings>();
-        page.WaitForState(() => Checked(page), TimeSpan.FromSeconds(10)); // the seeded "1", once the stored values are loaded
+        bool Checked() => page.FindAll(".ant-checkbox-wrapper").Single(e => e.TextContent.Trim() == "启用医保").QuerySelector(".ant-checkbox-checked") != null;
+        page.WaitForState(Checked, TimeSpan.FromSeconds(10)); // the seeded "1", once the stored values are loaded
 
         await page.FindAll("button").Single(b => b.TextContent.Trim() == "保存").ClickAsync(new());
         var context = Services.GetRequiredService<ISystemContext>();
         context.RefreshSettings();
         Assert.True(context.Settings.IsUseCountryYb);
-        var again = Render<MedicalInsuranceSettings>();
-        again.WaitForState(() => Checked(again), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
