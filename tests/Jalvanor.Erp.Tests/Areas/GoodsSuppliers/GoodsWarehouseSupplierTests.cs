@@ -1,4 +1,5 @@
 using System.Reflection;
+using Bunit;
 using Jalvanor.Erp.Blls;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Repository;
@@ -13,6 +14,7 @@ using Jalvanor.Erp.Models.Params.Common;
 using Jalvanor.Erp.Tests.Areas.DataPort;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Windows.Service.Controllers.Mobile;
+using Jalvanor.Erp.Windows.Service.Pages.Management.Goods;
 using Jalvanor.Erp.Windows.Service.Pages.Management.Supplier;
 using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Services.DataPort;
@@ -79,6 +81,27 @@ public sealed class GoodsWarehouseSupplierTests : IDisposable
         // GoodsFirstApproval: approving registers the first approval.
         dal.FirstApprovalApprove(entity.Id);
         Assert.True(fsql.Select<GoodsBaseinfoEntity>().Where(x => x.Id == entity.Id).First().IsFirstApvRegistered);
+    }
+
+    private sealed class PageHost(SalesSideDb db) : NormalModePageContext(db);
+
+    [Fact]
+    public void FirstApprovalList_ShowsTheNumber_CodeAndName_OfAGoodsItem_EachInItsOwnColumn()
+    {
+        var dal = Get<GoodsBaseinfoDal>();
+        var code = dal.CreateGoodCode(new CreateGoodCodeParam { TenantId = db.TenantId });
+        dal.CreateGoodsBaseinfoEntity(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "阿莫西林胶囊", Unit = "盒", GoodType = GoodsType.XiYao, State = GoodsStatus.Available });
+
+        using var host = new PageHost(db);
+        var page = host.Render<GoodsFirstApprovalList>();
+
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("tbody tr"), r => r.TextContent.Contains(code)));
+        var heads = page.FindAll("thead th").Select(th => th.TextContent.Trim()).ToList();
+        Assert.Equal(new[] { "序号", "商品编码", "商品名称" }, heads.Take(3));
+        Assert.Single(heads, "操作");
+        var cells = page.FindAll("tbody tr").Single(r => r.TextContent.Contains(code)).QuerySelectorAll("td").Select(td => td.TextContent.Trim()).ToList();
+        Assert.Equal((code, "阿莫西林胶囊"), (cells[1], cells[2]));
+        Assert.Matches("^[0-9]+$", cells[0]);
     }
 
     [Fact]
