@@ -356,9 +356,9 @@ public class GoodsFirstApprovalList : ComponentBase
         builder.OpenComponent<BootstrapBlazor.Components.TableColumn<GoodsFirstApvtableDto, string>>(15);
         builder.AddAttribute(16, "Text", "商品名称");
         builder.AddAttribute(17, "Width", 170);
-        builder.AddAttribute(18, "Field", context.GoodName);
-        builder.AddAttribute(19, "FieldChanged", EventCallback.Factory.Create<string>(this, value => context.GoodName = value));
-        builder.AddAttribute(20, "FieldExpression", (Expression<Func<string>>)(() => context.GoodName));
+        builder.AddAttribute(18, "Field", context.GoodCode);
+        builder.AddAttribute(19, "FieldChanged", EventCallback.Factory.Create<string>(this, value => context.GoodCode = value));
+        builder.AddAttribute(20, "FieldExpression", (Expression<Func<string>>)(() => context.GoodCode));
         builder.AddAttribute(21, "Template", (RenderFragment<BootstrapBlazor.Components.TableColumnContext<GoodsFirstApvtableDto, string>>)(item => b =>
             b.AddContent(0, item.Row.GoodName)));
         builder.CloseComponent();
@@ -386,11 +386,14 @@ public class GoodsFirstApprovalList : ComponentBase
         AddTextColumn(builder, 37, "企业负责人意见", 120, context.ManagerView, value => context.ManagerView = value, () => context.ManagerView);
 
         // 操作
-        builder.OpenComponent<BootstrapBlazor.Components.TableTemplateColumn<GoodsFirstApvtableDto>>(38);
+        builder.OpenComponent<BootstrapBlazor.Components.TableColumn<GoodsFirstApvtableDto, Guid>>(38);
         builder.AddAttribute(39, "Text", "操作");
         builder.AddAttribute(40, "Width", 120);
         builder.AddAttribute(41, "Fixed", true);
-        builder.AddAttribute(45, "Template", (RenderFragment<BootstrapBlazor.Components.TableColumnContext<GoodsFirstApvtableDto, object>>)(item => b =>
+        builder.AddAttribute(42, "Field", context.Id);
+        builder.AddAttribute(43, "FieldChanged", EventCallback.Factory.Create<Guid>(this, value => context.Id = value));
+        builder.AddAttribute(44, "FieldExpression", (Expression<Func<Guid>>)(() => context.Id));
+        builder.AddAttribute(45, "Template", (RenderFragment<BootstrapBlazor.Components.TableColumnContext<GoodsFirstApvtableDto, Guid>>)(item => b =>
         {
             b.OpenElement(0, "div");
             b.AddAttribute(1, "class", "action-btns");
