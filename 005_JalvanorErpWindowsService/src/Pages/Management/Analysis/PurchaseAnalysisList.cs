@@ -210,11 +210,10 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
 
         private RenderFragment BuildTableColumns(PurchaseAnalysisItem context) => builder =>
         {
-            // RowNo is bound only to give the column a field of its own (two columns on one field
-            // both render as the later one, so sharing GoodCode showed 商品编码 here). The template
-            // replaces the cell content with the computed row number.
-            AddColumn<int>(builder, 0, "序号", 60, Alignment.Center,
-                context.RowNo, value => context.RowNo = value, () => context.RowNo,
+            // The value binding is GoodCode only to satisfy the column's value parameters. The
+            // template replaces the cell content with the computed row number.
+            AddColumn<string>(builder, 0, "序号", 60, Alignment.Center,
+                context.GoodCode, value => context.GoodCode = value, () => context.GoodCode,
                 item => b =>
                 {
                     b.OpenElement(0, "span");
@@ -273,11 +272,10 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                     b.CloseElement();
                 });
 
-            // AvgPrice is bound here only to give the column a field of its own (sharing BuyAmt
-            // showed this column in place of 进货金额). The cell shows the average computed in the
-            // template.
+            // BuyAmt is bound here only to satisfy the column's value parameters. The cell shows
+            // the average computed in the template.
             AddColumn<decimal>(builder, 7, "平均单价", 120, Alignment.Right,
-                context.AvgPrice, value => context.AvgPrice = value, () => context.AvgPrice,
+                context.BuyAmt, value => context.BuyAmt = value, () => context.BuyAmt,
                 item => b =>
                 {
                     // A zero quantity shows 0 instead of dividing by zero. Otherwise the average
@@ -500,8 +498,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
             public decimal BuyQty { get; set; }
             public decimal BuyAmt { get; set; }
             public DateTime? LastBuyTime { get; set; }
-            public int RowNo { get; set; }
-            public decimal AvgPrice { get; set; }
         }
     }
 }
