@@ -36,23 +36,44 @@ public class PrintTemplateSeedTests(SalesSideDb db)
     public void A_new_database_has_each_modules_default_template_and_the_shell_ships_it()
     {
         var controller = Controller();
-        var shipped = Path.Combine(new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent!.Parent!.Parent!.Parent!.Parent!.FullName,
-            "002_JalvanorErpWindows", "Resources", "ReportTemplates");
-        // What the insurance channels register (RegisterData: columns under the property names); 主单/明细 carry the shell's aliases.
-        var registered = new Dictionary<string, Type> { ["结算信息"] = typeof(setlinfo_2102), ["定点信息"] = typeof(print_entinfo),
-            ["明细分割信息"] = typeof(print_detlcutinfo_2102), ["参保信息"] = typeof(insuinfo_print) };
-
-        foreach (var module in new[] { ConstDefinition.PrintTemplateModuleGoodsFirstApv, ConstDefinition.PrintTemplateModuleEntpFirstApv, ConstDefinition.PrintTemplateModuleDrugRecall,
-            ConstDefinition.PrintTemplateModuleCleaningInspection, ConstDefinition.PrintTemplateModuleDeviceRegister, ConstDefinition.PrintTemplateModuleSaleReturnReceipt,
-            ConstDefinition.PrintTemplateModuleYbReceipt, ConstDefinition.PrintTemplateModuleYbReturnReceipt })
+        var root = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent!.Parent!.Parent!.Parent!.Parent!.FullName;
+        var shipped = Path.Combine(root, "002_JalvanorErpWindows", "Resources", "ReportTemplates");
+        // What the insurance channels register for every receipt and for the refund (RegisterData: columns under the property names).
+        var insurance = new Dictionary<string, Dictionary<string, Type>> {
+            [ConstDefinition.PrintTemplateModuleYbReceipt] = new() { ["结算信息"] = typeof(setlinfo_2102), ["定点信息"] = typeof(print_entinfo), ["明细分割信息"] = typeof(print_detlcutinfo_2102) },
+            [ConstDefinition.PrintTemplateModuleYbReturnReceipt] = new() { ["结算信息"] = typeof(setlinfo_2102), ["定点信息"] = typeof(print_entinfo), ["参保信息"] = typeof(insuinfo_print) } };
+        // 主单/明细 carry the aliases the shell's handler gives them (RegisterDataSource(report, …, "主单", …, { { "Property", "别名" } … })) in the method the module is bound by.
+        var handlers = Directory.GetFiles(Path.Combine(root, "002_JalvanorErpWindows", "src", "Busi", "WebBridge", "Handlers"), "*.cs").Select(File.ReadAllText).Where(c => c.Contains("RegisterDataSource(report")).ToList();
+        IEnumerable<string> Registered(string module, string source)
         {
+            if (insurance.TryGetValue(module, out var types)) return types.GetValueOrDefault(source)?.GetProperties().Select(p => p.Name) ?? [];
+            var name = Regex.Escape("ConstDefinition." + typeof(ConstDefinition).GetProperties().First(p => p.Name.StartsWith("PrintTemplateModule") && (string?)p.GetValue(null) == module).Name) + @"\b";
+            var code = handlers.Single(c => Regex.IsMatch(c, name));
+            var bind = Regex.Match(code, name + @"\).*\s*return (\w+)\(");
+            if (bind.Success) code = Regex.Match(code, $@"private bool {bind.Groups[1].Value}\(.*?(?=private|#endregion)", RegexOptions.Singleline).Value;
+            var call = Regex.Match(code, $@"RegisterDataSource\(report, [^;]*?""{source}"".*?\}}\);", RegexOptions.Singleline).Value;
+            return Regex.Matches(call, @"\{\s*""\w+"",\s*""([^""]+)""\s*\}").Select(m => m.Groups[1].Value);
+        }
+
+        var modules = new[] { ConstDefinition.PrintTemplateModuleGoodsFirstApv, ConstDefinition.PrintTemplateModuleEntpFirstApv, ConstDefinition.PrintTemplateModuleDrugRecall,
+            ConstDefinition.PrintTemplateModuleCleaningInspection, ConstDefinition.PrintTemplateModuleDeviceRegister, ConstDefinition.PrintTemplateModuleSaleReturnReceipt,
+            ConstDefinition.PrintTemplateModuleYbReceipt, ConstDefinition.PrintTemplateModuleYbReturnReceipt }.Select(m => (m, (Guid?)null));
+        // 打印设置's 设为默认 on the 小票式 rows (and back to the 结算单): the shell then loads that row's file.
+        var picked = new[] { DbConstDefinitionDefault.PrintTemplateYbReceipt_XiaoPiao.Id, DbConstDefinitionDefault.PrintTemplateYbReceipt_ManBing.Id, DbConstDefinitionDefault.PrintTemplateYbReceipt.Id }
+            .Select(id => (ConstDefinition.PrintTemplateModuleYbReceipt, (Guid?)id));
+        var loaded = new List<string>();
+        foreach (var (module, row) in modules.Concat(picked))
+        {
+            if (row != null) new PrintSettingDal(db.User).SetDefaultPrintSetting(module, row.Value);
             var template = controller.GetDefaultPrintTemplate(new ShellPrintTemplateInput { ModuleName = module }).Value!;
             Assert.True(template.Found, module);
             Assert.True(File.Exists(Path.Combine(shipped, template.TemplateFileName)), template.TemplateFileName);
+            loaded.Add(template.TemplateFileName);
             var xml = XDocument.Load(Path.Combine(shipped, template.TemplateFileName)).ToString();
-            foreach (Match field in Regex.Matches(xml, @"\[([^\[\].]+)\.(\w+)\]").Where(m => m.Groups[1].Value is not ("主单" or "明细")))
-                Assert.NotNull(registered[field.Groups[1].Value].GetProperty(field.Groups[2].Value));
+            foreach (Match field in Regex.Matches(xml, @"\[([^\[\].]+)\.([^\[\]]+)\]"))
+                Assert.True(Registered(module, field.Groups[1].Value).Contains(field.Groups[2].Value), $"{template.TemplateFileName}: {field.Value}");
         }
+        Assert.Equal(Directory.GetFiles(shipped, "*.frx").Select(Path.GetFileName).Order(), loaded.Distinct().Order());
     }
 
     /// <summary>商品首营's 打印: the shell's data for a saved approval table carries the goods record's name and spec.</summary>
