@@ -11,6 +11,7 @@ using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Models.Params.Common;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Windows.Service.Pages.Management.Analysis;
+using Jalvanor.Erp.Windows.Service.Pages.Management.Supplier;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -188,7 +189,7 @@ public class PurchaseChainTests(SalesSideDb db)
         var tag = Guid.NewGuid().ToString("N")[..6];
         SupplierDto Supplier(string name, DateTime licence) => host.Services.GetRequiredService<SupplierDal>().SaveSupplier(new CreateSupplierParam { TenantId = db.TenantId,
             Supplier = new SupplierDto { Id = Guid.NewGuid(), TenantId = db.TenantId, SupplierCode = name + tag, SupplierName = name + tag, LicenseExpiryDate = licence } });
-        var (good, bad) = (Supplier("甲", DateTime.Today.AddYears(1)), Supplier("乙", DateTime.Today.AddDays(-1)));
+        var (good, bad, unset) = (Supplier("甲", DateTime.Today.AddYears(1)), Supplier("乙", DateTime.Today.AddDays(-1)), Supplier("丙", default));   // 丙: 许可证有效期 cleared on the supplier page
         var (g1, g2) = (NewGoods(), NewGoods());
         // An approved order of 10 at the price, dated days ago, received today (one receipt line per goods).
         async Task<string> OrderAndReceive(SupplierDto s, string goods, decimal price, int daysAgo)
@@ -205,6 +206,7 @@ public class PurchaseChainTests(SalesSideDb db)
         await OrderAndReceive(good, g1, 8m, 0);
         var late = await OrderAndReceive(bad, g1, 10m, 10);   // 10 days after the order: late
         await OrderAndReceive(bad, g2, 5m, 0);
+        await OrderAndReceive(unset, g2, 5m, 0);
         // 乙's late goods rejected on the reject page.
         var reject = new RejectMainDto { OrderNo = OrderNo(OrderType.PurchaseReject), SupplierId = bad.Id.ToString(), TakeoverOrderNo = late, OrderTime = DateTime.Now, AuditStatus = AuditStatus.Pending };
         d.Rj.SaveRejectOrder(reject, new List<RejectListDto> { new() { GoodCode = g1, BatchNo = "S1", TradingUnit = "盒", Quantity = 2, Price = 10m, TotalAmt = 20m } });
@@ -212,10 +214,13 @@ public class PurchaseChainTests(SalesSideDb db)
 
         var rows = host.Services.GetRequiredService<SupplierScorecardDal>().GetScorecards(db.TenantId, tag);
 
-        // 甲: on time, the lowest price, nothing rejected, licence valid. 乙: 1 of 2 on time; 8/10 and 5/5 → 90; 1 of 2 lines rejected; licence expired yesterday.
-        Assert.Equal(new[] { (good.SupplierName, 1, 80m, 1, 1, 1, 100m, 100m, 1, 0, 100m, 100m, 100m, "A"), (bad.SupplierName, 2, 150m, 2, 2, 1, 50m, 90m, 2, 1, 50m, 0m, 47.5m, "D") },
+        // 甲: on time, the lowest price, nothing rejected, licence valid. 乙: 1 of 2 on time; 8/10 and 5/5 → 90; 1 of 2 lines rejected; licence expired yesterday. 丙: all 100 but no licence date.
+        Assert.Equal(new[] { (good.SupplierName, 1, 80m, 1, 1, 1, 100m, 100m, 1, 0, 100m, 100m, 100m, "A"), (unset.SupplierName, 1, 50m, 1, 1, 1, 100m, 100m, 1, 0, 100m, 0m, 75m, "B"), (bad.SupplierName, 2, 150m, 2, 2, 1, 50m, 90m, 2, 1, 50m, 0m, 47.5m, "D") },
             rows.Select(r => (r.SupplierName, r.TotalOrderCount, r.TotalPurchaseAmount, r.SkuCount, r.DeliveredCount, r.OnTimeCount, r.DeliveryScore, r.PriceScore, r.TotalReceivedSkus, r.RejectedSkus, r.QualityScore, r.ComplianceScore, r.OverallScore, r.Grade)));
-        Assert.Equal(-1, rows[1].LicenseDaysLeft);
+        Assert.Equal(-1, rows[2].LicenseDaysLeft);
+        // The page shows 丙's 许可证有效期 and 剩余天数 blank, beside 合规得分 0.
+        var page = host.Render<SupplierScorecard>();
+        page.WaitForAssertion(() => Assert.Equal(new[] { "", "", "0.0" }, page.FindAll("tbody tr").Single(tr => tr.TextContent.Contains(unset.SupplierName)).QuerySelectorAll("td").Skip(13).Take(3).Select(td => td.TextContent.Trim())));
     }
 
     [Fact]
