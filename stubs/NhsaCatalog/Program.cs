@@ -20,6 +20,9 @@
 // Catalogue downloads: POST /yb/catalogue/{infno} publishes catalogue lines (text, one tab-separated row a line, as in
 // the platform's files, oldest version first); 1301…1315 answer the lines published after the row that carries the sent
 // version (data.ver, "0" = all) as a file (file_qury_no, filename, data_cnt), which 9102 then hands out as text.
+// Trace filings: S3801 keeps the batches it is sent (by fixmedins_bchno) under one new trac_appy_evt_id, which it answers
+// (data.trac_appy_evt_id); S3802 withdraws the filings it names (trac_appy_evt_id and fixmedins_bchno; any unknown →
+// infcode -1, none withdrawn).
 using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -73,6 +76,7 @@ var settlements = new ConcurrentDictionary<string, JsonObject>(); // setl_id →
 var clearings = new ConcurrentDictionary<string, JsonNode?>();      // clr_appy_evt_id → application as sent
 var reversedMsgs = new ConcurrentDictionary<string, string>();      // omsgid → time reversed by 2601
 var feeLines = new ConcurrentDictionary<string, JsonArray>();       // setl_id → the fee lines 2102 settled
+var filings = new ConcurrentDictionary<string, JsonNode?>();        // trac_appy_evt_id|fixmedins_bchno → S3801 line as sent
 app.MapPost("/yb", async (HttpRequest req) =>
 {
     var msg = JsonNode.Parse(await new StreamReader(req.Body).ReadToEndAsync())!.AsObject();
@@ -189,6 +193,17 @@ app.MapPost("/yb", async (HttpRequest req) =>
         case "3204":
             return clearings.TryRemove((string?)input?["data"]?["clr_appy_evt_id"] ?? "", out _)
                 ? Results.Json(Ok(new { })) : Results.Json(Fail("清算申请事件不存在"));
+        case "S3801":
+            var tracId = "T" + Guid.NewGuid().ToString("N")[..18];
+            foreach (var line in input?["data"] as JsonArray ?? new JsonArray())
+                filings[$"{tracId}|{(string?)line?["fixmedins_bchno"]}"] = line?.DeepClone();
+            return Results.Json(Ok(new { data = new { trac_appy_evt_id = tracId } }));
+        case "S3802":
+            var named = (input?["data"] as JsonArray ?? new JsonArray()).Select(l => $"{(string?)l?["trac_appy_evt_id"]}|{(string?)l?["fixmedins_bchno"]}").ToList();
+            if (named.FirstOrDefault(k => !filings.ContainsKey(k)) is { } unknown)
+                return Results.Json(Fail($"追溯申请事件 {unknown.Replace("|", " 批次 ")} 不存在"));
+            foreach (var k in named) filings.TryRemove(k, out _);
+            return Results.Json(Ok(new { data = new JsonArray() }));
         case "9102":
             return files.TryGetValue((string?)input?["fsDownloadIn"]?["file_qury_no"] ?? "", out var file)
                 ? Results.Text(file) : Results.Json(Fail("文件不存在"));

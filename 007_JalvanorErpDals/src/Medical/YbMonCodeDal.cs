@@ -44,6 +44,20 @@ namespace Jalvanor.Erp.Dals.Medical
                     });
         }
 
+        /// <summary>记一次申报（S3801）的上报底账，每批次一行</summary>
+        public int InsertReports(List<YbMoncodeReportEntity> rows)
+        {
+            return OrmDb.Instance.Fsql.Insert(rows).ExecuteAffrows();
+        }
+
+        /// <summary>删去已撤回（S3802）的上报底账</summary>
+        public int DeleteReports(List<string> ids)
+        {
+            return OrmDb.Instance.Fsql.Delete<YbMoncodeReportEntity>()
+                .Where(x => ids.Contains(x.Id))
+                .ExecuteAffrows();
+        }
+
         /// <summary>「追溯撤回」界面显示的上报记录（含药品名称）</summary>
         public class WithdrawRow
         {

@@ -41,37 +41,86 @@ public sealed class MedicalSettingsPageTests : NormalModePageContext, IClassFixt
         Assert.True(context.Settings.IsUseCountryYb);
     }
 
-    [Fact]
-    public async Task The_4301_tab_lists_the_batches_with_stock_and_reports_the_one_selected()
+    /// <summary>A goods item (with its insurance row when it has a code, as the goods page keeps it) and its batches with stock.</summary>
+    private string Goods(string? ybCode, params string[] batchNos)
     {
-        ProgramSettings.Save(Services, db.TenantId, new() { ["YbAreaName"] = "黑龙江", ["MedicalInstitutionID"] = "H23010000001" });
-        Services.GetRequiredService<ISystemContext>().RefreshSettings();
         var code = "R" + Random.Shared.Next(10000, 99999);
         OrmDb.Instance.Fsql.Insert(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "氯雷他定片", Unit = "盒",
             Spec = "10mg*6片", Factory = "华润制药", GoodType = GoodsType.XiYao, SalePrice = 18m, StockQuantity = 7, DICode = "81234" }).ExecuteAffrows();
-        OrmDb.Instance.Fsql.Insert(new GoodsBaseinfoYibaoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, MedicalInsuranceCode = "XR06AXL034A001010101445" }).ExecuteAffrows(); // as the goods page keeps it
-        OrmDb.Instance.Fsql.Insert(new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = "B" + code, StockQuantity = 7,
-            CostPrice = 6m, Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) }).ExecuteAffrows();
-        // The desktop shell at the far end of the bridge, and the user signed in (as YbPage9001 leaves the sign_no).
-        var shell = new ShellStandIn(platform.Url);
+        if (ybCode != null)
+            OrmDb.Instance.Fsql.Insert(new GoodsBaseinfoYibaoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, MedicalInsuranceCode = ybCode }).ExecuteAffrows();
+        foreach (var batchNo in batchNos)
+            OrmDb.Instance.Fsql.Insert(new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = batchNo + code, StockQuantity = 7,
+                CostPrice = 6m, Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) }).ExecuteAffrows();
+        return code;
+    }
+
+    /// <summary>The 4301 page of a 黑龙江 institution, the desktop shell at the far end of the bridge, the user signed in (as YbPage9001 leaves the sign_no).</summary>
+    private IRenderedComponent<YbPage4301> Render4301()
+    {
+        ProgramSettings.Save(Services, db.TenantId, new() { ["YbAreaName"] = "黑龙江", ["MedicalInstitutionID"] = "H23010000001" });
+        Services.GetRequiredService<ISystemContext>().RefreshSettings();
         JSInterop.Setup<bool>("webviewBridge.isAvailable").SetResult(true);
-        JSInterop.AddInvocationHandler(new ShellBridge(shell));
-        db.User.SignNo = "S4301" + code;
+        JSInterop.AddInvocationHandler(new ShellBridge(new ShellStandIn(platform.Url)));
+        db.User.SignNo = "S4301" + Random.Shared.Next(10000, 99999);
+        return Render<YbPage4301>();
+    }
+
+    private static Task Click(IRenderedComponent<YbPage4301> page, string button) => page.FindAll("button").Single(b => b.TextContent.Trim() == button).ClickAsync(new());
+
+    [Fact]
+    public async Task The_4301_tab_lists_the_batches_with_an_insurance_code_and_reports_the_one_selected()
+    {
+        var code = Goods("XR06AXL034A001010101445", "B");
+        var selfPay = Goods(null, "B");
         try
         {
-            var page = Render<YbPage4301>();
-            await page.FindAll("button").Single(b => b.TextContent.Trim() == "查询批次").ClickAsync(new());
+            var page = Render4301();
+            await Click(page, "查询批次");
             AngleSharp.Dom.IElement? Row() => page.FindAll("tbody tr").SingleOrDefault(r => r.TextContent.Contains("B" + code));
             page.WaitForState(() => Row() != null);
             var row = Row()!;
             Assert.Contains("XR06AXL034A001010101445", row.TextContent);
             Assert.Contains("10mg*6片", row.TextContent);
             Assert.Contains("是", row.TextContent); // trace-coded
+            Assert.DoesNotContain(page.FindAll("tbody tr"), r => r.TextContent.Contains("B" + selfPay)); // self-pay: no insurance code
             await row.ClickAsync(new());
-            await page.FindAll("button").Single(b => b.TextContent.Trim() == "上报").ClickAsync(new());
+            await Click(page, "上报");
 
             var sent = platform.Received("S3801").Last()["input"]!["data"]!.Single()!;
             Assert.Equal(("XR06AXL034A001010101445", "氯雷他定片", 7, "盒"), ((string)sent["med_list_codg"]!, (string)sent["medins_list_name"]!, (int)sent["cnt"]!, (string)sent["spec"]!));
+        }
+        finally { db.User.SignNo = null!; }
+    }
+
+    [Fact]
+    public async Task Two_batches_reported_at_4301_are_listed_to_withdraw_with_their_event_id_and_withdrawing_one_leaves_one()
+    {
+        var code = Goods("XN02BEB003E002010100483", "B1", "B2");
+        try
+        {
+            var page = Render4301();
+            await Click(page, "查询批次");
+            page.WaitForState(() => page.FindAll("tbody tr").Count(r => r.TextContent.Contains(code)) == 2);
+            foreach (var i in new[] { 0, 1 })
+                await page.FindAll("tbody tr").Where(r => r.TextContent.Contains(code)).ElementAt(i).ClickAsync(new());
+            await Click(page, "上报");
+            var sentBatches = platform.Received("S3801").Last()["input"]!["data"]!.Select(l => (string)l!["fixmedins_bchno"]!).ToList();
+
+            await Click(page, "已申报撤回");
+            List<AngleSharp.Dom.IElement> Rows() => page.FindAll("tbody tr").Where(r => r.TextContent.Contains(code)).ToList();
+            page.WaitForState(() => Rows().Count == 2);
+            var evtId = Rows()[0].QuerySelector("td:nth-child(2)")!.TextContent.Trim(); // after the selection box
+            Assert.NotEmpty(evtId);
+            Assert.All(Rows(), r => Assert.Contains(evtId, r.TextContent));
+            Assert.Equal(sentBatches.Order(), Rows().Select(r => sentBatches.Single(b => r.TextContent.Contains(b))).Order()); // the batch numbers as filed
+
+            await Rows()[0].ClickAsync(new());
+            await Click(page, "撤回申报");
+            page.WaitForState(() => Rows().Count == 1);
+            var withdrawn = platform.Received("S3802").Last()["input"]!["data"]!.Single()!;
+            Assert.Equal(evtId, (string)withdrawn["trac_appy_evt_id"]!);
+            Assert.DoesNotContain((string)withdrawn["fixmedins_bchno"]!, Rows()[0].TextContent);
         }
         finally { db.User.SignNo = null!; }
     }

@@ -6,6 +6,7 @@ using Jalvanor.Erp.Medical.Abstractions.SDK;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Models.Params.Common;
+using Jalvanor.Erp.Models.YiBao;
 using Jalvanor.Erp.Models.YiBao.SdkDto;
 using Jalvanor.Erp.Windows.Service.Services;
 using Microsoft.AspNetCore.Components;
@@ -134,7 +135,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
             {
                 // The local batches with stock (whole packs), each with its goods' insurance code, spec, maker and
                 // unit; a goods item with a trace-code identifier (DICode) counts as trace-coded. The insurance code is
-                // the goods' insurance row (GoodsBaseinfoYibaoDal, where the goods page keeps it), else the goods' own.
+                // the goods' insurance row (GoodsBaseinfoYibaoDal, where the goods page keeps it), else the goods' own;
+                // batches without one (self-pay) are not listed, as 上报 would send them with an empty med_list_codg.
                 var batches = await Task.Run(() => GoodsBatchDal.GetGoodsBatchList(new GetGoodsBatchinfoListParam { TenantId = CurrentUser.TenantId }).Values);
                 var ybCodes = (await Task.Run(() => YibaoDal.GetList(new BaseGetParam { TenantId = CurrentUser.TenantId }).Values)).ToLookup(y => y.GoodCode, y => y.MedicalInsuranceCode);
                 ReportTableData = batches.Select(b => new BatchReportItem
@@ -142,7 +144,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
                     MedListCodg = (ybCodes.Contains(b.GoodCode) ? ybCodes[b.GoodCode].First() : b.MedicalInsuranceCode) ?? "", GoodCode = b.GoodCode ?? "", GoodName = b.GoodName ?? "", BatchNo = b.BatchNo ?? "",
                     Style = b.Spec ?? "", Factory = b.Factory ?? "", Unit = b.Unit ?? "", IsMonCode = (!string.IsNullOrEmpty(b.DICode)).ToString(),
                     StkQty = b.StockQuantity, IsImport = b.IsImportedDrug == true
-                }).ToList();
+                }).Where(r => r.MedListCodg != "").ToList();
             }
             catch (Exception ex)
             {
@@ -209,6 +211,14 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
                 }
 
                 await Message.Success("申报成功！");
+                // One report row per filed batch: the batch number as S3801 sent it (Post_S3801 keeps it on the
+                // item), the period, and the event id the platform answered, which the withdrawal (S3802) names.
+                var evtId = (para.Obj as DtoOutput_S3801)?.trac_appy_evt_id;
+                await Task.Run(() => MonCodeDal.InsertReports(para.ListBatch.Select(b => new YbMoncodeReportEntity
+                {
+                    Id = Guid.NewGuid().ToString(), trac_appy_evt_id = evtId, med_list_codg = b.MedicalInsuranceCode, GoodCode = b.GoodCode, BatchNo = b.BatchNo,
+                    begntime = para.StartTime.ToString("yyyy-MM-dd"), endtime = para.EndTime.ToString("yyyy-MM-dd"), ReportTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
+                }).ToList()));
                 // The list is reloaded after a successful report so the newly filed batches appear
                 // on the withdraw tab.
                 await OnWithdrawQueryClick();
@@ -342,6 +352,11 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
                 para.Input.sign_no = CurrentUser.SignNo;
                 // 4302 使用 end_time 作为筛选条件
                 para.TimeRange.EndTime = DateTime.Today;
+                // The selected report rows are what S3802 withdraws (their code, batch number and event id as filed).
+                para.ListYbMonCodeReport = WithdrawSelectedRows.Select(r => new YbMoncodeReportDto
+                {
+                    Id = r.Id, trac_appy_evt_id = r.TracAppyEvtId, med_list_codg = r.MedListCodg, GoodCode = r.GoodCode, BatchNo = r.BatchNo
+                }).ToList();
 
                 await Task.Run(() => { Si.MonCodeReportQuit(ref para); });
 
@@ -352,8 +367,11 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
                 }
 
                 await Message.Success("申报退出成功！");
-                // The list is reloaded after a successful withdrawal so it shows the records that
+                // The withdrawn rows leave the ledger, and the list is reloaded so it shows the records that
                 // remain.
+                var withdrawn = WithdrawSelectedRows.Select(r => r.Id).ToList();
+                await Task.Run(() => MonCodeDal.DeleteReports(withdrawn));
+                WithdrawSelectedRows = new();
                 await OnWithdrawQueryClick();
             }
             catch (Exception ex)
