@@ -38,7 +38,7 @@ namespace Jalvanor.Erp.Dals
         }
 
         /// <summary>
-        /// 保存会员：租户内已有该 Id 时更新，否则新增；编码在租户内不可重复；该等级有配置时折扣率随之更新。
+        /// 保存会员：租户内已有该 Id 时更新，否则新增；编码与手机号在租户内不可重复；折扣率按传入的保存。
         /// </summary>
         public MemberDto SaveMember(CreateMemberParam input)
         {
@@ -46,14 +46,16 @@ namespace Jalvanor.Erp.Dals
             if (string.IsNullOrWhiteSpace(dto.MemberCode)) throw new Exception("会员编码不能为空");
 
             var entity = dto.Adapt<MemberEntity>();
-            var config = Orm.Select<MemberLevelConfigEntity>().UseTenant(input)
-                .Where(x => x.LevelCode == entity.MemberLevel && x.IsDeleted == false).First();
-            if (config != null) entity.DiscountRate = config.DiscountRate;
             var exists = Orm.Select<MemberEntity>().UseTenant(input).Where(x => x.Id == entity.Id).Any();
             if (Orm.Select<MemberEntity>().UseTenant(input)
                 .Where(x => x.Id != entity.Id && x.MemberCode == entity.MemberCode && x.IsDeleted == false).Any())
             {
                 throw new Exception("会员编码:" + entity.MemberCode + " 已经被占用！");
+            }
+            if (!string.IsNullOrWhiteSpace(entity.Phone) && Orm.Select<MemberEntity>().UseTenant(input)
+                .Where(x => x.Id != entity.Id && x.Phone == entity.Phone && x.IsDeleted == false).Any())
+            {
+                throw new Exception("手机号:" + entity.Phone + " 已经被占用！");
             }
             if (exists)
             {

@@ -58,6 +58,7 @@ public class PosCheckoutService
 
     /// <summary>The scan payment the last save left processing (汇付未回终态), for the cashier's 人工确认收款; empty otherwise.</summary>
     public string ProcessingReqSeqId { get; private set; } = string.Empty;
+    private string _processingReqDate = string.Empty, _processingOrderNo = string.Empty;
 
     public async Task<(bool success, string error)> VerifyAndSaveOrderAsync(PosSaleSessionService session)
     {
@@ -67,7 +68,7 @@ public class PosCheckoutService
         {
             return (true, string.Empty);
         }
-        ProcessingReqSeqId = string.Empty;
+        if (_processingOrderNo != session.Main?.OrderNo) ProcessingReqSeqId = string.Empty;
 
         var saleInfo = new SaleInfoDto
         {
@@ -99,12 +100,17 @@ public class PosCheckoutService
         }
 
         // 聚合支付启用时，扫码部分先经汇付扣款（ConfirmElecPayment 记下的付款码），成功才算已收款；
-        // 处理中的留给 HuifuPayCompensationJob 补查或收银员人工确认，本单已有成功（含人工确认）流水时不再扣。
+        // 处理中的留给 HuifuPayCompensationJob 补查或收银员人工确认，本单已有成功（含人工确认）流水时不再扣；
+        // 本单上次的扣款仍在处理中时先向汇付查那一笔，失败了才重新扣款。
         if (session.Main!.ElecPayAmt > 0 && await _payService.IsEnabledAsync()
             && await _payService.GetSuccessTransactionAsync(session.Main.OrderNo, true) is null)
         {
-            var pay = await _payService.MicropayAsync(session.Main.OrderNo, session.Main.ElecPayAmt, session.ElecPayAuthCode, session.Main.PosCode);
-            if (pay.IsProcessing) ProcessingReqSeqId = pay.ReqSeqId;
+            var pay = ProcessingReqSeqId.Length > 0 ? await _payService.QueryAsync(ProcessingReqSeqId, _processingReqDate) : null;
+            if (pay is null || pay.IsFailed)
+            {
+                pay = await _payService.MicropayAsync(session.Main.OrderNo, session.Main.ElecPayAmt, session.ElecPayAuthCode, session.Main.PosCode);
+                (ProcessingReqSeqId, _processingReqDate, _processingOrderNo) = pay.IsProcessing ? (pay.ReqSeqId, pay.ReqDate, session.Main.OrderNo) : (string.Empty, string.Empty, string.Empty);
+            }
             if (!pay.IsSuccess) return (false, "扫码收款未完成，本单未收款：" + pay.Message);
         }
 

@@ -1,4 +1,5 @@
 using System.Reflection;
+using Bunit;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Audit;
 using Jalvanor.Erp.Dals.Repository;
@@ -11,11 +12,12 @@ using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Tests.Blls;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Jalvanor.Erp.Windows.Service.Pages.Pos.Components;
 using Xunit;
 
 namespace Jalvanor.Erp.Tests.Areas.MembersPromotions;
 
-/// <summary>Members: recharged on the charge page, paying by member card at the POS, points earned by a sale and adjusted.</summary>
+/// <summary>Members: recharged on the charge page, paying by member card at the POS, points earned by a sale and adjusted, a phone quick-registered once.</summary>
 [Collection("SalesSideDb")]
 public class MemberJobsTests(SalesSideDb db)
 {
@@ -73,6 +75,28 @@ public class MemberJobsTests(SalesSideDb db)
         Assert.Contains("余额不足", ex.Message);
         Assert.Equal(60m, dal.GetMemberEntityById(member.Id).Balance);
         Assert.Equal(2, dal.GetRecentBalanceRecords(member.Id).Count);
+    }
+
+    /// <summary>The POS's components rendered in the services RunNormalMode registers (bUnit).</summary>
+    private sealed class Pos(SalesSideDb db) : NormalModePageContext(db);
+
+    [Fact]
+    public async Task PhoneQuickRegisteredAtThePos_IsRefusedASecondTime_AndNothingIsStored()
+    {
+        var phone = "137" + Random.Shared.Next(10000000, 99999999);
+        await using var pos = new Pos(db);
+        // PosMain's 快速注册会员 dialog: the phone typed, then 注册.
+        async Task<string> Register()
+        {
+            var dialog = pos.Render<PosQuickRegister>(p => p.Add(x => x.Visible, true));
+            dialog.Find("input[type=tel]").Input(phone);
+            await dialog.Find(".pos-btn-green").ClickAsync(new());
+            return dialog.FindAll(".qr-error").SingleOrDefault()?.TextContent ?? string.Empty;
+        }
+
+        Assert.Equal(string.Empty, await Register());
+        Assert.Contains("该手机号已注册，请通过【查找会员】查询", await Register());
+        Assert.Equal(1, OrmDb.Instance.Fsql.Select<MemberEntity>().Where(m => m.Phone == phone).Count());
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using Bunit;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Audit;
 using Jalvanor.Erp.Models.Common.Enums;
@@ -9,6 +10,7 @@ using Jalvanor.Erp.Models.WebBridge;
 using Jalvanor.Erp.Tests.Areas.LicensingPayments;
 using Jalvanor.Erp.Tests.Areas.Medical;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Jalvanor.Erp.Windows.Service.Pages.Management.Member;
 using Jalvanor.Erp.Windows.Service.Pages.Pos.Components;
 using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Services.Payment;
@@ -98,17 +100,23 @@ public sealed class PosCheckoutTests : IClassFixture<StandIns>, IClassFixture<Yb
             MemberName = name, DiscountRate = 1m } });
 
     [Fact]
-    public async Task ScanTender_WithHuifuEnabled_LeftProcessingByTheGateway_IsNotSavedAsPaid()
+    public async Task ScanTender_WithHuifuEnabled_LeftProcessingByTheGateway_IsNotSavedAsPaid_NorChargedAgainByASecondPress()
     {
         await EnableHuifu();
         var session = await Cart(12.5m);
         var checkout = Get<PosCheckoutService>();
 
-        Assert.True(checkout.ConfirmPayment(session, PayType.Elec, "134567890123456789", 0m, string.Empty));
-        var (saved, error) = await checkout.VerifyAndSaveOrderAsync(session);
+        // 确认收款 pressed twice, as the checkout page does it (its failure rolls the tenders back).
+        for (var press = 0; press < 2; press++)
+        {
+            Assert.True(checkout.ConfirmPayment(session, PayType.Elec, "134567890123456789", 0m, string.Empty));
+            var (saved, error) = await checkout.VerifyAndSaveOrderAsync(session);
+            PosCheckoutService.RollbackPayment(session);
+            Assert.False(saved);
+            Assert.Contains("处理中", error);
+            Assert.NotEmpty(checkout.ProcessingReqSeqId); // 人工确认收款 offered
+        }
 
-        Assert.False(saved);
-        Assert.Contains("处理中", error);
         var orderNo = session.Main!.OrderNo;
         Assert.False(fsql.Select<TradeSaleMainEntity>().Where(m => m.OrderNo == orderNo).Any());
         var flow = Assert.Single(fsql.Select<PayTransactionEntity>().Where(t => t.OrderNo == orderNo).ToList());
@@ -147,15 +155,38 @@ public sealed class PosCheckoutTests : IClassFixture<StandIns>, IClassFixture<Yb
         Assert.Equal(19m, await TwentyYuanItemPaidBy(Assert.Single(memberDal.PosQuickSearchMember(member.MemberCode))));
     }
 
-    [Fact]
-    public async Task MemberSavedOnA95PercentLevel_PaysNineteenForATwentyYuanItem()
-    {
-        var memberDal = Get<MemberDal>();
-        // The level page has 银卡 at 0.95; the edit page then saves a member on that card with its form's rate 1.0.
-        memberDal.SaveLevelConfigs([new MemberLevelConfigEntity { LevelCode = 1, LevelName = "银卡", DiscountRate = 0.95m }]);
-        var member = SaveMember(memberDal, 1, "周九");
+    /// <summary>Pages rendered in the services RunNormalMode registers (bUnit).</summary>
+    private sealed class Pages(SalesSideDb db) : NormalModePageContext(db);
 
-        Assert.Equal(19m, await TwentyYuanItemPaidBy(Assert.Single(memberDal.PosQuickSearchMember(member.MemberCode))));
+    /// <summary>A new member saved on /management/member/edit after a click on the 银卡 card (no level configuration for it), as the POS finds them.</summary>
+    private async Task<MemberDto> SavedAsSilverOnTheEditPage(string name, string? typedRate = null)
+    {
+        await using var pages = new Pages(db);
+        pages.ComponentFactories.AddStub<AntDesign.TextArea>(); // 备注 measures itself through JS after rendering
+        var page = pages.Render<MemberEdit>();
+        page.WaitForState(() => page.Find("input[disabled]").GetAttribute("value") is { Length: > 0 }); // the new member's code
+        page.Find(".member-level-card.level-silver").Click();
+        page.Find("input[placeholder=请输入会员姓名]").Input(name);
+        page.Find("input[placeholder=请输入会员姓名]").Change(name);
+        if (typedRate != null)
+        {
+            AngleSharp.Dom.IElement Rate() => page.FindAll(".member-edit-field").Single(f => f.QuerySelector("label")!.TextContent == "折扣率").QuerySelector("input")!;
+            Rate().Input(typedRate);
+            Rate().Change(typedRate);
+            Rate().Blur();
+            page.WaitForAssertion(() => Assert.Equal(typedRate, Rate().GetAttribute("value"))); // the number box takes the typed value a moment later
+        }
+        await page.InvokeAsync(() => page.FindAll("button").Single(b => b.TextContent.Trim() == "保存").ClickAsync(new()));
+        return Assert.Single(Get<MemberDal>().PosQuickSearchMember(name));
+    }
+
+    [Fact]
+    public async Task MemberSavedAsSilverOnTheEditPage_PaysNineteenForATwentyYuanItem_AndARateTypedAfterThePickIsKept()
+    {
+        Assert.Equal(19m, await TwentyYuanItemPaidBy(await SavedAsSilverOnTheEditPage("周九" + Random.Shared.Next(1000, 9999))));
+
+        var typed = await SavedAsSilverOnTheEditPage("郑十" + Random.Shared.Next(1000, 9999), "0.80");
+        Assert.Equal(0.80m, Get<MemberDal>().GetMemberEntityById(typed.Id).DiscountRate);
     }
 
     [Fact]
