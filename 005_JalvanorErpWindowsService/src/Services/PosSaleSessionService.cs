@@ -579,6 +579,7 @@ public class PosSaleSessionService
         Main.SaleType = SaleType.正常销售;
         Main.CashierId = CurrentUser.UserCode;
         Main.PosCode = PosTerminal?.PosId ?? string.Empty;
+        if (Member is not null) Main.MemberNo = Member.MemberCode;
         if (IsSplitTender)
         {
             // Whatever is still owed is assumed to be settled by this scan, so it is added to the

@@ -124,10 +124,11 @@ public sealed class PosCheckoutTests : IClassFixture<StandIns>, IClassFixture<Yb
     }
 
     [Fact]
-    public async Task ScanTender_LeftProcessing_ConfirmedByHandByTheCashier_IsSavedOnceWithoutChargingAgain()
+    public async Task ScanTender_LeftProcessing_ConfirmedByHandByTheCashier_IsSavedOnceWithoutChargingAgain_UnderTheMember()
     {
         await EnableHuifu();
-        var session = await Cart(12.5m);
+        var member = Assert.Single(Get<MemberDal>().PosQuickSearchMember(SaveMember(Get<MemberDal>(), 1, "钱七").MemberCode)); // as the POS member search hands it on
+        var session = await Cart(12.5m, member);
         var checkout = Get<PosCheckoutService>();
         Assert.True(checkout.ConfirmPayment(session, PayType.Elec, "134567890123456789", 0m, string.Empty));
         Assert.False((await checkout.VerifyAndSaveOrderAsync(session)).success);
@@ -139,7 +140,7 @@ public sealed class PosCheckoutTests : IClassFixture<StandIns>, IClassFixture<Yb
         Assert.True((await checkout.VerifyAndSaveOrderAsync(session)).success);
 
         var orderNo = session.Main!.OrderNo;
-        Assert.Equal(1, fsql.Select<TradeSaleMainEntity>().Where(m => m.OrderNo == orderNo).Count());
+        Assert.Equal(member.MemberCode, Assert.Single(fsql.Select<TradeSaleMainEntity>().Where(m => m.OrderNo == orderNo).ToList()).MemberNo);
         var flow = Assert.Single(fsql.Select<PayTransactionEntity>().Where(t => t.OrderNo == orderNo).ToList());
         Assert.Equal(("S", true, 12.5m), (flow.TransStat, flow.IsManualConfirm, flow.TransAmt));
     }
