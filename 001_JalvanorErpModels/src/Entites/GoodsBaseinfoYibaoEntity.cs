@@ -5,7 +5,7 @@ using k = Jalvanor.Erp.Models.Entites.Base;
 namespace Jalvanor.Erp.Models.Entites
 {
     [Index("uk_gby_tenant_goodcode", "TenantId, GoodCode", true)]
-    [Table(Name = "ralnelia_goods_baseinfo_yibao")]
+    [Table(Name = "qwx_goods_baseinfo_yibao")]
     public class GoodsBaseinfoYibaoEntity : k.BaseEntity
     {
         /// <summary>

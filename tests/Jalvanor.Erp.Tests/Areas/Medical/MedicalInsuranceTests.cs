@@ -1,5 +1,6 @@
 using System.Net.Sockets;
 using System.Text;
+using Bunit;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Audit;
 using Jalvanor.Erp.Dals.Medical;
@@ -10,6 +11,7 @@ using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Models.ShellApi;
 using Jalvanor.Erp.Models.WebBridge;
 using Jalvanor.Erp.Models.WebBridge.YbSdk;
@@ -18,6 +20,7 @@ using Jalvanor.Erp.Models.YiBao.SdkDto;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Tests.Web;
 using Jalvanor.Erp.Windows.Service.Controllers;
+using Jalvanor.Erp.Windows.Service.Pages.Management.Goods;
 using Jalvanor.Erp.Windows.Service.Pages.Pos;
 using Jalvanor.Erp.Windows.Service.Quartz;
 using Jalvanor.Erp.Windows.Service.Services;
@@ -184,7 +187,7 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     /// </summary>
     internal static async Task<string> CashSaleAsync(IServiceProvider services, string terminal, GoodsBaseinfoEntity goods, GoodsBatchEntity batch)
     {
-        OrmDb.Instance.Fsql.Insert(goods).ExecuteAffrows();
+        OrmDb.Instance.Fsql.InsertOrUpdate<GoodsBaseinfoEntity>().SetSource(goods).ExecuteAffrows(); // a goods item already saved stays as it is
         OrmDb.Instance.Fsql.Insert(batch).ExecuteAffrows();
         services.GetRequiredService<IPosTerminalContext>().Set(terminal, "test-machine");
         var session = services.GetRequiredService<PosSaleSessionService>();
@@ -442,6 +445,51 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
         Assert.Equal("", query.Error ?? "");
         var row = (DtoOutput_3511)Assert.Single(query.listObject);
         Assert.Equal((code, "XJ01CAA040A001010104463", 1m), (row.medinsListCodg, row.medListCodg, row.selRetnCnt));
+    }
+
+    private sealed class PageHost(SalesSideDb db) : NormalModePageContext(db);
+
+    [Fact]
+    public async Task Goods_given_a_医保代码_on_the_goods_page_are_sold_as_insured_and_reported_3505()
+    {
+        await Get<YbReportConfigDal>().SaveAsync(new YbReportConfigEntity { AreaCode = "HLJ", AreaName = "黑龙江", Enabled = true, Url = platform.Url, AppSecret = "0123456789abcdef" });
+        SaveSettings(new() { ["YbReportEnabled"] = "1", ["YbReportEnableSale"] = "1" });
+        var dal = Get<GoodsBaseinfoDal>();
+        var id = Guid.NewGuid();
+        dal.CreateGoodsBaseinfoEntity(new GoodsBaseinfoEntity { Id = id, TenantId = db.TenantId, GoodCode = dal.CreateGoodCode(new CreateGoodCodeParam { TenantId = db.TenantId }), GoodName = "氨咖黄敏胶囊",
+            Aprvno = "国药准字H44023594", Factory = "广州白云山", Spec = "24粒", Dosform = "胶囊剂", Unit = "盒", GoodType = GoodsType.XiYao, SalePrice = 9m, StockQuantity = 3 });
+        // GoodsEdit: 医保信息 tab, 医保代码, 保存.
+        using (var host = new PageHost(db))
+        {
+            var page = host.Render<GoodsEdit>(p => p.Add(e => e.Id, id));
+            page.WaitForState(() => page.FindAll("button").Any(b => b.TextContent == "医保信息"));
+            page.FindAll("button").Single(b => b.TextContent == "医保信息").Click();
+            var box = page.WaitForElement("input[placeholder='请输入医保代码']");
+            box.Input("XR05XAA052E001010104212");
+            box.Change("XR05XAA052E001010104212");
+            await page.FindAll("button").Single(b => b.TextContent.Trim() == "保存").ClickAsync(new());
+        }
+
+        var goods = dal.GetGoodsBaseinfoById(id); // as the POS search finds it
+        var orderNo = await CashSaleAsync(scope.ServiceProvider, "POS-YB42", goods, new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = goods.GoodCode,
+            BatchNo = "B" + goods.GoodCode, StockQuantity = 3, CostPrice = 4m, Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) });
+        await Get<Jalvanor.Erp.Windows.Service.Services.DataCollection.IMedicalDataCollectionService>().AutoUploadAsync(true); // 进销存上报 → 立即上报
+
+        var sent = Assert.Single(platform.Received("3505"), m => (string?)m["input"]!["selinfo"]!["rtal_docno"] == orderNo);
+        Assert.Equal("XR05XAA052E001010104212", (string)sent["input"]!["selinfo"]!["med_list_codg"]!);
+    }
+
+    [Fact]
+    public void 全部匹配_marks_the_unmatched_goods_with_a_code_as_matched()
+    {
+        var codes = new[] { "M" + Random.Shared.Next(10000, 99999), "N" + Random.Shared.Next(10000, 99999) };
+        foreach (var code in codes) // as the goods page keeps them, not matched yet
+            OrmDb.Instance.Fsql.Insert(new GoodsBaseinfoYibaoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, MedicalInsuranceCode = "X" + code }).ExecuteAffrows();
+
+        Get<GoodsBaseinfoDal>().MatchAllMedicalCodes(); // 医保目录对照上传's 全部匹配
+
+        var rows = OrmDb.Instance.Fsql.Select<GoodsBaseinfoYibaoEntity>().Where(y => codes.Contains(y.GoodCode)).ToList();
+        Assert.Equal(2, rows.Count(y => y.IsMedicalInsuranceMapped && y.ProjectCode == "X" + y.GoodCode));
     }
 
     [Fact]
