@@ -11,7 +11,7 @@ namespace Jalvanor.Erp.Models.Entites
     /// to be kept by the callers that write batches. A split (拆零) batch and a whole batch of the
     /// same number are separate rows.
     /// </summary>
-    [Table(Name = "ralnelia_goods_batch")]
+    [Table(Name = "qwx_goods_batch")]
     [Description("批次汇总表")]
     [Index("uk_GoodCode_batchno", "GoodCode,BatchNo,IsChaiLing", IsUnique = false)]
     public class GoodsBatchEntity : k.BaseEntity

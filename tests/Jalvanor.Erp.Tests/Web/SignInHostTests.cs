@@ -54,7 +54,7 @@ public class SignInHostTests(RunningService host) : IClassFixture<RunningService
         Exec("""
             INSERT INTO qwx_goods_baseinfo (Id, TenantId, GoodCode, GoodName, Unit, SalePrice, State)
               SELECT UUID(), TenantId, 'G28', '板蓝根颗粒', '盒', 12.5, 1 FROM qwx_sys_systeminfo;
-            INSERT INTO ralnelia_goods_batch (Id, TenantId, GoodCode, BatchNo, StockQuantity, Status, UsefulDate, IsChaiLing, IsDeleted, LastBuyinPrice, LastSalePrice)
+            INSERT INTO qwx_goods_batch (Id, TenantId, GoodCode, BatchNo, StockQuantity, Status, UsefulDate, IsChaiLing, IsDeleted, LastBuyinPrice, LastSalePrice)
               SELECT UUID(), TenantId, 'G28', 'B1', 10, 1, '2099-12-31', 0, 0, 8, 12.5 FROM qwx_sys_systeminfo;
             """);
 

@@ -141,6 +141,15 @@ public sealed class PosJobsTests : IDisposable
     }
 
     [Fact]
+    public void NearExpiryBadge_CountsTheGoodsWithABatchDueWithinNinetyDays()
+    {
+        var item = AddGoods("P10009", 9m, 3);
+        fsql.Update<GoodsBatchEntity>().Set(x => x.UsefulDate, DateTime.Today.AddDays(30)).Where(x => x.Id == item.Batch.Id).ExecuteAffrows();
+        // PosMain's 近效期 badge (its query names the batch table in SQL).
+        Assert.Equal(1, Get<GoodsBaseinfoDal>().CountNearExpiryGoods(db.TenantId, 90));
+    }
+
+    [Fact]
     public async Task MemberBalanceSale_IsTakenOnceFromTheBalance_NotCountedAsElectronic()
     {
         var item = AddGoods("P10002", 15m, 10);
