@@ -12,7 +12,7 @@ namespace Jalvanor.Erp.Models.Entites
     /// 批次变更记录 - 前端需求型表，用于可视化展示值的变化。
     /// </summary>
     [Description("商品批次库存变更记录")]
-    [Table(Name = "ralnelia_goods_batch_changerecord")]
+    [Table(Name = "qwx_goods_batch_changerecord")]
     [Index("uk_batchno", "OrderType, GoodCode, BatchNo, TenantId", false)]
     public class GoodsBatchChangeRecordEntity : k.BaseEntity, ITradeGoodsBatchDetail, IOrderDetailEntity
     {

@@ -10,7 +10,7 @@ namespace Jalvanor.Erp.Models.Entites
     /// 用于记录商品批次的成本变更历史，包括变更前后的成本值
     /// </summary>
     [Description("成本变更记录")]
-    [Table(Name = "ralnelia_goods_batch_cost_changerecord")]
+    [Table(Name = "qwx_goods_batch_cost_changerecord")]
     public class GoodsBatchCostChangeRecordEntity : k.BaseEntity
     {
         /// <summary>

@@ -8,7 +8,7 @@ namespace Jalvanor.Erp.Models.Entites
     /// 批次启禁售操作日志表
     /// </summary>
     [Description("批次启禁售操作日志")]
-    [Table(Name = "ralnelia_goods_batch_status_log")]
+    [Table(Name = "qwx_goods_batch_status_log")]
     public class GoodsBatchStatusLogEntity : k.BaseEntity
     {
         /// <summary>

@@ -9,7 +9,7 @@ namespace Jalvanor.Erp.Models.Entites;
 /// 移动端温湿度记录
 /// </summary>
 [Description("移动端温湿度记录")]
-[Table(Name = "ralnelia_mobile_temp_humidity_log")]
+[Table(Name = "qwx_mobile_temp_humidity_log")]
 public class MobileQualityTempHumidityEntity : BaseEntity
 {
     /// <summary>

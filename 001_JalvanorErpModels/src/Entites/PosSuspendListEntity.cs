@@ -6,7 +6,7 @@ namespace Jalvanor.Erp.Models.Entites;
 /// 挂单明细
 /// </summary>
 [Description("挂单明细")]
-[Table(Name = "ralnelia_trd_suspendlist")]
+[Table(Name = "qwx_trd_suspendlist")]
 public class PosSuspendListEntity
 {
     /// <summary>

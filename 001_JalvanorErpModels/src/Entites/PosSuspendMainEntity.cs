@@ -8,7 +8,7 @@ namespace Jalvanor.Erp.Models.Entites;
 /// 挂单主表
 /// </summary>
 [Description("挂单主表")]
-[Table(Name = "ralnelia_trd_suspendmain")]
+[Table(Name = "qwx_trd_suspendmain")]
 public class PosSuspendMainEntity: ISoftDelete
 {
     /// <summary>

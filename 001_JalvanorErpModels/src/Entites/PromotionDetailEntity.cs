@@ -9,7 +9,7 @@ namespace Jalvanor.Erp.Models.Entites;
 /// Each row links one promotion to one good and optionally to an order and batch; there is no
 /// index, so lookups by PromotionId scan the table.
 /// </summary>
-[Table(Name = "ralnelia_base_promotion_detail")]
+[Table(Name = "qwx_base_promotion_detail")]
 public class PromotionDetailEntity : BaseEntity
 {
     /// <summary>

@@ -115,6 +115,9 @@ public class CoreDalTests(SalesSideDb db)
         {
             Assert.Throws<LicenseReadOnlyException>(() => dal.CreateGoodsBaseinfoEntity(goods));
             Assert.False(dal.IsGoodCodeExists(goods.GoodCode));
+            // A stock batch and a suspended sale are business tables too (qwx_goods_ / qwx_trd_).
+            Assert.Throws<LicenseReadOnlyException>(() => fsql.Insert(new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = goods.GoodCode, BatchNo = "B1" }).ExecuteAffrows());
+            Assert.Throws<LicenseReadOnlyException>(() => fsql.Insert(new PosSuspendMainEntity { SpdSeqNo = "S1" }).ExecuteAffrows());
         }
         finally
         {
