@@ -1,7 +1,10 @@
+using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Dtos;
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
+using System.Reflection;
 using System.Text.Json;
 using System.Threading.Tasks;
 
@@ -36,6 +39,13 @@ public class NhsaLookupService
         if (string.IsNullOrWhiteSpace(baseUrl))
         {
             throw new InvalidOperationException("未配置医保目录查询地址（环境变量 " + BaseUrlEnvName + "）");
+        }
+
+        // 商品类型名按该值首个声明的名称发送（XiYao…YiLiaoQiXie）：别名共值，ToString() 取到哪个不定；不是类型名的原样发送
+        if (Enum.TryParse<GoodsType>(input.GoodType, out var goodsType))
+        {
+            input.GoodType = typeof(GoodsType).GetFields(BindingFlags.Public | BindingFlags.Static)
+                .FirstOrDefault(f => goodsType.Equals(f.GetValue(null)))?.Name ?? input.GoodType;
         }
 
         var client = HttpClientFactory.CreateClient();

@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Text;
 using Bunit;
@@ -25,6 +26,7 @@ using Jalvanor.Erp.Windows.Service.Pages.Pos;
 using Jalvanor.Erp.Windows.Service.Quartz;
 using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Services.Medical;
+using Jalvanor.Erp.Windows.Service.Services.Nhsa;
 using Jalvanor.Erp.Windows.Service.Services.SystemContext;
 using Melvonor.Mis.Web;
 using Microsoft.Extensions.Configuration;
@@ -477,6 +479,25 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
 
         var sent = Assert.Single(platform.Received("3505"), m => (string?)m["input"]!["selinfo"]!["rtal_docno"] == orderNo);
         Assert.Equal("XR05XAA052E001010104212", (string)sent["input"]!["selinfo"]!["med_list_codg"]!);
+    }
+
+    [Fact]
+    public async Task 同步医保_on_the_drug_and_device_pages_lists_the_catalogue_entry_of_the_goods_type()
+    {
+        // The catalogue (stubs/NhsaCatalog, POST /catalogue) holds an entry of each type, typed as the drawers default to.
+        var tag = Guid.NewGuid().ToString("N")[..8];
+        var types = new[] { (GoodsType.XiYao, "XiYao"), (GoodsType.YiLiaoQiXie, "YiLiaoQiXie") };
+        using (var http = new HttpClient())
+            (await http.PostAsJsonAsync($"http://127.0.0.1:{platform.Port}/catalogue", types.Select(t => new MedicalInsuranceLookupResult
+                { MedicalInsuranceCode = t.Item2 + tag, MedicalInsuranceName = "目录" + tag, GoodType = t.Item2 }))).EnsureSuccessStatusCode();
+        Environment.SetEnvironmentVariable("QWX_NHSA_URL", $"http://127.0.0.1:{platform.Port}");
+
+        // GoodsEdit (药品) and GoodsEditQixie (器械) open their drawer with form.GoodType.ToString(); the drawer searches with it.
+        foreach (var (type, name) in types)
+        {
+            var found = await Get<NhsaLookupService>().SearchAsync(new MedicalInsuranceLookupInput { Keyword = tag, GoodType = type.ToString() });
+            Assert.Equal(name + tag, Assert.Single(found.List).MedicalInsuranceCode);
+        }
     }
 
     [Fact]
