@@ -84,6 +84,21 @@ namespace Jalvanor.Erp.Dals
             {
                 Orm.Insert<GoodsBaseinfoYibaoEntity>(entity).ExecuteAffrows();
             }
+
+            // The goods record keeps the same insurance fields as the row just saved: the POS and
+            // the insurance report read them there.
+            Orm.Update<GoodsBaseinfoEntity>()
+                .Set(x => x.MedicalInsuranceCode, entity.MedicalInsuranceCode)
+                .Set(x => x.ProjectCode, entity.ProjectCode)
+                .Set(x => x.MedicalInsuranceName, entity.MedicalInsuranceName)
+                .Set(x => x.MedicalInsuranceFactory, entity.MedicalInsuranceFactory)
+                .Set(x => x.MedicalInsurancePrescriptionCategory, entity.MedicalInsurancePrescriptionCategory)
+                .Set(x => x.MedicalInsuranceDrugCategory, entity.MedicalInsuranceDrugCategory)
+                .Set(x => x.IsMedicalInsuranceMapped, entity.IsMedicalInsuranceMapped)
+                .Set(x => x.IsFourCategoryDrug, entity.IsFourCategoryDrug)
+                .Set(x => x.IsRestrictedDrug, entity.IsRestrictedDrug)
+                .Where(x => x.TenantId == CurrentUser.TenantId && x.GoodCode == entity.GoodCode)
+                .ExecuteAffrows();
         }
     }
 }

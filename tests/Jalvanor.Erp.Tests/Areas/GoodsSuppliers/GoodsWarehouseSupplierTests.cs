@@ -178,6 +178,18 @@ public sealed class GoodsWarehouseSupplierTests : IDisposable
     }
 
     [Fact]
+    public void InsuranceRow_SavedForAGoods_GivesTheGoodsRecordTheSameCode()
+    {
+        var dal = Get<GoodsBaseinfoDal>();
+        var code = dal.CreateGoodCode(new CreateGoodCodeParam { TenantId = db.TenantId });
+        dal.CreateGoodsBaseinfoEntity(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "氨咖黄敏胶囊", Unit = "盒", GoodType = GoodsType.XiYao, State = GoodsStatus.Available });
+        // GoodsEdit's 保存, after the goods update: the 医保信息 tab goes to the insurance row alone.
+        Get<GoodsBaseinfoYibaoDal>().Save(new GoodsBaseinfoYibaoEntity { GoodCode = code, MedicalInsuranceCode = "XN02BEA123A001010100001" });
+        var goods = OrmDb.Instance.Fsql.Select<GoodsBaseinfoEntity>().Where(x => x.TenantId == db.TenantId && x.GoodCode == code).First();
+        Assert.Equal("XN02BEA123A001010100001", goods.MedicalInsuranceCode);
+    }
+
+    [Fact]
     public void QuickAddModal_SavesUnderTheUsersTenant_AndRefusesTheSameApprovalNumberAndPack()
     {
         var dal = Get<GoodsBaseinfoDal>();

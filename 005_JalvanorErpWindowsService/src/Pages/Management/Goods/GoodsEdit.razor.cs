@@ -370,17 +370,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Goods
                 bool wasEdit = IsEdit;
                 bool wasInHeaderEditMode = IsHeaderEditMode;
                 Guid savedGoodsId;
-                // The goods record keeps the insurance tab's fields too (the load reads them back
-                // from it): the POS and the insurance report read them there.
-                form.MedicalInsuranceCode = MedicalInsurance.MedicalInsuranceCode;
-                form.ProjectCode = MedicalInsurance.ProjectCode;
-                form.MedicalInsuranceName = MedicalInsurance.MedicalInsuranceName;
-                form.MedicalInsuranceFactory = MedicalInsurance.MedicalInsuranceFactory;
-                form.MedicalInsurancePrescriptionCategory = MedicalInsurance.MedicalInsurancePrescriptionCategory;
-                form.MedicalInsuranceDrugCategory = MedicalInsurance.MedicalInsuranceDrugCategory;
-                form.IsMedicalInsuranceMapped = MedicalInsurance.IsMedicalInsuranceMapped;
-                form.IsFourCategoryDrug = MedicalInsurance.IsFourCategoryDrug;
-                form.IsRestrictedDrug = MedicalInsurance.IsRestrictedDrug;
                 if (IsEdit && Id != null)
                 {
                     // The base record is written first, then the insurance record keyed by

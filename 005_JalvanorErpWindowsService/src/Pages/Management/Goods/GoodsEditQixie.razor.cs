@@ -1311,13 +1311,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Goods
                 var wasEdit = IsEdit;
                 var wasInHeaderEditMode = IsHeaderEditMode;
                 Guid savedGoodsId;
-                // The goods record keeps the insurance tab's fields too (the load reads them back
-                // from it): the POS and the insurance report read them there.
-                form.MedicalInsuranceCode = MedicalInsurance.MedicalInsuranceCode;
-                form.ProjectCode = MedicalInsurance.ProjectCode;
-                form.MedicalInsuranceName = MedicalInsurance.MedicalInsuranceName;
-                form.MedicalInsuranceFactory = MedicalInsurance.MedicalInsuranceFactory;
-                form.IsMedicalInsuranceMapped = MedicalInsurance.IsMedicalInsuranceMapped;
                 if (IsEdit && Id.HasValue)
                 {
                     var entity = form.Adapt<GoodsBaseinfoEntity>();
