@@ -72,6 +72,24 @@ public class MobileApiHostTests(RunningService host) : IClassFixture<RunningServ
         Assert.Equal("RX001", (string)Assert.Single((await RxLogs("?kw=" + Uri.EscapeDataString("张三丰")))["items"].AsArray())["hiRxno"]);
     }
 
+    /// <summary>A temperature reading posted with the phone's token is recorded under its login name (记录人, the token's sub).</summary>
+    [Fact]
+    public async Task TempHumidity_PostedWithTheToken_RecordsTheLoginNameAsRecorder()
+    {
+        var login = await SignInAsync();
+        var location = "冷库" + Guid.NewGuid().ToString("N")[..6];
+        async Task<JsonObject> Send(HttpMethod method, string path, object body = null)
+        {
+            using var request = new HttpRequestMessage(method, "/api/mobile/quality/" + path) { Content = body == null ? null : JsonContent.Create(body) };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", (string)login["data"]["token"]);
+            return await (await host.Service.SendAsync(request)).Content.ReadFromJsonAsync<JsonObject>();
+        }
+        Assert.Equal(200, (int)(await Send(HttpMethod.Post, "temp-humidity-legacy", new { location, temperature = 6.5, humidity = 55 }))["code"]);
+
+        var today = (await Send(HttpMethod.Get, "temp-humidity/today"))["data"].AsArray();
+        Assert.Equal("admin", (string)Assert.Single(today, t => (string)t["location"] == location)["recorderName"]);
+    }
+
     /// <summary>
     /// Tokens are issued once the enterprise is registered (once a service); then the phone signs in as the app does: login
     /// name and the upper-case MD5 of the password.

@@ -171,7 +171,7 @@ namespace Melvonor.Mis.Web
             // ── 认证：Web 端 Cookie（AuthController 登录），移动端 JWT（租户级密钥） ──
             services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationScheme)
                 .AddCookie(options => { options.LoginPath = "/login"; options.Cookie.Name = "QiWangXing.Auth"; })
-                .AddJwtBearer();
+                .AddJwtBearer(options => options.MapInboundClaims = false);
             services.AddOptions<JwtBearerOptions>(JwtBearerDefaults.AuthenticationScheme)
                 .Configure<TenantJwtKeyResolver>((options, resolver) => options.TokenValidationParameters = new TokenValidationParameters
                 {
