@@ -59,6 +59,7 @@ public class PosCheckoutService
     /// <summary>The scan payment the last save left processing (汇付未回终态), for the cashier's 人工确认收款; empty otherwise.</summary>
     public string ProcessingReqSeqId { get; private set; } = string.Empty;
     private string _processingReqDate = string.Empty, _processingOrderNo = string.Empty;
+    private decimal _processingAmt;
 
     public async Task<(bool success, string error)> VerifyAndSaveOrderAsync(PosSaleSessionService session)
     {
@@ -68,7 +69,7 @@ public class PosCheckoutService
         {
             return (true, string.Empty);
         }
-        if (_processingOrderNo != session.Main?.OrderNo) ProcessingReqSeqId = string.Empty;
+        if (_processingOrderNo != session.Main?.OrderNo || _processingAmt != session.Main?.ElecPayAmt) ProcessingReqSeqId = string.Empty;
 
         var saleInfo = new SaleInfoDto
         {
@@ -101,7 +102,7 @@ public class PosCheckoutService
 
         // 聚合支付启用时，扫码部分先经汇付扣款（ConfirmElecPayment 记下的付款码），成功才算已收款；
         // 处理中的留给 HuifuPayCompensationJob 补查或收银员人工确认，本单已有成功（含人工确认）流水时不再扣；
-        // 本单上次的扣款仍在处理中时先向汇付查那一笔，失败了才重新扣款。
+        // 本单上次同额的扣款仍在处理中时先向汇付查那一笔，失败了才重新扣款；金额变了（改过购物车）按新金额另扣，那一笔留给补查告警。
         if (session.Main!.ElecPayAmt > 0 && await _payService.IsEnabledAsync()
             && await _payService.GetSuccessTransactionAsync(session.Main.OrderNo, true) is null)
         {
@@ -109,7 +110,7 @@ public class PosCheckoutService
             if (pay is null || pay.IsFailed)
             {
                 pay = await _payService.MicropayAsync(session.Main.OrderNo, session.Main.ElecPayAmt, session.ElecPayAuthCode, session.Main.PosCode);
-                (ProcessingReqSeqId, _processingReqDate, _processingOrderNo) = pay.IsProcessing ? (pay.ReqSeqId, pay.ReqDate, session.Main.OrderNo) : (string.Empty, string.Empty, string.Empty);
+                (ProcessingReqSeqId, _processingReqDate, _processingOrderNo, _processingAmt) = pay.IsProcessing ? (pay.ReqSeqId, pay.ReqDate, session.Main.OrderNo, session.Main.ElecPayAmt) : (string.Empty, string.Empty, string.Empty, 0m);
             }
             if (!pay.IsSuccess) return (false, "扫码收款未完成，本单未收款：" + pay.Message);
         }

@@ -124,6 +124,28 @@ public sealed class PosCheckoutTests : IClassFixture<StandIns>, IClassFixture<Yb
     }
 
     [Fact]
+    public async Task ScanTender_LeftProcessing_ThenTheCartChanged_IsChargedAgainForTheNewAmount()
+    {
+        await EnableHuifu();
+        var session = await Cart(12.5m);
+        var checkout = Get<PosCheckoutService>();
+        Assert.True(checkout.ConfirmPayment(session, PayType.Elec, "134567890123456789", 0m, string.Empty));
+        Assert.False((await checkout.VerifyAndSaveOrderAsync(session)).success);
+        PosCheckoutService.RollbackPayment(session);
+
+        // Esc back to PosMain, one more of the item, PosCheckout opened again and 确认收款 pressed on ¥25.00.
+        await session.IncrementQuantityAsync(session.Details[0]);
+        session.RecalcSaleAmounts();
+        Assert.True(checkout.ConfirmPayment(session, PayType.Elec, "134567890123456789", 0m, string.Empty));
+        Assert.False((await checkout.VerifyAndSaveOrderAsync(session)).success);
+
+        var orderNo = session.Main!.OrderNo;
+        var flows = fsql.Select<PayTransactionEntity>().Where(t => t.OrderNo == orderNo).OrderBy(t => t.ReqSeqId).ToList();
+        Assert.Equal([("P", 12.5m), ("P", 25m)], flows.Select(t => (t.TransStat, t.TransAmt)));
+        Assert.Equal(flows[1].ReqSeqId, checkout.ProcessingReqSeqId); // 人工确认收款 confirms the ¥25.00 charge
+    }
+
+    [Fact]
     public async Task ScanTender_LeftProcessing_ConfirmedByHandByTheCashier_IsSavedOnceWithoutChargingAgain_UnderTheMember()
     {
         await EnableHuifu();
