@@ -151,7 +151,8 @@ namespace Jalvanor.Erp.Dals
 
         /// <summary>
         /// Pages the batch query and fills each row from its goods record first, then from the batch
-        /// (the batch's Id, supplier, dates, stock and prices win); the trading unit follows the batch's split flag.
+        /// (the batch's Id, supplier, dates, stock and prices win); the trading unit follows the batch's split flag,
+        /// the supplier name comes from the supplier record of the batch's SupplierId.
         /// </summary>
         private PageList<GoodsBatchDto> ToBatchPage(FreeSql.ISelect<GoodsBatchEntity> query, BaseGetParam input)
         {
@@ -160,10 +161,15 @@ namespace Jalvanor.Erp.Dals
             var goods = codes.Count == 0 ? new Dictionary<string, GoodsBaseinfoEntity>() : Orm.Select<GoodsBaseinfoEntity>().UseTenant(input)
                 .Where(x => codes.Contains(x.GoodCode)).ToList()
                 .GroupBy(x => x.GoodCode).ToDictionary(g => g.Key, g => g.First());
+            var supplierIds = batches.Select(x => Guid.TryParse(x.SupplierId, out var id) ? id : Guid.Empty).Where(id => id != Guid.Empty).Distinct().ToList();
+            var suppliers = supplierIds.Count == 0 ? new Dictionary<Guid, string>() : Orm.Select<SupplierEntity>().UseTenant(input)
+                .Where(x => supplierIds.Contains(x.Id)).ToList(x => new { x.Id, x.SupplierName })
+                .ToDictionary(x => x.Id, x => x.SupplierName);
             var list = batches.Select(b =>
             {
                 var dto = b.Adapt(goods.TryGetValue(b.GoodCode, out var g) ? g.Adapt<GoodsBatchDto>() : new GoodsBatchDto(), BatchOverGoods);
                 dto.GoodsUnit = (b.IsChaiLing ? g?.ChaiLingUnit : g?.Unit) ?? string.Empty; // 交易单位: the goods' unit, the split unit for a split pack
+                dto.SupplierName = Guid.TryParse(b.SupplierId, out var sid) && suppliers.TryGetValue(sid, out var name) ? name : string.Empty; // 供货商: not a batch column
                 return dto;
             }).ToList();
             return new PageList<GoodsBatchDto>(list, input) { TotalCount = total };

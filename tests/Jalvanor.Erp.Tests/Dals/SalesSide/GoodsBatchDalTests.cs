@@ -9,13 +9,13 @@ namespace Jalvanor.Erp.Tests.Dals.SalesSide;
 [Collection("SalesSideDb")]
 public class GoodsBatchDalTests(SalesSideDb db)
 {
-    private GoodsBatchEntity AddGoodsWithBatch(string code, int stock, decimal cost, int chaiLingRate)
+    private GoodsBatchEntity AddGoodsWithBatch(string code, int stock, decimal cost, int chaiLingRate, string supplierId = null)
     {
         var fsql = OrmDb.Instance.Fsql;
         fsql.Insert(new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, GoodName = "阿莫西林胶囊", Unit = "盒", ChaiLingUnit = "粒",
             IsAllowChaiLing = chaiLingRate > 0, ChaiLingRate = chaiLingRate, StockQuantity = stock }).ExecuteAffrows();
         var batch = new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = "B001", StockQuantity = stock, CostPrice = cost,
-            Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1) };
+            Status = true, UsefulDate = DateTime.Today.AddYears(1), MftDate = DateTime.Today.AddYears(-1), SupplierId = supplierId };
         fsql.Insert(batch).ExecuteAffrows();
         return batch;
     }
@@ -33,6 +33,18 @@ public class GoodsBatchDalTests(SalesSideDb db)
         Assert.Equal(12m, rec.PreCost);
         Assert.Equal(10.5m, rec.AfterCost);
         Assert.Equal("阿莫西林胶囊", rec.GoodName);
+    }
+
+    [Fact]
+    public void BatchList_GivesEachBatchItsSuppliersName()
+    {
+        var supplier = new SupplierEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, SupplierCode = "S1003", SupplierName = "国药控股" };
+        OrmDb.Instance.Fsql.Insert(supplier).ExecuteAffrows();
+        AddGoodsWithBatch("G1003", 10, 12m, 0, supplier.Id.ToString());
+
+        var row = Assert.Single(new GoodsBatchDal(db.User).GetGoodsBatchList(new GetGoodsBatchinfoListParam { TenantId = db.TenantId, Keyword = "G1003" }).Values);
+
+        Assert.Equal("国药控股", row.SupplierName);
     }
 
     [Fact]
