@@ -162,8 +162,9 @@ namespace Jalvanor.Erp.Dals
             entity.EnvironmentCondition = param.EnvironmentCondition ?? string.Empty;
             entity.Remark = param.Remark ?? string.Empty;
             // The recorder becomes the user making this save, not the original author. It is
-            // stored as an id string, or empty when CurrentUser.Id is null.
+            // stored as an id string, or empty when CurrentUser.Id is null, beside the user's name.
             entity.RecorderId = CurrentUser.Id?.ToString() ?? string.Empty;
+            entity.RecorderName = CurrentUser.UserName;
 
             // 按时段填充对应字段：上午 或 下午 温湿度
             if (isMorning)

@@ -501,6 +501,33 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     }
 
     [Fact]
+    public async Task 选择_in_the_device_pages_同步医保_drawer_shows_the_comparison_at_once()
+    {
+        var tag = Guid.NewGuid().ToString("N")[..8];
+        using (var http = new HttpClient())
+            (await http.PostAsJsonAsync($"http://127.0.0.1:{platform.Port}/catalogue", new[] { new MedicalInsuranceLookupResult
+                { MedicalInsuranceCode = "C" + tag, MedicalInsuranceName = "器械" + tag, GoodType = "YiLiaoQiXie" } })).EnsureSuccessStatusCode();
+        Environment.SetEnvironmentVariable("QWX_NHSA_URL", $"http://127.0.0.1:{platform.Port}");
+
+        // GoodsEditQixie: 器械名称, 医保信息 tab, 同步医保, then 选择 on the listed entry.
+        using var host = new PageHost(db);
+        host.JSInterop.Setup<AntDesign.JsInterop.DomRect>(_ => true).SetResult(new()); // the type Select measures itself
+        var page = host.Render<GoodsEditQixie>();
+        // Each element is found and used in one renderer turn, as the page re-renders while it loads.
+        Task Act(string selector, Func<AngleSharp.Dom.IElement, bool> pick, Action<AngleSharp.Dom.IElement> act)
+        {
+            page.WaitForState(() => page.FindAll(selector).Any(pick));
+            return page.InvokeAsync(() => act(page.FindAll(selector).First(pick)));
+        }
+        await Act("input[placeholder='请输入器械名称']", _ => true, e => e.Input("器械" + tag));
+        await Act("input[placeholder='请输入器械名称']", _ => true, e => e.Change("器械" + tag));
+        await Act("button", b => b.TextContent == "医保信息", e => e.Click());
+        await Act("button", b => b.TextContent.Trim() == "同步医保", e => e.Click());
+        await Act("a", a => a.TextContent == "选择", e => e.Click());
+        Assert.Contains("C" + tag, page.Find(".mi-confirm-src").TextContent);
+    }
+
+    [Fact]
     public void 全部匹配_marks_the_unmatched_goods_with_a_code_as_matched()
     {
         var codes = new[] { "M" + Random.Shared.Next(10000, 99999), "N" + Random.Shared.Next(10000, 99999) };

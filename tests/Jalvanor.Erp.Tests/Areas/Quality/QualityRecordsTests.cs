@@ -211,6 +211,15 @@ public sealed class QualityRecordsTests(SalesSideDb db) : IDisposable
         Assert.True(Data<bool>(api.DeleteTempHumidity(id)));
     }
 
+    /// <summary>A reading saved from the phone is listed on the web's 温湿度记录 with the saving user as 记录人.</summary>
+    [Fact]
+    public void Phone_temperature_reading_is_listed_on_the_web_with_its_recorder()
+    {
+        var area = Unique("冷库");
+        new MobileQualityDal(db.User).SaveTempHumidity(new MobileTempHumiditySaveParam { StorageArea = area, TimeSlot = "Morning", Temperature = 5, Humidity = 50 });
+        Assert.Equal(db.User.UserName, Assert.Single(Dal.GetTemperatureList(area, null, null, 1, 20).Items).RecorderName);
+    }
+
     /// <summary>The GSP self-inspection PDF (MobileSmartController, as RunNormalMode builds it): made from a medical check entered, in Chinese, read back.</summary>
     [Fact]
     public void Self_inspection_report_is_a_pdf_with_the_findings_in_chinese()
