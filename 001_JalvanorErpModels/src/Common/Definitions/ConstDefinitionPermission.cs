@@ -51,17 +51,19 @@ namespace Jalvanor.Erp.Models.Common.Definitions
         private static void EnsureIndex()
         {
             // Both indexes are built together, so testing one of them is enough.
-            if (_byCode != null) return;
+            if (System.Threading.Volatile.Read(ref _byCode) != null) return;
             var all = AllPermissionsStatic;
-            _byCode = new Dictionary<string, SysPermissionEntity>(StringComparer.Ordinal);
-            _codeById = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            var byCode = new Dictionary<string, SysPermissionEntity>(StringComparer.Ordinal);
+            var codeById = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             foreach (var p in all)
             {
                 // When codes are duplicated, the first occurrence in catalog order wins.
-                if (!_byCode.ContainsKey(p.Code)) _byCode[p.Code] = p;
+                if (!byCode.ContainsKey(p.Code)) byCode[p.Code] = p;
                 var id = p.Id.ToString();
-                if (!_codeById.ContainsKey(id)) _codeById[id] = p.Code;
+                if (!codeById.ContainsKey(id)) codeById[id] = p.Code;
             }
+            _codeById = codeById;
+            System.Threading.Volatile.Write(ref _byCode, byCode);
         }
 
         /// <summary>按 Code 取权限实体（找不到返回 null）。</summary>
