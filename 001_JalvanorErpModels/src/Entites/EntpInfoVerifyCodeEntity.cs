@@ -27,10 +27,10 @@ public class EntpInfoVerifyCodeEntity : BaseEntity
     public virtual string VerifyCode { get; set; }
 
     /// <summary>
-    /// ServerTime = Local tells FreeSql to fill this from the database server's local time on
-    /// insert, in place of a value set in code.
+    /// The expiry time is set in code, and FreeSql stores that value as given on
+    /// insert.
     /// </summary>
     [Description("验证码有效期")]
-    [Column(ServerTime = DateTimeKind.Local, IsNullable = true)]
+    [Column(IsNullable = true)]
     public virtual DateTime VerifyCodeUsefulTime { get; set; }
 }
