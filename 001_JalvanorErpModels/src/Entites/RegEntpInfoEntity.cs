@@ -48,11 +48,10 @@ namespace Jalvanor.Erp.Models.Entites
 
 
         /// <summary>
-        /// ServerTime makes FreeSql fill this from the database clock in local time on insert, so a
-        /// value set in code may be replaced by the server time.
+        /// Set in code when the verification code is issued and stored as given.
         /// </summary>
         [Description("验证码有效期")]
-        [Column(ServerTime = DateTimeKind.Local, IsNullable = true)]
+        [Column(IsNullable = true)]
         public virtual DateTime? VerifyCodeUsefulTime { get; set; }
 
 
