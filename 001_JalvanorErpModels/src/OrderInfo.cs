@@ -45,6 +45,10 @@ namespace Jalvanor.Erp.Models
 
             // 获取主表主键属性
             var masterKeyProperty = GetKeyProperty<TMain>(masterKeyFieldName);
+            if (typeof(TDetail).GetProperty(foreignKeyFieldName) == null &&
+                detailTable.Columns.Contains(foreignKeyFieldName) &&
+                mainTable.Columns.Contains(masterKeyFieldName))
+                detailTable.Columns[foreignKeyFieldName].DataType = mainTable.Columns[masterKeyFieldName].DataType;
             // The key property is looked up on the full type, so excluding it from the columns
             // still passes this check, but relation creation later fails.
             if (masterKeyProperty == null)
@@ -253,15 +257,15 @@ namespace Jalvanor.Erp.Models
 
 
     /// <summary>
-    /// The new Main and Details hide the base members, so code that sees this object as OrderInfo
-    /// reads the base properties, which stay at their defaults.
+    /// The new Main and Details hide the base members and forward to the base properties, so code
+    /// that sees this object as OrderInfo reads the same values.
     /// </summary>
     public class OrderInfoWrapper<TMain, TDetail> : OrderInfo<TMain, TDetail>
     where TMain : class, new()
     where TDetail : class, new()
     {
-        public new TMain Main { get; set; }
-        public new List<TDetail> Details { get; set; } = new List<TDetail>();
+        public new TMain Main { get => base.Main; set => base.Main = value; }
+        public new List<TDetail> Details { get => base.Details; set => base.Details = value; }
         public OrderInfoWrapper() { }
 
         public OrderInfoWrapper(TMain main, List<TDetail> details)
