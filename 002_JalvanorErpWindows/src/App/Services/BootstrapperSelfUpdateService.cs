@@ -122,8 +122,11 @@ namespace Jalvanor.Erp.Windows.App.Services
                 {
                     try
                     {
-                        if (!File.Exists(bootstrapperPath) && File.Exists(backupPath))
+                        if (File.Exists(backupPath))
+                        {
+                            if (File.Exists(bootstrapperPath)) File.Delete(bootstrapperPath);
                             File.Move(backupPath, bootstrapperPath);
+                        }
                     }
                     catch { /* 回滚失败上抛给统一日志分支 */ }
                     throw;
