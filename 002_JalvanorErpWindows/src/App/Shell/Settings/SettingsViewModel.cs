@@ -154,6 +154,7 @@ namespace Jalvanor.Erp.Windows.App.Shell.Settings
                 StatusMessageField = value;
                 RaisePropertyChanged();
                 RaisePropertyChanged(nameof(HasStatusMessage));
+                RaisePropertyChanged(nameof(StatusIsSuccess));
             }
         }
 
