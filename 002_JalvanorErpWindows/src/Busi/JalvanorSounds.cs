@@ -28,7 +28,7 @@ namespace Jalvanor.Erp.Windows.Busi
                 }
 
                 // Only the first sound loaded is bound to the device; until playback stops and
-                // both are reset, later calls replay that file whatever sound was asked for.
+                // both are reset, later button calls replay that file whatever sound was asked for.
                 if (AudioFile == null)
                 {
                     AudioFile = new AudioFileReader(soundPath);
@@ -123,6 +123,18 @@ namespace Jalvanor.Erp.Windows.Busi
             {
                 var soundPath = Path.Combine("Sounds", "warning.wav");
                 if (!File.Exists(soundPath)) return;
+
+                if (AudioFile != null)
+                {
+                    if (OutputDevice != null)
+                    {
+                        OutputDevice.PlaybackStopped -= OnPlaybackStopped;
+                        OutputDevice.Dispose();
+                        OutputDevice = null;
+                    }
+                    AudioFile.Dispose();
+                    AudioFile = null;
+                }
 
                 if (OutputDevice == null)
                 {
