@@ -20,6 +20,7 @@ namespace FastReport
     {
         public DataSourceBase DataSource { get; set; }
         public string Filter { get; set; }
+        public bool StartNewPage { get; set; }
         public List<BandBase> Bands { get; } = new List<BandBase>();
     }
 

@@ -139,6 +139,9 @@ namespace Jalvanor.Erp.Windows.Busi.WebBridge.Helpers
                     if (!string.IsNullOrWhiteSpace(filter))
                         datband.Filter = filter;
 
+                    if (startNewPage)
+                        datband.StartNewPage = true;
+
                     return;
                 }
             }
