@@ -264,7 +264,12 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary
                 request.Timeout = TimeSpan.FromMinutes(2);
                 //添加请求的参数
                 request.AddParameter("application/json", body_str, ParameterType.RequestBody);
-                string html = client.Execute(request).Content;
+                var response = client.Execute(request);
+                if (response.ResponseStatus != ResponseStatus.Completed)
+                {
+                    throw response.ErrorException ?? new Exception(response.ErrorMessage ?? response.ResponseStatus.ToString());
+                }
+                string html = response.Content;
                 ErrorHandler.YBLog(infno + "返参报文", "", html);
                 if (!string.IsNullOrWhiteSpace(html))
                 {
@@ -284,7 +289,11 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary
                         parm.Remove("data");
                         parm.Add("data", JToken.Parse(sm4Res));
                         // 验签
-                        SMUtil.verify(parm, this.CountryRxAppSecret, this.CountryRxCentreAppKey, signData);
+                        if (!SMUtil.verify(parm, this.CountryRxAppSecret, this.CountryRxCentreAppKey, signData))
+                        {
+                            para.Error = "电子处方接口返回验签失败！";
+                            return "";
+                        }
                     }
                     catch (Exception)
                     {
