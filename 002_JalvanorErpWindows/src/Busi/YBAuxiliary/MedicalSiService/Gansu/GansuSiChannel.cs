@@ -710,6 +710,8 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.Gansu
                 request.Timeout = TimeSpan.FromMilliseconds(120000);
                 request.AddParameter("application/json", json, ParameterType.RequestBody);
                 RestResponse response = restClient.Execute(request);
+                if (response.ResponseStatus != ResponseStatus.Completed)
+                    throw response.ErrorException ?? new WebException(response.ErrorMessage ?? response.ResponseStatus.ToString());
                 string responseResult = response.Content;
                 if (!string.IsNullOrWhiteSpace(responseResult))
                 {
