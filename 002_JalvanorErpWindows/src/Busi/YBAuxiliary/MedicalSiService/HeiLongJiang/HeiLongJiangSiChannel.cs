@@ -227,6 +227,10 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.HeiLongJiang
                 }
 
                 var response = client.Execute(request);
+                if (response.ResponseStatus != ResponseStatus.Completed)
+                {
+                    throw response.ErrorException ?? new Exception(response.ErrorMessage ?? response.ResponseStatus.ToString());
+                }
                 result = response.Content;
                 var message = $"\r\n=========================================================================\r\nURL：{url}\r\n输入参数：{dtoJson}\r\nInput明文：{inputJson}\r\n输出参数：{response.Content}\r\n=========================================================================\r\n";
                 ErrorHandler.YBLog("HeiLongJiangYBfaceSiInterface Post " + infno + message);
@@ -258,6 +262,10 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.HeiLongJiang
                 request.Timeout = TimeSpan.FromMilliseconds(120000); // 2分钟超时（单位毫秒）
                 request.AddParameter("text/plain", dtoJson, ParameterType.RequestBody);
                 var response = client.Execute(request);
+                if (response.ResponseStatus != ResponseStatus.Completed)
+                {
+                    throw response.ErrorException ?? new Exception(response.ErrorMessage ?? response.ResponseStatus.ToString());
+                }
                 result = response.Content;
                 var message = $"\r\n=========================================================================\r\nURL：{url}\r\n输入参数：{dtoJson}\r\n输出参数：{response.Content}\r\n=========================================================================\r\n";
                 ErrorHandler.YBLog("HeiLongJiangYBfaceSiInterface Post " + infno + message);
@@ -1044,6 +1052,11 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.HeiLongJiang
                 request.Timeout = TimeSpan.FromMilliseconds(120000); // 2分钟超时（单位毫秒）
                 request.AddParameter("text/plain", dtoJson, ParameterType.RequestBody);
                 var response = client.Execute(request);
+                if (!response.IsSuccessful)
+                {
+                    para.Error = "医保接口下载失败！HTTP " + (int)response.StatusCode + "\r\n" + response.Content;
+                    return null;
+                }
                 return response.RawBytes;
             }
             catch (Exception ex)
@@ -1240,7 +1253,14 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.HeiLongJiang
         public override void RePrint(ref SiInterfaceParameter para)
         {
             IsReprintCall = true;
-            Print(ref para);
+            try
+            {
+                Print(ref para);
+            }
+            finally
+            {
+                IsReprintCall = false;
+            }
         }
 
         public override void PrintSaleReturn(ref SiInterfaceParameter para)
@@ -1263,198 +1283,198 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.HeiLongJiang
                 report.PrintSettings.Printer = GlobalSale.GetInstance().PrintName_YB2;
 
                 List<setlinfo_2102> setlinfoList = new List<setlinfo_2102>();
-                if (para.PrintSaleReturnInfo == null && para.PrintSaleReturnInfo.setlinfo != null)
+                if (para.PrintSaleReturnInfo != null && para.PrintSaleReturnInfo.setlinfo != null)
                 {
                     //参保类型 - 完整的分支
                     if (para.PrintSaleReturnInfo.setlinfo.psn_type == "11")
                     {
-                        para.setlinfo.psn_type = "在职";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "在职";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "12")
                     {
-                        para.setlinfo.psn_type = "退休人员";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "退休人员";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "13")
                     {
-                        para.setlinfo.psn_type = "离休";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "离休";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "14")
                     {
-                        para.setlinfo.psn_type = "居民（未成年）";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "居民（未成年）";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "15")
                     {
-                        para.setlinfo.psn_type = "居民（成年）";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "居民（成年）";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "16")
                     {
-                        para.setlinfo.psn_type = "居民（老年）";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "居民（老年）";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1101")
                     {
-                        para.setlinfo.psn_type = "职工在职";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "职工在职";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1102")
                     {
-                        para.setlinfo.psn_type = "公务员在职";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "公务员在职";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1103")
                     {
-                        para.setlinfo.psn_type = "灵活就业人员在职";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "灵活就业人员在职";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1160")
                     {
-                        para.setlinfo.psn_type = "地方其他扩展人员";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "地方其他扩展人员";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1201")
                     {
-                        para.setlinfo.psn_type = "职工退休";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "职工退休";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1202")
                     {
-                        para.setlinfo.psn_type = "公务员退休";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "公务员退休";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1203")
                     {
-                        para.setlinfo.psn_type = "灵活就业人员退休";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "灵活就业人员退休";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1260")
                     {
-                        para.setlinfo.psn_type = "地方其他扩展人员";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "地方其他扩展人员";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1300")
                     {
-                        para.setlinfo.psn_type = "离休人员";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "离休人员";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1360")
                     {
-                        para.setlinfo.psn_type = "地方其他扩展人员";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "地方其他扩展人员";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1401")
                     {
-                        para.setlinfo.psn_type = "新生儿";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "新生儿";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1402")
                     {
-                        para.setlinfo.psn_type = "学龄前儿童";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "学龄前儿童";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1403")
                     {
-                        para.setlinfo.psn_type = "中小学生";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "中小学生";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1404")
                     {
-                        para.setlinfo.psn_type = "大学生";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "大学生";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1405")
                     {
-                        para.setlinfo.psn_type = "未成年（未入学）";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "未成年（未入学）";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1460")
                     {
-                        para.setlinfo.psn_type = "地方其他扩展身份";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "地方其他扩展身份";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1501")
                     {
-                        para.setlinfo.psn_type = "普通居民（成年）";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "普通居民（成年）";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.psn_type == "1560")
                     {
-                        para.setlinfo.psn_type = "地方其他扩展身份";
+                        para.PrintSaleReturnInfo.setlinfo.psn_type = "地方其他扩展身份";
                     }
 
                     //结算类别
                     if (para.PrintSaleReturnInfo.setlinfo.clr_type == "11")
                     {
-                        para.setlinfo.clr_type = "门诊";
+                        para.PrintSaleReturnInfo.setlinfo.clr_type = "门诊";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.clr_type == "21")
                     {
-                        para.setlinfo.clr_type = "住院";
+                        para.PrintSaleReturnInfo.setlinfo.clr_type = "住院";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.clr_type == "41")
                     {
-                        para.setlinfo.clr_type = "药店购药";
+                        para.PrintSaleReturnInfo.setlinfo.clr_type = "药店购药";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.clr_type == "51")
                     {
-                        para.setlinfo.clr_type = "暂缓结算";
+                        para.PrintSaleReturnInfo.setlinfo.clr_type = "暂缓结算";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.clr_type == "99")
                     {
-                        para.setlinfo.clr_type = "其他";
+                        para.PrintSaleReturnInfo.setlinfo.clr_type = "其他";
                     }
 
                     //性别
                     if (para.PrintSaleReturnInfo.setlinfo.gend == "0")
                     {
-                        para.setlinfo.gend = "未知的性别";
+                        para.PrintSaleReturnInfo.setlinfo.gend = "未知的性别";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.gend == "1")
                     {
-                        para.setlinfo.gend = "男";
+                        para.PrintSaleReturnInfo.setlinfo.gend = "男";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.gend == "2")
                     {
-                        para.setlinfo.gend = "女";
+                        para.PrintSaleReturnInfo.setlinfo.gend = "女";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.gend == "9")
                     {
-                        para.setlinfo.gend = "未说明性别";
+                        para.PrintSaleReturnInfo.setlinfo.gend = "未说明性别";
                     }
 
                     //结算方式
                     if (para.PrintSaleReturnInfo.setlinfo.clr_way == "01")
                     {
-                        para.setlinfo.clr_way = "按项目";
+                        para.PrintSaleReturnInfo.setlinfo.clr_way = "按项目";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.clr_way == "02")
                     {
-                        para.setlinfo.clr_way = "单病种";
+                        para.PrintSaleReturnInfo.setlinfo.clr_way = "单病种";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.clr_way == "03")
                     {
-                        para.setlinfo.clr_way = "按床日";
+                        para.PrintSaleReturnInfo.setlinfo.clr_way = "按床日";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.clr_way == "04")
                     {
-                        para.setlinfo.clr_way = "按人头";
+                        para.PrintSaleReturnInfo.setlinfo.clr_way = "按人头";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.clr_way == "05")
                     {
-                        para.setlinfo.clr_way = "DRGs点数法";
+                        para.PrintSaleReturnInfo.setlinfo.clr_way = "DRGs点数法";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.clr_way == "1")
                     {
-                        para.setlinfo.clr_way = "按项目";
+                        para.PrintSaleReturnInfo.setlinfo.clr_way = "按项目";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.clr_way == "2")
                     {
-                        para.setlinfo.clr_way = "单病种";
+                        para.PrintSaleReturnInfo.setlinfo.clr_way = "单病种";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.clr_way == "3")
                     {
-                        para.setlinfo.clr_way = "按床日";
+                        para.PrintSaleReturnInfo.setlinfo.clr_way = "按床日";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.clr_way == "4")
                     {
-                        para.setlinfo.clr_way = "按人头";
+                        para.PrintSaleReturnInfo.setlinfo.clr_way = "按人头";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.clr_way == "9")
                     {
-                        para.setlinfo.clr_way = "其它";
+                        para.PrintSaleReturnInfo.setlinfo.clr_way = "其它";
                     }
                     else if (para.PrintSaleReturnInfo.setlinfo.clr_way == "40")
                     {
-                        para.setlinfo.clr_way = "Drg支付方式";
+                        para.PrintSaleReturnInfo.setlinfo.clr_way = "Drg支付方式";
                     }
-                    para.setlinfo.psn_type = GetYbDictionaryLabel("psn_type", para.PrintSaleReturnInfo.setlinfo.psn_type);
-                    para.setlinfo.clr_type = GetYbDictionaryLabel("clr_type", para.PrintSaleReturnInfo.setlinfo.clr_type);
-                    para.setlinfo.gend = GetYbDictionaryLabel("gend", para.PrintSaleReturnInfo.setlinfo.gend);
-                    para.setlinfo.clr_way = GetYbDictionaryLabel("clr_way", para.PrintSaleReturnInfo.setlinfo.clr_way);
+                    para.PrintSaleReturnInfo.setlinfo.psn_type = GetYbDictionaryLabel("psn_type", para.PrintSaleReturnInfo.setlinfo.psn_type);
+                    para.PrintSaleReturnInfo.setlinfo.clr_type = GetYbDictionaryLabel("clr_type", para.PrintSaleReturnInfo.setlinfo.clr_type);
+                    para.PrintSaleReturnInfo.setlinfo.gend = GetYbDictionaryLabel("gend", para.PrintSaleReturnInfo.setlinfo.gend);
+                    para.PrintSaleReturnInfo.setlinfo.clr_way = GetYbDictionaryLabel("clr_way", para.PrintSaleReturnInfo.setlinfo.clr_way);
                 }
 
-                setlinfoList.Add(para.PrintSaleReturnInfo.setlinfo);
+                setlinfoList.Add(para.PrintSaleReturnInfo?.setlinfo);
 
                 // 定点信息
                 print_entinfo entinfo = new print_entinfo();
@@ -1640,7 +1660,7 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.HeiLongJiang
                 data = outData.ToString();
                 ErrorHandler.YBLog("HeiLongJiangSiChannel FaceHisFunCall ","", data);
                 var receiveObject = JObject.Parse(data);
-                if (receiveObject["code"] != null && receiveObject["code"].ToString() == "0")
+                if (receiveObject["code"] != null && receiveObject["code"].ToString() != "0")
                 {
                     para.Error = "人脸验证失败！" + receiveObject["msg"].ToString();
                     return false;
