@@ -41,7 +41,7 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.SiChuan
             // Every code in the list, the last one included, is followed by a comma, and the
             // lookup appends a comma too. So "2102" matches its own entry without also matching
             // "2102A", and vice versa.
-            return "1101,2102,2102A,2201,2207,2207A,2401,2304,2304A,2601,3201,3202,3203,S2101,S3501,S3203,".Contains(infno + ",");
+            return ",1101,2102,2102A,2201,2207,2207A,2401,2304,2304A,2601,3201,3202,3203,S2101,S3501,S3203,".Contains("," + infno + ",");
 
         }
 
@@ -59,7 +59,7 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.SiChuan
         /// characters before the call.
         /// </summary>
         [DllImport("NationECCode.dll", EntryPoint = "NationEcTrans")]
-        private static extern StringBuilder NationEcTransNative(StringBuilder strUrl, StringBuilder InData, StringBuilder OutData);
+        private static extern IntPtr NationEcTransNative(StringBuilder strUrl, StringBuilder InData, StringBuilder OutData);
 
         /// <summary>
         /// 门诊接口
@@ -210,10 +210,13 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.SiChuan
                     request.AddParameter("application/json", requestParam, ParameterType.RequestBody);
                 }
 
-                // RestSharp's Execute normally reports transport failures in the response rather
-                // than throwing. In that case the caller receives the response content, which may
-                // be empty, not null.
+                // RestSharp's Execute reports transport failures in the response rather than
+                // throwing, so they are thrown here for the catch below.
                 var response = client.Execute(request);
+                if (response.ResponseStatus != ResponseStatus.Completed)
+                {
+                    throw response.ErrorException ?? new Exception(response.ErrorMessage ?? response.ResponseStatus.ToString());
+                }
 
                 ErrorHandler.YBLog($"SiChuanSiChannel Post {infno}", "", response.Content);
                 return response.Content;
@@ -461,6 +464,15 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.SiChuan
                 // bytes are returned unparsed.
                 request.AddParameter("text/plain", requestBody, ParameterType.RequestBody);
                 var response = client.Execute(request);
+                if (response.ResponseStatus != ResponseStatus.Completed)
+                {
+                    throw response.ErrorException ?? new Exception(response.ErrorMessage ?? response.ResponseStatus.ToString());
+                }
+                if (!response.IsSuccessful)
+                {
+                    para.Error = "医保接口下载失败！HTTP " + (int)response.StatusCode + "\r\n" + response.Content;
+                    return null;
+                }
                 return response.RawBytes;
             }
             catch (Exception ex)
@@ -669,10 +681,10 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.SiChuan
 
                 ErrorHandler.YBLog($"{url}SiChuanSiChannel ReadQRCode 电子凭证扫码请求入参：", jsonInput);
 
-                var Result = NationEcTransNative(url, inDta, outData);
+                var Result = Marshal.PtrToStringAnsi(NationEcTransNative(url, inDta, outData));
                 // The native call returns the status "0000" on success. Any other status is
                 // returned as an error, together with whatever was written to the output buffer.
-                if (Result.ToString() != "0000")
+                if (Result != "0000")
                 {
                     error = "读电子凭证失败：" + Result?.ToString() + "。" + outData.ToString();
                     info = null;
