@@ -51,7 +51,7 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.XinJiang
         private static extern int ChangePINNative(StringBuilder pOutBuff);
 
         [DllImport("NationECCode.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "NationEcTrans")]
-        private static extern StringBuilder NationEcTransNative(StringBuilder strUrl, StringBuilder InData, StringBuilder OutData);
+        private static extern IntPtr NationEcTransNative(StringBuilder strUrl, StringBuilder InData, StringBuilder OutData);
         /// <summary>
         /// Runs before the first P/Invoke of this class. The DLL search path and the reader
         /// environment must be set up before HeaSecReadInfo.dll or NationECCode.dll is resolved, or
@@ -159,6 +159,10 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.XinJiang
                     para.MSGID = log.omsgid;
                 }
                 var response = client.Execute(request);
+                if (response.ResponseStatus != ResponseStatus.Completed)
+                {
+                    throw response.ErrorException ?? new Exception(response.ErrorMessage ?? response.ResponseStatus.ToString());
+                }
                 ErrorHandler.YBLog("", "", response.Content);
                 returnValue = "\r\n" + "=========================================================================" + "\r\n"
                   + "URL：" + url + "\r\n"
@@ -255,7 +259,7 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.XinJiang
         /// <summary>
         /// Builds the same envelope as Post, but always sends dev_safe_info as empty and always
         /// targets the 9102 path, whatever infno is. It returns the raw response bytes, and on an
-        /// exception it returns null.
+        /// exception or an HTTP error it returns null.
         /// </summary>
         public byte[] PostDown(DtoParamInput input, string infno, string sign_no,string insuplc_admdvs, ref SiInterfaceParameter para)
         {
@@ -305,6 +309,15 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.XinJiang
                 request.AddParameter("text/plain", body, ParameterType.RequestBody);
 
                 var response = client.Execute(request);
+                if (response.ResponseStatus != ResponseStatus.Completed)
+                {
+                    throw response.ErrorException ?? new Exception(response.ErrorMessage ?? response.ResponseStatus.ToString());
+                }
+                if (!response.IsSuccessful)
+                {
+                    para.Error = "医保接口下载失败！HTTP " + (int)response.StatusCode + "\r\n" + response.Content;
+                    return null;
+                }
                 return response.RawBytes;
 
             }
@@ -511,7 +524,8 @@ namespace Jalvanor.Erp.Windows.Busi.YBAuxiliary.MedicalSiService.XinJiang
 
                 ErrorHandler.YBLog("", "", "请求地址：" + strUrl + "电子凭证入参：" + outECData.ToString());
 
-                var ecRet = NationEcTransNative(strUrl, outECData, outECSafeInfo);
+                var ecRetPtr = NationEcTransNative(strUrl, outECData, outECSafeInfo);
+                var ecRet = ecRetPtr == IntPtr.Zero ? null : Marshal.PtrToStringAnsi(ecRetPtr);
                 // The native call must return exactly "0000". After that, the JSON reply must also
                 // carry code 0 and non-empty data before the voucher is accepted.
                 if (ecRet == null || ecRet.ToString() != "0000")
