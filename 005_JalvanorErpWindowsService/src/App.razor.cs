@@ -15,7 +15,7 @@ namespace Jalvanor.Erp.Windows.Service;
 /// must stay fixed per call site so the diff can match frames across renders; renumbering them
 /// forces the subtrees to rebuild.
 /// </summary>
-public class App : ComponentBase
+public class App : ComponentBase, IDisposable
 {
     private ErrorBoundary? errorBoundary;
 
@@ -135,6 +135,8 @@ public class App : ComponentBase
     /// </summary>
     protected override void OnInitialized()
     {
+        Navigation.LocationChanged += OnLocationChanged;
+
         // Runs only when the registered provider is BlazorAuthenticationStateProvider; any other
         // provider is left untouched.
         if (AuthStateProvider is BlazorAuthenticationStateProvider provider)
@@ -183,5 +185,15 @@ public class App : ComponentBase
         // Without forceLoad, this navigates within the current connection instead of reloading the
         // page.
         Navigation.NavigateTo("/", forceLoad: false);
+    }
+
+    private void OnLocationChanged(object? sender, LocationChangedEventArgs e)
+    {
+        _ = InvokeAsync(() => errorBoundary?.Recover());
+    }
+
+    public void Dispose()
+    {
+        Navigation.LocationChanged -= OnLocationChanged;
     }
 }
