@@ -23,6 +23,12 @@ public class AuthController : ControllerBase
     private readonly QrLoginSessionStore QrStore;
     private readonly ISystemContext SystemContext;
 
+    private static readonly object TotpGuard = new();
+    private static readonly Dictionary<string, long> TotpUsedSteps = new();
+    private static readonly Dictionary<string, (int Count, DateTime Since)> TotpFailures = new();
+    private const int TotpMaxFailures = 5;
+    private static readonly TimeSpan TotpLockout = TimeSpan.FromMinutes(5);
+
     /// <summary>Web Saas 多商户模式：把当前请求的商户 id 注入到登录 cookie，让中间件能识别</summary>
     private void AppendMerchantClaim(List<Claim> claims)
     {
@@ -206,9 +212,32 @@ public class AuthController : ControllerBase
                 return Ok(new LoginResult { Success = false, Message = "该账号未在手机端登录过，无法使用动态密码" });
 
             // 校验 TOTP（OtpNet + RFC 6238 标准）
+            var totpKey = user.Id.ToString();
+            lock (TotpGuard)
+            {
+                if (TotpFailures.TryGetValue(totpKey, out var fail) && fail.Count >= TotpMaxFailures
+                    && DateTime.UtcNow - fail.Since < TotpLockout)
+                    return Ok(new LoginResult { Success = false, Message = "动态密码错误次数过多，请稍后再试" });
+            }
+
             var secretBytes = OtpNet.Base32Encoding.ToBytes(user.TotpSecret);
             var totp = new OtpNet.Totp(secretBytes, step: 30, mode: OtpNet.OtpHashMode.Sha1, totpSize: 6);
-            var isValid = totp.VerifyTotp(request.TotpCode.Trim(), out _, new OtpNet.VerificationWindow(1, 1));
+            var isValid = totp.VerifyTotp(request.TotpCode.Trim(), out var matchedStep, new OtpNet.VerificationWindow(1, 1));
+
+            lock (TotpGuard)
+            {
+                if (isValid && TotpUsedSteps.TryGetValue(totpKey, out var lastStep) && matchedStep <= lastStep)
+                    isValid = false;
+                if (isValid)
+                {
+                    TotpUsedSteps[totpKey] = matchedStep;
+                    TotpFailures.Remove(totpKey);
+                }
+                else if (TotpFailures.TryGetValue(totpKey, out var f) && DateTime.UtcNow - f.Since < TotpLockout)
+                    TotpFailures[totpKey] = (f.Count + 1, f.Since);
+                else
+                    TotpFailures[totpKey] = (1, DateTime.UtcNow);
+            }
 
             if (!isValid)
                 return Ok(new LoginResult { Success = false, Message = "动态密码错误或已过期" });
