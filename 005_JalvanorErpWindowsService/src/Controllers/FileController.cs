@@ -1,4 +1,5 @@
 using Jalvanor.Erp.Windows.Service.Services.FileStorage;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 
 namespace Jalvanor.Erp.Windows.Service.Controllers;
@@ -7,6 +8,7 @@ namespace Jalvanor.Erp.Windows.Service.Controllers;
 /// 文件存储管理接口
 /// </summary>
 [ApiController]
+[Authorize]
 [Route("api/[controller]")]
 public class FileController : ControllerBase
 {
