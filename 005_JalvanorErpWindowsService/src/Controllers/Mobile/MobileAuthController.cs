@@ -540,6 +540,11 @@ namespace Jalvanor.Erp.Windows.Service.Controllers.Mobile
             {
                 var tenantId = SystemContextInstance.TenantId;
 
+                var callerId = User.FindFirst("userId")?.Value ?? User.FindFirst("UserId")?.Value;
+                var caller = LoadActiveUser(callerId);
+                if (caller == null || !caller.IsManagement)
+                    return Ok(new MobileApiResult { Code = 403, Message = "无权限" });
+
                 var users = OrmDb.Instance.Fsql.Select<UserAccountEntity>()
                     .Where(u => u.TenantId == tenantId)
                     .Where(u => u.IsDeleted == false)
