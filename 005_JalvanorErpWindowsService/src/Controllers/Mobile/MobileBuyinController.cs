@@ -632,8 +632,8 @@ public class MobileBuyinController : ControllerBase
                 return Ok(new MobileApiResult { Code = 404, Message = "入库单不存在" });
             }
 
-            // 审核通过后即为终态，拦截重复通过审核
-            if (searchInfo.AuditStatus == AuditStatus.Pass)
+            // 审核后即为终态，拦截重复审核
+            if (searchInfo.AuditStatus == AuditStatus.Pass || searchInfo.AuditStatus == AuditStatus.NoPass)
             {
                 return Ok(new MobileApiResult { Code = 400, Message = TerminalStateMessage });
             }
@@ -729,13 +729,17 @@ public class MobileBuyinController : ControllerBase
         }
         else
         {
-            // 已审核入账的单禁止再编辑
+            // 已审核的单禁止再编辑
             var existing = FindMainByOrderNo(main.OrderNo);
-            // Only Pass blocks editing. Any other stored status lets the save go ahead, and the
-            // status is then reset to Wait further down.
+            // Pass and NoPass block editing. Any other stored status lets the save go ahead, and
+            // the status is then reset to Wait further down.
             if (existing is not null && existing.AuditStatus == AuditStatus.Pass)
             {
                 return (null, new MobileApiResult { Code = 400, Message = "该入库单已审核入账，不允许再编辑。" + TerminalStateMessage });
+            }
+            if (existing is not null && existing.AuditStatus == AuditStatus.NoPass)
+            {
+                return (null, new MobileApiResult { Code = 400, Message = "该入库单已审核拒绝，不允许再编辑。" + TerminalStateMessage });
             }
             // A non-empty OrderNo that is not in the database is treated as a new order with a
             // client-chosen number, and stored trace codes are not reloaded for it.
