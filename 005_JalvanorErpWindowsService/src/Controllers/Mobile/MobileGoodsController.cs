@@ -102,8 +102,8 @@ public class MobileGoodsController : ControllerBase
             var items = OrmDb.Instance.Fsql
                 .Select<GoodsBaseinfoEntity>()
                 .Where(g => g.TenantId == tenantId)
-                .Where(g => g.LastModificationTime > sinceDt)
-                .OrderBy(g => g.LastModificationTime)
+                .Where(g => (g.LastModificationTime ?? g.CreationTime) > sinceDt)
+                .OrderBy(g => g.LastModificationTime ?? g.CreationTime)
                 .Take(pageSize)
                 .ToList()
                 .Select(g => new MobileGoodsSyncDto
