@@ -60,7 +60,7 @@ namespace Jalvanor.Erp.Windows.Service.Controllers.Mobile
                 // 有收银号按收银号过滤；无收银号则按 CreatorId 过滤（兼容老 PC 数据）
                 var sales = OrmDb.Instance.Fsql.Select<TradeSaleMainEntity>()
                     .Where(s => s.TenantId == tenantId)
-                    .Where(s => s.CashierId == userCode || ((s.CashierId == null || s.CashierId == string.Empty) && s.CreatorId == userId))
+                    .Where(s => (userCode != string.Empty && s.CashierId == userCode) || ((s.CashierId == null || s.CashierId == string.Empty) && s.CreatorId == userId))
                     .Where(s => s.OrderTime >= shiftStart && s.OrderTime <= shiftEnd)
                     .ToList(s => new { s.TotalAmt, s.PayType });
 
