@@ -284,6 +284,7 @@ public class MobileInventoryController : ControllerBase
             if (goodCodes.Any())
             {
                 var goods = OrmDb.Instance.Fsql.Select<GoodsBaseinfoEntity>()
+                    .Where(g => g.TenantId == tenantId)
                     .Where(g => goodCodes.Contains(g.GoodCode!))
                     .ToList();
                 foreach (var g in goods)
@@ -705,6 +706,9 @@ public class MobileInventoryController : ControllerBase
 
             if (existing == null)
             {
+                if (main.InventoryStatus != InventoryStatus.Draft && main.InventoryStatus != InventoryStatus.Counting)
+                    return Ok(new MobileApiResult { Code = 400, Message = "该盘点单已提交或已审核，不能再添加商品" });
+
                 // 不存在则新增明细
                 var maxIndex = await OrmDb.Instance.Fsql.Select<TradeInventoryDetailEntity>()
                     .Where(d => d.OrderNo == main.OrderNo)
@@ -862,6 +866,10 @@ public class MobileInventoryController : ControllerBase
                 .Select(c => new InventoryAiGoodsContext { RowIndex = c.RowIndex, GoodCode = c.GoodCode, GoodName = c.GoodName })
                 .ToList();
             var action = parser.Parse(request.Text, goodsCtx);
+
+            if (action.Type is InventoryAiActionType.AddGoods or InventoryAiActionType.UpdateActualQty or InventoryAiActionType.ActuToBook or InventoryAiActionType.DeleteItem
+                && main.InventoryStatus != InventoryStatus.Draft && main.InventoryStatus != InventoryStatus.Counting)
+                return Ok(new MobileApiResult<AiCommandResultDto> { Code = 400, Message = "该盘点单已提交或已审核，不能再修改", Data = new AiCommandResultDto { Success = false, Message = "该盘点单已提交或已审核，不能再修改", ActionType = action.Type.ToString() } });
 
             switch (action.Type)
             {
