@@ -141,36 +141,45 @@ namespace Jalvanor.Erp.Windows.Service.Controllers.Mobile
                 if (gift < 0) gift = 0;
 
                 var totalIncoming = req.Amount + gift;
-                var newBalance = member.Balance + totalIncoming;
+                var newBalance = member.Balance;
+                var balanceBefore = member.Balance;
                 var now = DateTime.Now;
 
-                // 更新余额 + 最近充值时间
-                OrmDb.Instance.Fsql.Update<MemberEntity>()
-                    .Set(x => x.Balance, newBalance)
-                    .Set(x => x.LastRechargeTime, now)
-                    .Where(x => x.Id == memberId)
-                    .ExecuteAffrows();
-
-                // 写流水
-                var changeRecord = new MemberBalanceChangeRecordEntity
+                OrmDb.Instance.Fsql.Transaction(() =>
                 {
-                    Id = Guid.NewGuid(),
-                    MemberId = memberId,
-                    MemberCode = member.MemberCode ?? string.Empty,
-                    MemberName = member.MemberName ?? string.Empty,
-                    RechargeAmt = req.Amount,
-                    GiftAmt = gift,
-                    TotalAmt = totalIncoming,
-                    PreAmt = member.Balance,
-                    AfterAmt = newBalance,
-                    Remark = string.IsNullOrWhiteSpace(req.Remark) ? "手机端会员充值" : req.Remark,
-                    SaleNo = string.Empty,
-                    TradeTime = now,
-                    ChangeType = ChargeRecordType.Charging,  // 充值
-                    OperatorId = CurrentUser.Id?.ToString() ?? string.Empty,
-                    OperatorName = CurrentUser.UserName ?? string.Empty
-                };
-                OrmDb.Instance.Fsql.Insert(changeRecord).ExecuteAffrows();
+                    // 更新余额 + 最近充值时间
+                    OrmDb.Instance.Fsql.Update<MemberEntity>()
+                        .Set(x => x.Balance + totalIncoming)
+                        .Set(x => x.LastRechargeTime, now)
+                        .Where(x => x.Id == memberId)
+                        .ExecuteAffrows();
+
+                    newBalance = OrmDb.Instance.Fsql.Select<MemberEntity>()
+                        .Where(x => x.Id == memberId)
+                        .First(x => x.Balance);
+                    balanceBefore = newBalance - totalIncoming;
+
+                    // 写流水
+                    var changeRecord = new MemberBalanceChangeRecordEntity
+                    {
+                        Id = Guid.NewGuid(),
+                        MemberId = memberId,
+                        MemberCode = member.MemberCode ?? string.Empty,
+                        MemberName = member.MemberName ?? string.Empty,
+                        RechargeAmt = req.Amount,
+                        GiftAmt = gift,
+                        TotalAmt = totalIncoming,
+                        PreAmt = balanceBefore,
+                        AfterAmt = newBalance,
+                        Remark = string.IsNullOrWhiteSpace(req.Remark) ? "手机端会员充值" : req.Remark,
+                        SaleNo = string.Empty,
+                        TradeTime = now,
+                        ChangeType = ChargeRecordType.Charging,  // 充值
+                        OperatorId = CurrentUser.Id?.ToString() ?? string.Empty,
+                        OperatorName = CurrentUser.UserName ?? string.Empty
+                    };
+                    OrmDb.Instance.Fsql.Insert(changeRecord).ExecuteAffrows();
+                });
 
                 return Ok(new MobileApiResult<MobileRechargeResult>
                 {
@@ -179,7 +188,7 @@ namespace Jalvanor.Erp.Windows.Service.Controllers.Mobile
                     Data = new MobileRechargeResult
                     {
                         MemberId = memberId.ToString(),
-                        BalanceBefore = member.Balance,
+                        BalanceBefore = balanceBefore,
                         BalanceAfter = newBalance,
                         Amount = req.Amount,
                         PayMethod = req.PayMethod
