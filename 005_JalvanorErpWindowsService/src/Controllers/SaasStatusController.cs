@@ -29,7 +29,7 @@ namespace Jalvanor.Erp.Windows.Service.Controllers
         }
 
         [HttpGet("diag")]
-        [AllowAnonymous]
+        [Authorize]
         public IActionResult GetDiag()
         {
             if (!SaasModeDetector.IsMultiMerchant()) return NotFound();
@@ -87,7 +87,7 @@ namespace Jalvanor.Erp.Windows.Service.Controllers
         }
 
         [HttpGet("status")]
-        [AllowAnonymous]
+        [Authorize]
         public IActionResult GetStatus()
         {
             if (!SaasModeDetector.IsMultiMerchant()) return NotFound();
