@@ -42,14 +42,16 @@ public partial class ShellDataApiController : ControllerBase {
     // The array is read once into a local, so the query uses a single list of tenant ids, holding
     // both the system-wide id and the current tenant's id.
     var tenantIds = TenantIds;
-    // When both a tenant default and a system default match, no ordering is applied, so which row
-    // comes back is not fixed by this query.
-    var entity = Fsql.Select<PrintTemplateSettingEntity>()
+    // When both a tenant default and a system default match, the tenant's own template is preferred
+    // over the system default.
+    var systemTenantId = Guid.Empty.ToString();
+    var entities = Fsql.Select<PrintTemplateSettingEntity>()
         .Where(x => tenantIds.Contains(x.TenantId))
         .Where(x => x.IsDeleted == false)
         .Where(x => x.ModuleName == input.ModuleName)
         .Where(x => x.IsDefault == true)
-        .ToOne();
+        .ToList();
+    var entity = entities.FirstOrDefault(x => x.TenantId != systemTenantId) ?? entities.FirstOrDefault();
     // A missing template still returns a successful result, with Found set to false and an empty
     // file name.
     return new ShellPrintTemplateDto { Found = entity != null, TemplateFileName = entity?.TemplateFileName ?? string.Empty };
