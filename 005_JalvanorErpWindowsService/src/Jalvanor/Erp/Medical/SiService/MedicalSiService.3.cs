@@ -66,9 +66,9 @@ namespace Jalvanor.Erp.Medical.SiService
             para.PrintModel.Xm = re.setlinfo.psn_name;                       //姓名
             para.PrintModel.Xb = re.setlinfo.gend;                           //性别
             para.PrintModel.PersonalCode = re.setlinfo.psn_no;               //医保编号
-            // A missing balance is read as zero. acct_pay on the next line has no such default.
+            // A missing balance is read as zero. acct_pay on the next line is read the same way.
             para.PrintModel.Zhye = Convert.ToDecimal((re.setlinfo.balc ?? "0").ToString());                                   //账户余额
-            para.PrintModel.Grzhzf = Convert.ToDecimal(re.setlinfo.acct_pay.ToString());                   //账户支付
+            para.PrintModel.Grzhzf = Convert.ToDecimal((re.setlinfo.acct_pay ?? "0").ToString());                   //账户支付
 
             para.SettlementNumber = re.setlinfo.setl_id.ToString();
             para.HospitalNumber = re.setlinfo.mdtrt_id.ToString();

@@ -265,7 +265,7 @@ public abstract partial class MedicalSiService<TChannel> : IMedicalSiService, IS
             Xb = output.setlinfo.gend,
             PersonalCode = output.setlinfo.psn_no,
             Zhye = Convert.ToDecimal((output.setlinfo.balc ?? "0").ToString()),
-            Grzhzf = Convert.ToDecimal(output.setlinfo.acct_pay.ToString()),
+            Grzhzf = Convert.ToDecimal((output.setlinfo.acct_pay ?? "0").ToString()),
         };
 
         para.SettlementNumber = output.setlinfo.setl_id.ToString();
