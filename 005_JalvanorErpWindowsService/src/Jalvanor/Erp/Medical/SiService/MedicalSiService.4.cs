@@ -89,10 +89,10 @@ namespace Jalvanor.Erp.Medical.SiService
             // wrapped together, so an exception partway through leaves the earlier writes in
             // place.
             _reversalLogDal.Insert(chongzheng);
-            // para.MSGID is read again here, after Post_2601 has run. The log row uses the msgId
-            // captured earlier, so the two can differ if the post changed para.
-            _callLogDal.MarkHandled(para.MSGID);
-            _billLogDal.UpdateYbProofState(para.MSGID, 3);
+            // The call and bill are keyed by the msgId captured before Post_2601, the same id the
+            // log row uses, so a changed para.MSGID does not redirect these writes.
+            _callLogDal.MarkHandled(msgId);
+            _billLogDal.UpdateYbProofState(msgId, 3);
 
             para.Output.Message = "单据已冲正。";
 
@@ -189,6 +189,8 @@ namespace Jalvanor.Erp.Medical.SiService
         {
             //1.发送请求
             var jsonData = this.Post_2504(ref para, trt_dcla_detl_sn);
+            //2.解析响应
+            this.GetOutput(jsonData, ref para);
         }
         #endregion 2504-门慢门特备案撤销
 
