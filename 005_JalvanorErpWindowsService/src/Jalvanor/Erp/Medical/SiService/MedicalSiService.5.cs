@@ -697,10 +697,10 @@ public abstract partial class MedicalSiService<TChannel> : IMedicalSiService, IS
             begndate = begndate,
             tel = "",
             addr = "",
-            enddate = "2022-08-22"
+            enddate = ""
         };
-        // enddate is a fixed literal value, not one taken from para or the arguments, so every
-        // registration is sent with that same end date.
+        // enddate is sent as an empty string, like the other optional fields, so no fixed end
+        // date is attached to the registration.
         var input = new DtoParamInput() { data = info };
         return si.Post(input, "2503", para.sign_no, para.insuplc_admdvs, ref para);
     }
