@@ -372,7 +372,7 @@ namespace Jalvanor.Erp.Medical.SiService
                         }
                         else
                         {
-                            // When no override is set, 制剂 defaults to "102" here but to "103" in
+                            // When no override is set, 制剂 defaults to "102" here, as in
                             // Post_3302.
                             list_type = "102";
                         }
@@ -420,7 +420,7 @@ namespace Jalvanor.Erp.Medical.SiService
 
             if (model.GoodType == Models.Common.Enums.GoodsType.药品 || model.GoodType == Models.Common.Enums.GoodsType.院内制剂)
             {
-                // Unlike 3301, a Z prefix maps to "102" here. Any other prefix leaves list_type
+                // As in 3301, a Z prefix maps to "101" here. Any other prefix leaves list_type
                 // empty, and that is caught below.
                 if (para.IsZcySensitive)
                 {
@@ -430,7 +430,7 @@ namespace Jalvanor.Erp.Medical.SiService
                     }
                     else if (para.GoodsBaseinfoList[0].ProjectCode.ToUpper().StartsWith("Z"))
                     {
-                        list_type = "102";
+                        list_type = "101";
                     }
 
                 }
@@ -456,7 +456,7 @@ namespace Jalvanor.Erp.Medical.SiService
                 }
                 else
                 {
-                    list_type = "103";
+                    list_type = "102";
                 }
             }
             else if (model.GoodType == Models.Common.Enums.GoodsType.成药)
@@ -570,9 +570,8 @@ namespace Jalvanor.Erp.Medical.SiService
             modle.endtime = para.EndTime.ToString("yyyy-MM-dd HH:mm:ss");
             modle.psn_no = para.PersonalCode;
             modle.med_type = para.med_type;
-            // mdtrt_id is filled from SettlementNumber here, whereas 5202 through 5204 fill it
-            // from HospitalNumber.
-            modle.mdtrt_id = para.SettlementNumber;
+            // mdtrt_id is filled from HospitalNumber here, as in 5202 through 5204.
+            modle.mdtrt_id = para.HospitalNumber;
             DtoParamInput dtoParam = new();
             dtoParam.data = modle;
 
