@@ -780,8 +780,8 @@ namespace Jalvanor.Erp.Medical.SiService.SiChuan
             para.PrintModel.Xb = rzt.setlinfo.gend;  //性别 
             para.PrintModel.PersonalCode = rzt.setlinfo.psn_no;  //人员编号
             para.PrintModel.Zhye = Convert.ToDecimal((rzt.setlinfo.balc ?? "0").ToString());  //个人账户余额
-            // Unlike balc, acct_pay has no null fallback, so a missing value throws here.
-            para.PrintModel.Grzhzf = Convert.ToDecimal(rzt.setlinfo.acct_pay.ToString());  //个人账户金额
+            // Like balc, a missing acct_pay falls back to 0.
+            para.PrintModel.Grzhzf = Convert.ToDecimal((rzt.setlinfo.acct_pay ?? "0").ToString());  //个人账户金额
             para.SettlementNumber = rzt.setlinfo.setl_id.ToString();
             para.HospitalNumber = rzt.setlinfo.mdtrt_id.ToString(); //医疗机构发放的就诊ID
             para.insutype = rzt.setlinfo.insutype;
