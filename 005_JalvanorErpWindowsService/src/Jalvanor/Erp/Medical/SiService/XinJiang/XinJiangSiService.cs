@@ -249,16 +249,9 @@ namespace Jalvanor.Erp.Medical.SiService.XinJiang
                 }
                 else if (item.GoodType == GoodsType.医疗器械)
                 {
-                    // Devices take the list type from YbListTypeZYYP when it is set. The 3301/3302
-                    // overrides set it to "102", so "103" is used only when that field is empty.
-                    if (!string.IsNullOrWhiteSpace(para.YbListTypeZYYP))
-                    {
-                        hilist_type = para.YbListTypeZYYP;
-                    }
-                    else
-                    {
-                        hilist_type = "103";//普通材料
-                    }
+                    // Devices are always sent with the material list type "103", whatever
+                    // YbListTypeZYYP holds, since that field carries the herbal-pieces type.
+                    hilist_type = "103";//普通材料
                     chrg_type = "10";
                 }
                 else if (item.GoodType == GoodsType.诊疗项目)
