@@ -351,8 +351,11 @@ namespace Melvonor.Mis.Web
             });
 
             var app = setupBuilder.Build();
-            // The exception detail page is enabled unconditionally in Setup Mode.
-            app.UseDeveloperExceptionPage();
+            // The exception detail page is enabled in Setup Mode only in the Development environment.
+            if (app.Environment.IsDevelopment())
+            {
+                app.UseDeveloperExceptionPage();
+            }
 
             // 全局异常日志：Setup Mode 下的未处理异常可追溯
             app.Use(async (ctx, next) =>
