@@ -324,7 +324,7 @@ public class DgvConfigList : ComponentBase
             // The data access call is synchronous, so it runs on the thread pool to keep the
             // circuit's render thread free.
             var list = await Task.Run(() => GridviewConfigDal.GetGridviewConfig(param));
-            // A null result leaves the previous TableData and total in place. The grid keeps
+            // A null result empties the table and zeroes the total, so the grid does not keep
             // showing the last grid's columns under the new name.
             if (list != null)
             {
@@ -334,6 +334,11 @@ public class DgvConfigList : ComponentBase
                 // not the stored index.
                 TableData = list.OrderByDescending(it => it.ColumnVisible).ThenBy(it => it.ColumnIndex).ToList();
                 vPagerInfo.TotalCount = TableData.Count;
+            }
+            else
+            {
+                TableData = new List<MisSysGridviewConfig>();
+                vPagerInfo.TotalCount = 0;
             }
         }
         catch (Exception ex)
