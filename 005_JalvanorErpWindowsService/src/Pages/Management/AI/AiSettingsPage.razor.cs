@@ -158,7 +158,9 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.AI
                 else
                 {
                     // 新租户 / 空库：从 appsettings.json（AiSettings section）加载兜底默认值
-                    Settings = AiSettingsOptions.Value ?? new AiSettings();
+                    Settings = AiSettingsOptions.Value == null
+                        ? new AiSettings()
+                        : JsonSerializer.Deserialize<AiSettings>(JsonSerializer.Serialize(AiSettingsOptions.Value)) ?? new AiSettings();
                 }
 
                 // Reset after every load so the search tab and model input mode start from a known
