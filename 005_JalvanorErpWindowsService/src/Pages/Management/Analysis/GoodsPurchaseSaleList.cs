@@ -352,6 +352,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
         [Inject] private AnalysisDal AnalysisDal { get; set; } = null!;
         [Inject] private AppMessageService Message { get; set; } = null!;
         [Inject] private NavigationManager Navigation { get; set; } = null!;
+        [Inject] private BootstrapBlazor.Components.DownloadService Download { get; set; } = null!;
         #endregion
 
         #region [数据加载]
@@ -440,6 +441,11 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                 var exportItems = System.Text.Json.JsonSerializer.Deserialize<List<GoodsPSItem>>(
                     System.Text.Json.JsonSerializer.Serialize(rows), jsonOptions) ?? new List<GoodsPSItem>();
 
+                // A timestamp to the second keeps file names in the temp folder from colliding
+                // across exports, unless two run within the same second.
+                var fileName = $"商品进销记录_{DateTime.Now:yyyyMMddHHmmss}.xlsx";
+                var filePath = Path.Combine(Path.GetTempPath(), fileName);
+
                 await Task.Run(() =>
                 {
                     // The anonymous type's property names become the Excel header row, so the
@@ -461,13 +467,13 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                         零售价 = x.SalePrice
                     }).ToList();
 
-                    // A timestamp to the second keeps file names in the temp folder from colliding
-                    // across exports, unless two run within the same second.
-                    var fileName = $"商品进销记录_{DateTime.Now:yyyyMMddHHmmss}.xlsx";
-                    var filePath = Path.Combine(Path.GetTempPath(), fileName);
-
                     ExportToExcel(exportData, filePath);
                 });
+
+                await using (var stream = File.OpenRead(filePath))
+                {
+                    await Download.DownloadFromStreamAsync(fileName, stream);
+                }
 
                 await Message.Success("导出成功");
             }
@@ -501,13 +507,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
             }
 
             wb.SaveAs(filePath);
-            // Opens the saved file with the shell's default handler for .xlsx. This only works
-            // where a desktop shell and such a handler exist.
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
-            {
-                FileName = filePath,
-                UseShellExecute = true
-            });
         }
 
         /// <summary>
