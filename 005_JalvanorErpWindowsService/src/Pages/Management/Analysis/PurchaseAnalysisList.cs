@@ -27,6 +27,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
         [Inject] private AnalysisDal AnalysisDal { get; set; } = default!;
         [Inject] private AppMessageService Message { get; set; } = default!;
         [Inject] private NavigationManager Navigation { get; set; } = default!;
+        [Inject] private DownloadService Download { get; set; } = default!;
 
         private List<PurchaseAnalysisItem> selectedRows = new();
         private bool vMultiSelect;
@@ -415,7 +416,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                 var options = new System.Text.Json.JsonSerializerOptions { PropertyNameCaseInsensitive = true };
                 var exportItems = System.Text.Json.JsonSerializer.Deserialize<List<PurchaseAnalysisItem>>(json, options) ?? new();
 
-                await Task.Run(() =>
+                var exportPath = await Task.Run(() =>
                 {
                     // The anonymous property names become the header row, and the values become
                     // the cells, written as strings.
@@ -438,7 +439,12 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                     var fileName = $"采购分析_{DateTime.Now:yyyyMMddHHmmss}.xlsx";
                     var filePath = Path.Combine(Path.GetTempPath(), fileName);
                     ExportToExcel(exportData, filePath);
+                    return filePath;
                 });
+                await using (var stream = File.OpenRead(exportPath))
+                {
+                    await Download.DownloadFromStreamAsync(Path.GetFileName(exportPath), stream);
+                }
                 await Message.Success("导出成功");
             }
             catch (Exception ex)
@@ -469,9 +475,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                 }
             }
             workbook.SaveAs(filePath);
-            // After saving, the file is opened with the shell's default handler for .xlsx on the
-            // machine running this process.
-            Process.Start(new ProcessStartInfo(filePath) { UseShellExecute = true });
         }
 
         private string FormatDateTime(DateTime? d)
