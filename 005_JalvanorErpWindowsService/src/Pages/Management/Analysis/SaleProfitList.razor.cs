@@ -32,6 +32,7 @@ public partial class SaleProfitList
     [Inject] private AnalysisDal AnalysisDal { get; set; }
     [Inject] private AppMessageService Message { get; set; }
     [Inject] private NavigationManager Navigation { get; set; }
+    [Inject] private DownloadService DownloadService { get; set; }
 
     protected override async Task OnInitializedAsync()
     {
@@ -112,7 +113,7 @@ public partial class SaleProfitList
             var json = JsonSerializer.Serialize(result.Item2);
             var exportItems = JsonSerializer.Deserialize<List<SaleProfitItem>>(json, jsonOptions) ?? new();
 
-            await Task.Run(() =>
+            var exportPath = await Task.Run(() =>
             {
                 // Property names of this anonymous type become the sheet's header row, and their
                 // order sets the column order. Renaming or reordering changes the file layout.
@@ -138,7 +139,13 @@ public partial class SaleProfitList
                 string fileName = $"销售利润_{DateTime.Now:yyyyMMddHHmmss}.xlsx";
                 string filePath = Path.Combine(Path.GetTempPath(), fileName);
                 ExportToExcel(exportData, filePath);
+                return filePath;
             });
+
+            await using (var stream = File.OpenRead(exportPath))
+            {
+                await DownloadService.DownloadFromStreamAsync(Path.GetFileName(exportPath), stream);
+            }
 
             await Message.Success("导出成功");
         }
@@ -173,12 +180,6 @@ public partial class SaleProfitList
         }
 
         workbook.SaveAs(filePath);
-        // The workbook opens through the shell on the machine running this process, not in the
-        // user's browser.
-        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath)
-        {
-            UseShellExecute = true
-        });
     }
 
     #endregion
