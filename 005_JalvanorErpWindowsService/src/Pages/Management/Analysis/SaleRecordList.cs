@@ -24,6 +24,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
         [Inject] private AnalysisDal AnalysisDal { get; set; }
         [Inject] private AppMessageService Message { get; set; }
         [Inject] private NavigationManager Navigation { get; set; }
+        [Inject] private DownloadService Download { get; set; }
 
         private List<SaleRecordItem> SelectedRows = new();
         private class SaleRecordItem
@@ -510,6 +511,10 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                 var json = System.Text.Json.JsonSerializer.Serialize(items);
                 var exportItems = System.Text.Json.JsonSerializer.Deserialize<List<SaleRecordItem>>(json,
                     new System.Text.Json.JsonSerializerOptions { PropertyNameCaseInsensitive = true }) ?? new();
+                // The timestamp down to the second keeps repeated exports from overwriting
+                // each other unless two are made within the same second.
+                var fileName = $"销售记录_{DateTime.Now:yyyyMMddHHmmss}.xlsx";
+                var filePath = Path.Combine(Path.GetTempPath(), fileName);
                 await Task.Run(() =>
                 {
                     // Property names of this anonymous type become the spreadsheet header row, in
@@ -534,15 +539,16 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                         供货商 = x.SupplierName,
                         批准文号 = x.Aprvno
                     }).ToList();
-                    // The timestamp down to the second keeps repeated exports from overwriting
-                    // each other unless two are made within the same second.
-                    var fileName = $"销售记录_{DateTime.Now:yyyyMMddHHmmss}.xlsx";
-                    var filePath = Path.Combine(Path.GetTempPath(), fileName);
+
                     // The whole build and save runs on a worker thread so the page stays
                     // responsive; any exception surfaces through the awaited task into the catch
                     // below.
                     ExportToExcel(exportData, filePath);
                 });
+                await using (var stream = File.OpenRead(filePath))
+                {
+                    await Download.DownloadFromStreamAsync(fileName, stream);
+                }
                 await Message.Success("导出成功");
             }
             catch (Exception ex)
@@ -574,9 +580,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                 }
             }
             wb.SaveAs(filePath);
-            // Opens the saved file with the shell's default handler on the machine running this
-            // server process, not in the user's browser.
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true });
         }
 
         private string FormatDateTime(DateTime? d)
