@@ -14,6 +14,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
         [Inject] private Dals.AnalysisDal AnalysisDal { get; set; } = default!;
         [Inject] private Services.AppMessageService Message { get; set; } = default!;
         [Inject] private NavigationManager Navigation { get; set; } = default!;
+        [Inject] private DownloadService DownloadService { get; set; } = default!;
 
         private bool vMultiSelect = false;
         private List<ShiftHandoverItem> SelectedRows = new();
@@ -124,7 +125,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                 var exportItems = System.Text.Json.JsonSerializer.Deserialize<List<ShiftHandoverItem>>(
                     System.Text.Json.JsonSerializer.Serialize(list), jsonOpts) ?? new List<ShiftHandoverItem>();
 
-                await Task.Run(() =>
+                var exportPath = await Task.Run(() =>
                 {
                     // Anonymous property names become the spreadsheet header row, so renaming them
                     // changes the exported column titles, and their declaration order is the
@@ -151,7 +152,13 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                     var fileName = $"交接班记录_{DateTime.Now:yyyyMMddHHmmss}.xlsx";
                     var filePath = Path.Combine(Path.GetTempPath(), fileName);
                     ExportToExcel(exportData, filePath);
+                    return filePath;
                 });
+
+                await using (var stream = File.OpenRead(exportPath))
+                {
+                    await DownloadService.DownloadFromStreamAsync(Path.GetFileName(exportPath), stream);
+                }
 
                 await Message.Success("导出成功");
             }
@@ -172,9 +179,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                 for (int col = 0; col < propertyInfos.Length; col++)
                     ws.Cell(row + 2, col + 1).Value = propertyInfos[col].GetValue(data[row])?.ToString();
             wb.SaveAs(filePath);
-            // The file is opened with the shell's default handler on the machine running this
-            // code, which for Blazor Server is the server, not the browser.
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true });
         }
 
         private string FormatDateTime(DateTime? d)
