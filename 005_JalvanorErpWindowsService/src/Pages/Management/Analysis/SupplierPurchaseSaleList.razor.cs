@@ -23,6 +23,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
 
         [Inject] NavigationManager Navigation { get; set; }
 
+        [Inject] DownloadService Download { get; set; }
+
         List<SupplierPSItem> SelectedRows = new();
 
         List<SupplierPSItem> tableData = new();
@@ -118,7 +120,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                 var exportItems = JsonSerializer.Deserialize<List<SupplierPSItem>>(
                     JsonSerializer.Serialize(result.Item2), jsonOptions) ?? new List<SupplierPSItem>();
 
-                await Task.Run(() =>
+                var exportFile = await Task.Run(() =>
                 {
                     // The anonymous type's property names become the spreadsheet header row, so
                     // renaming or reordering them changes the exported columns.
@@ -140,7 +142,13 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                     var fileName = $"供货商进销记录_{DateTime.Now:yyyyMMddHHmmss}.xlsx";
                     var filePath = Path.Combine(Path.GetTempPath(), fileName);
                     ExportToExcel(data, filePath);
+                    return filePath;
                 });
+
+                await using (var stream = File.OpenRead(exportFile))
+                {
+                    await Download.DownloadFromStreamAsync(Path.GetFileName(exportFile), stream);
+                }
 
                 await Message.Success("导出成功");
             }
@@ -173,10 +181,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                     }
                 }
                 workbook.SaveAs(filePath);
-
-                // The saved file is opened with the shell's default handler on the machine running
-                // this service, not in the user's browser.
-                Process.Start(new ProcessStartInfo(filePath) { UseShellExecute = true });
             }
         }
 
