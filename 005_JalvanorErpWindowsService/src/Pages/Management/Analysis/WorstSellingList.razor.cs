@@ -37,6 +37,10 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
         [NotNull]
         private NavigationManager? Navigation { get; set; }
 
+        [Inject]
+        [NotNull]
+        private BootstrapBlazor.Components.DownloadService? Download { get; set; }
+
         private bool vMultiSelect;
         private BootstrapBlazor.Components.Table<WorstSellingItem>? dgvList;
         private bool loading;
@@ -410,7 +414,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
         }
 
         /// <summary>
-        /// Exports all matching rows to a spreadsheet in the temp folder and opens it. The export
+        /// Exports all matching rows to a spreadsheet in the temp folder and sends it to the browser. The export
         /// uses the current keyword and days but ignores paging and row selection.
         /// </summary>
         private async Task OnExportClick()
@@ -432,7 +436,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
 
                 // Building the workbook and saving it are done off the render thread. An exception
                 // thrown there propagates through the await to the catch block below.
-                await Task.Run(() =>
+                var exportPath = await Task.Run(() =>
                 {
                     var exportData = exportItems.Select(x => new
                     {
@@ -452,7 +456,11 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                     var fileName = $"滞销排行_{vDays}天_{DateTime.Now:yyyyMMddHHmmss}.xlsx";
                     var filePath = Path.Combine(Path.GetTempPath(), fileName);
                     ExportToExcel(exportData, filePath);
+                    return filePath;
                 });
+
+                await using (var stream = File.OpenRead(exportPath))
+                    await Download.DownloadFromStreamAsync(Path.GetFileName(exportPath), stream);
 
                 await Message.Success("导出成功");
             }
@@ -479,9 +487,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                     worksheet.Cell(row + 2, col + 1).Value = properties[col].GetValue(data[row])?.ToString();
 
             workbook.SaveAs(filePath);
-            // UseShellExecute lets the operating system open the .xlsx with whichever application
-            // is associated with it. This happens on the machine running this service process.
-            Process.Start(new ProcessStartInfo(filePath) { UseShellExecute = true });
         }
 
         private Task OnPrint()
