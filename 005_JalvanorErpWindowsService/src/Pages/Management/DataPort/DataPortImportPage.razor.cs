@@ -2257,7 +2257,7 @@ public class DataPortImportPage : ComponentBase
 
         Importing = true;
         // 立刻切到第 5 步，避免执行期间 CurrentStep 仍停在第 4 步。
-        // 失败时不回退步骤，让 ImportResultBanner 显示结果（用户可见执行失败原因）。
+        // 执行抛出异常时退回第 4 步并保留已载入数据，用户可调整后重试。
         CurrentStep = 4;
         // 每轮开始前重置保存模板区状态
         TemplateSavedThisRound = false;
@@ -2339,6 +2339,7 @@ public class DataPortImportPage : ComponentBase
         catch (Exception ex)
         {
             await Message.Error($"执行失败：{ex.Message}");
+            CurrentStep = 3;
         }
         finally
         {
@@ -2346,8 +2347,11 @@ public class DataPortImportPage : ComponentBase
             // back, even when ExecuteAsync throws.
             Importing = false;
             // 释放大对象引用 → 让 GC 能尽快回收 Rows（10万行 × 字典列表 ~数百 MB）
-            Rows = new List<Dictionary<string, string>>();
-            Headers = new List<string>();
+            if (CurrentStep == 4)
+            {
+                Rows = new List<Dictionary<string, string>>();
+                Headers = new List<string>();
+            }
             StateHasChanged();
         }
     }
