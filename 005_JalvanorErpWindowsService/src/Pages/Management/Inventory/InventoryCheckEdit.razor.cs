@@ -125,6 +125,10 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
                         // expired, because negative day counts pass the "<= 90" test. MinValue
                         // means the row has no date and is excluded.
                         q = q.Where(d => d.UsefulDate != DateTime.MinValue && (d.UsefulDate - DateTime.Today).Days <= 90); break;
+                    case "loss":
+                        q = q.Where(d => IsCounted(d) && GetDiffQty(d) < 0); break;
+                    case "gain":
+                        q = q.Where(d => IsCounted(d) && GetDiffQty(d) > 0); break;
                     // loss / gain 为 AI 指令内部状态，表格不提供对应 pill，避免界面出现无数据标签
                 }
                 // 类型过滤：vTypeFilter 取 GoodsType 枚举名
@@ -383,6 +387,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
                         if (targetIndex.HasValue)
                         {
                             DetailList[targetIndex.Value].AfterQuantity = action.Quantity.Value;
+                            DetailList[targetIndex.Value].CountStatus = CountStatus.Yes;
+                            DetailList[targetIndex.Value].LastModifyRound = MainEntity?.InventoryRound ?? DetailList[targetIndex.Value].LastModifyRound;
                             ShowAiMessage($"已设置 {DetailList[targetIndex.Value].GoodName} 实盘数量为 {action.Quantity.Value}", "success");
                         }
                         else
@@ -399,6 +405,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
                             // Every row gets its book quantity, whether or not it was already
                             // counted.
                             d.AfterQuantity = d.PreQuantity;
+                            d.CountStatus = CountStatus.Yes;
+                            d.LastModifyRound = MainEntity?.InventoryRound ?? d.LastModifyRound;
                         }
                         ShowAiMessage($"已将所有商品实盘数量设为账面数量（{DetailList.Count}项）", "success");
                         break;
@@ -406,8 +414,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
 
                     case InventoryAiActionType.SetFilter:
                     {
-                        // "loss" and "gain" have no case in FilteredDetails, so choosing them
-                        // shows all rows. Only the label differs.
+                        // "loss" and "gain" are handled in FilteredDetails and show only counted
+                        // rows with a loss or a gain.
                         vDetailFilter = action.FilterKey ?? "all";
                         var filterLabel = vDetailFilter switch
                         {
