@@ -415,7 +415,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
                     BatchNo = vPickerBatchNo?.Trim() ?? "",
                     Factory = vPickerFactory?.Trim() ?? "",
                     ContainsChailing = true,
-                    ContainsZeroAndNegative = !vIncludeZeroStock,   // 筛选控制 0 库存可见性
+                    ContainsZeroAndNegative = vIncludeZeroStock,   // 筛选控制 0 库存可见性
                     PagerInfo = new PagerInfo
                     {
                         PageIndex = vPickerPagerInfo.PageIndex,
