@@ -466,10 +466,10 @@ public class MemberResetBalance : ComponentBase
                 formModel.AfterAmt = formModel.PreAmt + InputAmount;
                 break;
             case 1: // 减少
-                formModel.TotalAmt = -InputAmount;
                 // Mode 1 stops the previewed and saved balance at zero. For example, PreAmt 80 and
                 // InputAmount 50 give 30, and PreAmt 30 with InputAmount 50 gives 0.
                 formModel.AfterAmt = Math.Max(0, formModel.PreAmt - InputAmount);
+                formModel.TotalAmt = formModel.AfterAmt - formModel.PreAmt;
                 break;
             case 2: // 设为
                 // In mode 2 the input is the target balance and the change is derived from it. For
