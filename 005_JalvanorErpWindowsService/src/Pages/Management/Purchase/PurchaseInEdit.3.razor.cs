@@ -277,8 +277,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
 
         private async Task SaveBatchShelfRelations()
         {
-            // A save failure is swallowed, so earlier relations stay saved and later ones are not
-            // written.
+            // A save failure stops the loop and is shown to the user; earlier relations stay saved
+            // and later ones are not written.
             try
             {
                 foreach (var detail in OrdList)
@@ -310,9 +310,9 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                // 静默处理
+                await MessageService.Error("货位关联保存失败: " + ex.Message);
             }
         }
 
