@@ -74,12 +74,13 @@ public partial class PurchaseInEdit : ComponentBase
                 ? null
                 : takeover.PurchaseOrderNo;
 
+            var existingGoodCodes = new HashSet<string>(AddedGoodCodes);
+
             foreach (var takeoverDetail in takeoverDetails)
             {
-                // A goods code already present in the list is skipped, so only the first detail
-                // for each code is copied, even when the note has several batches of the same
-                // code. The success message still reports the full detail count.
-                if (AddedGoodCodes.Contains(takeoverDetail.GoodCode))
+                // A goods code already present in the list before extraction is skipped; several
+                // batches of the same code on this note are all copied.
+                if (existingGoodCodes.Contains(takeoverDetail.GoodCode))
                 {
                     continue;
                 }
