@@ -30,6 +30,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
         [Inject] TradeBuyinDal TradeBuyinDal { get; set; } = default!;
         [Inject] AppMessageService MessageService { get; set; } = default!;
         [Inject] NavigationManager NavigationManager { get; set; } = default!;
+        [Inject] BB.DownloadService Download { get; set; } = default!;
 
         bool ShowPrintOverlay;
         string PrintOverlayUrl = string.Empty;
@@ -599,6 +600,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
                     // A null result gives an empty list and a total of zero, so the grids and the
                     // pager never see null.
                     OrdMainList = result?.Values ?? new List<BuyinMainDto>();
+                    SelectedRows = new();
                     // The total count is narrowed to int for the pager. A count above int.MaxValue
                     // would not fit.
                     vPagerInfo.Total = (int)(result?.TotalCount ?? 0);
@@ -723,13 +725,32 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
             {
                 // This guard is also what makes data.First() below safe: the export never runs on
                 // an empty list.
-                if (OrdMainList.Count == 0) { await MessageService.Warning("当前列表无数据可导出"); return; }
+                var exportDetail = vViewMode == "detail";
+                if ((exportDetail ? DetailList.Count : OrdMainList.Count) == 0) { await MessageService.Warning("当前列表无数据可导出"); return; }
 
-                // The export covers only the rows of the current page in the order view, not every
-                // match of the filter.
-                await Task.Run(() =>
+                // The export covers only the rows of the current page of the current view, not
+                // every match of the filter.
+                var exportPath = await Task.Run(() =>
                 {
-                    var data = OrdMainList.Select(x => new
+                    var data = exportDetail
+                        ? DetailList.Select(x => (object)new
+                        {
+                            x.OrderNo,
+                            OrderTime = x.OrderTime.ToString("yyyy-MM-dd"),
+                            x.SupplierName,
+                            x.GoodCode,
+                            x.GoodName,
+                            x.Spec,
+                            x.GoodTypeName,
+                            x.BatchNo,
+                            MftDate = x.MftDate == default ? "-" : x.MftDate.ToString("yyyy-MM-dd"),
+                            UsefulDate = x.UsefulDate == default ? "-" : x.UsefulDate.ToString("yyyy-MM-dd"),
+                            x.Quantity,
+                            x.Price,
+                            x.TotalAmt,
+                            AuditStatus = Shared.StatusTagHelper.AuditStatusText(x.MainAuditStatus)
+                        }).ToList()
+                        : OrdMainList.Select(x => (object)new
                     {
                         x.OrderNo,
                         OrderTime = x.OrderTime.ToString("yyyy-MM-dd"),
@@ -756,11 +777,12 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
                         for (int c = 0; c < props.Length; c++)
                             ws.Cell(r + 2, c + 1).Value = props[c].GetValue(data[r])?.ToString();
                     wb.SaveAs(path);
-
-                    // The workbook is opened with the shell's default handler for .xlsx on the
-                    // machine running this process.
-                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo { FileName = path, UseShellExecute = true });
+                    return path;
                 });
+                await using (var stream = File.OpenRead(exportPath))
+                {
+                    await Download.DownloadFromStreamAsync(new BB.DownloadOption { FileName = Path.GetFileName(exportPath), FileStream = stream });
+                }
 
                 await MessageService.Success("导出成功");
             }
