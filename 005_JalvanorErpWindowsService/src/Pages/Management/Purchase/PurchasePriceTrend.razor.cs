@@ -389,7 +389,9 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
 
                 // On failure Details stays as the empty list cleared above, and the error is shown
                 // through the message service.
-                Details = await Task.Run(() => TradeBuyinDal.GetPriceTrendDetails(param));
+                var result = await Task.Run(() => TradeBuyinDal.GetPriceTrendDetails(param));
+                if (ReferenceEquals(SelectedGood, good))
+                    Details = result;
             }
             catch (Exception ex)
             {
