@@ -32,6 +32,7 @@ public class PurchaseRejectList : ComponentBase
     [Inject] private TradeRejectDal TradeRejectDal { get; set; } = null!;
     [Inject] private AppMessageService MessageService { get; set; } = null!;
     [Inject] private NavigationManager NavigationManager { get; set; } = null!;
+    [Inject] private DownloadService Download { get; set; } = null!;
 
     private bool ShowPrintOverlay;
     private bool ShowTplDrawer;
@@ -685,16 +686,35 @@ public class PurchaseRejectList : ComponentBase
         {
             // Nothing is exported when the current page is empty. This check is also what keeps
             // data.First() below from throwing.
-            if (OrdMainList.Count == 0)
+            var exportDetail = vViewMode == "detail";
+            if ((exportDetail ? DetailList.Count : OrdMainList.Count) == 0)
             {
                 await MessageService.Warning("当前列表无数据可导出");
                 return;
             }
-            await Task.Run(() =>
+            var exportPath = await Task.Run(() =>
             {
-                // The export covers only the orders already loaded for the current page, not every
-                // matching order. The anonymous property names become the column headers.
-                var data = OrdMainList.Select(x => new
+                // The export covers only the rows already loaded for the current page of the current
+                // view, not every matching row. The anonymous property names become the column headers.
+                var data = exportDetail
+                    ? DetailList.Select(x => (object)new
+                    {
+                        拒收单号 = x.OrderNo,
+                        拒收日期 = x.OrderTime.ToString("yyyy-MM-dd"),
+                        供货商 = x.SupplierName,
+                        商品编码 = x.GoodCode,
+                        商品名称 = x.GoodName,
+                        规格 = x.Spec,
+                        商品类型 = x.GoodTypeName,
+                        批号 = x.BatchNo,
+                        生产日期 = x.MftDate != default ? x.MftDate.ToString("yyyy-MM-dd") : "-",
+                        有效期至 = x.UsefulDate != default ? x.UsefulDate.ToString("yyyy-MM-dd") : "-",
+                        拒收数量 = x.Quantity,
+                        单价 = x.Price,
+                        金额 = x.TotalAmt,
+                        审核状态 = StatusTagHelper.AuditStatusText(x.MainAuditStatus)
+                    }).ToList()
+                    : OrdMainList.Select(x => (object)new
                 {
                     采购拒收单号 = x.OrderNo,
                     拒收日期 = x.OrderTime.ToString("yyyy-MM-dd"),
@@ -725,12 +745,14 @@ public class PurchaseRejectList : ComponentBase
                         ws.Cell(r + 2, c + 1).Value = props[c].GetValue(data[r])?.ToString();
 
                 wb.SaveAs(filePath);
-                // UseShellExecute lets the OS open the file with whatever program is registered
-                // for .xlsx.
-                Process.Start(new ProcessStartInfo { FileName = filePath, UseShellExecute = true });
+                return filePath;
             });
-            // This is reached only after the background save and open have finished without
-            // throwing.
+            await using (var stream = File.OpenRead(exportPath))
+            {
+                await Download.DownloadFromStreamAsync(Path.GetFileName(exportPath), stream);
+            }
+            // This is reached only after the background save and the download have finished
+            // without throwing.
             await MessageService.Success("导出成功");
         }
         catch (Exception ex)
