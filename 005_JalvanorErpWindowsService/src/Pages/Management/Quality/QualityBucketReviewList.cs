@@ -394,9 +394,9 @@ public class QualityBucketReviewList : ComponentBase
     /// </summary>
     protected virtual Task OnInit()
     {
-        // The tab is chosen by a substring match on the full URI. Any URI without that fragment
+        // The tab is chosen by a substring match on the full URI. Any URI without either fragment
         // starts on "qingdou".
-        if (Navigation.Uri.Contains("bucket-review/dressup"))
+        if (Navigation.Uri.Contains("bucket-review/dressup") || Navigation.Uri.Contains("bucket-review-legacy/dressup"))
         {
             ActiveTab = "zhuangdou";
         }
@@ -489,7 +489,7 @@ public class QualityBucketReviewList : ComponentBase
         }
     }
 
-    private void OnQingdouResetClick()
+    private async void OnQingdouResetClick()
     {
         // Clears every filter for this tab and returns to page 1 before reloading, so the reload
         // sees the cleared state.
@@ -497,16 +497,18 @@ public class QualityBucketReviewList : ComponentBase
         vQingdouStartDate = null;
         vQingdouEndDate = null;
         vQingdouPagerInfo.PageIndex = 1;
-        LoadQingdou();
+        await LoadQingdou();
+        StateHasChanged();
     }
 
-    private void OnZhuangdouResetClick()
+    private async void OnZhuangdouResetClick()
     {
         vZhuangdouKeyword = "";
         vZhuangdouStartDate = null;
         vZhuangdouEndDate = null;
         vZhuangdouPagerInfo.PageIndex = 1;
-        LoadZhuangdou();
+        await LoadZhuangdou();
+        StateHasChanged();
     }
 
     private void OnAddClick(string tab)
