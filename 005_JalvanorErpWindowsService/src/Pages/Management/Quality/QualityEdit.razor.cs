@@ -455,8 +455,10 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
         {
             // Blazor calls this method after every parameter set, including re-renders caused by
             // the parent. The guard reloads data only when the route's Type or Id actually
-            // changes, so unsaved edits are not overwritten. LastType is set before
-            // BindingDataSource runs, so it holds the raw route value such as "drug-recall".
+            // changes, so unsaved edits are not overwritten. The "drug-recall" alias is
+            // normalised to "recall" first, so LastType holds the normalised value.
+            if (Type == "drug-recall")
+                Type = "recall";
             if (LastType != Type || LastId != Id)
             {
                 LastType = Type;
@@ -473,8 +475,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
 
 
             // Changing the Type parameter here means the component's own value now differs from
-            // the route value. That matters because OnParametersSetAsync compares Type with
-            // LastType, and LastType was set to the raw route value before this method ran.
+            // the route value. OnParametersSetAsync already normalises the alias before it
+            // compares Type with LastType, so on that path this rewrite changes nothing.
             try
             {
                 // 兼容 drug-recall 类型：统一按 recall 处理
@@ -610,9 +612,9 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
 
         private void OnBackClick()
         {
-            // "drug-recall" is kept as a case even though BindingDataSource rewrites it, because a
-            // save or back click can happen before that rewrite, for example while the load is
-            // still in flight. Unknown types fall back to the recall list.
+            // "drug-recall" is kept as a case even though the alias is rewritten to "recall", so
+            // the back target stays correct if Type ever holds the alias. Unknown types fall back
+            // to the recall list.
             var url = Type switch
             {
                 "recall" or "drug-recall" => "/management/quality/drug-recall",
