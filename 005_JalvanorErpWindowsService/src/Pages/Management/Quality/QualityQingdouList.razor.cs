@@ -376,7 +376,7 @@ public class QualityQingdouList : ComponentBase
         vPagerInfo.PageIndex = 1;
         // The reload runs fire-and-forget, so this handler returns without awaiting it. An
         // exception inside the reload is still caught there and shown as a message.
-        _ = BindingDataSource();
+        _ = BindingDataSource().ContinueWith(_ => InvokeAsync(StateHasChanged));
     }
 
     private void OnAddClick()
