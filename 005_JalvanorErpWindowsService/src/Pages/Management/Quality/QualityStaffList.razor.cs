@@ -172,6 +172,7 @@ public partial class QualityStaffList
             // pager object.
             var param = new BaseGetParam
             {
+                Keyword = vExamKeyword,
                 StartTime = vExamStartTime,
                 EndTime = vExamEndTime,
                 PagerInfo = new PagerInfo
