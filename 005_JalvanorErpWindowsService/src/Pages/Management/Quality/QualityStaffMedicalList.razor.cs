@@ -50,6 +50,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
                 var param = ModelCreator.Create<BaseGetParam>();
                 param.StartTime = vStartTime;
                 param.EndTime = vEndTime;
+                param.Keyword = vKeyword;
                 // Send a fresh pager holding only index and size, so the request never shares the
                 // object that the pagination control is bound to.
                 param.PagerInfo = new PagerInfo
