@@ -691,16 +691,14 @@ public class QualityTempHumidityBatch : ComponentBase, IAsyncDisposable
                 await Task.Run(() => QualityViewDal.GetTemperatureRecordedDates(area, start, end)));
 
             var list = new List<BatchRow>();
-            // Every row starts with "0" in the four main temperature and humidity cells and with
-            // Touched false. Until the user edits a row, it is neither saved nor counted.
+            // Every row starts with blank cells and with Touched false. Until the user edits a
+            // row, it is neither saved nor counted.
             for (var d = start; d <= end; d = d.AddDays(1))
             {
                 list.Add(new BatchRow
                 {
                     Date = d,
-                    Exists = existing.Contains(d),
-                    MorningTemp = "0", MorningHum = "0",
-                    AfternoonTemp = "0", AfternoonHum = "0"
+                    Exists = existing.Contains(d)
                 });
             }
 
@@ -833,9 +831,8 @@ public class QualityTempHumidityBatch : ComponentBase, IAsyncDisposable
         // are marked green or red.
         if (numeric && !string.IsNullOrWhiteSpace(GetVal(row, col)))
         {
-            // Untouched rows still hold the generated "0" values, and 0 is below every temperature
-            // minimum (2) and every humidity minimum (35). Those rows therefore get the lighter
-            // thb-out style, and only touched rows get the red thb-danger background.
+            // Untouched rows get the lighter thb-out style, and only touched rows get the red
+            // thb-danger background.
             if (IsCellOver(row, col)) cls += row.Touched ? " thb-danger" : " thb-out";
             else cls += " thb-okv";
         }
@@ -907,7 +904,7 @@ public class QualityTempHumidityBatch : ComponentBase, IAsyncDisposable
 
     /// <summary>当前区域的温度标准区间</summary>
     private (decimal Min, decimal Max) TempRange =>
-        vStorageArea.Contains("冷藏") ? (2, 10) : vStorageArea.Contains("阴凉") ? (2, 20) : (2, 30);
+        vStorageArea.Contains("冷藏") ? (2, 8) : vStorageArea.Contains("阴凉") ? (2, 20) : (2, 30);
 
     private string GspRangeText => $"温度 {TempRange.Min}~{TempRange.Max}℃ · 湿度 35~75%";
 
@@ -1119,7 +1116,7 @@ public class QualityTempHumidityBatch : ComponentBase, IAsyncDisposable
     /// selection.
     /// </summary>
     private static (decimal Min, decimal Max) TempRangeOf(string area) =>
-        area.Contains("冷藏") ? (2, 10) : area.Contains("阴凉") ? (2, 20) : (2, 30);
+        area.Contains("冷藏") ? (2, 8) : area.Contains("阴凉") ? (2, 20) : (2, 30);
 
     private static string ColName(string col) => col switch
     {
@@ -1161,8 +1158,7 @@ public class QualityTempHumidityBatch : ComponentBase, IAsyncDisposable
         public bool Touched { get; set; }
 
         /// <summary>
-        /// The four main temperature and humidity values start as "0" on generated rows. The
-        /// after-check values and the measures start empty.
+        /// All values start empty on generated rows.
         /// </summary>
         public string MorningTemp { get; set; } = string.Empty;
         public string MorningHum { get; set; } = string.Empty;
