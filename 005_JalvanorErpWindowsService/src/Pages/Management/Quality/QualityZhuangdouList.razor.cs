@@ -333,9 +333,9 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
             vEndDate = DateInit.GetDefaultEnd();
             vPagerInfo.PageIndex = 1;
             // Fire-and-forget: the handler returns before loading finishes, and exceptions are
-            // already caught inside BindingDataSource. Because nothing is awaited, the refreshed
-            // data may not render until something triggers the next render.
-            _ = BindingDataSource();
+            // already caught inside BindingDataSource. A render is requested once loading finishes
+            // so the refreshed data shows.
+            _ = BindingDataSource().ContinueWith(_ => InvokeAsync(StateHasChanged));
         }
 
         private void OnAddClick()
