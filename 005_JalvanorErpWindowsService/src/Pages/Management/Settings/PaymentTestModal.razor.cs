@@ -461,11 +461,12 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Settings {
                     // 待支付：继续轮查
                     Stage = StageWaiting;
                     QrImage = string.Empty;
+                    Busy = false;
                     await PollUntilFinalAsync(result.ReqSeqId, result.ReqDate);
                 }
             }
             finally {
-                Busy = false;
+                if (Stage != StageWaiting) Busy = false;
             }
         }
 
@@ -486,10 +487,11 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Settings {
 
                 QrImage = BuildQrImageData(result.QrCode);
                 Stage = StageWaiting;
+                Busy = false;
                 await PollUntilFinalAsync(result.ReqSeqId, result.ReqDate);
             }
             finally {
-                Busy = false;
+                if (Stage != StageWaiting) Busy = false;
             }
         }
 
