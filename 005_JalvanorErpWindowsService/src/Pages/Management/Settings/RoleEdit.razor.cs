@@ -221,7 +221,9 @@ public partial class RoleEdit : ComponentBase
         // A fixed page is left whole on uncheck, including its non-fixed actions; those can only
         // be cleared one by one.
         if (!check && FixedPermissionIds.Contains(id)) return;
-        if (check) SelectedPermissionIds.Add(id);
+        if (check)
+            foreach (var c in CodesOf(p))
+                SelectedPermissionIds.Add(PageId(c));
         else
         {
             SelectedPermissionIds.Remove(id);
