@@ -571,11 +571,17 @@ public class UserList : ComponentBase
             }
             else
             {
-                cell.OpenElement(242, "a");
-                cell.AddAttribute(243, "class", "btn-action-reset");
-                cell.AddAttribute(244, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnResetPassword(item.Row)));
-                cell.AddMarkupContent(245, "重置密码");
-                cell.CloseElement();
+                cell.OpenComponent<PermView>(246);
+                cell.AddAttribute(267, "Action", "Edit");
+                cell.AddAttribute(268, "ChildContent", new RenderFragment(perm =>
+                {
+                    perm.OpenElement(242, "a");
+                    perm.AddAttribute(243, "class", "btn-action-reset");
+                    perm.AddAttribute(244, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnResetPassword(item.Row)));
+                    perm.AddMarkupContent(245, "重置密码");
+                    perm.CloseElement();
+                }));
+                cell.CloseComponent();
 
                 cell.OpenElement(263, "a");
                 cell.AddAttribute(264, "class", item.Row.State ? "btn-action-delete" : "btn-action-edit");
