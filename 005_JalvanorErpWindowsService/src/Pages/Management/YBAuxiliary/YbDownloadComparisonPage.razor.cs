@@ -410,6 +410,12 @@ public partial class YbDownloadComparisonPage : ComponentBase
                 return;
             }
 
+            // 医保项目内码为空时使用医保代码
+            foreach (var x in pending.Where(x => string.IsNullOrEmpty(x.ProjectCode)))
+            {
+                x.ProjectCode = x.MedicalInsuranceCode;
+            }
+
             var dtos = pending.Select(x => x.Adapt<GoodsBaseinfoDto>()).ToList();
 
             var para = new SiInterfaceParameter();
