@@ -44,7 +44,7 @@ public partial class YbPage5102 : ComponentBase
         try
         {
             var para = new SiInterfaceParameter();
-            para.Input.infno = "1203";
+            para.Input.infno = "5102";
             para.Input.sign_no = CurrentUser.SignNo;
             para.Query.page_num = vPagerInfo.PageIndex;
             para.Query.page_size = vPagerInfo.PageSize;
