@@ -76,6 +76,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
+            _prevInsight = Insight;
+            _prevActiveCategory = ActiveCategory;
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "cart-insight");
             builder.AddAttribute(2, "role", "toolbar");
