@@ -49,6 +49,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
         private List<Models.Dtos.UserAccountDto> CashierList = new List<Models.Dtos.UserAccountDto>();
         private Models.Dtos.UserAccountDto SelectedCashier;
         private bool _needFocusPassword;
+        private bool _wasVisible;
 
         private string CurrentCashierName => CurrentUser?.UserName ?? "收银员";
         private string CurrentLoginName => CurrentUser?.LoginName ?? "";
@@ -91,7 +92,9 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
 
         protected override async Task OnParametersSetAsync()
         {
-            if (Visible)
+            var becameVisible = Visible && !_wasVisible;
+            _wasVisible = Visible;
+            if (becameVisible)
             {
                 SelectedCashier = null;
                 vUsername = string.Empty;
