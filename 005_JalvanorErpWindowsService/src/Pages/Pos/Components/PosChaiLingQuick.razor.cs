@@ -258,7 +258,7 @@ public class PosChaiLingQuick : ComponentBase
     /// </summary>
     private async Task OnSubmitClick()
     {
-        if (!CanSubmit) return;
+        if (!CanSubmit || Submitting || Submitted) return;
         // Already covered by CanSubmit. The explicit check gives the same-person case its own
         // message.
         if (vCheckerId == CurrentUser.UserCode)
