@@ -155,15 +155,15 @@ public class PosDosageHint : ComponentBase
     }
 
     /// <summary>
-    /// 参数快照。只有影响输出的参数（Visible、当前商品名）变化才重渲；
+    /// 参数快照。只有影响输出的参数（Visible、当前商品各展示字段）变化才重渲；
     /// OnClose 回调每次产生新引用，但不在比较里，不触发重渲。
     /// </summary>
     protected override bool ShouldRender()
     {
-        // Null goods and goods with an empty name give the same key.
-        var goodName = Goods?.GoodName ?? string.Empty;
-        // Only visibility and name are compared. Another item with the same name, or changed
-        // fields on the same item, keeps the previous output.
+        // Null goods give an empty key.
+        var goodName = Goods is null ? string.Empty : string.Join("\u001f", Goods.GoodName, Goods.EachDos, Goods.Spec, Goods.Factory, Goods.Aprvno, Goods.StorageCondition, Goods.EfccAtd, Goods.GoodType, Goods.DrugType);
+        // Visibility and every displayed field are compared, so another item with the same
+        // name, or changed fields on the same item, re-renders.
         var changed = SnapVisible != Visible || SnapGoodName != goodName;
         if (changed)
         {
