@@ -98,7 +98,7 @@ public class PosMemberCardPanel : ComponentBase
         string val = e.Value?.ToString() ?? string.Empty;
         await PayInputChanged.InvokeAsync(val);
         // 同步更新 PayAmount，避免父组件读取到旧值
-        decimal parsedAmount = decimal.TryParse(val, out var p) ? Math.Max(0, p) : 0;
+        decimal parsedAmount = decimal.TryParse(val, out var p) ? Math.Max(0, Math.Min(p, MemberBalance)) : 0;
         await PayAmountChanged.InvokeAsync(parsedAmount);
     }
 
