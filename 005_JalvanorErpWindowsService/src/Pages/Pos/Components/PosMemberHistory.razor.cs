@@ -45,6 +45,7 @@ public class PosMemberHistory : ComponentBase
     private string? ReorderingNo;  // 正在再购物的订单号
     private int RenderVersion;
     private int PrevRenderVersion = -1;
+    private int LoadVersion;
 
     // 样式隔离作用域
     private const string CssScope = "b-awlslpq2g7";
@@ -325,6 +326,8 @@ public class PosMemberHistory : ComponentBase
 
     private async Task LoadHistory()
     {
+        var loadId = ++LoadVersion;
+        var memberNo = MemberNo;
         Loading = true;
         Orders = null;
         // Orders is cleared and Loading set before the await, and the version bump makes this
@@ -335,21 +338,22 @@ public class PosMemberHistory : ComponentBase
         try
         {
             // DAL and tenant are copied to locals before Task.Run so the worker thread does not
-            // read component properties. MemberNo is still read inside the lambda.
+            // read component properties. MemberNo is copied before the load starts.
             var tradeHomeDal = TradeHomeDal;
             var tenantId = CurrentUser.TenantId;
             // The DAL call is synchronous, so it runs on the thread pool to keep the render thread
             // free. The last argument caps the result at 10 orders.
-            Orders = await Task.Run(() =>
-                tradeHomeDal.GetMemberOrderHistory(tenantId, MemberNo, 10));
+            var result = await Task.Run(() =>
+                tradeHomeDal.GetMemberOrderHistory(tenantId, memberNo, 10));
+            if (loadId == LoadVersion) Orders = result;
         }
         catch
         {
-            Orders = new();
+            if (loadId == LoadVersion) Orders = new();
         }
         finally
         {
-            Loading = false;
+            if (loadId == LoadVersion) Loading = false;
             RenderVersion++;
             StateHasChanged();
         }
