@@ -36,6 +36,7 @@ public class PosMemberSearch : ComponentBase
     private string LastSearchedKeyword = string.Empty;
     private ElementReference InputRef;
     private Timer? Debounce;
+    private int SearchVersion;
 
     // 快照变量：ShouldRender 中比较，未变化则跳过 diff
     private string SnapKeyword = string.Empty;
@@ -346,6 +347,7 @@ public class PosMemberSearch : ComponentBase
     private async Task ExecuteSearch()
     {
         var kw = vKeyword.Trim();
+        var version = ++SearchVersion;
         // This is recorded before the empty check, so an empty keyword also counts as searched.
         // Enter compares against this value to decide whether a fresh search is needed.
         LastSearchedKeyword = kw;
@@ -367,21 +369,26 @@ public class PosMemberSearch : ComponentBase
         {
             // The data call runs on a worker thread so the renderer is not blocked. Await resumes
             // on the component's context, so the state changes after it are safe to make here.
-            Results = await Task.Run(() =>
+            var found = await Task.Run(() =>
                 MemberDal.PosQuickSearchMember(kw));
+            if (version != SearchVersion)
+                return;
+            Results = found;
             // Only a successful search resets the highlight. On failure the old index stays, which
             // is why Enter checks it against the count before indexing.
             HighlightIndex = 0;
         }
         catch
         {
-            // Any failure is shown as "no match". The finally block always clears Searching, so
-            // the spinner cannot get stuck.
-            Results = new List<MemberDto>();
+            // Any failure is shown as "no match". The finally block clears Searching for the
+            // latest search, so the spinner cannot get stuck.
+            if (version == SearchVersion)
+                Results = new List<MemberDto>();
         }
         finally
         {
-            Searching = false;
+            if (version == SearchVersion)
+                Searching = false;
             StateHasChanged();
         }
     }
@@ -414,7 +421,7 @@ public class PosMemberSearch : ComponentBase
                 // Typing and pressing Enter before the 200 ms debounce fires would otherwise
                 // select from stale results. The pending timer is cancelled and the search runs
                 // inline, so the selection below uses results for the current text.
-                if (!string.IsNullOrWhiteSpace(kw) && kw != LastSearchedKeyword)
+                if (!string.IsNullOrWhiteSpace(kw) && (kw != LastSearchedKeyword || Searching))
                 {
                     Debounce?.Dispose();
                     Debounce = null;
