@@ -23,6 +23,7 @@ public class PosMiniDashboard : ComponentBase, IDisposable
     private PosTodayStatsDto Stats = new();
     private System.Threading.Timer? RefreshTimer;
     private bool Expanded = false;
+    private bool Disposed;
     /// <summary>
     /// Bumped once per successful load; ShouldRender compares it with SnapStatsVersion to decide
     /// whether a re-render is needed.
@@ -162,6 +163,7 @@ public class PosMiniDashboard : ComponentBase, IDisposable
     protected override async Task OnInitializedAsync()
     {
         await LoadStats();
+        if (Disposed) return;
 
         // 默认 POS 变更 → 重新加载统计
         PosTerminal.Changed += OnPosTerminalChanged;
@@ -439,6 +441,7 @@ public class PosMiniDashboard : ComponentBase, IDisposable
     /// </summary>
     public void Dispose()
     {
+        Disposed = true;
         PosTerminal.Changed -= OnPosTerminalChanged;
         RefreshTimer?.Dispose();
     }
