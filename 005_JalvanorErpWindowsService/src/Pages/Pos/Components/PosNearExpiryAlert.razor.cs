@@ -49,6 +49,7 @@ public class PosNearExpiryAlert : ComponentBase
     private bool _snapVisible;
     private string _snapGoodName = string.Empty;
     private string _snapBatchNo = string.Empty;
+    private DateTime _snapUsefulDate;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -160,20 +161,22 @@ public class PosNearExpiryAlert : ComponentBase
         : $"{DaysLeft} 天";
 
     /// <summary>
-    /// UsefulDate is absent from the comparison, so a new date for the same name and batch will not
-    /// redraw. The clock is also absent, so the day count only advances when another watched value
+    /// UsefulDate is part of the comparison, so a new date for the same name and batch redraws.
+    /// The clock is absent, so the day count only advances when another watched value
     /// changes.
     /// </summary>
     protected override bool ShouldRender()
     {
         var changed = _snapVisible != Visible
             || _snapGoodName != GoodName
-            || _snapBatchNo != BatchNo;
+            || _snapBatchNo != BatchNo
+            || _snapUsefulDate != UsefulDate;
         if (changed)
         {
             _snapVisible = Visible;
             _snapGoodName = GoodName;
             _snapBatchNo = BatchNo;
+            _snapUsefulDate = UsefulDate;
         }
         return changed;
     }
