@@ -357,9 +357,10 @@ public class PosNotificationBell : ComponentBase
     private bool PrevShowPanel;
     private bool PrevRetrying;
     private bool PrevCountsLoaded;
+    private (int, int, int, int) PrevCounts = (-1, -1, -1, -1);
 
     /// <summary>
-    /// Only the total, panel state, retry state and load flag trigger a re-render. RetryMessage and
+    /// Only the total, the per-category counts, panel state, retry state and load flag trigger a re-render. RetryMessage and
     /// RetrySuccess are not compared. Their changes show up because Retrying flips alongside them
     /// in OnRetryTraceClick, and ClosePanel and OnActionClick clear the message while ShowPanel
     /// changes.
@@ -369,7 +370,8 @@ public class PosNotificationBell : ComponentBase
         if (TotalCount != PrevTotal
             || ShowPanel != PrevShowPanel
             || Retrying != PrevRetrying
-            || CountsLoaded != PrevCountsLoaded)
+            || CountsLoaded != PrevCountsLoaded
+            || (TraceFailedCount, TracePendingCount, LowStockCount, NearExpiryCount) != PrevCounts)
         {
             return true;
         }
@@ -386,5 +388,6 @@ public class PosNotificationBell : ComponentBase
         PrevShowPanel = ShowPanel;
         PrevRetrying = Retrying;
         PrevCountsLoaded = CountsLoaded;
+        PrevCounts = (TraceFailedCount, TracePendingCount, LowStockCount, NearExpiryCount);
     }
 }
