@@ -24,8 +24,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
         private async Task OnOverlayClick() => await OnClose.InvokeAsync();
 
         /// <summary>
-        /// Unknown codes are shown as the raw code, and null or empty shows "—". Both 390100 and
-        /// 390200 show the same name, so those two funds can't be told apart in the table.
+        /// Unknown codes are shown as the raw code, and null or empty shows "—". 390100 and
+        /// 390200 show distinct names, so those two funds can be told apart in the table.
         /// </summary>
         private static string MapFundPayType(string? code) => code switch
         {
@@ -36,7 +36,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
             "340100" => "离休人员医疗保障基金",
             "350100" => "一至六级残疾军人医疗补助基金",
             "390100" => "城乡居民基本医疗保险基金",
-            "390200" => "城乡居民基本医疗保险基金",
+            "390200" => "城乡居民大病医疗保险基金",
             "610100" => "医疗救助基金",
             _ => string.IsNullOrEmpty(code) ? "—" : code
         };
