@@ -866,7 +866,7 @@ public class PosPointsExchange : ComponentBase
     {
         // Checked again here because the password modal can confirm after the member or the count
         // has changed since the submit click.
-        if (!CanSubmit) return;
+        if (!CanSubmit || Submitting || Submitted) return;
         if (CurrentMember == null || SelectedPlan == null) return;
 
         ErrorMessage = string.Empty;
