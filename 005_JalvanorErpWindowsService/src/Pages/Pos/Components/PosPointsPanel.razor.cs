@@ -228,7 +228,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
         /// </summary>
         private async Task OnConfirmExchangeClick()
         {
-            if (!CanExchange || Member is null || SelectedPlan is null) return;
+            if (Submitting || !CanExchange || Member is null || SelectedPlan is null) return;
 
             if (RequiresMemberPassword(Member))
             {
@@ -247,7 +247,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
         /// </summary>
         private async Task DoExchangeAsync()
         {
-            if (!CanExchange || Member is null || SelectedPlan is null) return;
+            if (Submitting || !CanExchange || Member is null || SelectedPlan is null) return;
 
             LocalError = string.Empty;
             Submitting = true;
