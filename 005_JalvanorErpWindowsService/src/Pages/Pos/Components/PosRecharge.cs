@@ -416,10 +416,9 @@ using Jalvanor.Erp.Windows.Service.Quartz;
                     __builder.AddAttribute(115, "b-d2hvp5auh3");
                     __builder.AddMarkupContent(116, "¥");
                     // Preview of the balance after this top-up, computed as current balance plus
-                    // charge plus gift. Because Member.Balance has already been raised after
-                    // success, this row would count the credit twice. It is only hidden because
-                    // the success state replaces it.
-                    __builder.AddContent(117, (Member.Balance + ChargeAmount + GiftAmount).ToString("N2"));
+                    // charge plus gift. After success Member.Balance has already been raised,
+                    // so it is shown as is and the credit is not counted twice.
+                    __builder.AddContent(117, (RechargeSuccess ? Member.Balance : Member.Balance + ChargeAmount + GiftAmount).ToString("N2"));
                     __builder.CloseElement();
                     __builder.CloseElement();
                     __builder.CloseElement();
