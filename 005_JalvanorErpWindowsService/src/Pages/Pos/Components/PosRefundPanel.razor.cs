@@ -161,6 +161,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
 
         private async Task OnConfirmReturn()
         {
+            if (Returning) return;
             // The pending row is copied to a local first, because later steps clear the field.
             var r = PendingReturnRow;
             if (r is null || string.IsNullOrWhiteSpace(r.SaleNo))
@@ -306,6 +307,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
 
         private async Task OnConfirmReversal()
         {
+            if (Reversing) return;
             // This flag disables both reversal buttons until the call finishes.
             Reversing = true;
             await InvokeAsync(StateHasChanged);
