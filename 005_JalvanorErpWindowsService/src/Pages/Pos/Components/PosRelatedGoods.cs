@@ -28,6 +28,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
 
         private int _snapItemCount;
 
+        private List<GoodsBaseinfoEntity>? _snapItems;
+
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             if (Visible && Items.Count > 0)
@@ -71,14 +73,15 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
 
         protected override bool ShouldRender()
         {
-            // Renders only when visibility or the number of items changes, so edits that keep the
-            // count the same stay off screen until one of these changes; the snapshot is updated
-            // only when a render is let through.
-            var shouldRender = _snapVisible != Visible || _snapItemCount != Items.Count;
+            // Renders only when visibility, the item list or the number of items changes, so edits
+            // to the same list that keep the count the same stay off screen until one of these
+            // changes; the snapshot is updated only when a render is let through.
+            var shouldRender = _snapVisible != Visible || _snapItemCount != Items.Count || !ReferenceEquals(_snapItems, Items);
             if (shouldRender)
             {
                 _snapVisible = Visible;
                 _snapItemCount = Items.Count;
+                _snapItems = Items;
             }
             return shouldRender;
         }
