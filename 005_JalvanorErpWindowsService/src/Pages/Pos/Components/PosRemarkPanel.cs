@@ -33,9 +33,9 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
             // A value the browser will not fill from saved entries, so no suggestion list opens
             // over the till screen.
             builder.AddAttribute(9, "autocomplete", "new-password");
-            builder.AddAttribute(10, "value", BindConverter.FormatValue(CustomText));
-            // Each keystroke updates only the local CustomText; the parent hears of it in OnBlur.
-            builder.AddAttribute(11, "oninput", EventCallback.Factory.CreateBinder(this, value => CustomText = value, CustomText));
+            builder.AddAttribute(10, "value", BindConverter.FormatValue(_text));
+            // Each keystroke updates only the local copy of the text; the parent hears of it in OnBlur.
+            builder.AddAttribute(11, "oninput", EventCallback.Factory.CreateBinder(this, value => _text = value, _text));
             // Tells the renderer that this input's value is set by the binder, so typed text is
             // not overwritten during diffing.
             builder.SetUpdatesAttributeName("value");
@@ -70,11 +70,24 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
         /// </summary>
         private async Task OnBlur()
         {
-            await OnCustomTextChanged.InvokeAsync(CustomText);
+            await OnCustomTextChanged.InvokeAsync(_text);
             await OnInputBlur.InvokeAsync();
         }
 
         private string _prevText = string.Empty;
+
+        private string _text = string.Empty;
+
+        private string _lastParamText = string.Empty;
+
+        protected override void OnParametersSet()
+        {
+            if (CustomText != _lastParamText)
+            {
+                _text = CustomText;
+                _lastParamText = CustomText;
+            }
+        }
 
         /// <summary>
         /// Renders only when the text differs from what was last rendered; changes to the other
@@ -82,7 +95,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
         /// </summary>
         protected override bool ShouldRender()
         {
-            if (CustomText != _prevText)
+            if (_text != _prevText)
             {
                 return true;
             }
@@ -92,7 +105,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
         protected override void OnAfterRender(bool firstRender)
         {
             // Records what was just rendered, for the comparison in ShouldRender.
-            _prevText = CustomText;
+            _prevText = _text;
         }
     }
 }
