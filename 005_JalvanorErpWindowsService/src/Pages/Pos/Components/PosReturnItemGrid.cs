@@ -242,16 +242,18 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
 
         private int _prevCount;
         private int _prevTotalReturnQty;
+        private List<ReturnItemViewModel> _prevItems = new();
 
         /// <summary>
-        /// Redraws only when the row count or total return quantity changes, so changes that keep
+        /// Redraws only when the rows themselves, the row count or total return quantity change, so changes that keep
         /// the total the same, such as one row going up while another goes down, do not redraw.
         /// </summary>
         protected override bool ShouldRender()
         {
             var currentTotal = Items.Sum(r => r.ReturnQty);
-            if (Items.Count != _prevCount || currentTotal != _prevTotalReturnQty)
+            if (Items.Count != _prevCount || currentTotal != _prevTotalReturnQty || !Items.SequenceEqual(_prevItems))
             {
+                _prevItems = Items.ToList();
                 _prevCount = Items.Count;
                 _prevTotalReturnQty = currentTotal;
                 return true;
