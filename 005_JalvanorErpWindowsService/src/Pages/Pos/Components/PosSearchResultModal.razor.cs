@@ -524,9 +524,11 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
             if (IsExternalPaging)
             {
                 // 外部分页模式：以父组件传入的 PageIndex 为页码来源
-                if (PrevPageIndex != PageIndex)
+                int extHash = Items == null ? 0 : Items.Count.GetHashCode() ^ (Items.Count > 0 ? Items[0].BatchId.GetHashCode() : 0);
+                if (PrevPageIndex != PageIndex || extHash != PrevItemsHash)
                 {
                     PrevPageIndex = PageIndex;
+                    PrevItemsHash = extHash;
                     CurrentPage = PageIndex <= 0 ? 1 : PageIndex;
                     HighlightIndex = 0;
                 }
