@@ -27,6 +27,10 @@ public class PosTransactionTimeline : ComponentBase, IDisposable
 
     private List<TimelineStep> Steps = new();
 
+    private int? _itemsAt;
+    private int? _checkoutAt;
+    private int? _paymentAt;
+
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenElement(0, "div");
@@ -95,8 +99,8 @@ public class PosTransactionTimeline : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Steps are rebuilt only when parameters are set. The "+Ns" labels all copy ElapsedSeconds at
-    /// that moment and do not advance with each timer tick.
+    /// Steps are rebuilt only when parameters are set. Each "+Ns" label keeps ElapsedSeconds from
+    /// when its step first appeared and does not advance with each timer tick.
     /// </summary>
     private void BuildSteps()
     {
@@ -107,36 +111,42 @@ public class PosTransactionTimeline : ComponentBase, IDisposable
 
         if (ItemCount > 0)
         {
+            _itemsAt ??= ElapsedSeconds;
             Steps.Add(new TimelineStep
             {
                 Label = $"已添加 {ItemCount} 件商品",
-                TimeLabel = $"+{ElapsedSeconds}s",
+                TimeLabel = $"+{_itemsAt}s",
                 IsDone = IsCheckoutPhase || IsPaymentDone,
                 IsActive = !IsCheckoutPhase && !IsPaymentDone
             });
         }
+        else _itemsAt = null;
 
         if (IsCheckoutPhase || IsPaymentDone)
         {
+            _checkoutAt ??= ElapsedSeconds;
             Steps.Add(new TimelineStep
             {
                 Label = "进入结算",
-                TimeLabel = $"+{ElapsedSeconds}s",
+                TimeLabel = $"+{_checkoutAt}s",
                 IsDone = IsPaymentDone,
                 IsActive = IsCheckoutPhase && !IsPaymentDone
             });
         }
+        else _checkoutAt = null;
 
         if (IsPaymentDone)
         {
+            _paymentAt ??= ElapsedSeconds;
             Steps.Add(new TimelineStep
             {
                 Label = "支付完成",
-                TimeLabel = $"+{ElapsedSeconds}s",
+                TimeLabel = $"+{_paymentAt}s",
                 IsDone = true,
                 IsActive = false
             });
         }
+        else _paymentAt = null;
     }
 
     /// <summary>
