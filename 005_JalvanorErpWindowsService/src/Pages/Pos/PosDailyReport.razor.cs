@@ -84,11 +84,17 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos
         private string LoadErrorMessage = string.Empty;
 
         /// <summary>
+        /// Incremented by each LoadReport call; only the most recent call applies its results.
+        /// </summary>
+        private int LoadVersion = 0;
+
+        /// <summary>
         /// Loads the selected day's full report and the previous day's summary, then rebuilds the
-        /// insights. Every outcome ends with Loading false and a forced render.
+        /// insights. Every outcome of the latest call ends with Loading false and a forced render.
         /// </summary>
         private async Task LoadReport()
         {
+            var version = ++LoadVersion;
             Loading = true;
             LoadError = false;
             LoadErrorMessage = string.Empty;
@@ -108,12 +114,14 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos
                 // chips and the average-ticket insight.
                 var prevTask = Task.Run(() => TradeHomeDal.GetPosDailyReportSummary(prevDate, vReportPosCode ?? string.Empty));
                 await Task.WhenAll(reportTask, prevTask);
+                if (version != LoadVersion) return;
                 Report = reportTask.Result;
                 PrevReport = prevTask.Result;
                 GenerateInsights();
             }
             catch (Exception ex)
             {
+                if (version != LoadVersion) return;
                 // On failure both reports and the insights are cleared, so nothing from an earlier
                 // date lingers beside the error panel.
                 Report = null;
@@ -126,8 +134,11 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos
             }
             finally
             {
-                Loading = false;
-                StateHasChanged();
+                if (version == LoadVersion)
+                {
+                    Loading = false;
+                    StateHasChanged();
+                }
             }
         }
 
