@@ -286,6 +286,7 @@ public class PosLock : ComponentBase, IDisposable
         builder.AddAttribute(49, "value", PinInput);
         builder.AddAttribute(50, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, OnPasswordInput));
         builder.AddAttribute(51, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, OnKeyDown));
+        builder.AddEventStopPropagationAttribute(71, "onkeydown", true);
         builder.AddAttribute(52, "autocomplete", "current-password");
         builder.AddAttribute(53, "aria-label", "登录密码");
         builder.AddAttribute(54, CssScope);
