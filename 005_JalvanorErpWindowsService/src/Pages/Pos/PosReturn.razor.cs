@@ -761,6 +761,10 @@ public partial class PosReturn : ComponentBase, IDisposable
                     _ = AutoPrintReturnReceipt();
                 }
             }
+            else
+            {
+                ReturnError = "退货失败，请稍后重试";
+            }
         }
         catch (Exception ex)
         {
