@@ -444,7 +444,9 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
                 // Mapster copies the goods fields onto the line after the order number, supplier
                 // and goods code are set, so fields with matching names may be overwritten; the
                 // unit, quantities, batch, dates and price are set afterwards so they win.
+                var lineId = detail.Id;
                 item.MatchedGoods.Adapt(detail);
+                detail.Id = lineId;
 
                 detail.TradingUnit = item.MatchedGoods.Unit ?? string.Empty;
 
@@ -510,7 +512,9 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
                 detail.SupplierId = mainModel.SupplierId;
                 detail.GoodCode = item.GoodCode;
 
+                var lineId = detail.Id;
                 item.MatchedGoods.Adapt(detail);
+                detail.Id = lineId;
 
                 detail.TradingUnit = item.MatchedGoods.Unit ?? string.Empty;
 
