@@ -123,8 +123,8 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
             List<TraceUploadQueueEntity>? pendingRows = null;
             try
             {
-                // At most 2000 rows are read per run, so a bill whose rows straddle the cut can be
-                // uploaded with only part of its codes.
+                // At most 2000 rows are read per run; each bill found is then reloaded in full
+                // before upload.
                 pendingRows = dal.GetPendingEntities(tenantId, startTimeFilter, 2000);
             }
             catch (Exception ex)
@@ -147,7 +147,9 @@ namespace Jalvanor.Erp.Windows.Service.Services.AliHealth
 
                     // On this path the type switches are applied, and a bill whose order type is
                     // not switched on is counted as skipped while its rows stay pending.
-                    await DoUploadBillAsync(dal, api, tenantId, bill.Key, bill.ToList(), enabledTypes, enforceTypeGate: true, result);
+                    var billRows = dal.GetBillEntities(bill.Key, tenantId);
+                    if (billRows == null || billRows.Count == 0) billRows = bill.ToList();
+                    await DoUploadBillAsync(dal, api, tenantId, bill.Key, billRows, enabledTypes, enforceTypeGate: true, result);
                 }
             }
 
