@@ -165,6 +165,9 @@ namespace Jalvanor.Erp.Windows.Service.Services.DataPort
                 case string s:
                     cell.Value = s;
                     break;
+                case int ei when meta.IsEnum && meta.EnumValues != null:
+                    cell.Value = FormatValue(ei, meta);
+                    break;
                 case int i:
                     cell.Value = i;
                     break;
