@@ -1,5 +1,6 @@
 using System.Data;
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 using FreeSql;
 using FreeSql.Aop;
 using Jalvanor.Erp.Models.Common.DataPort;
@@ -386,8 +387,8 @@ public class DataSourceDbReader
     };
 
     /// <summary>
-    /// Checks only the first word and a list of ';KEYWORD' sequences. A space after the semicolon,
-    /// as in "; DELETE", does not match a banned sequence.
+    /// Checks only the first word and a list of ';KEYWORD' sequences. Whitespace after the semicolon
+    /// is ignored, so "; DELETE" also matches a banned sequence.
     /// </summary>
     private static void ValidateSelectOnly(string sql)
     {
@@ -403,7 +404,7 @@ public class DataSourceDbReader
             throw new InvalidOperationException("只允许 SELECT / WITH / SHOW 查询，检测到首词: " + firstWord);
 
         // 二次防御: 拒绝全局出现语句分隔后写操作关键字
-        var upper = stripped.ToUpperInvariant();
+        var upper = Regex.Replace(stripped.ToUpperInvariant(), @";\s+", ";");
         // ";INTO " needs the trailing space to match; the other entries match as bare prefixes.
         var bannedSeqs = new[] { ";INSERT", ";UPDATE", ";DELETE", ";DROP", ";ALTER", ";CREATE",
                                  ";TRUNCATE", ";EXEC", ";EXECUTE", ";GRANT", ";REVOKE",
