@@ -144,12 +144,12 @@ public class ImageRecognitionService : IDisposable
         if (vector is null || vector.Length != 512) return;
 
         var entry = new FeatureEntry(entity.Id, entity.GoodCode, entity.GoodName, vector);
-        // The update delegate adds to the shared List without a lock, so concurrent adds for the
-        // same goods code, or a Recognize reading that list, are not guarded.
+        // The update delegate builds a new List instead of changing the shared one, so concurrent
+        // adds for the same goods code retry safely and a Recognize reading the old list is undisturbed.
         FeatureIndex.AddOrUpdate(
             entity.GoodCode,
             _ => new List<FeatureEntry> { entry },
-            (_, list) => { list.Add(entry); return list; });
+            (_, list) => new List<FeatureEntry>(list) { entry });
     }
 
     /// <summary>从索引移除某商品的特征</summary>
