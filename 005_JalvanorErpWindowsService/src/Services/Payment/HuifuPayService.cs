@@ -265,9 +265,9 @@ public class HuifuPayService
             result.Message = "汇付无此交易记录，请重新扫码收款";
         }
 
-        // A query is persisted only when a local row exists, and that row's stamp becomes the
-        // latest query time.
-        if (transaction != null)
+        // A query is persisted only when a local row exists and the gateway answered, and that
+        // row's stamp becomes the latest query time.
+        if (transaction != null && response.Ok)
         {
             transaction.LastQueryTime = DateTime.Now;
             await ApplyResultAsync(transaction, result).ConfigureAwait(false);
