@@ -547,7 +547,7 @@ namespace Jalvanor.Erp.Windows.Service.Services
         public void ToggleSplitUnit(SaleListDto item, MemberDto? member, PosSaleSessionService session)
         {
             var useSplit = !item.IsChaiLing;
-            var newBasePrice = useSplit ? item.ChaiLingSalePrice : item.SalePrice;
+            var newBasePrice = useSplit ? item.ChaiLingSalePrice : (GoodsDal.GetByGoodCode(item.GoodCode)?.SalePrice ?? item.SalePrice);
             // Same cost fallback as BuildSaleDetail. Missing values count as 0, and a missing
             // split rate counts as 1.
             var newCost = useSplit ? (item.LastChaiLingBuyinPrice > 0 ? item.LastChaiLingBuyinPrice.Value : (item.LastBuyinPrice ?? 0) / Math.Max(1, item.ChaiLingRate ?? 1)) : (item.LastBuyinPrice ?? 0);
