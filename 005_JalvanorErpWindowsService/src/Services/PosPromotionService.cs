@@ -71,6 +71,10 @@ namespace Jalvanor.Erp.Windows.Service.Services
 
                 decimal retailPrice =
                     detail.SalePrice > 0 ? detail.SalePrice : detail.Price;
+                if (detail.SalePrice <= 0)
+                {
+                    detail.SalePrice = retailPrice;
+                }
                 decimal basePrice = CalcMemberBasePrice(
                     detail,
                     member,
@@ -222,6 +226,8 @@ namespace Jalvanor.Erp.Windows.Service.Services
             detail.PromotionId = string.Empty;
             detail.PromotionDiscount = 0;
             detail.PromotionDiscountAmt = 0;
+            detail.OrderDiscountRate = 100;
+            detail.OrderDiscountAmt = 0;
             detail.PromotionTagText = string.Empty;
             detail.PromotionTagType = string.Empty;
             detail.ComboPromotionId = string.Empty;
@@ -749,6 +755,8 @@ namespace Jalvanor.Erp.Windows.Service.Services
                     g => g.Key,
                     g => g.First(),
                     StringComparer.OrdinalIgnoreCase);
+            Dictionary<GiftBatchInfoDto, int> batchUsed =
+                new Dictionary<GiftBatchInfoDto, int>(ReferenceEqualityComparer.Instance);
 
             foreach (PromotionGiftComboDto combo in combos)
             {
@@ -791,7 +799,8 @@ namespace Jalvanor.Erp.Windows.Service.Services
                         break;
                     }
 
-                    int stock = Math.Max(0, batch.BatchStockQuantity);
+                    batchUsed.TryGetValue(batch, out int used);
+                    int stock = Math.Max(0, batch.BatchStockQuantity - used);
                     if (stock <= 0)
                     {
                         continue;
@@ -810,6 +819,7 @@ namespace Jalvanor.Erp.Windows.Service.Services
                         takeQty,
                         scopeParam,
                         orderNo));
+                    batchUsed[batch] = used + takeQty;
                     realized += takeQty;
                     remainQty -= takeQty;
                 }
