@@ -388,6 +388,7 @@ public class PosSaleSessionService
     private DateTime ShiftStartTime = DateTime.Now;
 
     public List<HangOrderSnapshot> HangOrders { get; private set; } = [];
+    private readonly Dictionary<HangOrderSnapshot, (List<PaymentTender> Tenders, decimal Cash)> hangTenders = new();
 
     public void ResetShiftStats()
     {
@@ -426,7 +427,9 @@ public class PosSaleSessionService
             Member = Member,
             HangTime = DateTime.Now
         };
+        hangTenders[snapshot] = ([.. ConfirmedTenders], CashReceived);
         HangOrders.Add(snapshot);
+        ResetTenders();
         await NewTransactionAsync();
     }
 
@@ -438,6 +441,15 @@ public class PosSaleSessionService
         // hang list.
         Details = order.Details;
         Member = order.Member;
+        if (hangTenders.Remove(order, out var saved))
+        {
+            ConfirmedTenders = saved.Tenders;
+            CashReceived = saved.Cash;
+        }
+        else
+        {
+            ResetTenders();
+        }
         IsCompleted = false;
         IsPersisted = false;
         HangOrders.Remove(order);
@@ -586,7 +598,7 @@ public class PosSaleSessionService
             // scan tender total.
             Main.PayType = ResolveTenderPayType(RemainingPayable > 0m ? PayType.扫码支付 : null);
             Main.CashPayAmt = ConfirmedTenders.Where(t => t.PayType == PayType.现金支付).Sum(t => t.Amount);
-            Main.ElecPayAmt = ConfirmedTenders.Where(t => t.PayType == PayType.扫码支付).Sum(t => t.Amount) + RemainingPayable;
+            Main.ElecPayAmt = ConfirmedTenders.Where(t => t.PayType is PayType.扫码支付 or PayType.会员卡支付).Sum(t => t.Amount) + RemainingPayable;
             Main.YbPayAmt = ConfirmedTenders.Where(t => t.PayType == PayType.银联支付).Sum(t => t.Amount);
             Main.MemberCardPayAmt = ConfirmedTenders.Where(t => t.PayType == PayType.会员余额支付).Sum(t => t.Amount);
             Main.ChangeAmt = 0m;
