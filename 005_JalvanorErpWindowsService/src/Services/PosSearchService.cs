@@ -66,7 +66,7 @@ public class PosSearchService : IDisposable
         if (!ShowDropdown || Results.Count == 0) return null;
         // Math.Min caps an index that is past the end of a shorter list, so it returns the last
         // row instead of throwing.
-        return Results[Math.Min(HighlightIndex, Results.Count - 1)];
+        return Results[Math.Max(0, Math.Min(HighlightIndex, Results.Count - 1))];
     }
 
     /// <summary>
