@@ -43,7 +43,11 @@ public class PosSettingsStore
 
     /// <summary>获取当前设置（缓存优先）</summary>
     public PosTerminalSettings Get(string? posId)
-        => Cache.GetOrAdd(NormalizePos(posId), LoadFromDb);
+    {
+        // DB 不可用时返回默认值但不写入缓存，下次再从 DB 读取
+        try { return Cache.GetOrAdd(NormalizePos(posId), LoadFromDb); }
+        catch { return new PosTerminalSettings(); }
+    }
 
     /// <summary>
     /// 更新设置：修改字段 → 写 DB → 更新缓存 → 通知全部订阅者。
@@ -59,8 +63,8 @@ public class PosSettingsStore
         var clone = JsonSerializer.Deserialize<PosTerminalSettings>(
             JsonSerializer.Serialize(current, JsonOpts)) ?? new PosTerminalSettings();
         modifier(clone);
-        // Saving swallows DB errors, so the cache and subscribers update even when persistence
-        // failed.
+        // Saving rethrows DB errors, so the cache and subscribers update only when persistence
+        // succeeded.
         SaveToDb(key, clone);
         Cache[key] = clone;
         NotifyChanged(key);
@@ -124,7 +128,7 @@ public class PosSettingsStore
                 return JsonSerializer.Deserialize<PosTerminalSettings>(json) ?? new PosTerminalSettings();
             }
         }
-        catch { /* DB 不可用时用默认值 */ }
+        catch (JsonException) { /* 数据无法解析时用默认值 */ }
         return new PosTerminalSettings();
     }
 
@@ -139,7 +143,7 @@ public class PosSettingsStore
                 dal.SavePosSettingValue(SettingCode, posId, SettingName, json);
             });
         }
-        catch { }
+        catch { throw; }
     }
 
     /// <summary>创建独立 DI scope 执行数据库操作，避免 scoped DAL 冲突</summary>
