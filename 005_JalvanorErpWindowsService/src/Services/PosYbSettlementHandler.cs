@@ -1419,7 +1419,8 @@ namespace Jalvanor.Erp.Windows.Service.Services
                 var timeoutMsg = string.IsNullOrEmpty(ex.Message)
                     ? GetStepLabel(CurrentStep) + "超时，请检查医保中心网络连接"
                     : ex.Message;
-                SetError(CurrentStep, timeoutMsg, "network");
+                SetError(CurrentStep, timeoutMsg + "\r\n注意：本次结算医保中心可能已记账，请勿直接重试结算；"
+                                       + "如需作废请到「退费 → 医保冲正」用待冲正记录人工冲正。", "network");
                 PreviewReady = true;
                 return;
             }
@@ -1444,6 +1445,7 @@ namespace Jalvanor.Erp.Windows.Service.Services
 
             var p = Para;
             p.Input.infno = "1901";
+            p.Output.Error = string.Empty;
             string signNo = string.Empty;
             // Login returns the sign number directly. It is assigned inside the lambda because ref
             // parameters and locals written by the SDK cannot be awaited across.
@@ -1669,6 +1671,7 @@ namespace Jalvanor.Erp.Windows.Service.Services
 
             PopulateSaleListFromDetails();
 
+            Para.Output.Error = string.Empty;
             var calcParams = Para;
             await RunSiCallWithTimeoutAsync(() => Si.CalcSaleDrugAmountY(ref calcParams), SdkCallTimeoutSeconds, "预结算");
             Para = calcParams;
