@@ -17,7 +17,8 @@ namespace Jalvanor.Erp.Windows.Service.Services.Saas
         {
             string? cookieToken = null;
             try { cookieToken = invocationContext.Context.GetHttpContext()?.Request.Cookies["ralnelia_merchant"]; } catch { }
-            var merchant = Resolution.Resolve(invocationContext.Context.User, cookieToken, out _);
+            var merchant = Resolution.Resolve(invocationContext.Context.User, cookieToken, out var signOutRequired);
+            if (signOutRequired) throw new HubException("Session is no longer valid.");
             // With no merchant the call runs against the default database.
             if (merchant == null) return await next(invocationContext);
             Resolution.EnsureUpgradedForCurrentBuild(merchant);
