@@ -91,6 +91,7 @@ internal static class SaasProvisioningHelpers
 
         progress?.Invoke($"克隆表结构 0/{tableNames.Count}");
         int done = 0;
+        int failed = 0;
         using (MerchantDbRouter.EnterScope(dbName))
         {
             var slave = OrmDb.Instance.Fsql;
@@ -109,9 +110,10 @@ internal static class SaasProvisioningHelpers
                 }
                 catch (Exception ex)
                 {
-                    // A single failed table does not stop provisioning. The caller cannot see
-                    // which tables were skipped, except through this log.
+                    // A single failed table does not stop the loop. The remaining tables are still
+                    // tried, and the caller gets an exception once the loop ends.
                     Log.Warning(ex, "[SaaS] 克隆表结构失败(继续): {Table} → {Db}", t, dbName);
+                    failed++;
                 }
 
                 done++;
@@ -121,6 +123,8 @@ internal static class SaasProvisioningHelpers
             }
         }
         Log.Information("[SaaS] 表结构克隆完成 {Done}/{Total} → {Db}", done, tableNames.Count, dbName);
+        if (failed > 0)
+            throw new InvalidOperationException($"Schema clone failed for {failed} of {tableNames.Count} tables in {dbName}.");
     }
 
     private static string ReplaceFirstIgnoreCase(string input, string find, string replacement)
