@@ -78,7 +78,7 @@ namespace Jalvanor.Erp.Windows.Service.Services.Tabs
             // Unknown or pinned keys are a no-op and return null, meaning no redirect.
             if (!Tabs.TryGetValue(key, out var tab) || tab.IsPinned) return null;
             bool wasActive = string.Equals(ActiveKey, key, StringComparison.OrdinalIgnoreCase);
-            int idx = Order.IndexOf(key);
+            int idx = Order.IndexOf(tab.Key);
             Tabs.Remove(key); if (idx >= 0) Order.RemoveAt(idx);
             if (!wasActive) { OnChanged?.Invoke(); return null; }
             string redirect;
