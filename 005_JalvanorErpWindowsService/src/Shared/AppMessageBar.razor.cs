@@ -132,7 +132,7 @@ public class AppMessageBar : ComponentBase, IDisposable, IAsyncDisposable
                     // is disposed, so it returns early once Disposed is set.
                     if (Disposed) return;
                     AppMsgService.Dismiss(id);
-                    CleanupTimer(id);
+                    _ = InvokeAsync(() => CleanupTimer(id));
                 }, null, msg.AutoDismissSeconds * 1000, Timeout.Infinite);
                 Timers[id] = timer;
             }
