@@ -391,11 +391,11 @@ public class BalanceAdjustDrawer : ComponentBase
                 AfterAmt = PreAmt + InputAmount;
                 break;
             case 1: // 减少
-                TotalAmt = -InputAmount;
-                // In decrease mode the preview balance is clamped at zero, but TotalAmt keeps the
-                // full negative input, so with a balance of 30 and an input of 50 the record gets
-                // PreAmt 30, TotalAmt -50, AfterAmt 0 and the three no longer add up.
+                // In decrease mode the preview balance is clamped at zero, and TotalAmt follows the
+                // clamped balance, so with a balance of 30 and an input of 50 the record gets
+                // PreAmt 30, TotalAmt -30, AfterAmt 0.
                 AfterAmt = Math.Max(0, PreAmt - InputAmount);
+                TotalAmt = AfterAmt - PreAmt;
                 break;
             case 2: // 指定金额
                 AfterAmt = InputAmount;
