@@ -526,7 +526,7 @@ public class DocumentTemplateDrawer : ComponentBase
                         Key = def.Key,
                         Label = def.Label,
                         Show = saved?.Show ?? def.DefaultShow,
-                        Width = saved != null && saved.Width > 0 ? saved.Width : def.DefaultWidth
+                        Width = saved != null && saved.Width >= 0 ? saved.Width : def.DefaultWidth
                     };
                 })
                 .ToList();
