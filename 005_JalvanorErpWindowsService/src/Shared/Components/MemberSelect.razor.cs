@@ -47,6 +47,7 @@ public class MemberSelect : ComponentBase
     private int total = 0;
     private List<MemberDto> selectedRows = new();
     private string displayText = "";
+    private Guid? loadedValue;
     /// <summary>
     /// A Value of Guid.Empty counts as no selection, the same as null, so the clear button stays
     /// hidden for it.
@@ -145,8 +146,7 @@ public class MemberSelect : ComponentBase
         builder.AddAttribute(47, "DataSource", (IEnumerable<MemberDto>)tableData);
         builder.AddAttribute(48, "Loading", loading);
         builder.AddAttribute(49, "SelectedRows", (IEnumerable<MemberDto>)selectedRows);
-        builder.AddAttribute(50, "SelectedRowChanged", "OnSelectedRowChanged");
-        builder.AddAttribute(51, "RowKey", "x => x.Id");
+        builder.AddAttribute(50, "SelectedRowsChanged", EventCallback.Factory.Create<IEnumerable<MemberDto>>(this, OnSelectedRowChanged));
         builder.AddAttribute(52, "ScrollY", "400px");
         builder.AddAttribute(53, "ChildContent", (RenderFragment<MemberDto>)(context => b => BuildColumns(b, context)));
         builder.CloseComponent();
@@ -261,11 +261,14 @@ public class MemberSelect : ComponentBase
     #region 生命週期
 
     /// <summary>
-    /// The display text is looked up once, at first render. A Value changed later by the parent
-    /// does not trigger a new lookup here.
+    /// The display text is looked up whenever the Value passed in differs from the one last
+    /// looked up.
     /// </summary>
-    protected override async Task OnInitializedAsync()
+    protected override async Task OnParametersSetAsync()
     {
+        if (Value == loadedValue) return;
+        loadedValue = Value;
+        displayText = "";
         await LoadDisplayText();
     }
 
@@ -380,6 +383,7 @@ public class MemberSelect : ComponentBase
         // The local Value is set before the callback runs, so hasValue and the clear button are
         // already correct on the next render, even if the parent does not bind back.
         Value = member.Id;
+        loadedValue = Value;
         displayText = $"{member.MemberCode} - {member.MemberName}";
         await ValueChanged.InvokeAsync(Value);
         visible = false;
@@ -391,6 +395,7 @@ public class MemberSelect : ComponentBase
     private async Task ClearValue()
     {
         Value = null;
+        loadedValue = null;
         displayText = "";
         // The parent receives null, not Guid.Empty, when the selection is cleared.
         await ValueChanged.InvokeAsync(null);
