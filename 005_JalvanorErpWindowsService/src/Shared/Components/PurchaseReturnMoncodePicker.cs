@@ -494,6 +494,7 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Components
         {
             Loading = true;
             StateHasChanged();
+            var ctx = Ctx;
             try
             {
                 // The tenant id is read on the calling context before Task.Run, so the background
@@ -504,11 +505,13 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Components
                 var list = await Task.Run(() =>
                     TradeMoncodeDal.GetAvailableCodesForRtnout(
                         tid,
-                        Ctx.SourceBuyinOrderNo,
-                        Ctx.SourceListId,
-                        Ctx.GoodCode,
-                        Ctx.BatchNo,
-                        Ctx.RtnoutOrderNo));
+                        ctx.SourceBuyinOrderNo,
+                        ctx.SourceListId,
+                        ctx.GoodCode,
+                        ctx.BatchNo,
+                        ctx.RtnoutOrderNo));
+                // The drawer was reopened for another row while this load ran, so its result is dropped.
+                if (!ReferenceEquals(ctx, Ctx)) return;
                 // A null result is treated as an empty list, so later LINQ calls and Count never
                 // see null.
                 AvailableCodes = list ?? new List<TradeMoncodeEntity>();
@@ -517,6 +520,7 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Components
             {
                 // A failure while showing the error is swallowed, so the list is still reset and
                 // the finally block still clears Loading.
+                if (!ReferenceEquals(ctx, Ctx)) return;
                 try { await Message.Error("加载可退追溯码失败：" + ex.Message); } catch { }
                 AvailableCodes = new List<TradeMoncodeEntity>();
             }
@@ -524,7 +528,7 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Components
             {
                 // Runs on both success and failure, so the empty text switches from loading to "no
                 // codes" either way.
-                Loading = false;
+                if (ReferenceEquals(ctx, Ctx)) Loading = false;
                 StateHasChanged();
             }
         }
