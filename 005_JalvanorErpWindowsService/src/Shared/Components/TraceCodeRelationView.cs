@@ -67,6 +67,7 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Components
 </style>";
 
         private string LastCode;
+        private int LoadVersion;
         private bool Loading;
         private string LoadError;
         private string RawJson;
@@ -351,6 +352,7 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Components
 
         private async Task LoadAsync()
         {
+            var version = ++LoadVersion;
             // This early return happens before the fields are cleared, so the previous Model and
             // Children stay set. The screen still shows the warning, because BuildRenderTree
             // checks LoadError before Model.
@@ -381,6 +383,10 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Components
                 };
 
                 var (rsp, raw, err) = await ApiService.ExecuteAsync<AlibabaAlihealthDrugtraceTopLsydQueryRelationResponse>(req);
+                if (version != LoadVersion)
+                {
+                    return;
+                }
                 // The raw reply is stored before any error checks, so it is still available when
                 // the call or the business result fails.
                 RawJson = raw;
@@ -412,14 +418,20 @@ namespace Jalvanor.Erp.Windows.Service.Shared.Components
             }
             catch (System.Exception ex)
             {
-                LoadError = ex.Message;
+                if (version == LoadVersion)
+                {
+                    LoadError = ex.Message;
+                }
             }
             finally
             {
                 // Runs on the early returns inside try as well as on exceptions, so Loading is
-                // always cleared and the final state is rendered.
-                Loading = false;
-                StateHasChanged();
+                // cleared and the final state is rendered for the latest request.
+                if (version == LoadVersion)
+                {
+                    Loading = false;
+                    StateHasChanged();
+                }
             }
         }
 
