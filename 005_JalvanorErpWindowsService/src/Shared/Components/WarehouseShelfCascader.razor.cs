@@ -290,6 +290,14 @@ public class WarehouseShelfCascader : ComponentBase
         {
             await ResolveFromShelfId(resolved);
         }
+        else if (string.IsNullOrEmpty(resolved) && !string.IsNullOrEmpty(ChosenShelfId))
+        {
+            ChosenWarehouseId = null;
+            ChosenZoneId = null;
+            ChosenShelfId = null;
+            ZoneList.Clear();
+            ShelfList.Clear();
+        }
     }
 
     // ======================== 数据加载 ========================
