@@ -104,9 +104,8 @@ namespace Jalvanor.Erp.CommonUtils
         /// <returns></returns>
         public static TDest ConvertExt<TSource, TDest>(TSource source, TypeAdapterSetter<TSource, TDest> setter)
         {
-            // A null setter leaves config null, so Adapt falls back to its default global
-            // settings.
-            var config = setter?.Config;
+            // A null setter uses Mapster's default global settings.
+            var config = setter?.Config ?? TypeAdapterConfig.GlobalSettings;
             return source.Adapt<TDest>(config);
         }
 
@@ -121,7 +120,7 @@ namespace Jalvanor.Erp.CommonUtils
         /// <returns></returns>
         public static TDest ConvertExt<TSource, TDest>(TSource source, TDest dest, TypeAdapterSetter<TSource, TDest> setter)
         {
-            var config = setter?.Config;
+            var config = setter?.Config ?? TypeAdapterConfig.GlobalSettings;
             // The result is reassigned because a null dest yields a new object that the caller
             // must take from the return value.
             dest = source.Adapt<TSource, TDest>(dest, config);
