@@ -192,10 +192,9 @@ namespace Jalvanor.Erp.Dals
             decimal totalRefundCash = refunds
                 .Where(x => x.PayCode == "RMB") // 现金退款
                 .Sum(x => x.PayAmt??0);
-            // A refund with IsCard true and PayCode "RMB" is subtracted from both the cash and the
-            // card totals.
+            // A refund with IsCard true and PayCode "RMB" is subtracted from the cash total only.
             decimal totalRefundMemberCard = refunds
-                .Where(x => x.IsCard == true || x.PayCode == "DHB")
+                .Where(x => (x.IsCard == true || x.PayCode == "DHB") && x.PayCode != "RMB")
                 .Sum(x => x.PayAmt ?? 0);
 
             // ========== 计算现金合计 ==========
