@@ -65,10 +65,14 @@ namespace Jalvanor.Erp.Dals
             using var unitOfWork = Orm.CreateUnitOfWork();
             // Removes rows matching either the id or the order number, so attachments stored under
             // only one of the two keys are still replaced.
+            var busiId = input.AttachmentContainerModel.BusiId;
+            var busiOrderNo = input.AttachmentContainerModel.BusiOrderNo;
+            var hasBusiId = !string.IsNullOrWhiteSpace(busiId);
+            var hasBusiOrderNo = !string.IsNullOrWhiteSpace(busiOrderNo);
             unitOfWork.Orm.Delete<AttachmentEntity>()
                 .Where(it => it.BusiName == input.AttachmentContainerModel.BusiName
-                && (it.BusiId == input.AttachmentContainerModel.BusiId
-                || it.BusiOrderNo == input.AttachmentContainerModel.BusiOrderNo))
+                && ((hasBusiId && it.BusiId == busiId)
+                || (hasBusiOrderNo && it.BusiOrderNo == busiOrderNo)))
                 .ExecuteAffrows();
             // An empty or null FileList still commits the delete, which clears all attachments for
             // the record.
@@ -86,11 +90,11 @@ namespace Jalvanor.Erp.Dals
         {
             using var unitOfWork = Orm.CreateUnitOfWork();
             // 先查询，再复制，再插入，再保存到数据库 
-            var originAttachmentList= unitOfWork.Orm.Select<AttachmentEntity>()
+            var originAttachmentList= unitOfWork.Orm.Select<AttachmentEntity>().UseTenant(input)
                 .Where(it => it.BusiOrderNo == input.SrcOrderNo)
                 .ToList<AttachmentDto>();
             // Copies get fresh ids so they never collide with the source rows; the source is read
-            // by order number only, without a BusiName or tenant filter.
+            // by order number within the caller's tenant, without a BusiName filter.
             foreach (var item in originAttachmentList)
             {
                 item.Id = Guid.NewGuid();
