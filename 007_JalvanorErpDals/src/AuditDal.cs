@@ -36,11 +36,11 @@ namespace Jalvanor.Erp.Dals
             {
                 try
                 {
-                    // Only a first approval gets the current time. A withdrawal, or an approval
-                    // whose AuditTime is already set, falls to the else branch.
+                    // Only a first approval gets the current time. A withdrawal falls to the else
+                    // branch; an approval whose AuditTime is already set keeps its values.
                     if (auditstatus != AuditStatus.UnAudit && order.AuditTime == DateTime.MinValue)
                         order.AuditTime = DateTime.Now;
-                    else
+                    else if (auditstatus == AuditStatus.UnAudit)
                     {
                         order.AuditTime = DateTime.MinValue;
                         order.AuditorId = "";
@@ -123,7 +123,7 @@ namespace Jalvanor.Erp.Dals
             log.AuditRemark = order.AuditRemark;
             uow.Orm.Insert(log).ExecuteAffrows();
 
-            return Orm.Select<Entity>()
+            return uow.Orm.Select<Entity>()
                       .UseTenant(input)
                       .Where(it => it.OrderNo == order.OrderNo)
                       .ToOne<Dto>();
