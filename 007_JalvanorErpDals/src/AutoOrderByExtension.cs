@@ -157,7 +157,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
@@ -282,7 +282,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
@@ -417,7 +417,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
@@ -558,7 +558,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
@@ -704,7 +704,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
@@ -854,7 +854,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
@@ -1007,7 +1007,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
@@ -1168,7 +1168,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
@@ -1334,7 +1334,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
@@ -1504,7 +1504,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
@@ -1683,7 +1683,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
@@ -1867,7 +1867,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
@@ -2056,7 +2056,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
@@ -2252,7 +2252,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
@@ -2454,7 +2454,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
@@ -2661,7 +2661,7 @@ namespace Jalvanor.Erp.Dals
                     ue = Expression.Convert(
                             Expression.Call(typeof(string).GetMethod("Format", new[] { typeof(string), typeof(object) }),
                                           Expression.Constant("{0} collate chinese_prc_cs_as_ks_ws "),
-                                          me),
+                                          Expression.Convert(me, typeof(object))),
                         typeof(object));
                 }
                 else
