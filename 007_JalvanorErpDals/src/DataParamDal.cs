@@ -95,7 +95,7 @@ public class DataParamDal : BaseCommonDal<DataParamEntity> {
             var affected = Orm.Update<DataParamEntity>()
                 .Set(x => x.Value, kv.Value)
                 .Set(x => x.LastModificationTime, DateTime.Now)
-                .Where(x => x.TenantId == tenantId && x.Code == kv.Key)
+                .Where(x => x.TenantId == tenantId && x.Code == kv.Key && (x.PosId == string.Empty || x.PosId == null))
                 .ExecuteAffrows();
 
             if (affected == 0) {
@@ -104,6 +104,7 @@ public class DataParamDal : BaseCommonDal<DataParamEntity> {
                     Code = kv.Key,
                     Name = kv.Key,
                     Value = kv.Value,
+                    PosId = string.Empty,
                     CreationTime = DateTime.Now
                 }).ExecuteAffrows();
             }
