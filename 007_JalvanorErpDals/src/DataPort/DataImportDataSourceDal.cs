@@ -132,8 +132,14 @@ namespace Jalvanor.Erp.Dals.DataPort
             }
             else
             {
-                // The update path does not set TenantId and does not check the row count, so the
-                // entity's own TenantId is what gets saved.
+                // The update path only touches a row of the current tenant and saves that tenant's
+                // TenantId; it does not check the row count.
+                var owned = await Repo.AnyAsync(x => x.Id == entityId && x.TenantId == tenantId);
+                if (!owned)
+                {
+                    throw new InvalidOperationException("数据源不存在或不属于当前租户，无法更新");
+                }
+                entity.TenantId = tenantId;
                 entity.LastModifierId = CurrentUser.Id?.ToString() ?? string.Empty;
                 entity.LastModificationTime = DateTime.Now;
                 await Repo.UpdateAsync(entity);
