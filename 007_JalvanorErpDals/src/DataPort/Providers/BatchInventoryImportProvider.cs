@@ -614,7 +614,7 @@ namespace Jalvanor.Erp.Dals.DataPort.Providers
                     // 先列出要删除的 GoodsBatchEntity（含要逆向的 StockQuantity）
                     var batches = await uow.Orm.Select<GoodsBatchEntity>()
                         .DisableGlobalFilter()
-                        .Where(b => validIds.Contains(b.Id))
+                        .Where(b => b.TenantId == tenantId && validIds.Contains(b.Id))
                         .ToListAsync().ConfigureAwait(false);
 
                     // Committing an empty unit of work keeps the control flow uniform; nothing is
@@ -684,7 +684,7 @@ namespace Jalvanor.Erp.Dals.DataPort.Providers
                     // ④ 最后物理删除 GoodsBatchEntity
                     var deleted = await uow.Orm.Delete<GoodsBatchEntity>()
                         .DisableGlobalFilter()
-                        .Where(b => validIds.Contains(b.Id))
+                        .Where(b => b.TenantId == tenantId && validIds.Contains(b.Id))
                         .ExecuteAffrowsAsync()
                         .ConfigureAwait(false);
 
