@@ -18,8 +18,8 @@ namespace Jalvanor.Erp.Dals
             // Keyword is used as the DataType filter, not as a text search. Rows are ordered by
             // IndexNo for display.
             var entity = Orm.Select<DatalibEntity>()
-                .UseTenant(input).UsePage(input, out totalCount).UseOrderBy(input, false)
-                .Where(it => it.DataType == input.Keyword).OrderBy(it => it.IndexNo).ToList<DatalibDto>();
+                .UseTenant(input).Where(it => it.DataType == input.Keyword).UsePage(input, out totalCount).UseOrderBy(input, false)
+                .OrderBy(it => it.IndexNo).ToList<DatalibDto>();
 
             var dtoList = new PageList<DatalibDto>(entity, input);
             dtoList.TotalCount = totalCount;
