@@ -91,9 +91,10 @@ namespace Jalvanor.Erp.Dals
             ValidateGoodCode(input.GoodsBaseinfo.GoodCode);
 
             var entity = input.GoodsBaseinfo.Adapt<GoodsBaseinfoEntity>();
-            if (Orm.Select<GoodsBaseinfoEntity>().Any(it => it.Id == entity.Id))
+            if (Orm.Select<GoodsBaseinfoEntity>().UseTenant(input).Any(it => it.Id == entity.Id))
             {
                 Orm.Update<GoodsBaseinfoEntity>()
+                    .UseTenant(input)
                     .SetSource(entity)
                     .Where(it => it.Id == entity.Id)
                     .WithTransaction(this.ActiveTransaction)
@@ -522,7 +523,7 @@ namespace Jalvanor.Erp.Dals
             var query = this.Orm.Select<GoodsBaseinfoEntity>()
                 .Where(x => x.State == Jalvanor.Erp.Models.Common.Enums.GoodsStatus.Approved)
                 .WhereIf(!string.IsNullOrWhiteSpace(model.GoodCode), x => x.GoodCode == model.GoodCode)
-                .WhereIf(!string.IsNullOrWhiteSpace(model.GoodBarCode), x => x.DoCode.Contains(model.GoodBarCode))
+                .WhereIf(!string.IsNullOrWhiteSpace(model.GoodBarCode), x => x.GoodBarCode.Contains(model.GoodBarCode))
                 .WhereIf(!string.IsNullOrWhiteSpace(model.DoCode), x => x.DoCode.EndsWith(model.DoCode))
                 .WhereIf(!string.IsNullOrWhiteSpace(model.Factory), x => x.Factory.Contains(model.Factory));
 
@@ -953,7 +954,7 @@ namespace Jalvanor.Erp.Dals
             {
                 try
                 {
-                    if (!Orm.Select<GoodsBaseinfoEntity>().Any(it => it.GoodCode == item.GoodCode))
+                    if (!Orm.Select<GoodsBaseinfoEntity>().Any(it => it.TenantId == item.TenantId && it.GoodCode == item.GoodCode))
                     {
                         Orm.Insert<GoodsBaseinfoEntity>(item).WithTransaction(this.ActiveTransaction).ExecuteAffrows();
                     }
