@@ -88,9 +88,14 @@ namespace Jalvanor.Erp.Dals
             // The delete runs first so the new set replaces the old one rather than adding to it.
             // With a null or empty newImages, the old pictures are still removed and 0 is
             // returned.
-            DeleteByGoodCode(goodCode, source);
-            // The return value counts inserted rows only, not deleted ones.
-            return InsertBatch(newImages);
+            var inserted = 0;
+            OrmDb.Instance.Fsql.Transaction(() =>
+            {
+                DeleteByGoodCode(goodCode, source);
+                // The return value counts inserted rows only, not deleted ones.
+                inserted = InsertBatch(newImages);
+            });
+            return inserted;
         }
     }
 }
