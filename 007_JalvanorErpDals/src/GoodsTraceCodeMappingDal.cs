@@ -142,8 +142,8 @@ namespace Jalvanor.Erp.Dals
 
                 if (exists != null)
                 {
-                    // 已存在：如果属于其他商品则改为当前商品并更新PackageQty和PackageSpec
-                    if (exists.GoodsId != goodsId)
+                    // 已存在：如果属于其他商品或数量/规格有变化则改为当前商品并更新PackageQty和PackageSpec
+                    if (exists.GoodsId != goodsId || exists.PackageQty != (item.PackageQty <= 0 ? 1 : item.PackageQty) || exists.PackageSpec != (item.PackageSpec ?? string.Empty))
                     {
                         Orm.Update<GoodsTraceCodeMappingEntity>()
                             .Set(x => x.GoodsId, goodsId)
