@@ -92,9 +92,15 @@ namespace Jalvanor.Erp.Dals
         {
             var tenantId = CurrentUser.TenantId;
             var id = Guid.NewGuid();
-            // The order number has one-second resolution, so two sheets created within the same
-            // second get the same OrderNo.
-            var inventoryNo = $"PD{DateTime.Now:yyyyMMddHHmmss}";
+            // The order number has one-second resolution; when that number is already taken, the
+            // next free second is used so each sheet gets its own OrderNo.
+            var orderNoTime = DateTime.Now;
+            var inventoryNo = $"PD{orderNoTime:yyyyMMddHHmmss}";
+            while (Orm.Select<TradeInventoryMainEntity>().WithTransaction(ActiveTransaction).Any(m => m.OrderNo == inventoryNo))
+            {
+                orderNoTime = orderNoTime.AddSeconds(1);
+                inventoryNo = $"PD{orderNoTime:yyyyMMddHHmmss}";
+            }
 
             var main = new TradeInventoryMainEntity
             {
