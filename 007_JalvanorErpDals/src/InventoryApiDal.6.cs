@@ -114,7 +114,7 @@ namespace Jalvanor.Erp.Dals
             return this.Orm.Select<TradeSaleListEntity>()
                 .Where(d => d.OrderNo == orderNo && d.TenantId == tenantId)
                 .From<GoodsBaseinfoEntity>()
-                .LeftJoin((d, g) => d.GoodCode == g.GoodCode && g.TenantId == tenantId)
+                .LeftJoin((d, g) => d.GoodCode == g.GoodCode && g.TenantId == tenantId && g.IsDeleted == false)
                 .OrderBy((d, g) => d.GoodCode)
                 .ToList((d, g) => new TradeSaleListEntity
                 {
