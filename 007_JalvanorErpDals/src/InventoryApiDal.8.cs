@@ -176,6 +176,7 @@ namespace Jalvanor.Erp.Dals
                 .Set(s => s.GoodStdCode, input.GoodStdCode ?? string.Empty)
                 .Set(s => s.AllStcAdjQty, allQtySigned)
                 .Set(s => s.ChaiLingStcAdjQty, chaiLingQtySigned)
+                .Set(s => s.Trdype, input.Trdype)
                 .Set(s => s.OrderNo, finalOrderNo)
                 .Set(s => s.AuditorId, input.AuditorId ?? string.Empty)
                 .Set(s => s.AuditRemark, input.AuditRemark ?? string.Empty)
