@@ -49,7 +49,7 @@ namespace Jalvanor.Erp.Dals.Medical
                 {
                     OrmDb.Instance.Fsql.Update<YbLiquidationApplyMxEntity>()
                         .Set(x => x.apply_state, -1)
-                        .Set(x => x.ID, "DEL_" + model.ID)
+                        .Set(x => new YbLiquidationApplyMxEntity { ID = "DEL_" + x.ID })
                         .Where(x => x.clr_appy_evt_id == model.clr_appy_evt_id)
                         .ExecuteAffrows();
                 }
