@@ -96,7 +96,7 @@ namespace Jalvanor.Erp.Dals
                 {
                     // Only the first run of digits is read, so "2周" gives 14 and "10天" gives 10. A
                     // very long digit run can overflow int.
-                    num = num * 10 + (ch - '0');
+                    num = num * 10 + (int)char.GetNumericValue(ch);
                 }
                 else if (num > 0)
                 {
@@ -105,8 +105,12 @@ namespace Jalvanor.Erp.Dals
             }
             if (num <= 0)
             {
-                // A period with no digits, such as "半年", counts as one unit, so "半年" returns 365.
+                // A period with no digits, such as "半年", counts as one unit, so "半年" returns 182.
                 num = 1;
+            }
+            if (period.Contains("半年"))
+            {
+                return num * 365 / 2;
             }
             // Year is tested before 季 and 月 because only the first number is kept, so "1年6月"
             // becomes 365 days and the 6 months are ignored.
