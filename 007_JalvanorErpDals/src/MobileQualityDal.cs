@@ -192,8 +192,8 @@ namespace Jalvanor.Erp.Dals
                     : string.Empty;
             }
 
-            // The update-or-insert choice depends only on whether param.Id is non-empty.
-            if (!string.IsNullOrEmpty(param.Id))
+            // The update-or-insert choice depends on whether param.Id is a non-empty Guid.
+            if (!string.IsNullOrEmpty(param.Id) && Guid.TryParse(param.Id, out _))
             {
                 BaseDal.Orm.Update<GspTemperatureEntity>().SetSource(entity).ExecuteAffrows();
             }
@@ -690,7 +690,7 @@ namespace Jalvanor.Erp.Dals
                 {
                     if (char.IsDigit(ch))
                     {
-                        n = n * 10 + (ch - '0');
+                        n = n * 10 + (int)char.GetNumericValue(ch);
                     }
                     else if (n > 0)
                     {
@@ -699,10 +699,15 @@ namespace Jalvanor.Erp.Dals
                 }
                 // No digits at all counts as 1, so "年" alone means one year (365 days).
                 if (n <= 0) n = 1;
-                // Units are checked in this order: year, quarter, month, week, day. A string with
-                // several unit words uses the first match. Examples: "2年" gives 730 days, "1季"
-                // gives 90, "3周" gives 21, "15天" gives 15, and "6" with no unit gives 180.
-                if (s.Contains("年") || s.ToLowerInvariant().Contains("year"))
+                // Units are checked in this order: half year, year, quarter, month, week, day. A
+                // string with several unit words uses the first match. Examples: "2年" gives 730
+                // days, "半年" gives 182, "1季" gives 90, "3周" gives 21, "15天" gives 15, and "6"
+                // with no unit gives 180.
+                if (s.Contains("半年"))
+                {
+                    addDays = n * 365 / 2;
+                }
+                else if (s.Contains("年") || s.ToLowerInvariant().Contains("year"))
                 {
                     addDays = n * 365;
                 }
@@ -972,8 +977,8 @@ namespace Jalvanor.Erp.Dals
                 }
             }
 
-            // The update-or-insert choice depends only on whether param.Id is non-empty.
-            if (!string.IsNullOrEmpty(param.Id))
+            // The update-or-insert choice depends on whether param.Id is a non-empty Guid.
+            if (!string.IsNullOrEmpty(param.Id) && Guid.TryParse(param.Id, out _))
             {
                 BaseDal.Orm.Update<GspCleaningInspectionEntity>().SetSource(entity).ExecuteAffrows();
             }
@@ -1182,7 +1187,7 @@ namespace Jalvanor.Erp.Dals
             // A second operator that is not supplied clears any previously stored one.
             entity.ReOperatorId = param.ReOperatorId ?? string.Empty;
 
-            if (!string.IsNullOrEmpty(param.Id))
+            if (!string.IsNullOrEmpty(param.Id) && Guid.TryParse(param.Id, out _))
             {
                 BaseDal.Orm.Update<GspClearupbucketEntity>().SetSource(entity).ExecuteAffrows();
             }
@@ -1352,7 +1357,7 @@ namespace Jalvanor.Erp.Dals
             entity.QualityStatus = param.QualityStatus ?? string.Empty;
             entity.ReOperatorId = param.ReOperatorId ?? string.Empty;
 
-            if (!string.IsNullOrEmpty(param.Id))
+            if (!string.IsNullOrEmpty(param.Id) && Guid.TryParse(param.Id, out _))
             {
                 BaseDal.Orm.Update<GspDressupbucketEntity>().SetSource(entity).ExecuteAffrows();
             }
@@ -1438,6 +1443,24 @@ namespace Jalvanor.Erp.Dals
                 else if (type.Equals("supplier", StringComparison.OrdinalIgnoreCase))
                 {
                     query = query.Where(r => !string.IsNullOrEmpty(r.SupplierId));
+                }
+            }
+
+            // The status is also applied in the query, before Take, using the same rules as
+            // ComputeFirstApvStatus.
+            if (!string.IsNullOrWhiteSpace(status))
+            {
+                if (status.Equals("Rejected", StringComparison.OrdinalIgnoreCase))
+                {
+                    query = query.Where(r => r.QualityView != null && r.QualityView.StartsWith("驳回"));
+                }
+                else if (status.Equals("Approved", StringComparison.OrdinalIgnoreCase))
+                {
+                    query = query.Where(r => !(r.QualityView != null && r.QualityView.StartsWith("驳回")) && r.IsQualityAuditSuccess);
+                }
+                else if (status.Equals("Pending", StringComparison.OrdinalIgnoreCase))
+                {
+                    query = query.Where(r => !(r.QualityView != null && r.QualityView.StartsWith("驳回")) && !r.IsQualityAuditSuccess);
                 }
             }
 
@@ -1834,7 +1857,7 @@ namespace Jalvanor.Erp.Dals
             entity.Result = param.Result ?? string.Empty;
             entity.Other = param.Other ?? string.Empty;
 
-            if (!string.IsNullOrEmpty(param.Id))
+            if (!string.IsNullOrEmpty(param.Id) && Guid.TryParse(param.Id, out _))
             {
                 BaseDal.Orm.Update<GspBodycheckEntity>().SetSource(entity).ExecuteAffrows();
             }
@@ -2095,7 +2118,7 @@ namespace Jalvanor.Erp.Dals
             entity.TrainingContent = param.TrainingContent ?? string.Empty;
             entity.Remark = param.Remark ?? string.Empty;
 
-            if (!string.IsNullOrEmpty(param.Id))
+            if (!string.IsNullOrEmpty(param.Id) && Guid.TryParse(param.Id, out _))
             {
                 BaseDal.Orm.Update<GspTrainingRecordEntity>().SetSource(entity).ExecuteAffrows();
             }
