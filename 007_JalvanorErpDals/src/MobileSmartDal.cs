@@ -695,15 +695,16 @@ namespace Jalvanor.Erp.Dals
             // is tested first the result is 365.
             foreach (var c in period!)
             {
-                if (char.IsDigit(c)) n = n * 10 + (c - '0');
+                if (char.IsDigit(c)) n = n * 10 + (int)char.GetNumericValue(c);
                 else if (n > 0) break;
             }
             // When the text has no digits, it is treated as one unit of whatever unit it names.
             if (n <= 0) n = 1; // "年 / 半年 / 季度" 等无数字时按 1 个单位
 
-            // Units are tested in the order year, quarter, month, week, day. The first match wins,
+            // Units are tested in the order half year, year, quarter, month, week, day. The first match wins,
             // and text with no known unit falls back to months. Examples: "2年" gives 730, "6个月"
             // gives 180, "15天" gives 15, "2" gives 60.
+            if (period!.Contains("半年")) return n * 365 / 2;
             if (period!.Contains("年") || period!.ToLowerInvariant().Contains("year")) return n * 365;
             if (period!.Contains("季")) return n * 90;
             if (period!.Contains("月") || period!.ToLowerInvariant().Contains("month")) return n * 30;
