@@ -305,7 +305,7 @@ namespace Jalvanor.Erp.Dals
             long total = 0;
             var query = Orm.Select<GspQualityfilesEntity>()
                 .From<GoodsBaseinfoEntity>()
-                .LeftJoin((q, g) => q.GoodCode == g.GoodCode)
+                .LeftJoin((q, g) => q.GoodCode == g.GoodCode && g.TenantId == q.TenantId)
                 .Where((q, g) => q.TenantId == this.CurrentUser.TenantId && q.IsDeleted == false);
 
             if (!string.IsNullOrWhiteSpace(keyword))
