@@ -311,7 +311,7 @@ namespace Jalvanor.Erp.Dals
             // Order number is "CG" plus the local timestamp to milliseconds plus a 4-digit random
             // number in the range 1000–9998. Orders built in the same millisecond depend only on
             // the random suffix to differ.
-            var orderNo = $"CG{DateTime.Now:yyyyMMddHHmmssfff}{new Random().Next(1000, 9999)}";
+            var orderNo = $"CG{DateTime.Now:yyyyMMddHHmmssfff}{new Random(Guid.NewGuid().GetHashCode()).Next(1000, 9999)}";
 
             var mainEntity = new TradePurchaseMainEntity
             {
