@@ -248,11 +248,11 @@ namespace Jalvanor.Erp.Dals.Repository.Trade
             // A default date means the batch has no date stored, so there is nothing to compare. A
             // batch created above has its dates set to the line's dates with the time part cut
             // off.
-            if (bdetail.UsefulDate != default(DateTime) && detail.UsefulDate != bdetail.UsefulDate)
+            if (bdetail.UsefulDate != default(DateTime) && detail.UsefulDate.Date != bdetail.UsefulDate.Date)
             {
                 throw new Exception($"Error:CreateGoodsBatch 【有效期与现有库存有效期不一致，问题商品：{gbase?.GoodName ?? detail.GoodCode}  批号：{detail.BatchNo}】");
             }
-            if (bdetail.MftDate != default(DateTime) && detail.MftDate != bdetail.MftDate)
+            if (bdetail.MftDate != default(DateTime) && detail.MftDate.Date != bdetail.MftDate.Date)
             {
                 throw new Exception($"Error:CreateGoodsBatch 【生产日期与现有库存生产日期不一致，问题商品：{gbase?.GoodName ?? detail.GoodCode}  批号：{detail.BatchNo}】");
             }
@@ -313,7 +313,7 @@ namespace Jalvanor.Erp.Dals.Repository.Trade
                     decimal avg = bdetail.CostPrice;
                     decimal bq = (decimal)bdetail.StockQuantity;
                     decimal nprc = detail.Price;
-                    decimal ncost = ((avg * bq) + (nprc * detail.Quantity)) / (bdetail.StockQuantity + detail.Quantity);
+                    decimal ncost = (bdetail.StockQuantity + detail.Quantity) == 0 ? nprc : ((avg * bq) + (nprc * detail.Quantity)) / (bdetail.StockQuantity + detail.Quantity);
                     // 更新进货单价
                     uow.Orm.Update<GoodsBatchEntity>().UseTenant(input)
                     .Set(x => x.CostPrice, ncost)
