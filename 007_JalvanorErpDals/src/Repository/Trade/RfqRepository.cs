@@ -47,7 +47,6 @@ namespace Jalvanor.Erp.Dals.Repository.Trade
             // Only the columns set below change, matched on tenant and order number. They include
             // status and the generated purchase order number.
             Orm.Update<TradeRfqMainEntity>()
-                .SetSource(main)
                 .Set(it => it.SupplierId, main.SupplierId)
                 .Set(it => it.SubmissionDeadline, main.SubmissionDeadline)
                 .Set(it => it.ExpectedDeliveryDate, main.ExpectedDeliveryDate)
