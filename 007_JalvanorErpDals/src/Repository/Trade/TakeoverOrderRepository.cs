@@ -60,11 +60,12 @@ namespace Jalvanor.Erp.Dals.Repository.Trade
                 return;
             }
 
-            // Only the listed columns are updated, including the linked purchase, inbound and return
-            // order numbers, the status, and the transport data (TakeoverOrderNo is OrderNo itself,
+            // Only the listed columns are updated, including the supplier and date, the linked purchase,
+            // inbound and return order numbers, the status, and the transport data (TakeoverOrderNo is OrderNo itself,
             // no column). The match is on tenant and order number.
             Orm.Update<TradeTakeoverMainEntity>()
-                .SetSource(main)
+                .Set(it => it.SupplierId, main.SupplierId)
+                .Set(it => it.OrderTime, main.OrderTime)
                 .Set(it => it.TotalAmt, main.TotalAmt)
                 .Set(it => it.PurchaserId, main.PurchaserId)
                 .Set(it => it.TakeoverId, main.TakeoverId)
@@ -80,6 +81,8 @@ namespace Jalvanor.Erp.Dals.Repository.Trade
                 .Set(it => it.SuiHuoTongXingNo, main.SuiHuoTongXingNo)
                 .Set(it => it.QiYunTemp, main.QiYunTemp)
                 .Set(it => it.DaoHuoTemp, main.DaoHuoTemp)
+                .Set(it => it.QiYunHumidity, main.QiYunHumidity)
+                .Set(it => it.DaoHuoHumidity, main.DaoHuoHumidity)
                 .Set(it => it.TuZhongTempHigh, main.TuZhongTempHigh)
                 .Set(it => it.TuZhongTempLow, main.TuZhongTempLow)
                 .Set(it => it.YunshuTool, main.YunshuTool)
