@@ -434,13 +434,14 @@ namespace Jalvanor.Erp.Dals
 		/// <returns>生成的供货商编码。</returns>
 		public string CreateSupplierCode(CreateSupplierCodeParam input)
 		{
-			// int.Parse is translated into a SQL cast on every code in the tenant, so a
-			// non-numeric code can make the query fail rather than reach the fallback. When the
-			// tenant has no rows, Max returns 0, which gives the code 1.
-			var currentMaxCode = Orm.Select<SupplierEntity>()
+			// Codes are parsed in memory and non-numeric codes are skipped. When the tenant has
+			// no rows the maximum is 0, which gives the code 1; when no code is numeric the
+			// fallback below is used.
+			var supplierCodes = Orm.Select<SupplierEntity>()
 				.UseTenant(input)
-				.Max(x => int.Parse(x.SupplierCode))
-				.ToString();
+				.ToList(x => x.SupplierCode);
+			var numericCodes = supplierCodes.Where(code => long.TryParse(code, out _)).Select(code => long.Parse(code)).ToList();
+			var currentMaxCode = supplierCodes.Count == 0 ? "0" : numericCodes.Count == 0 ? null : numericCodes.Max().ToString();
 			long currentCode = 0;
 			if (long.TryParse(currentMaxCode, out currentCode))
 			{
@@ -811,9 +812,8 @@ namespace Jalvanor.Erp.Dals
 				SettlementStatus = 0
 			};
 
-			// This insert does not join ActiveTransaction, so it runs outside any open unit of
-			// work.
-			Orm.Insert(history).ExecuteAffrows();
+			// This insert joins ActiveTransaction, so it runs inside any open unit of work.
+			Orm.Insert(history).WithTransaction(ActiveTransaction).ExecuteAffrows();
 		}
 		#endregion
 	}
