@@ -46,7 +46,7 @@ namespace Jalvanor.Erp.Dals
             }
             else
             {
-                total = Orm.Select<GoodsBaseinfoEntity>().Count();
+                total = Orm.Select<UserAccountEntity>().UseTenant(input).Count();
                 return (total + 1).ToString().PadLeft(8, '0');
             }
         }
