@@ -229,6 +229,9 @@ namespace Jalvanor.Erp.Dals
             if (main == null)
                 throw new Exception($"未找到盘点单: {input.MainId}");
 
+            if (main.InventoryStatus == InventoryStatus.WaitingRecount)
+                throw new Exception($"盘点单已提交，正在等待复盘，单号：{main.OrderNo}");
+
             var targetStatus = input.SkipPolicy == SkipPolicyEnum.BookAsSkip
                 ? CountStatus.ManualSkiped
                 : CountStatus.ServerSkiped;
@@ -273,8 +276,8 @@ namespace Jalvanor.Erp.Dals
             // 生成复盘子单：取所有 CountStatus=Counted 且 After≠Pre 的行
             var childId = Guid.NewGuid();
             // The child order number is the parent number plus the next round. For example, parent
-            // "A" in round 1 gives "A-R2". Submitting the same parent again makes a second child
-            // with the same number.
+            // "A" in round 1 gives "A-R2". A parent already waiting for its recount is refused
+            // above, so no second child with the same number is made.
             var childOrderNo = $"{main.OrderNo}-R{main.InventoryRound + 1}";
             var child = new TradeInventoryMainEntity
             {
