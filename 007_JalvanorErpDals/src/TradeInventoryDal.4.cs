@@ -41,6 +41,8 @@ namespace Jalvanor.Erp.Dals
             var parent = await fsql.Select<TradeInventoryMainEntity>()
                 .UseTenant(input)
                 .Where(m => m.Id == parentId)
+                .WithTransaction(Uow.FreeSqlUnitOfWork.GetOrBeginTransaction())
+                .ForUpdate()
                 .FirstAsync();
             if (parent == null) return;
 
@@ -112,7 +114,7 @@ namespace Jalvanor.Erp.Dals
 
             var main = await fsql.Select<TradeInventoryMainEntity>()
                 .UseTenant(input)
-                .Where(m => m.Id == input.MainId).FirstAsync();
+                .Where(m => m.Id == input.MainId).WithTransaction(Uow.FreeSqlUnitOfWork.GetOrBeginTransaction()).ForUpdate().FirstAsync();
             if (main == null) throw new Exception($"未找到盘点单: {input.MainId}");
 
             // Any mismatch, older or newer, takes this branch and writes nothing. The reply
@@ -147,7 +149,7 @@ namespace Jalvanor.Erp.Dals
                     .Where(d => d.Id == row.Id).AnyAsync();
                 if (exists)
                     await fsql.Update<TradeInventoryDetailEntity>().UseTenant(input).SetSource(entity)
-                        .Where(d => d.Id == row.Id).ExecuteAffrowsAsync();
+                        .Where(d => d.Id == row.Id && d.OrderNo == main.OrderNo).ExecuteAffrowsAsync();
                 else
                     await fsql.Insert<TradeInventoryDetailEntity>(entity).ExecuteAffrowsAsync();
             }
