@@ -244,11 +244,10 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                                 updatevalue = updatevalue >= 0 ? updatevalue - calQty : 0;
                                 return batch;
                             }).FirstOrDefault();
-                        // Returning here leaves the transaction delegate entirely, so later
-                        // details in details_old are not processed for this call.
-                        if (updatevalue != 0)
+                        // A batch number with no matching batch row is passed over.
+                        if (batch == null)
                         {
-                            return;
+                            continue;
                         }              
                         _ = orm.Update<GoodsBatchEntity>()
                             .UseTenant(input)
@@ -314,7 +313,7 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                             .Having(g => Sql.Sum(g.Value.StockQuantity) >1 && Sql.Count(g.Key.GoodCode) > 1 && Sql.Count(g.Key.BatchNo) > 1)
                             .OrderBy(g => g.Key.GoodCode)
                             .ThenBy(g => g.Key.BatchNo)
-                            .ToList(g => g.Key.GoodCode);
+                            .ToList(g => g.Key.BatchNo);
                                          var listfathercode = new List<string>() {};
 
                 foreach (var batchNo in father_batchNo)
@@ -343,7 +342,7 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                                         });
 
                     var batch = batchList
-                        .Where(b => b.GoodCode == father_batchNo[0])
+                        .Where(b => b.GoodCode == detail_old.GoodCode)
                         .Select(batch =>
                         {
                             var calQty = batch.StockQuantity;
@@ -377,12 +376,10 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                     // new GoodFatherCode.
                     listfathercode.Add(batch.GoodCode);
                 }
-                // With no batch processed the whole delegate returns, so the detail and main
-                // status updates below are not run for this or any later detail.
-                if (listfathercode.Count == 0)
+                // With no batch processed the repointing is skipped, while the detail and main
+                // status updates below still run.
+                if (listfathercode.Count != 0)
                 {
-                    return;
-                }
                     // Repoints children in this sheet that were attached to the current detail's
                     // code to the first code collected above; the second update does the same for
                     // the codes in get_goodfathercode.
@@ -396,6 +393,7 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                     .Set(it => it.GoodFatherCode, listfathercode[0].ToString())
                    .Where(it => it.OrderNo == main_old.OrderNo && get_goodfathercode.Contains(it.GoodCode) && it.GoodFatherCode == detail_old.GoodCode)
                    .ExecuteAffrows();
+                }
 
                 #endregion
 
