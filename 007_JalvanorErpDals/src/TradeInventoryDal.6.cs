@@ -37,7 +37,11 @@ namespace Jalvanor.Erp.Dals
             var childId = Guid.NewGuid();
             // The child number adds the next round to the parent number: for example, parent
             // "PD001" at round 1 gives "PD001-R2".
-            var childOrderNo = $"{parent.OrderNo}-R{parent.InventoryRound + 1}";
+            var parentIdText = parent.Id.ToString();
+            var siblingCount = await freeSql.Select<TradeInventoryMainEntity>().UseTenant(input).Where(m => m.ParentInventoryId == parentIdText).CountAsync();
+            var childOrderNo = siblingCount == 0
+                ? $"{parent.OrderNo}-R{parent.InventoryRound + 1}"
+                : $"{parent.OrderNo}-R{parent.InventoryRound + 1}-{siblingCount + 1}";
 
             // 1. 创建复盘子单
             var childMain = new TradeInventoryMainEntity
@@ -76,8 +80,8 @@ namespace Jalvanor.Erp.Dals
                 var threshold = input.AmountThreshold.Value;
                 detailQuery = detailQuery.Where(d =>
                     d.CountStatus == CountStatus.Counted &&
-                    (d.AfterQuantity - d.PreQuantity) * d.CostPrice >= threshold ||
-                     (d.PreQuantity - d.AfterQuantity) * d.CostPrice >= threshold);
+                    ((d.AfterQuantity - d.PreQuantity) * d.CostPrice >= threshold ||
+                     (d.PreQuantity - d.AfterQuantity) * d.CostPrice >= threshold));
             }
             else
             {
