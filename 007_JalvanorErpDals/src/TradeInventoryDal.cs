@@ -296,7 +296,7 @@ namespace Jalvanor.Erp.Dals
               //Orm UnitOfWork
                 using var _unit = Orm.CreateUnitOfWork();
                 {
-                    // The approval check reads AuditStatus from the incoming DTO, not from the
+                    // The approval check reads AuditStatus from both the incoming DTO and the
                     // stored header.
                     try
                     {
@@ -304,7 +304,7 @@ namespace Jalvanor.Erp.Dals
                         if (!Orm.Select<TradeInventoryMainEntity>().UseTenant(input).Any(it => it.OrderNo == TradeInventoryDto.OrderNo))
                         { throw new Exception($"未查询到订单编号，\r\n单号：{TradeInventoryDto.OrderNo}！"); }
                         //判断单据是否已经审核，已经审核抛异常；审核撤销操作单独一个方法
-                        if (TradeInventoryDto.AuditStatus == AuditStatus.已审核)
+                        if (TradeInventoryDto.AuditStatus == AuditStatus.已审核 || Orm.Select<TradeInventoryMainEntity>().UseTenant(input).Any(it => it.OrderNo == TradeInventoryDto.OrderNo && it.AuditStatus == AuditStatus.已审核))
                         { throw new Exception($"单据已经审核，不允许进行单据调整，请执行反审核操作。\r\n单号：{TradeInventoryDto.OrderNo}！"); }
                         // The update below is keyed on the order number alone, so exactly one
                         // stored header may carry it.
