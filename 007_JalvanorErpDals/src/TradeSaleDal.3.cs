@@ -53,10 +53,10 @@ namespace Jalvanor.Erp.Dals
                     MainInfo = m
                 });
 
-            // Rows are grouped by OrderNo, and availability is judged on the first row's MainInfo.
+            // Rows are grouped by OrderNo and main promotion, and availability is judged on the first row's MainInfo.
             // A null MainInfo from the left join makes the whole group unavailable.
             var result = rows
-                .GroupBy(x => x.OrderNo)
+                .GroupBy(x => new { x.OrderNo, MainId = x.MainInfo?.Id })
                 .Where(g =>
                     g.Any()
                     && IsPromotionAvailable(
@@ -70,7 +70,7 @@ namespace Jalvanor.Erp.Dals
                         PromotionId = !string.IsNullOrWhiteSpace(g.First().PromotionId)
                             ? g.First().PromotionId
                             : (g.First().MainInfo?.Id.ToString() ?? string.Empty),
-                        OrderNo = g.Key,
+                        OrderNo = g.Key.OrderNo,
                         PromotionName = g.First().MainInfo?.PromotionName ?? string.Empty,
                         Goods = g.Where(x => !string.IsNullOrWhiteSpace(x.GoodCode))
                             .Select(x => new SaleComboGoodsDto
@@ -299,11 +299,9 @@ namespace Jalvanor.Erp.Dals
                     {
                         if (!string.IsNullOrEmpty(p.Main.StartTime) && !string.IsNullOrEmpty(p.Main.EndTime))
                         {
-                            // The time check is an ordinal string comparison, so StartTime and
-                            // EndTime must use the same zero-padded HH:mm:ss form. A window that
-                            // crosses midnight never matches here.
-                            var timeNow = now.ToString("HH:mm:ss");
-                            if (string.Compare(timeNow, p.Main.StartTime) < 0 || string.Compare(timeNow, p.Main.EndTime) > 0)
+                            // StartTime and EndTime are parsed as times of day; a window that
+                            // crosses midnight is supported.
+                            if (!IsInTimeRange(now.TimeOfDay, p.Main.StartTime, p.Main.EndTime))
                                 return false;
                         }
                     }
