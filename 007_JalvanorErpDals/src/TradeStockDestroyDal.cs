@@ -115,7 +115,19 @@ namespace Jalvanor.Erp.Dals
 
             // The new order is not found by number at this point, but old rows that share its Id,
             // its order number in details, or destroy-type codes are cleared first. This keeps the
-            // inserts below from colliding with leftovers.
+            // inserts below from colliding with leftovers. An audited row with that Id is rejected,
+            // and the lines and codes under its previous number are cleared with it.
+            var previous = await this.FirstAsync(it => it.TenantId == input.TenantId && it.Id == input.Info.Main.Id);
+            if (previous != null)
+            {
+                if (previous.AuditStatus == AuditStatus.已审核)
+                    throw new Exception("销毁单已审核入账，不允许调整。单号：" + previous.OrderNo);
+                var previousNo = previous.OrderNo;
+                await ListRepo.DeleteAsync(it => it.TenantId == input.TenantId && it.OrderNo == previousNo);
+                await MoncodeRepo.DeleteAsync(it => it.TenantId == input.TenantId
+                    && it.OrderNo == previousNo
+                    && it.OrderType == OrderType.销毁);
+            }
             await this.DeleteAsync(it => it.TenantId == input.TenantId && it.Id == input.Info.Main.Id);
             await ListRepo.DeleteAsync(it => it.TenantId == input.TenantId && it.OrderNo == input.Info.Main.OrderNo);
             await MoncodeRepo.DeleteAsync(it => it.TenantId == input.TenantId
@@ -199,9 +211,9 @@ namespace Jalvanor.Erp.Dals
                     item.OrderType = OrderType.销毁;
                     item.OrderTime = input.Info.Main.OrderTime;
                     // The link from a code to its detail row is the string form of the detail Id.
-                    // BuildDetailEntities assigns new Guids to the entities it maps, not to the
-                    // DTO. A DTO with an empty Id therefore links its codes to Guid.Empty instead
-                    // of the new detail row.
+                    // BuildDetailEntities assigns new Guids to the entities it maps and copies them
+                    // back to the DTO, so a line saved without an Id links its codes to the new
+                    // detail row.
                     item.ListId = detail.Id.ToString();
                     item.GoodCode = detail.GoodCode;
                     item.BatchNo = detail.BatchNo;
@@ -251,6 +263,7 @@ namespace Jalvanor.Erp.Dals
 
                 var entity = detailDto.Adapt<TradeStockDestroyListEntity>();
                 if (entity.Id == Guid.Empty) entity.Id = Guid.NewGuid();
+                detailDto.Id = entity.Id;
                 entity.TenantId = input.TenantId;
                 entity.CreatorId = string.IsNullOrEmpty(entity.CreatorId) ? input.CreatorId : entity.CreatorId;
                 entity.CreatorName = string.IsNullOrEmpty(entity.CreatorName) ? input.CreatorName : entity.CreatorName;
@@ -530,12 +543,12 @@ namespace Jalvanor.Erp.Dals
             {
                 TenantId = tenantId,
                 OrderNo = orderNo,
-                PagerInfo = new PagerInfo { PageIndex = 1, PageSize = 1 },
+                PagerInfo = new PagerInfo { PageIndex = 1, PageSize = 9999 },
                 AuditStatus = AuditStatus.全部
             };
-            // The main list matches the order number with Contains, so a page size of 1 can return
-            // a different order whose number contains this one.
-            var main = this.GetStockDestroyMainList(mainParam)?.Values?.FirstOrDefault();
+            // The main list matches the order number with Contains, so the returned page is
+            // searched for the order whose number equals this one.
+            var main = this.GetStockDestroyMainList(mainParam)?.Values?.FirstOrDefault(m => m.OrderNo == orderNo);
             if (main == null) return null;
 
             var detailParam = new GetStockDestroyDetailListParam
