@@ -263,6 +263,19 @@ public sealed class PosJobsTests : IDisposable
     }
 
     [Fact]
+    public async Task SuspendedSale_WithABankCardTender_KeepsItForItsOwnResume_NotForTheNextCustomer()
+    {
+        var session = await Cart(AddGoods("P10010", 10m, 10), 2);
+        // PosCheckout's 银行卡 tab takes 5 of the 20, then the cashier parks the order.
+        session.AddTender(PayType.BankCard, 5m);
+        await session.HangCurrentOrderAsync();
+        Assert.Equal((0, 0m), (session.ConfirmedTenders.Count, session.CashReceived));
+
+        session.ResumeOrder(Assert.Single(session.HangOrders));
+        Assert.Equal((PayType.BankCard, 5m), (Assert.Single(session.ConfirmedTenders).PayType, session.TotalPaidAmount));
+    }
+
+    [Fact]
     public async Task ReceiptRender_OfATwoItemCashSale_ListsBothLinesAndTheTakings()
     {
         var first = AddGoods("P10007", 12m, 10);
