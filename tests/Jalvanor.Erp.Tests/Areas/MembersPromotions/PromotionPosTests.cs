@@ -191,4 +191,23 @@ public class PromotionPosTests(SalesSideDb db)
         var gift = Assert.Single(lines, PosSaleSessionService.IsGiftRow);
         Assert.Equal(("G7019", 2, 0m), (gift.GoodCode, gift.Quantity, gift.Price));
     }
+
+    [Fact]
+    public async Task Pos_ItemAndOrderGiftsOfOneGoods_TakeNoBatchBeyondItsStock()
+    {
+        using var t = new OwnTenant(db);
+        t.Stock("G7029"); // batch BG7029, 10 in stock; a later batch holds 5 more
+        OrmDb.Instance.Fsql.Insert(new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = t.Id, GoodCode = "G7029", BatchNo = "B2G7029", StockQuantity = 5, CostPrice = 1m, Status = true,
+            UsefulDate = DateTime.Today.AddYears(2), MftDate = DateTime.Today.AddYears(-1) }).ExecuteAffrows();
+        t.Dal.CreateGoodsGiftPromotion(new CreatePromotionGoodsGiftParam { TenantId = t.Id, Model = Plan("满3赠8"),
+            Details = new List<PromotionGoodsGiftDetailDto> { new() { GoodCode = "G7021", PromotionBase = PromotionBase.按数量, ConsumptionStart = 3, GiftGoodCode = "G7029", GiftNumber = 8 } } });
+        t.Dal.CreateOrderGiftPromotion(new CreatePromotionOrderGiftParam { TenantId = t.Id, Model = Plan("满30赠7"),
+            Details = new List<PromotionOrderGiftDetailDto> { new() { MinOrderAmount = 30m, GiftGoodCode = "G7029", GiftQuantity = 7 } } });
+        var lines = new List<SaleListDto> { t.Line("G7021", 3, 12m) };
+
+        Assert.True(await t.Pos.ApplyPromotionsAsync(new SaleMainDto { TenantId = t.Id, OrderNo = "XS-P9" }, lines, null, false));
+
+        var taken = lines.Where(PosSaleSessionService.IsGiftRow).GroupBy(g => g.BatchNo).ToDictionary(g => g.Key!, g => g.Sum(x => x.Quantity));
+        Assert.Equal((10, 5), (taken.GetValueOrDefault("BG7029"), taken.GetValueOrDefault("B2G7029")));
+    }
 }
