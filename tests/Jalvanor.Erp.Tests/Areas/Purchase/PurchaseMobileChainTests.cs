@@ -125,6 +125,28 @@ public sealed class PurchaseMobileChainTests : IDisposable
     }
 
     [Fact]
+    public async Task Buyin_rejected_on_the_phone_cannot_be_approved_into_stock_afterwards()
+    {
+        const string batchNo = "M2402";
+        var (_, toNo, toId) = await OrderAndReceipt(Make<MobilePurchaseOrderController>());
+        var recv = Make<MobileReceivingController>();
+        var line = Assert.Single(Ok<MobileApiResult<List<MobileReceivingItem>>>(recv.GetItems(toId)).Data!);
+        Ok<MobileApiResult>(recv.ConfirmReceive(toId, new MobileConfirmReceiveRequest { Items = new() { new MobileConfirmReceiveItem { DetailId = line.Id, RecvQuantity = 10 } } }));
+        Ok<MobileApiResult>(recv.SubmitInspection(toId, new MobileInspectionRequest { Passed = true, Items = new() { new MobileInspectionItem { DetailId = line.Id, QualifiedQuantity = 10 } } }));
+        Ok<MobileApiResult>(await recv.StockIn(toId, new MobileStockInRequest()));
+        var buyinCtl = Make<MobileBuyinController>();
+        var draft = Ok<MobileApiResult<BuyinInfoDto>>(await buyinCtl.Extract("takeover", toNo)).Data!;
+        foreach (var d in draft.Details) (d.BatchNo, d.MftDate, d.UsefulDate) = (batchNo, DateTime.Today.AddMonths(-2), DateTime.Today.AddYears(2));
+        var buyinNo = Ok<MobileApiResult<MobileBuyinSaveResult>>(await buyinCtl.Save(draft)).Data!.OrderNo;
+
+        Ok<MobileApiResult>(await buyinCtl.Audit(buyinNo, new MobileBuyinAuditRequest { AuditStatus = (int)AuditStatus.NoPass }));
+
+        // A rejected buy-in is final: a later approval is refused and nothing is stocked in.
+        Assert.Equal(400, Code(await buyinCtl.Audit(buyinNo, new MobileBuyinAuditRequest { AuditStatus = (int)AuditStatus.Pass })));
+        Assert.Null(Stock(batchNo));
+    }
+
+    [Fact]
     public async Task Receipt_rejected_on_the_phone_cannot_be_stocked_in()
     {
         var po = Make<MobilePurchaseOrderController>();
