@@ -85,6 +85,9 @@ public sealed class ShellStandIn(string platformUrl) : IJSRuntime
     /// <summary>POST api/shell-data/medical/yb-calllog with the body the shell's InsertYbCallLogRequest writes (Newtonsoft).</summary>
     public Func<string, ShellApiAck>? PostCallLog { get; set; }
 
+    /// <summary>When set, rewrites the platform's answer (infno, answer) before the channel hands it back.</summary>
+    public Func<string, string, string>? Answer { get; set; }
+
     /// <summary>The services RunNormalMode registers, this shell at the far end of the JS runtime, the signed-in user; the system context read.</summary>
     public ServiceProvider NormalModeServices(ICurrentUser user)
     {
@@ -126,7 +129,8 @@ public sealed class ShellStandIn(string platformUrl) : IJSRuntime
             if (!ack.Ok) throw new InvalidOperationException(ack.Error);
             para.MSGID = msgid;
         }
-        return new YbPostBridgeResult { Success = true, ReturnValue = Encoding.UTF8.GetString(Send(req, msgid)), ParaJson = JsonConvert.SerializeObject(para) };
+        var answer = Encoding.UTF8.GetString(Send(req, msgid));
+        return new YbPostBridgeResult { Success = true, ReturnValue = Answer?.Invoke(infno, answer) ?? answer, ParaJson = JsonConvert.SerializeObject(para) };
     }
 
     /// <summary>As the HLJ channel's DownLoad: the platform's 9102 answer (the file) is saved, its path is the result.</summary>
@@ -301,6 +305,25 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     }
 
     [Fact]
+    public void A_settlement_answered_without_an_account_payment_is_kept_in_the_bill_log_and_reprints()
+    {
+        var si = Get<IMedicalSiService>();
+        // acct_pay is left out of the 2102 answer (no personal account paid).
+        shell.Answer = (infno, answer) => { var j = JObject.Parse(answer); if (infno == "2102") ((JObject)j["output"]!["setlinfo"]!).Remove("acct_pay"); return j.ToString(); };
+        var para = new SiInterfaceParameter { SaleNo = "XS" + DateTime.Now.ToString("HHmmssfff"), PersonalCode = "P230100007", Name = "孙八", mdtrt_cert_type = "01", insutype = "310", med_type = "41", IsUseMixedSettle = true, PrintModel = new YbSettlementPrintDto() };
+        para.saleList = new() { new SaleInfo { Id = Guid.NewGuid(), GoodCode = "G7", ProjectCode = "XA07", SalePrice = 4m, Quantity = 1 } };
+
+        si.CalcSaleDrugAmount(ref para);
+
+        Assert.Equal(("", 0m), (para.Error ?? "", para.PrintModel.Grzhzf));
+        Assert.Equal("4.00", Get<YbBillLogDal>().Get(para.SaleNo, para.SettlementNumber, 0).medfee_sumamt);
+        // 重打小票 reads the stored answer again.
+        var reprint = new SiInterfaceParameter { SaleNo = para.SaleNo };
+        si.RePrint(ref reprint);
+        Assert.Equal(("", 0m), (reprint.Error ?? "", reprint.PrintModel.Grzhzf));
+    }
+
+    [Fact]
     public void A_manual_reversal_2601_voids_the_settlement_once_and_logs_it()
     {
         var si = Get<IMedicalSiService>();
@@ -357,6 +380,23 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
         si.CostDetailQuery(ref fees);
         var line = (DtoResult_5204)Assert.Single(fees.listObject);
         Assert.Equal(("XA04", 19.00m), (line.hilist_code, line.det_item_fee_sumamt));
+    }
+
+    [Fact]
+    public void The_visit_query_5201_by_visit_and_settlement_number_finds_the_visit()
+    {
+        var si = Get<IMedicalSiService>();
+        var sale = new SiInterfaceParameter { SaleNo = "XS" + DateTime.Now.ToString("HHmmssfff"), PersonalCode = "P230100008", Name = "周九", mdtrt_cert_type = "01", insutype = "310", med_type = "41", IsUseMixedSettle = true, PrintModel = new YbSettlementPrintDto() };
+        sale.saleList = new() { new SaleInfo { Id = Guid.NewGuid(), GoodCode = "G8", ProjectCode = "XA08", SalePrice = 5m, Quantity = 1 } };
+        si.CalcSaleDrugAmount(ref sale);
+        var bill = Get<YbBillLogDal>().Get(sale.SaleNo, sale.SettlementNumber, 0);
+
+        var visits = new SiInterfaceParameter { PersonalCode = "P230100008", HospitalNumber = bill.mdtrt_id, SettlementNumber = bill.setl_id };
+        (visits.Input.infno, visits.TimeRange.StartTime, visits.TimeRange.EndTime) = ("5201", DateTime.Today, DateTime.Today.AddDays(1).AddSeconds(-1));
+        si.MedicalInfoQuery(ref visits);
+
+        Assert.Equal(bill.mdtrt_id, (string)platform.Received("5201").Last()["input"]!["data"]!["mdtrt_id"]!);
+        Assert.Equal(bill.mdtrt_id, ((mdtrtinfo)Assert.Single(visits.listObject)).mdtrt_id);
     }
 
     [Fact]
