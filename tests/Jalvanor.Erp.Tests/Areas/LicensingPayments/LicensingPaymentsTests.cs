@@ -188,6 +188,27 @@ public sealed class LicensingPaymentsTests : IClassFixture<StandIns>, IDisposabl
     }
 
     [Fact]
+    public async Task A_confirmed_payment_stays_paid_when_a_later_query_cannot_reach_the_gateway()
+    {
+        await ConfigurePaymentAsync();
+        Jalvanor.Erp.Models.Dtos.Payment.HuifuPayResultDto paid;
+        using (var scope = sp.CreateScope())
+        {
+            var pay = scope.ServiceProvider.GetRequiredService<HuifuPayService>();
+            paid = await pay.MicropayAsync("XS900003", 6m, "134567890123456789", "POS01");
+            Assert.True(await pay.ConfirmManuallyAsync(paid.ReqSeqId)); // 人工确认收款
+        }
+        // The gateway is then out of reach.
+        OrmDb.Instance.Fsql.Update<PayMerchantConfigEntity>().Set(c => c.GatewayUrl, $"http://127.0.0.1:{ChildProgram.FreePort()}").Where(c => c.HuifuId == "6666000100000001").ExecuteAffrows();
+
+        using (var scope = sp.CreateScope())
+        {
+            Assert.True((await scope.ServiceProvider.GetRequiredService<HuifuPayService>().QueryAsync(paid.ReqSeqId, paid.ReqDate)).IsUnknown);
+            Assert.NotNull(await scope.ServiceProvider.GetRequiredService<PayTransactionDal>().GetSuccessByOrderNoAsync("XS900003", true));
+        }
+    }
+
+    [Fact]
     public async Task Compensation_job_requeries_a_pending_payment_which_stays_unpaid()
     {
         await ConfigurePaymentAsync();
