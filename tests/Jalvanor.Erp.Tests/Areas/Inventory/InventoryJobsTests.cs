@@ -83,6 +83,21 @@ public class InventoryJobsTests(SalesSideDb db)
     }
 
     [Fact]
+    public async Task LossReport_EditedToOverflowWhilePending_ApprovedRaisesTheBatch()
+    {
+        var code = AddGoods("板蓝根颗粒", ("S2", 10));
+        var dal = ApiDal();
+        StockLossSaveParam Sheet(string type, Guid? id = null) => new() { TenantId = db.TenantId, Id = id, Trdype = type, GoodCode = code, BatchNo = "S2", AllStcAdjQty = 2, AuditorId = db.User.Id.ToString() };
+
+        var id = await InTransaction(() => dal.SaveStockLossAsync(Sheet("SY")));
+        // 损益管理's edit of the pending sheet: 报损 turned into 报溢.
+        await InTransaction(() => dal.SaveStockLossAsync(Sheet("BY", id)));
+
+        Assert.True(await InTransaction(() => dal.AuditStockLossAsync(id, AuditStatus.Approved, "盘盈")));
+        Assert.Equal(12, Stock(code, "S2"));
+    }
+
+    [Fact]
     public void CountSheet_Rejected_KeepsStock_AndCanStillBeApproved()
     {
         var code = AddGoods("阿莫西林胶囊", ("C1", 10));

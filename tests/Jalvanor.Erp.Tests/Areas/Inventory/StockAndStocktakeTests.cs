@@ -251,6 +251,17 @@ public sealed class StockAndStocktakeTests : IDisposable
         Assert.Equal(7, BatchStock(code, "B1"));
     }
 
+    [Fact]
+    public void TwoSheets_CreatedInTheSameSecond_GetTheirOwnNumbers()
+    {
+        var dal = Get<InventoryApiDal>();
+        var first = dal.CreateCheck("临时清点", null);
+        var second = dal.CreateCheck("临时清点", null);
+
+        var numbers = fsql.Select<TradeInventoryMainEntity>().Where(m => m.Id == first || m.Id == second).ToList(m => m.OrderNo);
+        Assert.Equal(2, numbers.Distinct().Count());
+    }
+
     /// <summary>盘点管理 after the web save (which leaves the sheet's status as it was): the counted sheet shows 盘点中.</summary>
     [Fact]
     public void FullSheet_CountedAndSavedOnTheWeb_ShowsCountingInTheList()

@@ -46,11 +46,11 @@ public class PurchaseSideDalTests(SalesSideDb db)
     private string OrderNo(OrderType type) => new BaseDal().CreateOrderNo(new CreateOrdernoParam { TenantId = db.TenantId, OrderType = type });
 
     /// <summary>Receives 10 of a new goods item (2 of them unqualified when asked), approves the receipt, and books it in.</summary>
-    private (string Goods, string Batch, string TakeoverNo) ReceiveAndBookIn((TradePurchaseDal Po, TradeTakeoverDal To, TradeBuyinDal In, TradeRejectDal Rj, TradeRtnoutDal Out) d, int unqualified = 0)
+    private (string Goods, string Batch, string TakeoverNo) ReceiveAndBookIn((TradePurchaseDal Po, TradeTakeoverDal To, TradeBuyinDal In, TradeRejectDal Rj, TradeRtnoutDal Out) d, int unqualified = 0, TimeSpan timeOfDay = default)
     {
         var goods = NewGoods();
         var batchNo = "B" + Guid.NewGuid().ToString("N")[..6];
-        var line = new TakeoverListDto { GoodCode = goods, BatchNo = batchNo, TradingUnit = "盒", Quantity = 10, RecvQuantity = 10, QualifiedQuantity = 10 - unqualified, UnQualifiedQuantity = unqualified, Price = 5m, TotalAmt = 50m, MftDate = DateTime.Today.AddMonths(-1), UsefulDate = DateTime.Today.AddYears(2) };
+        var line = new TakeoverListDto { GoodCode = goods, BatchNo = batchNo, TradingUnit = "盒", Quantity = 10, RecvQuantity = 10, QualifiedQuantity = 10 - unqualified, UnQualifiedQuantity = unqualified, Price = 5m, TotalAmt = 50m, MftDate = DateTime.Today.AddMonths(-1) + timeOfDay, UsefulDate = DateTime.Today.AddYears(2) + timeOfDay };
         var to = new TakeoverMainDto { OrderNo = OrderNo(OrderType.Takeover), SupplierId = supplierId, OrderTime = DateTime.Now };
         d.To.SaveTakeoverOrder(new CreateTakeoverParam { TenantId = db.TenantId, Info = new TakeoverInfoDto { Main = to, Details = new() { line } } });
         d.To.AuditTakeover(new AuditTakeoverParam { TenantId = db.TenantId, Order = to, OrderList = new() { line }, AuditStatus = AuditStatus.Approved, TakeoverStatus = TakeoverStatus.Taken, AutoReject = unqualified > 0 });
@@ -89,6 +89,15 @@ public class PurchaseSideDalTests(SalesSideDb db)
         Assert.Equal(1, fsql.Select<GoodsBatchChangeRecordEntity>().Where(x => x.TenantId == db.TenantId && x.GoodCode == goods && x.AfterQuantity == 10).Count());
         var receipt = Assert.Single(d.To.GetTakeoverMainList(new GetTakeoverMainParam { TenantId = db.TenantId, OrderNo = takeoverNo }).Values);
         Assert.False(string.IsNullOrEmpty(receipt.BuyinOrderNo));
+    }
+
+    [Fact]
+    public void Receipt_WithDatesCarryingATimeOfDay_IsBookedIn()
+    {
+        var d = Dals();
+        var (goods, batchNo, _) = ReceiveAndBookIn(d, timeOfDay: new TimeSpan(9, 30, 0));
+
+        Assert.Equal(10, Stock(goods, batchNo));
     }
 
     [Fact]
