@@ -147,6 +147,22 @@ public sealed class StockAndStocktakeTests : IDisposable
         Assert.Equal((main.OrderNo, "D1", 10, 7), (record.OrderNo, record.BatchNo, record.PreQuantity, record.AfterQuantity));
     }
 
+    /// <summary>StockDestroyEdit's 保存 of a new line (no Id yet) with a scanned trace code: the saved line shows its code.</summary>
+    [Fact]
+    public async Task Destruction_NewLineWithATraceCode_ShowsTheCodeOnTheSavedLine()
+    {
+        var code = AddGoods("破损维生素C片", 0, ("D2", 10, DateTime.Today.AddYears(1)));
+        var main = new StockDestroyMainDto { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = $"XH{DateTime.Now:yyyyMMddHHmmss}{Random.Shared.Next(1000, 9999)}",
+            OrderTime = DateTime.Now, DestroyReason = "过期", DestroyMethod = "焚烧" };
+        var line = new StockDestroyListDto { GoodCode = code, BatchNo = "D2", TradingUnit = "盒", Unit = "盒", Quantity = 1, Price = 6m,
+            MonCodeList = new() { new TradeMoncodeEntity { MonCode = "81234567890123456789", Quantity = 1 } } };
+        await Get<TradeStockDestroyDal>().SaveStockDestroyOrderAsync(new CreateStockDestroyParam { TenantId = db.TenantId, CreatorId = db.User.Id.ToString(),
+            CreatorName = db.User.UserName, Info = new StockDestroyInfoDto { Main = main, Details = new() { line } } });
+
+        var saved = Assert.Single(Get<TradeStockDestroyDal>().GetStockDestroyByOrderNo(db.TenantId, main.OrderNo).Details);
+        Assert.Equal("81234567890123456789", Assert.Single(saved.MonCodeList).MonCode);
+    }
+
     [Fact]
     public async Task Correction_PreviewsGoodsStockOffTheBatches_AndAppliesTheBatchTotal()
     {
