@@ -278,6 +278,25 @@ public sealed class StockAndStocktakeTests : IDisposable
         Assert.Equal(2, numbers.Distinct().Count());
     }
 
+    /// <summary>A second tab still showing the posted sheet as not approved saves it again: refused, the posted count stays.</summary>
+    [Fact]
+    public void FullSheet_Posted_SavedAgainFromAStaleTab_IsRefused()
+    {
+        var code = AddGoods("布洛芬缓释胶囊", 0, ("B2", 10, DateTime.Today.AddYears(1)));
+        var id = CreateCheck("全盘");
+        var (main, details) = Get<InventoryApiDal>().GetCheckDetailAsDto(id);
+        SaveAndPost(id, d => Count(d, code, 7));
+
+        Count(details, code, 5);
+        (main.ResponsiblePersonId, main.AuditStatus) = (db.User.Id.ToString(), AuditStatus.Pending);
+        var save = Get<ModelCreatorService>().Create<CreateInventoryParam>();
+        save.Info = new InventoryInfoDto { Main = main, Details = details };
+        Assert.ThrowsAny<Exception>(() => Get<TradeInventoryDal>().CreateInventoryMain(save));
+
+        Assert.Equal(AuditStatus.Approved, fsql.Select<TradeInventoryMainEntity>().Where(m => m.Id == id).First().AuditStatus);
+        Assert.Equal(7, Get<InventoryApiDal>().GetCheckDetailAsDto(id).detailList.Single(d => d.GoodCode == code).AfterQuantity);
+    }
+
     /// <summary>盘点管理 after the web save (which leaves the sheet's status as it was): the counted sheet shows 盘点中.</summary>
     [Fact]
     public void FullSheet_CountedAndSavedOnTheWeb_ShowsCountingInTheList()
