@@ -2,6 +2,7 @@ using AspectCore.Extensions.DependencyInjection;
 using Bunit;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Audit;
+using Jalvanor.Erp.Dals.Repository;
 using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Dtos;
@@ -252,6 +253,32 @@ public sealed class StockAndStocktakeTests : IDisposable
             // disposed after it): a later test's ISchedulerFactory would be built logging into it.
             Quartz.Logging.LogContext.SetCurrentLogProvider(Microsoft.Extensions.Logging.Abstractions.NullLoggerFactory.Instance);
         }
+    }
+
+    /// <summary>A sheet waiting for two recounts: both finish at the same time (the second while the first is still being written); the sheet completes.</summary>
+    [Fact]
+    public async Task Recount_TwoChildrenFinishingTogether_CompleteTheParent()
+    {
+        var parent = new TradeInventoryMainEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = "PD" + Guid.NewGuid().ToString("N")[..10], OrderTime = DateTime.Now,
+            InventoryStatus = InventoryStatus.WaitingRecount, ParentWaitingCount = 2 };
+        var children = new[] { "-R2", "-R2-2" }.Select(suffix => new TradeInventoryMainEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = parent.OrderNo + suffix,
+            OrderTime = DateTime.Now, InventoryStatus = InventoryStatus.Progress, ParentInventoryId = parent.Id.ToString(), InventoryRound = 2 }).ToList();
+        fsql.Insert(parent).ExecuteAffrows();
+        fsql.Insert(children).ExecuteAffrows();
+        var input = new BaseParam { TenantId = db.TenantId };
+
+        // The first child's completion runs in a request whose transaction is still open when the second one comes.
+        using var first = root.CreateScope();
+        var uow = first.ServiceProvider.GetRequiredService<IJalvanorUnitOfWork>();
+        await uow.BeginTransactionAsync();
+        await first.ServiceProvider.GetRequiredService<TradeInventoryDal>().OnRecountChildCompletedAsync(children[0].Id, input);
+        var second = Task.Run(() => Get<TradeInventoryDal>().OnRecountChildCompletedAsync(children[1].Id, input));
+        await Task.Delay(1000);
+        await uow.CommitAsync();
+        await second;
+
+        var stored = fsql.Select<TradeInventoryMainEntity>().Where(m => m.Id == parent.Id).First();
+        Assert.Equal((0, InventoryStatus.InventoryCompleted), (stored.ParentWaitingCount, stored.InventoryStatus));
     }
 
     [Fact]
