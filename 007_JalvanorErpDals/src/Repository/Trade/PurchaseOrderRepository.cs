@@ -44,8 +44,8 @@ namespace Jalvanor.Erp.Dals.Repository.Trade
             // Only the columns listed below are written, and the row is matched by tenant and
             // order number. Any other field changed on main is not persisted here.
             Orm.Update<TradePurchaseMainEntity>()
-                .SetSource(main)
                 .Set(it => it.SupplierId, main.SupplierId)
+                .Set(it => it.OrderTime, main.OrderTime)
                 .Set(it => it.PurchaserId, main.PurchaserId)
                 .Set(it => it.Remark, main.Remark)
                 .Set(it => it.TotalAmt, main.TotalAmt)
