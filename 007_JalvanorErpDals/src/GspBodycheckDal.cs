@@ -27,7 +27,11 @@ namespace Jalvanor.Erp.Dals
             {
                 query = query.Where(it => it.CheckDate <= input.EndTime);
             }
-            // TotalCount is taken from UsePage, so it reflects the date filters.
+            if (!string.IsNullOrWhiteSpace(input.Keyword))
+            {
+                query = query.Where(it => it.UserName.Contains(input.Keyword) || it.Hospital.Contains(input.Keyword));
+            }
+            // TotalCount is taken from UsePage, so it reflects the date and keyword filters.
             return new PageList<GspBodycheckDto>(query.UsePage(input, out totalCount).ToList<GspBodycheckDto>(), input) { TotalCount = totalCount };
         }
     }
