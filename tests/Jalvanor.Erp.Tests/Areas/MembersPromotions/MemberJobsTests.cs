@@ -13,6 +13,7 @@ using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Tests.Blls;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Windows.Service.Pages.Pos.Components;
+using Jalvanor.Erp.Windows.Service.Shared;
 using Xunit;
 
 namespace Jalvanor.Erp.Tests.Areas.MembersPromotions;
@@ -75,6 +76,35 @@ public class MemberJobsTests(SalesSideDb db)
         Assert.Contains("余额不足", ex.Message);
         Assert.Equal(60m, dal.GetMemberEntityById(member.Id).Balance);
         Assert.Equal(2, dal.GetRecentBalanceRecords(member.Id).Count);
+    }
+
+    /// <summary>余额调整's 减少余额 by more than the balance: the balance stops at 0 and the record's change is what was taken.</summary>
+    [Fact]
+    public async Task BalanceDecreasedBeyondTheBalance_StopsAtZero()
+    {
+        var dal = new MemberDal(db.User);
+        var member = NewMember(dal, "孙八");
+        Assert.True(dal.CreateMemberBalanceRecord(new CreateMemberBalanceRecordParam { TenantId = db.TenantId,
+            Model = new MemberBalanceRecordDto { MemberId = member.Id, RechargeAmt = 30, TotalAmt = 30, ChangeType = ChargeRecordType.MemberCharge, PayType = PayType.Cash } }));
+        await using var page = new Pos(db);
+        // The remark TextArea measures itself on first render; its reply type is internal to AntDesign.
+        var info = typeof(AntDesign.TextArea).GetNestedType("TextAreaInfo", BindingFlags.NonPublic | BindingFlags.Public)!;
+        var handler = typeof(BunitJSInteropSetupExtensions).GetMethod("Setup", 1, [typeof(BunitJSInterop), typeof(InvocationMatcher), typeof(bool)])!.MakeGenericMethod(info)
+            .Invoke(null, [page.JSInterop, (InvocationMatcher)(i => i.Identifier.Contains("TextArea")), false])!;
+        handler.GetType().GetMethod("SetResult")!.Invoke(handler, [Activator.CreateInstance(info)]);
+        var confirm = page.Render<AntDesign.AntContainer>();
+        var drawer = page.Render<BalanceAdjustDrawer>(p => p.Add(x => x.Visible, true).Add(x => x.MemberId, member.Id));
+        drawer.WaitForAssertion(() => Assert.Contains("减少余额", drawer.Markup));
+        drawer.FindAll(".member-pill-btn").Single(b => b.TextContent.Contains("减少余额")).Click();
+        drawer.FindAll(".recharge-amount-card").Single(c => c.TextContent.Trim() == "-50").Click();
+        drawer.FindAll(".member-pill-btn").Single(b => b.TextContent == "纠错调整").Click();
+        var save = drawer.FindAll("button").Single(b => b.TextContent.Contains("确认调整余额")).ClickAsync(new());
+        confirm.WaitForAssertion(() => confirm.FindAll("button").Single(b => b.TextContent.Trim() == "确认调整").Click());
+        await save;
+
+        Assert.Equal(0m, dal.GetMemberEntityById(member.Id).Balance);
+        var taken = Assert.Single(dal.GetRecentBalanceRecords(member.Id), r => r.ChangeType == ChargeRecordType.Sys);
+        Assert.Equal((30m, -30m, 0m), (taken.PreAmt, taken.TotalAmt, taken.AfterAmt));
     }
 
     /// <summary>The POS's components rendered in the services RunNormalMode registers (bUnit).</summary>
