@@ -73,6 +73,24 @@ public sealed class QualityExtendedEditPageTests : NormalModePageContext
         Assert.Contains("编辑员工体检记录", edit.Markup);
     }
 
+    /// <summary>员工体检记录's 查询 with a keyword lists only the checks of that staff member.</summary>
+    [Fact]
+    public void The_medical_check_list_is_filtered_by_the_keyword()
+    {
+        var tag = Guid.NewGuid().ToString("N")[..4];
+        foreach (var name in new[] { "张" + tag, "李" + tag })
+            Services.GetRequiredService<QualityViewDal>().SaveEntity(new GspBodycheckEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, CheckDate = DateTime.Today, UserName = name }, false);
+
+        var page = Render<QualityStaffMedicalList>();
+        page.WaitForAssertion(() => Assert.Contains("李" + tag, page.Markup));
+        var keyword = page.Find("input[placeholder='请输入查询条件']");
+        keyword.Input("张" + tag);
+        keyword.Change("张" + tag);
+        page.FindAll("button").Single(b => b.TextContent.Trim() == "查询").Click();
+        page.WaitForAssertion(() => Assert.DoesNotContain("李" + tag, page.Markup));
+        Assert.Contains("张" + tag, page.Markup);
+    }
+
     /// <summary>批次启禁售 loads and saves nothing, so its page offers no 保存.</summary>
     [Fact]
     public void Batch_prohibition_offers_no_save()
