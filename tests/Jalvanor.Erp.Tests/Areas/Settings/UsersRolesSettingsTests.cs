@@ -1,3 +1,5 @@
+using System.Reflection;
+using Bunit;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Repository;
 using Jalvanor.Erp.Dals.Repository.SysUser;
@@ -6,6 +8,7 @@ using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
+using Jalvanor.Erp.Windows.Service.Pages.Management.Settings;
 using Xunit;
 
 namespace Jalvanor.Erp.Tests.Areas.Settings;
@@ -51,6 +54,34 @@ public class UsersRolesSettingsTests(SalesSideDb db)
 
         new SysRoleDal().ToggleRoleState(roleId, false, db.TenantId);
         Assert.Equal(["Dashboard"], users.GetEffectivePermissionCodes(user.Id, db.TenantId));
+    }
+
+    private sealed class Page(SalesSideDb db) : NormalModePageContext(db);
+
+    /// <summary>新增角色: ticking a page grants the page with all its actions.</summary>
+    [Fact]
+    public async Task TickingAPage_GrantsItsActions()
+    {
+        await using var ctx = new Page(db);
+        // The TextAreas measure themselves on first render; their reply type is internal to AntDesign.
+        var info = typeof(AntDesign.TextArea).GetNestedType("TextAreaInfo", BindingFlags.NonPublic | BindingFlags.Public)!;
+        var handler = typeof(BunitJSInteropSetupExtensions).GetMethod("Setup", 1, [typeof(BunitJSInterop), typeof(InvocationMatcher), typeof(bool)])!.MakeGenericMethod(info)
+            .Invoke(null, [ctx.JSInterop, (InvocationMatcher)(i => i.Identifier.Contains("TextArea")), false])!;
+        handler.GetType().GetMethod("SetResult")!.Invoke(handler, [Activator.CreateInstance(info)]);
+        var code = "RP" + Guid.NewGuid().ToString("N")[..6];
+        var page = ctx.Render<RoleEdit>();
+        page.WaitForAssertion(() => page.Find("input[placeholder='请输入角色名称']"));
+        foreach (var (field, text) in new[] { ("请输入角色名称", "店员"), ("请输入角色编码", code) })
+        {
+            page.Find($"input[placeholder='{field}']").Input(text);
+            page.Find($"input[placeholder='{field}']").Change(text);
+        }
+        page.FindAll(".re-perm-page-name").Single(p => p.TextContent.Trim().StartsWith("用户管理")).QuerySelector("input[type=checkbox]")!.Change(true);
+        await page.FindAll("button").Single(b => b.TextContent.Trim() == "保存").ClickAsync(new());
+
+        var saved = OrmDb.Instance.Fsql.Select<SysRoleEntity>().Where(r => r.RoleCode == code).First().PermissionIds.Split(',');
+        Assert.Contains(ConstDefinitionPermission.GetIdByCode("Settings.User"), saved);
+        Assert.Contains(ConstDefinitionPermission.GetIdByCode(MenuPermissionCatalog.ActionCode("Settings.User", MenuAction.Edit)), saved);
     }
 
     [Fact]
