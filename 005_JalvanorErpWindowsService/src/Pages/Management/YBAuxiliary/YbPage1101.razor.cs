@@ -36,7 +36,7 @@ public partial class YbPage1101 : ComponentBase
         { "340100", "离休人员医疗保障基金" },
         { "350100", "一至六级残疾军人医疗补助基金" },
         { "390100", "城乡居民基本医疗保险基金" },
-        { "390200", "城乡居民基本医疗保险基金" },
+        { "390200", "城乡居民大病医疗保险基金" },
         { "610100", "医疗救助基金" }
     };
     private static readonly Dictionary<string, string> TrtChkTypeMap = new()
@@ -46,7 +46,7 @@ public partial class YbPage1101 : ComponentBase
     };
     /// <summary>
     /// Empty or null codes show as blank. An unknown code shows as itself, e.g. "999999" is
-    /// displayed as "999999". Both 390100 and 390200 map to the same fund name.
+    /// displayed as "999999". 390100 and 390200 map to distinct fund names.
     /// </summary>
     private static string GetFundPayTypeName(string? code) => string.IsNullOrEmpty(code) ? "" : FundPayTypeMap.GetValueOrDefault(code, code);
     private static string GetTrtChkTypeName(string? code) => string.IsNullOrEmpty(code) ? "" : TrtChkTypeMap.GetValueOrDefault(code, code);
