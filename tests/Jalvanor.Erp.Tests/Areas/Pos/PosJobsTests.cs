@@ -1,3 +1,4 @@
+using Bunit;
 using Jalvanor.Erp.Blls;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Dals.Audit;
@@ -168,6 +169,22 @@ public sealed class PosJobsTests : IDisposable
         Assert.Equal((30m, 0m, PayType.MemberCard), (sale.MemberCardPayAmt, sale.ElecPayAmt, sale.PayType));
         Assert.Equal(70m, memberDal.GetMemberEntityById(member.Id).Balance);
         Assert.Equal(8, Stock(item.Batch));
+    }
+
+    [Fact]
+    public async Task MemberCardSplit_WithAnAmountTypedAboveAShortBalance_TakesNoMoreThanTheBalance()
+    {
+        var session = await Cart(AddGoods("P10011", 15m, 10), 2); // ¥30.00 due, the card holds ¥20.00
+        var payAmount = 0m;
+        await using var pages = new BunitContext();
+        var panel = pages.Render<Jalvanor.Erp.Windows.Service.Pages.Pos.Components.PosMemberCardPanel>(ps => ps
+            .Add(p => p.MemberBalance, 20m).Add(p => p.RemainingPayable, session.RemainingPayable).Add(p => p.PayAmountChanged, (decimal v) => payAmount = v));
+
+        // The cashier types 50 into 扣款金额, then presses 先扣 … 余额（剩余用其他方式）.
+        panel.Find("input").Input("50");
+        Assert.True(PosCheckoutService.AddMemberCardTender(session, payAmount, out var switchToCash));
+
+        Assert.Equal((20m, true), (Assert.Single(session.ConfirmedTenders).Amount, switchToCash));
     }
 
     [Fact]
