@@ -188,6 +188,29 @@ public sealed class PosJobsTests : IDisposable
     }
 
     [Fact]
+    public async Task PointsExchange_ConfirmDoubleClicked_IsDoneOnce()
+    {
+        var memberDal = Get<MemberDal>();
+        var member = memberDal.SaveMember(new CreateMemberParam { TenantId = db.TenantId, Member = new MemberDto { Id = Guid.NewGuid(),
+            MemberCode = memberDal.CreateMemberCode(new CreateMemberCodeParam { TenantId = db.TenantId }), MemberName = "冯二", DiscountRate = 1m } });
+        fsql.Update<MemberEntity>().Set(m => m.CurrIntegral, 200m).Where(m => m.Id == member.Id).ExecuteAffrows();
+        fsql.Insert(new MemberIntegralPlanEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, PlanName = "100积分换5元", PrizeName = "余额", IntegralQty = 100,
+            PrizeMode = IntegralPrizeMode.Give, BlanceAmount = 5m, IsAllowCheckoutDeduct = true }).ExecuteAffrows();
+        await using var pages = new BunitContext();
+        pages.Services.AddSingleton(Get<ISystemContext>()).AddSingleton(Get<ICurrentUser>()).AddSingleton(memberDal);
+        var panel = pages.Render<Jalvanor.Erp.Windows.Service.Pages.Pos.Components.PosPointsPanel>(ps => ps
+            .Add(p => p.Member, Assert.Single(memberDal.PosQuickSearchMember(member.MemberCode))));
+        panel.WaitForState(() => panel.FindAll("button").Any(b => b.TextContent.Contains("确认兑换")));
+
+        // The second click arrives before the disabled button reaches the browser.
+        var confirm = panel.FindAll("button").Single(b => b.TextContent.Contains("确认兑换"));
+        await Task.WhenAll(confirm.ClickAsync(new()), confirm.ClickAsync(new()));
+
+        var saved = memberDal.GetMemberEntityById(member.Id);
+        Assert.Equal((100m, 5m), (saved.CurrIntegral, saved.Balance));
+    }
+
+    [Fact]
     public async Task Return_OfACashSale_PutsTheStockBack_AndRefundsInCash()
     {
         var item = AddGoods("P10003", 10m, 5);
