@@ -32,9 +32,9 @@ public static class DocumentConfigResolver
         {
             if (!cfg.Show) continue;
             if (!byKey.TryGetValue(cfg.Key ?? string.Empty, out var def)) continue;
-            // A width of 0 or less means use the module default. For example, GoodName has a
-            // default of 0, which the layout presumably treats as flexible.
-            result.Add(new ResolvedColumn { Def = def, Width = cfg.Width > 0 ? cfg.Width : def.DefaultWidth });
+            // A width of 0 is auto-fit, as the template drawer's 宽度留空/0 = 自适应 says; the layout
+            // gives such a column no fixed width. A negative width means use the module default.
+            result.Add(new ResolvedColumn { Def = def, Width = cfg.Width >= 0 ? cfg.Width : def.DefaultWidth });
         }
         return result;
     }
