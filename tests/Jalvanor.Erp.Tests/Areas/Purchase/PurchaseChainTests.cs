@@ -182,6 +182,18 @@ public class PurchaseChainTests(SalesSideDb db)
     }
 
     [Fact]
+    public async Task Purchase_analysis_export_sends_the_workbook_to_the_browser()
+    {
+        await PurchaseIn(Dals(), NewGoods(), 80m, DateTime.Now);
+
+        using var host = new PageHost(db);
+        var root = host.Render<BootstrapBlazor.Components.BootstrapBlazorRoot>(p => p.AddChildContent<PurchaseAnalysisList>());   // as App hosts every page
+        await root.FindAll("button").First(b => b.TextContent.Trim() == "导出").ClickAsync(new());
+
+        root.WaitForAssertion(() => Assert.StartsWith("采购分析_", (string)Assert.Single(host.JSInterop.Invocations, i => i.Identifier == "downloadFileFromStream").Arguments[0]!));
+    }
+
+    [Fact]
     public async Task Scorecard_scores_two_suppliers_from_their_orders_receipts_and_rejects()
     {
         var d = Dals();
