@@ -107,6 +107,25 @@ public class MemberJobsTests(SalesSideDb db)
         Assert.Equal((30m, -30m, 0m), (taken.PreAmt, taken.TotalAmt, taken.AfterAmt));
     }
 
+    [Fact]
+    public async Task ResetBalance_DecreaseBeyondTheBalance_ChangesItOnlyDownToZero()
+    {
+        var dal = new MemberDal(db.User);
+        var member = NewMember(dal, "钱七");
+        Assert.True(dal.CreateMemberBalanceRecord(new CreateMemberBalanceRecordParam { TenantId = db.TenantId,
+            Model = new MemberBalanceRecordDto { MemberId = member.Id, RechargeAmt = 30, TotalAmt = 30, ChangeType = ChargeRecordType.MemberCharge, PayType = PayType.Cash } }));
+
+        // 余额调整: 减少余额 by the quick amount 50 on a balance of 30.
+        await using var pages = new Pos(db);
+        pages.ComponentFactories.AddStub<AntDesign.TextArea>(); // 调整原因 measures itself through JS after rendering
+        var page = pages.Render<Jalvanor.Erp.Windows.Service.Pages.Management.Member.MemberResetBalance>(p => p.Add(x => x.MemberId, member.Id));
+        await page.WaitForElement(".member-pill-btn.danger").ClickAsync(new());
+        await page.FindAll(".recharge-amount-card").Single(c => c.TextContent.Trim() == "-50").ClickAsync(new());
+
+        // 调整后 0.00 and 变化 -30.00, the change the record is saved with.
+        Assert.Equal(new[] { "¥ 30.00", "¥ 0.00", "-30.00" }, page.FindAll(".member-adjust-preview-value").Select(v => v.TextContent.Trim()));
+    }
+
     /// <summary>The POS's components rendered in the services RunNormalMode registers (bUnit).</summary>
     private sealed class Pos(SalesSideDb db) : NormalModePageContext(db);
 
