@@ -20,6 +20,7 @@ public class BestSellingList : ComponentBase
     [Inject] private AnalysisDal AnalysisDal { get; set; } = null!;
     [Inject] private AppMessageService Message { get; set; } = null!;
     [Inject] private NavigationManager Navigation { get; set; } = null!;
+    [Inject] private DownloadService Download { get; set; } = null!;
 
     /// <summary>
     /// These are the only Top N choices offered in the selector.
@@ -106,7 +107,7 @@ public class BestSellingList : ComponentBase
             var exportItems = JsonSerializer.Deserialize<List<BestSellingItem>>(json,
                 new JsonSerializerOptions { PropertyNameCaseInsensitive = true }) ?? new List<BestSellingItem>();
 
-            await Task.Run(() =>
+            var exportPath = await Task.Run(() =>
             {
                 // Id is the 1-based position in the exported list, so it matches the rank on
                 // screen.
@@ -128,7 +129,12 @@ public class BestSellingList : ComponentBase
                 var fileName = $"畅销排行_{DateTime.Now:yyyyMMddHHmmss}.xlsx";
                 var filePath = Path.Combine(Path.GetTempPath(), fileName);
                 ExportToExcel(data, filePath);
+                return filePath;
             });
+            await using (var stream = File.OpenRead(exportPath))
+            {
+                await Download.DownloadFromStreamAsync(Path.GetFileName(exportPath), stream);
+            }
 
             await Message.Success("导出成功");
         }
@@ -164,9 +170,6 @@ public class BestSellingList : ComponentBase
         }
 
         workbook.SaveAs(filePath);
-        // UseShellExecute must be true to open a file with its associated application on .NET. It
-        // opens on the machine running this server process.
-        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true });
     }
 
     private Task OnPrint() => Task.CompletedTask;
