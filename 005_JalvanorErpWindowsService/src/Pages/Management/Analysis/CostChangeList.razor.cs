@@ -33,6 +33,7 @@ public partial class CostChangeList
     [Inject] private AnalysisDal AnalysisDal { get; set; } = null!;
     [Inject] private AppMessageService Message { get; set; } = null!;
     [Inject] private NavigationManager Navigation { get; set; } = null!;
+    [Inject] private DownloadService Download { get; set; } = null!;
 
     private List<CostChangeItem> SelectedRows = new();
     private Table<CostChangeItem>? dgvList;
@@ -108,7 +109,7 @@ public partial class CostChangeList
             var jsonStr = JsonSerializer.Serialize(result.List);
             List<CostChangeItem> exportItems = JsonSerializer.Deserialize<List<CostChangeItem>>(jsonStr, options) ?? new();
 
-            await Task.Run(() =>
+            var exportPath = await Task.Run(() =>
             {
                 var exportData = exportItems.Select(x => new
                 {
@@ -128,7 +129,12 @@ public partial class CostChangeList
                 var fileName = $"成本变更记录_{DateTime.Now:yyyyMMddHHmmss}.xlsx";
                 var filePath = Path.Combine(Path.GetTempPath(), fileName);
                 ExportToExcel(exportData, filePath);
+                return filePath;
             });
+            await using (var stream = File.OpenRead(exportPath))
+            {
+                await Download.DownloadFromStreamAsync(Path.GetFileName(exportPath), stream);
+            }
 
             await Message.Success("导出成功");
         }
@@ -161,11 +167,6 @@ public partial class CostChangeList
             }
 
             workbook.SaveAs(filePath);
-            Process.Start(new ProcessStartInfo
-            {
-                FileName = filePath,
-                UseShellExecute = true
-            });
         }
     }
 
