@@ -15,6 +15,7 @@ public partial class DailySaleAnalysisList : ComponentBase
     [Inject] private AnalysisDal AnalysisDal { get; set; } = null!;
     [Inject] private AppMessageService Message { get; set; } = null!;
     [Inject] private NavigationManager Navigation { get; set; } = null!;
+    [Inject] private DownloadService Download { get; set; } = null!;
 
     private bool vMultiSelect = false;
     private List<DailySaleItem> selectedRows = new();
@@ -134,7 +135,7 @@ public partial class DailySaleAnalysisList : ComponentBase
             var exportItems = JsonSerializer.Deserialize<List<DailySaleItem>>(
                 JsonSerializer.Serialize(result.Data), opts) ?? new();
 
-            await Task.Run(() =>
+            var exportPath = await Task.Run(() =>
             {
                 // The Chinese property names of the anonymous type become the header row, because
                 // ExportToExcel writes each property name into row 1.
@@ -154,7 +155,12 @@ public partial class DailySaleAnalysisList : ComponentBase
                 var fileName = $"日销售分析_{DateTime.Now:yyyyMMddHHmmss}.xlsx";
                 var filePath = Path.Combine(Path.GetTempPath(), fileName);
                 ExportToExcel(dt, filePath);
+                return filePath;
             });
+            await using (var stream = File.OpenRead(exportPath))
+            {
+                await Download.DownloadFromStreamAsync(Path.GetFileName(exportPath), stream);
+            }
 
             await Message.Success("导出成功");
         }
@@ -189,10 +195,6 @@ public partial class DailySaleAnalysisList : ComponentBase
         }
 
         workbook.SaveAs(filePath);
-        // UseShellExecute opens the saved file with whatever program is registered for .xlsx on
-        // the machine running this code.
-        System.Diagnostics.Process.Start(
-            new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true });
     }
 
     private Task OnPrint()
