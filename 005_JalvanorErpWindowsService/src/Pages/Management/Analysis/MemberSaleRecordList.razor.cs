@@ -27,6 +27,9 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
         [Inject]
         private NavigationManager Navigation { get; set; } = null!;
 
+        [Inject]
+        private BootstrapBlazor.Components.DownloadService Download { get; set; } = null!;
+
         private class MemberSaleItem
         {
             public DateTime? OrderTime { get; set; }
@@ -120,7 +123,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                 var opts = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
                 var exportItems = JsonSerializer.Deserialize<List<MemberSaleItem>>(JsonSerializer.Serialize(items), opts) ?? new();
 
-                await Task.Run(() =>
+                var exportPath = await Task.Run(() =>
                 {
                     var data = exportItems.Select(x => new
                     {
@@ -138,7 +141,12 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                     var fileName = $"会员消费记录_{DateTime.Now:yyyyMMddHHmmss}.xlsx";
                     var filePath = Path.Combine(Path.GetTempPath(), fileName);
                     ExportToExcel(data, filePath);
+                    return filePath;
                 });
+                await using (var stream = File.OpenRead(exportPath))
+                {
+                    await Download.DownloadFromStreamAsync(new BootstrapBlazor.Components.DownloadOption { FileName = Path.GetFileName(exportPath), FileStream = stream });
+                }
                 await Message.Success("导出成功");
             }
             catch (Exception ex)
@@ -169,9 +177,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Analysis
                 }
             }
             wb.SaveAs(filePath);
-            // The saved workbook is opened with the shell handler on the machine running this
-            // process, not in the user's browser.
-            Process.Start(new ProcessStartInfo(filePath) { UseShellExecute = true });
         }
 
         private string FormatDateTime(DateTime? d) =>
