@@ -25,6 +25,7 @@ public class SalesCommissionList : ComponentBase
     [Inject] AnalysisDal AnalysisDal { get; set; }
     [Inject] AppMessageService Message { get; set; }
     [Inject] NavigationManager Navigation { get; set; }
+    [Inject] DownloadService Download { get; set; }
 
     /// <summary>
     /// This is passed into IsMultipleSelect on each render, so toggling it takes effect on the next
@@ -657,6 +658,7 @@ public class SalesCommissionList : ComponentBase
         try
         {
             var opts = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
+            string exportPath;
 
             if (vViewMode == "list")
             {
@@ -669,7 +671,7 @@ public class SalesCommissionList : ComponentBase
                 var exportItems = JsonSerializer.Deserialize<List<SalesCommissionItem>>(JsonSerializer.Serialize(dataList), opts)
                     ?? new List<SalesCommissionItem>();
 
-                await Task.Run(() =>
+                exportPath = await Task.Run(() =>
                 {
                     // The file name has one-second resolution, so two exports of the same view
                     // within the same second write to the same temp file.
@@ -710,6 +712,7 @@ public class SalesCommissionList : ComponentBase
                         }).ToList();
                         ExportToExcel(exportData, tempPath);
                     }
+                    return tempPath;
                 });
             }
             else
@@ -720,7 +723,7 @@ public class SalesCommissionList : ComponentBase
                 var exportItems = JsonSerializer.Deserialize<List<SalesCommissionDetailItem>>(JsonSerializer.Serialize(dataList), opts)
                     ?? new List<SalesCommissionDetailItem>();
 
-                await Task.Run(() =>
+                exportPath = await Task.Run(() =>
                 {
                     // The detail export always labels the person column 收银员, even in promoter
                     // mode. It also has no 序号 column, unlike the screen.
@@ -747,7 +750,12 @@ public class SalesCommissionList : ComponentBase
                     var fileName = $"销售提成明细_{timeStr}.xlsx";
                     var tempPath = Path.Combine(Path.GetTempPath(), fileName);
                     ExportToExcel(exportData, tempPath);
+                    return tempPath;
                 });
+            }
+            await using (var stream = File.OpenRead(exportPath))
+            {
+                await Download.DownloadFromStreamAsync(Path.GetFileName(exportPath), stream);
             }
 
             await Message.Success("导出成功");
@@ -782,9 +790,6 @@ public class SalesCommissionList : ComponentBase
             }
 
         workbook.SaveAs(filePath);
-        // The saved file is opened with the shell's default handler on the machine running this
-        // process.
-        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true });
     }
 
     /// <summary>
