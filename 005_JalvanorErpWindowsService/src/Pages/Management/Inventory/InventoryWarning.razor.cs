@@ -17,6 +17,7 @@ public partial class InventoryWarning : ComponentBase
     [Inject] private NavigationManager Navigation { get; set; } = null!;
     [Inject] private InventoryApiDal InventoryApiDal { get; set; } = null!;
     [Inject] private AppMessageService Message { get; set; } = null!;
+    [Inject] private DownloadService Download { get; set; } = null!;
 
     private bool vMultiSelect = false;
     private List<WarningExpireItem> SelectedExpireRows = [];
@@ -204,7 +205,7 @@ public partial class InventoryWarning : ComponentBase
 
             var opts = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
 
-            await Task.Run(() =>
+            var exportPath = await Task.Run(() =>
             {
                 // Any tab not listed falls through to the stock-min title, the same fallback the
                 // empty texts use.
@@ -292,9 +293,14 @@ public partial class InventoryWarning : ComponentBase
                     }).ToList();
                     ExportToExcel(rows, filePath);
                 }
+                return filePath;
             });
-            // Success is shown only after the file was written and opened; any error in the worker
-            // lands in the catch.
+            await using (var stream = File.OpenRead(exportPath))
+            {
+                await Download.DownloadFromStreamAsync(Path.GetFileName(exportPath), stream);
+            }
+            // Success is shown only after the file was written and sent to the browser; any error
+            // in the worker or the download lands in the catch.
             await Message.Success("导出成功");
         }
         catch (Exception ex)
@@ -325,13 +331,6 @@ public partial class InventoryWarning : ComponentBase
             }
         }
         workbook.SaveAs(filePath);
-        // Opening the saved file with the shell starts whatever program the machine has registered
-        // for .xlsx.
-        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
-        {
-            FileName = filePath,
-            UseShellExecute = true
-        });
     }
 
     /// <summary>
