@@ -32,6 +32,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
 
         [Inject] private AppMessageService Message { get; set; } = default!;
 
+        [Inject] private BootstrapBlazor.Components.DownloadService Download { get; set; } = default!;
+
         private BootstrapBlazor.Components.Table<TradeShortageRegistrationEntity>? UcMainGrid;
         private List<TradeShortageRegistrationEntity> SelectedRows = new();
         private List<TradeShortageRegistrationEntity> TableData = new();
@@ -813,7 +815,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
                 // on an empty list. Only the rows of the current page are exported, not every
                 // matching record.
                 if (TableData.Count == 0) { await Message.Warning("无数据可导出"); return; }
-                await Task.Run(() =>
+                var exportPath = await Task.Run(() =>
                 {
                     var dataList = TableData.Select(x => new 
                     {
@@ -843,11 +845,12 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Inventory
                         for (int c = 0; c < props.Length; c++)
                             ws.Cell(r + 2, c + 1).Value = props[c].GetValue(dataList[r])?.ToString();
                     wb.SaveAs(filePath);
-                    // UseShellExecute must be true to open the file with its associated
-                    // application; on .NET the default is false, which would try to run the .xlsx
-                    // as a program.
-                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true });
+                    return filePath;
                 });
+                await using (var stream = System.IO.File.OpenRead(exportPath))
+                {
+                    await Download.DownloadFromStreamAsync(new BootstrapBlazor.Components.DownloadOption { FileName = System.IO.Path.GetFileName(exportPath), FileStream = stream });
+                }
                 await Message.Success("导出成功");
             }
             catch (Exception ex) { await Message.Error("导出失败: " + ex.Message); }
