@@ -14,7 +14,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
@@ -37,6 +36,7 @@ public class PurchaseAuditLog : ComponentBase
     [Inject] private ModelCreatorService ModelCreator { get; set; }
     [Inject] private NavigationManager NavigationManager { get; set; }
     [Inject] private AppMessageService MessageService { get; set; }
+    [Inject] private BB.DownloadService Download { get; set; }
 
     private string vOrderNo  = "";
     private string vOrderType = "";
@@ -494,7 +494,7 @@ public class PurchaseAuditLog : ComponentBase
                 return;
             }
 
-            await Task.Run(() =>
+            var exportPath = await Task.Run(() =>
             {
                 // The anonymous type's property names become the header row, so renaming a
                 // property changes the spreadsheet column title. The property order sets the
@@ -530,11 +530,13 @@ public class PurchaseAuditLog : ComponentBase
                                 props[c].GetValue(data[r])?.ToString();
 
                     wb.SaveAs(path);
-                    // The saved file is opened with the shell's default program for .xlsx on the
-                    // machine running this process.
-                    Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
                 }
+                return path;
             });
+            await using (var stream = File.OpenRead(exportPath))
+            {
+                await Download.DownloadFromStreamAsync(new BB.DownloadOption { FileName = Path.GetFileName(exportPath), FileStream = stream });
+            }
 
             await MessageService.Success("导出成功");
         }
