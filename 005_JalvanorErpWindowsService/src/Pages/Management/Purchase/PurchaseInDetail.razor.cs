@@ -14,7 +14,6 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
     using Microsoft.AspNetCore.Components.Rendering;
     using Microsoft.AspNetCore.Components.Web;
     using System;
-    using System.Diagnostics;
     using System.IO;
     using System.Linq;
     using System.Linq.Expressions;
@@ -25,7 +24,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
 
     /// <summary>
     /// Received-stock line listing for one date range and keyword, one page at a time. Each row can
-    /// open its trace codes, and the loaded page can be exported to a workbook that is then opened.
+    /// open its trace codes, and the loaded page can be exported to a workbook that is sent to the browser.
     /// </summary>
     [Route("/management/purchase-in/detail")]
     public class PurchaseInDetail : ComponentBase
@@ -36,6 +35,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
         [Inject] private TradeBuyinDal TradeBuyinDal { get; set; } = default!;
         [Inject] private AppMessageService MessageService { get; set; } = default!;
         [Inject] private NavigationManager NavigationManager { get; set; } = default!;
+        [Inject] private DownloadService Download { get; set; } = default!;
 
         private List<FrameContainer.TabItem> Tabs = new()
         {
@@ -378,7 +378,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
                     await MessageService.Warning("当前列表无数据可导出");
                     return;
                 }
-                await Task.Run(() =>
+                var exportPath = await Task.Run(() =>
                 {
                     // The member names of this anonymous type become the worksheet's header text.
                     // Renaming a member renames the column, and reordering members reorders the
@@ -414,14 +414,14 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
                             ws.Cell(r + 2, c + 1).Value = props[c].GetValue(exportData[r])?.ToString();
                     }
                     wb.SaveAs(path);
-                    // UseShellExecute is needed to open the .xlsx with whatever application is
-                    // associated with the extension. Without it, the path would be treated as an
-                    // executable. If no association exists, the call throws and is reported as an
-                    // export failure, even though the file has already been saved.
-                    Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
+                    return path;
                 });
-                // Success is reported only after both saving and launching have completed without
-                // an exception.
+                await using (var stream = File.OpenRead(exportPath))
+                {
+                    await Download.DownloadFromStreamAsync(Path.GetFileName(exportPath), stream);
+                }
+                // Success is reported only after both saving and the download have completed
+                // without an exception.
                 await MessageService.Success("导出成功");
             }
             catch (Exception ex)
