@@ -15,7 +15,6 @@ using Jalvanor.Erp.Windows.Service.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using System.Diagnostics;
 using System.Linq.Expressions;
 
 namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase;
@@ -37,6 +36,8 @@ public class PurchaseList : ComponentBase
     private AppMessageService MessageService { get; set; }
     [Inject]
     private NavigationManager NavigationManager { get; set; }
+    [Inject]
+    private DownloadService Download { get; set; }
 
     private List<PurchaseMainDto> SelectedRows = new();
 
@@ -866,7 +867,7 @@ public class PurchaseList : ComponentBase
                 await MessageService.Warning("当前列表无数据可导出");
                 return;
             }
-            await Task.Run(() =>
+            var exportPath = await Task.Run(() =>
             {
                 var exportData = OrdMainList.Select(x => new
                 {
@@ -884,9 +885,8 @@ public class PurchaseList : ComponentBase
                 // The timestamp down to the second keeps file names distinct between exports,
                 // unless two happen within the same second.
                 string fileName = $"采购订单_{DateTime.Now:yyyyMMddHHmmss}.xlsx";
-                // The workbook is written to the machine's temporary folder and opened with the
-                // shell's default handler for .xlsx. This runs on the host where this service
-                // runs, not in a remote browser.
+                // The workbook is written to the machine's temporary folder and then sent to the
+                // browser as a download.
                 string filePath = Path.Combine(Path.GetTempPath(), fileName);
                 using (var wb = new XLWorkbook())
                 {
@@ -902,9 +902,13 @@ public class PurchaseList : ComponentBase
                         for (int col = 0; col < props.Length; col++)
                             ws.Cell(row + 2, col + 1).Value = props[col].GetValue(exportData[row])?.ToString();
                     wb.SaveAs(filePath);
-                    Process.Start(new ProcessStartInfo(filePath) { UseShellExecute = true });
                 }
+                return filePath;
             });
+            await using (var stream = File.OpenRead(exportPath))
+            {
+                await Download.DownloadFromStreamAsync(Path.GetFileName(exportPath), stream);
+            }
             await MessageService.Success("导出成功");
         }
         catch (Exception ex)
