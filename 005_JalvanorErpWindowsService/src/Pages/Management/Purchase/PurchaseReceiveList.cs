@@ -15,7 +15,6 @@ using Jalvanor.Erp.Windows.Service.Shared.Components;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using System.Diagnostics;
 using System.Linq.Expressions;
 using Alignment = BootstrapBlazor.Components.Alignment;
 using MouseEventArgs = Microsoft.AspNetCore.Components.Web.MouseEventArgs;
@@ -37,6 +36,7 @@ public class PurchaseReceiveList : ComponentBase
     [Inject] private TradeTakeoverDal TradeTakeoverDal { get; set; } = default!;
     [Inject] private AppMessageService MessageService { get; set; } = default!;
     [Inject] private NavigationManager NavigationManager { get; set; } = default!;
+    [Inject] private DownloadService Download { get; set; } = default!;
 
     private bool ShowPrintOverlay;
     private string PrintOverlayUrl = string.Empty;
@@ -776,7 +776,7 @@ public class PurchaseReceiveList : ComponentBase
             // throwing.
             if (OrdMainList.Count == 0) { await MessageService.Warning("当前列表无数据可导出"); return; }
 
-            await Task.Run(() =>
+            var exportPath = await Task.Run(() =>
             {
                 var data = OrdMainList.Select(x => new
                 {
@@ -808,10 +808,12 @@ public class PurchaseReceiveList : ComponentBase
                     for (int j = 0; j < props.Length; j++)
                         ws.Cell(i + 2, j + 1).Value = props[j].GetValue(data[i])?.ToString();
                 wb.SaveAs(path);
-                // The saved file is opened with the shell's default program for .xlsx files, on
-                // the machine running this code.
-                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
+                return path;
             });
+            await using (var stream = File.OpenRead(exportPath))
+            {
+                await Download.DownloadFromStreamAsync(Path.GetFileName(exportPath), stream);
+            }
 
             await MessageService.Success("导出成功");
         }
