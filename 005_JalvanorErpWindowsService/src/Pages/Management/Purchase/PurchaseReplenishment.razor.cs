@@ -25,6 +25,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
 
         [Inject] private NavigationManager NavigationManager { get; set; }
 
+        [Inject] private BootstrapBlazor.Components.DownloadService Download { get; set; }
+
         #endregion
 
         #region 字段与属性
@@ -213,7 +215,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
                     return;
                 }
 
-                await Task.Run(() =>
+                var vExportPath = await Task.Run(() =>
                 {
                     var vQuery = TableData.Select(x => new
                     {
@@ -260,9 +262,13 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
                             }
                         }
                         vWorkbook.SaveAs(vFilePath);
-                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(vFilePath) { UseShellExecute = true });
                     }
+                    return vFilePath;
                 });
+                await using (var vStream = File.OpenRead(vExportPath))
+                {
+                    await Download.DownloadFromStreamAsync(new BootstrapBlazor.Components.DownloadOption { FileName = Path.GetFileName(vExportPath), FileStream = vStream });
+                }
 
                 await Message.Success("导出成功");
             }
