@@ -15,7 +15,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
@@ -43,6 +42,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
         [Inject] private TradeRtnoutDal TradeRtnoutDal { get; set; } = null!;
         [Inject] private AppMessageService MessageService { get; set; } = null!;
         [Inject] private NavigationManager NavigationManager { get; set; } = null!;
+        [Inject] private BootstrapBlazor.Components.DownloadService Download { get; set; } = null!;
 
         // ── 查询条件 ──
         private string? vKeyword = "";
@@ -173,7 +173,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
                     return;
                 }
 
-                await Task.Run(() =>
+                var exportPath = await Task.Run(() =>
                 {
                     // Only the rows of the current page are exported, not the whole filtered
                     // result.
@@ -217,12 +217,13 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Purchase
                             }
                         }
                         workbook.SaveAs(tempFile);
-                        // UseShellExecute must be true to open the file with its associated
-                        // application; without it, Process.Start tries to run the .xlsx as an
-                        // executable. The file opens on the machine running this service.
-                        Process.Start(new ProcessStartInfo(tempFile) { UseShellExecute = true });
                     }
+                    return tempFile;
                 });
+                await using (var stream = File.OpenRead(exportPath))
+                {
+                    await Download.DownloadFromStreamAsync(new BootstrapBlazor.Components.DownloadOption { FileName = Path.GetFileName(exportPath), FileStream = stream });
+                }
 
                 await MessageService.Success("导出成功");
             }
