@@ -14,7 +14,6 @@ using Jalvanor.Erp.Windows.Service.Shared.Components;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using System.Diagnostics;
 using System.Linq.Expressions;
 using System.Reflection;
 using Alignment = BootstrapBlazor.Components.Alignment;
@@ -45,6 +44,9 @@ public class PurchaseReturnList:ComponentBase
 
     [Inject]
     private NavigationManager NavigationManager { get; set; } = null!;
+
+    [Inject]
+    private DownloadService Download { get; set; } = null!;
 
     private bool ShowPrintOverlay;
 
@@ -807,7 +809,7 @@ public class PurchaseReturnList:ComponentBase
 
             // Building and saving the workbook runs off the render thread. Any exception inside it
             // surfaces at this await and is caught below.
-            await Task.Run(() =>
+            var exportPath = await Task.Run(() =>
             {
                 var list = OrdMainList.Select(x => new
                 {
@@ -854,11 +856,13 @@ public class PurchaseReturnList:ComponentBase
                     }
 
                     wb.SaveAs(filePath);
-                    // The saved workbook is opened with the shell's default handler for .xlsx, so
-                    // this needs a desktop session on the machine running the service.
-                    Process.Start(new ProcessStartInfo { FileName = filePath, UseShellExecute = true });
                 }
+                return filePath;
             });
+            await using (var stream = File.OpenRead(exportPath))
+            {
+                await Download.DownloadFromStreamAsync(Path.GetFileName(exportPath), stream);
+            }
 
             await MessageService.Success("导出成功");
         }
