@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Jalvanor.Erp.Dals;
+using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using System.Linq.Expressions;
 
@@ -20,7 +21,7 @@ namespace Jalvanor.Erp.Dals
             var query = Orm.Select<TradeSaleMainEntity>()
                 .From<MemberEntity, UserAccountEntity>((s, m, u) => s.LeftJoin(m1 => m1.MemberNo == m.MemberCode && m.TenantId == CurrentUser.TenantId)
                     .LeftJoin(a=>(a.CashierId == u.UserCode||Guid.Parse(a.CashierId)==u.Id) && u.TenantId==a.TenantId))
-                .Where((s, m, u) => s.TenantId == CurrentUser.TenantId && (int)s.OrderType == 5 && s.MemberNo != null && s.MemberNo != "");
+                .Where((s, m, u) => s.TenantId == CurrentUser.TenantId && (int)s.OrderType == (int)OrderType.SalesOut && s.MemberNo != null && s.MemberNo != "");
 
             if (startTime.HasValue)
             {

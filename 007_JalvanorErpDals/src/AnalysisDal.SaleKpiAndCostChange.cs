@@ -1,3 +1,4 @@
+using Jalvanor.Erp.Models.Common.Enums;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Jalvanor.Erp.Models.Entites;
 using Jalvanor.Erp.Models.Entites.Base;
@@ -18,7 +19,7 @@ public partial class AnalysisDal : BaseDal
     {
         #region 查询销售单（按【单据日期】过滤）
         var salebase = Orm.Select<TradeSaleMainEntity>()
-            .Where(x => x.TenantId == CurrentUser.TenantId && (int)x.OrderType == 5);
+            .Where(x => x.TenantId == CurrentUser.TenantId && (int)x.OrderType == (int)OrderType.SalesOut);
         if (startTime.HasValue)
             salebase = salebase.Where(x => x.OrderTime >= startTime.Value.Date);
         if (endTime.HasValue)
