@@ -2,4 +2,29 @@ using Jalvanor.Erp.Models.Params.Common;
 
 namespace Jalvanor.Erp.Models.Params
 {
+    /// <summary>
+    /// 获取仓库分区列表参数
+    /// </summary>
+    public class GetWarehouseZoneListParam : BaseGetParam
+    {
+        /// <summary>
+        /// 是否启用筛选（null=全部，true=启用，false=停用）
+        /// </summary>
+        public bool? IsActive { get; set; }
+
+        /// <summary>
+        /// 名称/编号关键字模糊匹配
+        /// </summary>
+        public string Keyword { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 所属仓库ID筛选
+        /// </summary>
+        public string WarehouseId { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 存储类型筛选（1=常温库,2=阴凉库,3=冷藏库,4=冷冻库,5=高湿库）
+        /// </summary>
+        public string StorageType { get; set; } = string.Empty;
+    }
 }
