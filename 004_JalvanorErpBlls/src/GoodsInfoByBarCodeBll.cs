@@ -23,8 +23,7 @@ namespace Jalvanor.Erp.Blls
             if (response.IsSuccessStatusCode == true)
             {
                 // The body is read as JSON in the shape of the result type.
-                var result = JsonConvert.DeserializeObject<GoodBarCodeApiResult>(response.Content);
-                return result;
+                return JsonConvert.DeserializeObject<GoodBarCodeApiResult>(response.Content);
             }
 
             return null;
