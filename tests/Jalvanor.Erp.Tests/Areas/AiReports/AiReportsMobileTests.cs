@@ -41,7 +41,7 @@ public sealed class AiServiceStandIn : IDisposable
 }
 
 /// <summary>
-/// Issue 20's jobs through the services RunNormalMode registers (Program.AddNormalModeServices, the AI endpoint set
+/// The AI chat, knowledge, report and QR login jobs through the services RunNormalMode registers (Program.AddNormalModeServices, the AI endpoint set
 /// in configuration as appsettings would), one DI scope standing for one signed-in circuit.
 /// </summary>
 [Collection("SalesSideDb")]

@@ -150,7 +150,7 @@ public sealed class ShellStandIn(string platformUrl) : IJSRuntime
     }
 }
 
-/// <summary>Issue 16's jobs through the services RunNormalMode registers, the insurance settings saved as the settings page saves them.</summary>
+/// <summary>The medical insurance jobs (sign-in, settlement and reversal, uploads, catalogue downloads) through the services RunNormalMode registers, the insurance settings saved as the settings page saves them.</summary>
 [Collection("SalesSideDb")]
 public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, IDisposable
 {

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Jalvanor.Erp.Tests.Areas.Medical;
 
-/// <summary>医保设置's 进销存上报 section (issue 27) rendered in the services RunNormalMode registers, filled in and saved as a user does.</summary>
+/// <summary>医保设置's 进销存上报 section rendered in the services RunNormalMode registers, filled in and saved as a user does.</summary>
 [Collection("SalesSideDb")]
 public sealed class MedicalSettingsPageTests : NormalModePageContext, IClassFixture<YbPlatformStandIn>
 {

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Jalvanor.Erp.Tests.Areas.Quality;
 
-/// <summary>QualityExtendedEdit (issue 30) and the quality lists' 打印 (issue 37) rendered in the services RunNormalMode registers, used as a user does.</summary>
+/// <summary>QualityExtendedEdit and the quality lists' 打印 rendered in the services RunNormalMode registers, used as a user does.</summary>
 [Collection("SalesSideDb")]
 public sealed class QualityExtendedEditPageTests : NormalModePageContext
 {

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Jalvanor.Erp.Tests.Areas.Trace;
 
-/// <summary>码上放心设置 (issue 27) rendered in the services RunNormalMode registers, typed into and saved as a user does.</summary>
+/// <summary>码上放心设置 rendered in the services RunNormalMode registers, typed into and saved as a user does.</summary>
 [Collection("SalesSideDb")]
 public sealed class TraceSettingsPageTests : NormalModePageContext, IClassFixture<TracePlatformStandIn>
 {

@@ -58,7 +58,7 @@ public sealed class TracePlatformStandIn : IDisposable
 }
 
 /// <summary>
-/// Issue 17's jobs through the services RunNormalMode registers, the 码上放心 settings saved as the settings
+/// The trace code jobs (upload, status, child code download) through the services RunNormalMode registers, the 码上放心 settings saved as the settings
 /// pages save them (DataParamDal) into the program's own system context.
 /// </summary>
 [Collection("SalesSideDb")]
