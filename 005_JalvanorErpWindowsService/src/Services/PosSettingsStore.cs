@@ -135,15 +135,11 @@ public class PosSettingsStore
     /// <summary>保存设置到 DB</summary>
     private void SaveToDb(string posId, PosTerminalSettings settings)
     {
-        try
+        var json = JsonSerializer.Serialize(settings, JsonOpts);
+        RunInScope(dal =>
         {
-            var json = JsonSerializer.Serialize(settings, JsonOpts);
-            RunInScope(dal =>
-            {
-                dal.SavePosSettingValue(SettingCode, posId, SettingName, json);
-            });
-        }
-        catch { throw; }
+            dal.SavePosSettingValue(SettingCode, posId, SettingName, json);
+        });
     }
 
     /// <summary>创建独立 DI scope 执行数据库操作，避免 scoped DAL 冲突</summary>
