@@ -5,7 +5,6 @@ using Jalvanor.Erp.Models;
 using Jalvanor.Erp.Windows.Service.Services;
 using Microsoft.AspNetCore.Components;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Reflection;
 using System.Text.Json;
 

@@ -6,7 +6,6 @@ using Jalvanor.Erp.Windows.Service.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using OneOf;
-using System.Diagnostics;
 using System.Reflection;
 using System.Text.Json;
 

@@ -15,7 +15,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using ClosedXML.Excel;
-using System.Diagnostics;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Linq;
