@@ -593,8 +593,7 @@ namespace Jalvanor.Erp.Windows.Service.Services
         public DateTime GetDefaultEnd()
         {
             // 截止时间固定为当天 23:59:59
-            var today = DateTime.Today.AddDays(1).AddSeconds(-1);
-            return today;
+            return DateTime.Today.AddDays(1).AddSeconds(-1);
         }
 
         /// <summary>固定"当月"日期范围：当月1日 ~ 今日 23:59:59（不受 DataParam 配置影响）</summary>

@@ -34,8 +34,7 @@ public class AutoBackupOptions
     {
         // The plan is for the given calendar day at Hour:Minute, for example with 03:00 on any
         // time of the 5th it gives 03:00 on the 5th.
-        var scheduled = day.Date.AddHours(Hour).AddMinutes(Minute);
-        return scheduled;
+        return day.Date.AddHours(Hour).AddMinutes(Minute);
     }
 
     /// <summary>

@@ -189,8 +189,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.AI
             try
             {
                 var safeContent = AiMarkdownSanitizer.EscapeTableEmphasis(content);
-                var html = Markdown.ToHtml(safeContent, MarkdownPipeline);
-                return html;
+                return Markdown.ToHtml(safeContent, MarkdownPipeline);
             }
             catch
             {

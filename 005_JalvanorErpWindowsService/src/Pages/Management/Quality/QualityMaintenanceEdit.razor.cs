@@ -622,8 +622,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
                 // render thread free.
                 return await Task.Run(() =>
                 {
-                    var orderNo = GspMtOrderDal.CreateOrderNo(orderNoParam);
-                    return orderNo;
+                    return GspMtOrderDal.CreateOrderNo(orderNoParam);
                 }) ?? $"YH{DateTime.Now:yyyyMMddHHmmss}";
             }
             catch
@@ -643,8 +642,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
             {
                 var result = await Task.Run(() =>
                 {
-                    var data = QualityViewDal.GetMtmainDtoById(id);
-                    return data;
+                    return QualityViewDal.GetMtmainDtoById(id);
                 });
 
                 // When no order is found, an empty DTO is used, so the page still renders. Details
@@ -662,8 +660,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
                 detailParam.OrderNo = model.OrderNo;
                 var detailResult = await Task.Run(() =>
                 {
-                    var data = GspMtOrderDal.GetGspMtlistList(detailParam);
-                    return data;
+                    return GspMtOrderDal.GetGspMtlistList(detailParam);
                 });
                 details = detailResult?.Values ?? new();
             }
@@ -759,8 +756,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
 
                 var result = await Task.Run(() =>
                 {
-                    var data = GoodsBatchDal.GetGoodsBatchListForGspMt(param);
-                    return data;
+                    return GoodsBatchDal.GetGoodsBatchListForGspMt(param);
                 });
 
                 if (result?.Values != null)
@@ -839,8 +835,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
                 param.PagerInfo = new Models.PagerInfo { PageIndex = 1, PageSize = 50 };
                 var result = await Task.Run(() =>
                 {
-                    var data = GoodsBatchDal.GetGoodsBatchList(param);
-                    return data;
+                    return GoodsBatchDal.GetGoodsBatchList(param);
                 });
 
                 if (result?.Values != null)
@@ -944,8 +939,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
                 // 调用创建接口
                 var result = await Task.Run(() =>
                 {
-                    var data = GspMtOrderDal.Create(input);
-                    return data;
+                    return GspMtOrderDal.Create(input);
                 });
 
                 await Message.Success("保存成功");

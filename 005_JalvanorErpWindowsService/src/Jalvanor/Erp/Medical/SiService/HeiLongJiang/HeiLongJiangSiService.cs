@@ -764,8 +764,7 @@ public class HeiLongJiangSiService : MedicalSiService<IMedicalSiChannel>
         }
         para.IsUseMixedSettle = _systemContext.Settings.IsUseMixedSettle;
 
-        var output = base.CalcSaleDrugAmountY(ref para);
-        return output;
+        return base.CalcSaleDrugAmountY(ref para);
     }
 
     protected override string Post_3202(ref SiInterfaceParameter para)
