@@ -14,7 +14,7 @@ using Microsoft.AspNetCore.Components.Web;
 namespace Jalvanor.Erp.Windows.Service.Shared.Components;
 
 /// <summary>
-/// 单据模板编辑侧抽屉：左侧配置面板 + 右侧实时预览（Plan P0-03）。
+/// 单据模板编辑侧抽屉：左侧配置面板 + 右侧实时预览。
 /// 组件不自己打开——由单据管理页持有 Visible，把 Module 传进来；关闭通过 OnClose 回调上抛。
 /// 配置草稿（Cfg）是一份独立的 DocumentConfigDto，预览用的是它而不是已保存的配置。
 /// </summary>

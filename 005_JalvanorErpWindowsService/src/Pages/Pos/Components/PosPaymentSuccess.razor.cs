@@ -7,7 +7,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components;
 
 /// <summary>
 /// 收款成功倒计时回到结算页 — WinForm Show_Payment_Success.cs 等价。
-/// ★ Phase 2B-2: 小票预览 + 用药指导入口
+/// 小票预览 + 用药指导入口
 /// </summary>
 public partial class PosPaymentSuccess : ComponentBase
 {
@@ -63,7 +63,7 @@ public partial class PosPaymentSuccess : ComponentBase
     /// </summary>
     private bool HasYbSettlement => YbFundPayAmount > 0 || YbAccountPayAmount > 0;
 
-    /// <summary>⭐ Phase 5 UX 优化：交易类型标签 — 医保/混合/电子/现金一眼可见</summary>
+    /// <summary>交易类型标签 — 医保/混合/电子/现金一眼可见</summary>
     private (string Label, string Class, string Title) GetTransactionBadge()
     {
         var hasYb = HasYbSettlement;
