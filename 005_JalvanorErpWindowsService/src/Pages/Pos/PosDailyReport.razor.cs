@@ -105,11 +105,11 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos
             {
                 // The date is captured once so both queries use the same day, even if ReportDate
                 // changes while they run.
-                var today = ReportDate;
-                var prevDate = today.AddDays(-1);
+                var reportDate = ReportDate;
+                var prevDate = reportDate.AddDays(-1);
                 // Both queries run on the thread pool in parallel. WhenAll waits for both and
                 // rethrows if either fails, so Report and PrevReport are only ever set as a pair.
-                var reportTask = Task.Run(() => TradeHomeDal.GetPosDailyReport(today, vReportPosCode ?? string.Empty));
+                var reportTask = Task.Run(() => TradeHomeDal.GetPosDailyReport(reportDate, vReportPosCode ?? string.Empty));
                 // Only the summary is fetched for the previous day. It feeds the day-over-day
                 // chips and the average-ticket insight.
                 var prevTask = Task.Run(() => TradeHomeDal.GetPosDailyReportSummary(prevDate, vReportPosCode ?? string.Empty));
