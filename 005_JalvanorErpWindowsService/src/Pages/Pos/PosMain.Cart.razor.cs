@@ -177,7 +177,7 @@ public partial class PosMain : ComponentBase, IDisposable
             var detail = CartService.BuildSaleDetail(goods, batch, useSplitUnit, Session.Member,
                 Session.Main?.OrderNo, prescriptionRemark: null, specialDrugRemark: specialLine);
 
-            // P0-3：若扫码获得了申报追溯码，挂到本次加入的明细上
+            // 若扫码获得了申报追溯码，挂到本次加入的明细上
             if (!string.IsNullOrEmpty(PendingTraceCode))
             {
                 var traceLine = "[追溯码] " + PendingTraceCode;
@@ -507,7 +507,7 @@ public partial class PosMain : ComponentBase, IDisposable
 
     #endregion Ant Design UI 逻辑 (购物车 Table)
 
-    #region 中药比例/剂数 (P0-ratio)
+    #region 中药比例/剂数
 
     /// <summary>是否启用中药比例/剂数（IsRatioSale）。未启用时中药行按常规药品处理、不出现剂数联动。</summary>
     private bool IsRatioSaleEnabled
@@ -531,7 +531,7 @@ public partial class PosMain : ComponentBase, IDisposable
 
     #endregion
 
-    #region 方剂（P0-5 处方抓药配方）
+    #region 方剂（处方抓药配方）
 
     /// <summary>当前购物车中所有中药行（GoodType == 中药 或 DrugType == 中药 等）。</summary>
     private List<SaleListDto> TcmCartItems
@@ -565,7 +565,7 @@ public partial class PosMain : ComponentBase, IDisposable
         // are present whatever happens below.
         await ApplyTcmFormulaToCartAsync(args.Items, args.DoseCount);
 
-        // P0-1：可选登记处方主表（经 Session.PendingRcpInfo，下一单结算后随单落库）
+        // 可选登记处方主表（经 Session.PendingRcpInfo，下一单结算后随单落库）
         if (args.RegisterRcp && args.Formula is { } f && Session.Main != null)
         {
             // 处方摘要也附加到 Remark 上（打印小票可见）
@@ -647,7 +647,7 @@ public partial class PosMain : ComponentBase, IDisposable
         await Session.ApplyChineseMedicineRatioAsync(doseCount);
     }
 
-    #endregion 方剂（P0-5 处方抓药配方）
+    #endregion 方剂（处方抓药配方）
 
     #region 特殊药品 / 处方药 结算前置采集
 

@@ -3,9 +3,9 @@ using Microsoft.AspNetCore.Components;
 namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary;
 
 /// <summary>
-/// 门特诊对账系统 - POS终端交易流水 - 业务归档 (YB-6c)
+/// 门特诊对账系统 - POS终端交易流水 - 业务归档
 /// 三层: 销售单(定点CRUD) → p_log(定点修正/作废) → n_log_detail(明细级只读)
-/// 相位二: 冲负单标记管理 YB6c-BLL02
+/// 另含冲负单标记管理
 /// </summary>
 [Route("/management/yb/pos-trade-archive")]
 public partial class YbPosTradeArchivePage : ComponentBase
@@ -25,7 +25,7 @@ public partial class YbPosTradeArchivePage : ComponentBase
     /// </summary>
     private bool LogDetailLoading;
 
-    // ═══ YB6c-BLL02: 冲负单标记管理 ═══
+    // ═══ 冲负单标记管理 ═══
     private bool ReversalLogLoading;
     /// <summary>重算日志日期滚动窗口 - 开始日期(null = 不限)</summary>
     private System.DateTime? ReversalLogStartDate;
@@ -47,19 +47,19 @@ public partial class YbPosTradeArchivePage : ComponentBase
     private bool vManualModalVisible;
     private bool ManualReversing;
 
-    // ═══ YB6c-BLL03: 就诊信息 ═══
+    // ═══ 就诊信息 ═══
     private bool VisitLoading;
 
-    // ═══ YB6c-BLL04: 诊断信息 ═══
+    // ═══ 诊断信息 ═══
     private bool DiagnosisLoading;
 
-    // ═══ YB6c-BLL05: 医保结算 ═══
+    // ═══ 医保结算 ═══
     private bool SettleLoading;
 
-    // ═══ YB6c-BLL06: 门特费用明细 ═══
+    // ═══ 门特费用明细 ═══
     private bool CostLoading;
 
-    // ═══ YB6c-BLL07: 单病种、门慢、门诊规定、药品用量 ═══
+    // ═══ 单病种、门慢、门诊规定、药品用量 ═══
     private bool ChronicLoading;
     private bool CumLoading;
     private bool DesignatedLoading;
