@@ -26,6 +26,11 @@ namespace Jalvanor.Erp.Windows.Service.Controllers.Mobile
         /// <summary>刷新token有效天数(用完即换发新 refresh token,滑动续期)</summary>
         private const int RefreshTokenValidDays = 30;
 
+        private static readonly object PinGuard = new();
+        private static readonly System.Collections.Generic.Dictionary<string, (int Count, DateTime Since)> PinFailures = new();
+        private const int PinMaxFailures = 5;
+        private static readonly TimeSpan PinLockout = TimeSpan.FromMinutes(5);
+
         public MobileAuthController(
             JwtService jwtService,
             ISystemContext systemContext,
@@ -63,7 +68,26 @@ namespace Jalvanor.Erp.Windows.Service.Controllers.Mobile
                 if (user == null)
                     return Ok(new MobileApiResult { Code = 404, Message = "用户不存在或已停用" });
 
-                if (string.IsNullOrEmpty(user.MobilePin) || user.MobilePin != request.Pin)
+                var pinKey = user.Id.ToString();
+                lock (PinGuard)
+                {
+                    if (PinFailures.TryGetValue(pinKey, out var fail) && fail.Count >= PinMaxFailures
+                        && DateTime.UtcNow - fail.Since < PinLockout)
+                        return Ok(new MobileApiResult { Code = 429, Message = "PIN码错误次数过多，请稍后再试" });
+                }
+
+                var isValid = !string.IsNullOrEmpty(user.MobilePin) && user.MobilePin == request.Pin;
+                lock (PinGuard)
+                {
+                    if (isValid)
+                        PinFailures.Remove(pinKey);
+                    else if (PinFailures.TryGetValue(pinKey, out var f) && DateTime.UtcNow - f.Since < PinLockout)
+                        PinFailures[pinKey] = (f.Count + 1, f.Since);
+                    else
+                        PinFailures[pinKey] = (1, DateTime.UtcNow);
+                }
+
+                if (!isValid)
                     return Ok(new MobileApiResult { Code = 401, Message = "PIN码错误" });
 
                 return IssueLoginResult(user);

@@ -90,6 +90,22 @@ public class MobileApiHostTests(RunningService host) : IClassFixture<RunningServ
         Assert.Equal("admin", (string)Assert.Single(today, t => (string)t["location"] == location)["recorderName"]);
     }
 
+    /// <summary>After five wrong PINs in a row the PIN sign-in is refused for a while, the right PIN too.</summary>
+    [Fact]
+    public async Task PinLogin_AfterFiveWrongPins_RefusesTheRightPinToo()
+    {
+        var login = await SignInAsync();
+        using var setPin = new HttpRequestMessage(HttpMethod.Post, "/api/mobile/auth/set-pin") { Content = JsonContent.Create(new { pin = "135790" }) };
+        setPin.Headers.Authorization = new AuthenticationHeaderValue("Bearer", (string)login["data"]["token"]);
+        Assert.Equal(200, (int)(await (await host.Service.SendAsync(setPin)).Content.ReadFromJsonAsync<JsonObject>())["code"]);
+        async Task<int> PinLogin(string pin) => (int)(await (await host.Service.PostAsJsonAsync("/api/mobile/auth/login/pin",
+            new { userId = (string)login["data"]["userId"], pin })).Content.ReadFromJsonAsync<JsonObject>())["code"];
+
+        for (var i = 0; i < 5; i++)
+            Assert.Equal(401, await PinLogin("000000"));
+        Assert.Equal(429, await PinLogin("135790"));
+    }
+
     /// <summary>
     /// Tokens are issued once the enterprise is registered (once a service); then the phone signs in as the app does: login
     /// name and the upper-case MD5 of the password.
