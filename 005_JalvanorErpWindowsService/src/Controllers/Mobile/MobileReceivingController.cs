@@ -488,8 +488,8 @@ namespace Jalvanor.Erp.Windows.Service.Controllers.Mobile
                     return Ok(new MobileApiResult { Code = 404, Message = "收货单不存在或无权操作" });
                 }
 
-                // Once audited, the receiving status is frozen. The same guard appears in Reject,
-                // StockIn and Submit.
+                // Once audited, the receiving status is frozen. The same guard appears in
+                // SubmitInspection, Reject, StockIn and Submit.
                 if (main.AuditStatus == AuditStatus.Audited)
                 {
                     return Ok(new MobileApiResult { Code = 400, Message = "该收货单已审核通过，不能再修改收货状态" });
@@ -550,6 +550,11 @@ namespace Jalvanor.Erp.Windows.Service.Controllers.Mobile
                 if (main == null)
                 {
                     return Ok(new MobileApiResult { Code = 404, Message = "收货单不存在或无权操作" });
+                }
+
+                if (main.AuditStatus == AuditStatus.Audited)
+                {
+                    return Ok(new MobileApiResult { Code = 400, Message = "该收货单已审核通过，不能再修改验收结果" });
                 }
 
                 // 更新验收结果到主表（移动端约定：1=已验收(Taken)，2=拒收(RejectTaken)）

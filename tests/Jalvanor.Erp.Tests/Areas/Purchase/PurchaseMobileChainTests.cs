@@ -147,6 +147,18 @@ public sealed class PurchaseMobileChainTests : IDisposable
     }
 
     [Fact]
+    public async Task Audited_receipt_keeps_its_inspection_result_when_failed_on_the_phone_afterwards()
+    {
+        var (_, _, toId) = await OrderAndReceipt(Make<MobilePurchaseOrderController>());
+        var recv = Make<MobileReceivingController>();
+        Ok<MobileApiResult>(recv.SubmitInspection(toId, new MobileInspectionRequest { Passed = true }));
+        Ok<MobileApiResult>(await recv.StockIn(toId, new MobileStockInRequest()));
+
+        Assert.Equal(400, Code(recv.SubmitInspection(toId, new MobileInspectionRequest { Passed = false })));
+        Assert.Equal(TakeoverStatus.Taken, fsql.Select<TradeTakeoverMainEntity>().Where(t => t.Id.ToString() == toId).ToOne().TakeoverStatus);
+    }
+
+    [Fact]
     public async Task Receipt_rejected_on_the_phone_cannot_be_stocked_in()
     {
         var po = Make<MobilePurchaseOrderController>();
