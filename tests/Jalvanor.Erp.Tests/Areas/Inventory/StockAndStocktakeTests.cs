@@ -391,4 +391,22 @@ public sealed class StockAndStocktakeTests : IDisposable
         Assert.Equal(row.Id, Assert.Single(dal.GetByGoodAndBatch(q, code, "B1")).Id);
         Assert.Equal("B-" + code, dal.ResolveShelf(q, code, "B1").ShelfCode);
     }
+
+    /// <summary>仓库/区域/货位: a zone switched off (停用) stays in the tree under its warehouse, where it can be switched on again.</summary>
+    [Fact]
+    public void WarehouseTree_ShowsAnInactiveZone()
+    {
+        var tag = Guid.NewGuid().ToString("N")[..6];
+        var wh = new WarehouseEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, WarehouseCode = "W" + tag, WarehouseName = "仓" + tag };
+        Get<WarehouseDal>().Insert(wh);
+        Get<WarehouseZoneDal>().Insert(new WarehouseZoneEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, WarehouseId = wh.Id.ToString(), WarehouseName = wh.WarehouseName,
+            ZoneCode = "Z" + tag, ZoneName = "停用区" + tag, IsActive = false });
+
+        using var pages = new ListPages(db);
+        var page = pages.Render<Jalvanor.Erp.Windows.Service.Pages.Management.Warehouse.WarehouseManage>();
+        page.WaitForAssertion(() => Assert.Contains("仓" + tag, page.Markup));
+        page.FindAll(".wh-tree-item").Single(n => n.TextContent.Contains("仓" + tag)).QuerySelector(".wh-tree-icon")!.Click();
+
+        page.WaitForAssertion(() => Assert.Contains("停用区" + tag, page.Markup));
+    }
 }

@@ -853,23 +853,29 @@ public class WarehouseManage : ComponentBase
     }
 
     /// <summary>
-    /// Fetches only the zones the data access returns as active for this warehouse. The list
-    /// overwrites any cached entry, which is how save and delete refresh the tree.
+    /// Fetches the zones of this warehouse, active and inactive, so a zone switched off can still be
+    /// selected and switched on again. The list overwrites any cached entry, which is how save and
+    /// delete refresh the tree.
     /// </summary>
     private async Task LoadZones(string warehouseId)
     {
-        var param = ModelCreator.Create<BaseGetParam>();
-        var zones = await Task.Run(() => WarehouseZoneDal.GetActiveZonesByWarehouse(param, warehouseId));
+        var param = ModelCreator.Create<GetWarehouseZoneListParam>();
+        param.WarehouseId = warehouseId;
+        param.PagerInfo = new PagerInfo { PageIndex = 1, PageSize = 999 };
+        var zones = await Task.Run(() => WarehouseZoneDal.GetZoneList(param).Values);
         ZonesCache[warehouseId] = zones;
     }
 
     /// <summary>
-    /// Same as `LoadZones`, one level down: active shelves of a zone, cached by zone id.
+    /// Same as `LoadZones`, one level down: the shelves of a zone, active and inactive, cached by
+    /// zone id.
     /// </summary>
     private async Task LoadShelves(string zoneId)
     {
-        var param = ModelCreator.Create<BaseGetParam>();
-        var shelves = await Task.Run(() => WarehouseShelfDal.GetActiveShelvesByZone(param, zoneId));
+        var param = ModelCreator.Create<GetWarehouseShelfListParam>();
+        param.ZoneId = zoneId;
+        param.PagerInfo = new PagerInfo { PageIndex = 1, PageSize = 999 };
+        var shelves = await Task.Run(() => WarehouseShelfDal.GetShelfList(param).Values);
         ShelvesCache[zoneId] = shelves;
     }
 
