@@ -634,4 +634,17 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
         Assert.Equal(0, again.recordCounts);
         Assert.Equal("西药V" + code + "2", (string)platform.Received("1301").Last()["input"]!["data"]!["ver"]!);
     }
+
+    [Fact]
+    public void The_Chongqing_dictionary_query_1901_sends_the_area_code_of_the_settings()
+    {
+        SaveSettings(new() { ["YbAreaName"] = "重庆", ["MedicalInstitutionID"] = "H50010500001", ["CountryMdtrtareaAdmvs"] = "500105" });
+        var para = new SiInterfaceParameter { Type = "99" }; // as YbPage1201's 查询 with 99-其他查核
+        para.Input.infno = "1201";
+        shell.Answer = (infno, answer) => { var j = JObject.Parse(answer); j["output"] = new JObject { ["list"] = new JArray() }; return j.ToString(); }; // the platform's (empty) list
+        Get<IMedicalSiServiceFactory>().Create().DictionaryQuery(ref para);
+
+        var sent = platform.Received("1901").Last()["input"]!["data"]!;
+        Assert.Equal(("500105", "99"), ((string)sent["admdvs"]!, (string)sent["type"]!));
+    }
 }

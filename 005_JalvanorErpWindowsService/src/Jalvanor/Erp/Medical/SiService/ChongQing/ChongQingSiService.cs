@@ -58,9 +58,9 @@ public class ChongQingSiService : MedicalSiService<IMedicalSiChannel>
     {
         para.Error = "";
         var param = new DtoParam_1901_ChongQing();
-        // The institution ID is sent as the area code, and parentValue is left empty so that all
-        // entries of the type are returned.
-        param.admdvs = _systemContext.Settings.MedicalInstitutionID;
+        // The area code comes from settings, as in the base 1901, and parentValue is left empty so
+        // that all entries of the type are returned.
+        param.admdvs = _systemContext.Settings.CountryMdtrtareaAdmvs;
         param.date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         param.parentValue = "";
         param.type = para.Type;
