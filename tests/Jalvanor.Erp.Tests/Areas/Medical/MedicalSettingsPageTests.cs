@@ -125,6 +125,28 @@ public sealed class MedicalSettingsPageTests : NormalModePageContext, IClassFixt
         finally { db.User.SignNo = null!; }
     }
 
+    /// <summary>A tab of 其它辅助查询 for a 黑龙江 institution, the desktop shell at the far end of the bridge.</summary>
+    private IRenderedComponent<TPage> RenderQueryTab<TPage>() where TPage : Microsoft.AspNetCore.Components.IComponent
+    {
+        ProgramSettings.Save(Services, db.TenantId, new() { ["YbAreaName"] = "黑龙江", ["MedicalInstitutionID"] = "H23010000001", ["CountryMdtrtareaAdmvs"] = "230100" });
+        Services.GetRequiredService<ISystemContext>().RefreshSettings();
+        JSInterop.Setup<bool>("webviewBridge.isAvailable").SetResult(true);
+        JSInterop.AddInvocationHandler(new ShellBridge(new ShellStandIn(platform.Url)));
+        return Render<TPage>();
+    }
+
+    [Fact]
+    public async Task The_1201_tab_sends_the_dictionary_type_selected()
+    {
+        var page = RenderQueryTab<YbPage1201>();
+        await page.InvokeAsync(() => page.FindComponent<AntDesign.Select<string, string>>().Instance.ValueChanged.InvokeAsync("99"));
+        var before = platform.Received("1901").Count;
+        await page.FindAll("button").Single(b => b.TextContent.Trim() == "查询").ClickAsync(new());
+
+        page.WaitForState(() => platform.Received("1901").Count > before);
+        Assert.Equal("99", (string?)platform.Received("1901").Last()["input"]!["data"]!["type"]);
+    }
+
     /// <summary>The page's bridge calls (webviewBridge.call) answered by the shell stand-in.</summary>
     private sealed class ShellBridge(ShellStandIn shell) : JSRuntimeInvocationHandlerBase<string>(i => i.Identifier == "webviewBridge.call", false)
     {

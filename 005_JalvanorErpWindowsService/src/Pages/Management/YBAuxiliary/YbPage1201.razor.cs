@@ -183,7 +183,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
         private async Task OnSearchClick()
         {
             // Validation happens before Loading is set, so an empty selection never shows the
-            // spinner. Note that the only thing sent to the service is infno and sign_no.
+            // spinner. The selected type goes to the service with infno and sign_no.
             if (string.IsNullOrEmpty(vDictType))
             {
                 await Message.Warning("请选择字典类型");
@@ -200,6 +200,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
                 var para = new SiInterfaceParameter();
                 para.Input.infno = "1201";
                 para.Input.sign_no = CurrentUser.SignNo;
+                para.Type = vDictType;
 
                 // The service call is synchronous and writes its result back through a ref
                 // parameter, so it runs on the thread pool to keep the UI responsive. Because the
