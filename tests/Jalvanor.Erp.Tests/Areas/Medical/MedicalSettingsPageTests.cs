@@ -147,6 +147,22 @@ public sealed class MedicalSettingsPageTests : NormalModePageContext, IClassFixt
         Assert.Equal("99", (string?)platform.Received("1901").Last()["input"]!["data"]!["type"]);
     }
 
+    [Fact]
+    public async Task The_1202_tab_sends_the_institution_code_name_and_type_entered()
+    {
+        var page = RenderQueryTab<YbPage1202>();
+        void Type(int i, string text) { page.FindAll("input")[i].Input(text); page.FindAll("input")[i].Change(text); }
+        Type(0, "H23010000002");
+        Type(1, "道里药房");
+        await page.InvokeAsync(() => page.FindComponent<AntDesign.Select<string, string>>().Instance.ValueChanged.InvokeAsync("2"));
+        var before = platform.Received("1201").Count;
+        await page.FindAll("button").Single(b => b.TextContent.Trim() == "查询").ClickAsync(new());
+
+        page.WaitForState(() => platform.Received("1201").Count > before);
+        var sent = platform.Received("1201").Last()["input"]!["medinsinfo"];
+        Assert.Equal(("H23010000002", "道里药房", "2"), ((string?)sent?["fixmedins_code"], (string?)sent?["fixmedins_name"], (string?)sent?["fixmedins_type"]));
+    }
+
     /// <summary>The page's bridge calls (webviewBridge.call) answered by the shell stand-in.</summary>
     private sealed class ShellBridge(ShellStandIn shell) : JSRuntimeInvocationHandlerBase<string>(i => i.Identifier == "webviewBridge.call", false)
     {

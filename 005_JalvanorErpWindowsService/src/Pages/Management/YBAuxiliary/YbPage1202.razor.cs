@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using BootstrapBlazor.Components;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
+using Jalvanor.Erp.Models.YiBao.SdkDto;
 using Jalvanor.Erp.Windows.Service.Shared;
 using Microsoft.AspNetCore.Components;
 using Newtonsoft.Json;
@@ -27,6 +28,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.YBAuxiliary
                 var para = new SiInterfaceParameter();
                 para.Input.infno = "1202";
                 para.Input.sign_no = CurrentUser.SignNo;
+                para.Obj = new DtoParam_1201 { fixmedins_code = vOrgCode, fixmedins_name = vOrgName, fixmedins_type = vOrgType };
 
                 // The service call is synchronous and fills para by ref. Task.Run moves it off the
                 // render thread so the loading state can show.
