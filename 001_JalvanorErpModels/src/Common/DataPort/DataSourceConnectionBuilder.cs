@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Text;
 
 namespace Jalvanor.Erp.Models.Common.DataPort
@@ -104,17 +105,17 @@ namespace Jalvanor.Erp.Models.Common.DataPort
             if (string.IsNullOrWhiteSpace(f.Database)) throw new ArgumentException("MySQL 连接需要数据库名");
 
             var sb = new StringBuilder();
-            sb.Append("Data Source=" + f.Host + ";");
+            DbConnectionStringBuilder.AppendKeyValuePair(sb, "Data Source", f.Host);
             // A Port of 0 or less falls back to 3306, so an unset port round-trips as an explicit
             // 3306.
-            sb.Append($"Port={(f.Port > 0 ? f.Port : 3306)};");
-            if (!string.IsNullOrWhiteSpace(f.UserId)) sb.Append("User ID=" + f.UserId + ";");
+            DbConnectionStringBuilder.AppendKeyValuePair(sb, "Port", (f.Port > 0 ? f.Port : 3306).ToString());
+            if (!string.IsNullOrWhiteSpace(f.UserId)) DbConnectionStringBuilder.AppendKeyValuePair(sb, "User ID", f.UserId);
             // The password check uses IsNullOrEmpty, not IsNullOrWhiteSpace, so a password made
             // only of spaces is still written.
-            if (!string.IsNullOrEmpty(f.Password)) sb.Append("Password=" + f.Password + ";");
-            sb.Append("Initial Catalog=" + f.Database + ";");
-            sb.Append("CharSet=" + (string.IsNullOrWhiteSpace(f.Charset) ? "utf8mb4" : f.Charset) + ";");
-            sb.Append("SslMode=" + (string.IsNullOrWhiteSpace(f.SslMode) ? "none" : f.SslMode) + ";");
+            if (!string.IsNullOrEmpty(f.Password)) DbConnectionStringBuilder.AppendKeyValuePair(sb, "Password", f.Password);
+            DbConnectionStringBuilder.AppendKeyValuePair(sb, "Initial Catalog", f.Database);
+            DbConnectionStringBuilder.AppendKeyValuePair(sb, "CharSet", string.IsNullOrWhiteSpace(f.Charset) ? "utf8mb4" : f.Charset);
+            DbConnectionStringBuilder.AppendKeyValuePair(sb, "SslMode", string.IsNullOrWhiteSpace(f.SslMode) ? "none" : f.SslMode);
             return sb.ToString();
         }
 
@@ -126,27 +127,29 @@ namespace Jalvanor.Erp.Models.Common.DataPort
             var sb = new StringBuilder();
             // SqlConnection 拼接：host,port
             if (f.Port > 0)
-                sb.Append($"Data Source={f.Host},{f.Port};");
+                DbConnectionStringBuilder.AppendKeyValuePair(sb, "Data Source", $"{f.Host},{f.Port}");
             else
-                sb.Append("Data Source=" + f.Host + ";");
+                DbConnectionStringBuilder.AppendKeyValuePair(sb, "Data Source", f.Host);
 
             // SqlConnection reads "host,port" as one Data Source, and Parse splits it back apart
             // on the comma.
-            sb.Append("Initial Catalog=" + f.Database + ";");
-            if (!string.IsNullOrWhiteSpace(f.UserId)) sb.Append("User Id=" + f.UserId + ";");
-            if (!string.IsNullOrEmpty(f.Password)) sb.Append("Password=" + f.Password + ";");
+            DbConnectionStringBuilder.AppendKeyValuePair(sb, "Initial Catalog", f.Database);
+            if (!string.IsNullOrWhiteSpace(f.UserId)) DbConnectionStringBuilder.AppendKeyValuePair(sb, "User Id", f.UserId);
+            if (!string.IsNullOrEmpty(f.Password)) DbConnectionStringBuilder.AppendKeyValuePair(sb, "Password", f.Password);
             // With no user name, Windows authentication is requested instead of SQL login.
-            if (string.IsNullOrWhiteSpace(f.UserId)) sb.Append("Integrated Security=true;");
-            sb.Append("TrustServerCertificate=" + (f.TrustServerCertificate ? "true" : "false") + ";");
+            if (string.IsNullOrWhiteSpace(f.UserId)) DbConnectionStringBuilder.AppendKeyValuePair(sb, "Integrated Security", "true");
+            DbConnectionStringBuilder.AppendKeyValuePair(sb, "TrustServerCertificate", f.TrustServerCertificate ? "true" : "false");
             // A timeout of 0 or less omits the key, so the driver's own default applies.
-            if (f.ConnectTimeout > 0) sb.Append($"Connect Timeout={f.ConnectTimeout};");
+            if (f.ConnectTimeout > 0) DbConnectionStringBuilder.AppendKeyValuePair(sb, "Connect Timeout", f.ConnectTimeout.ToString());
             return sb.ToString();
         }
 
         private static string BuildSqlite(DataSourceConnectionFields f)
         {
             if (string.IsNullOrWhiteSpace(f.FilePath)) throw new ArgumentException("SQLite 连接需要数据库文件路径");
-            return "Data Source=" + f.FilePath + ";";
+            var sb = new StringBuilder();
+            DbConnectionStringBuilder.AppendKeyValuePair(sb, "Data Source", f.FilePath);
+            return sb.ToString();
         }
 
         private static string BuildMsAccess(DataSourceConnectionFields f)
@@ -156,14 +159,14 @@ namespace Jalvanor.Erp.Models.Common.DataPort
             var prov = string.IsNullOrWhiteSpace(f.AccessProvider) ? "Microsoft.ACE.OLEDB.16.0" : f.AccessProvider;
 
             var sb = new StringBuilder();
-            sb.Append("Provider=" + prov + ";");
-            sb.Append("Data Source=" + f.FilePath + ";");
+            DbConnectionStringBuilder.AppendKeyValuePair(sb, "Provider", prov);
+            DbConnectionStringBuilder.AppendKeyValuePair(sb, "Data Source", f.FilePath);
             // Persist Security Info is added only when the provider name contains "Jet", in any
             // case.
             if (prov.IndexOf("Jet", StringComparison.OrdinalIgnoreCase) >= 0)
-                sb.Append("Persist Security Info=False;");
+                DbConnectionStringBuilder.AppendKeyValuePair(sb, "Persist Security Info", "False");
             if (!string.IsNullOrEmpty(f.Password))
-                sb.Append("Jet OLEDB:Database Password=" + f.Password + ";");
+                DbConnectionStringBuilder.AppendKeyValuePair(sb, "Jet OLEDB:Database Password", f.Password);
             return sb.ToString();
         }
 
@@ -174,18 +177,10 @@ namespace Jalvanor.Erp.Models.Common.DataPort
             // Keys match case-insensitively, so "server" and "Server" are the same key.
             var d = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             if (string.IsNullOrEmpty(connStr)) return d;
-            foreach (var part in connStr.Split(';'))
-            {
-                var kv = part.Trim();
-                if (kv.Length == 0) continue;
-                var j = kv.IndexOf('=');
-                // Parts with no '=' or with '=' as the first character are ignored.
-                if (j <= 0) continue;
-                var k = kv.Substring(0, j).Trim();
-                var v = kv.Substring(j + 1).Trim();
-                // When a key repeats, the first occurrence is kept and later ones are dropped.
-                if (!d.ContainsKey(k)) d[k] = v;
-            }
+            // The framework's parser reads values back out of their quotes, so a value holding ';' or
+            // '=' stays whole. When a key repeats, the last occurrence wins; a malformed string throws.
+            var b = new DbConnectionStringBuilder { ConnectionString = connStr };
+            foreach (string k in b.Keys) d[k] = Convert.ToString(b[k]) ?? string.Empty;
             return d;
         }
 

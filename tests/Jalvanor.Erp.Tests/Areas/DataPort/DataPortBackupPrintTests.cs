@@ -154,6 +154,17 @@ public class DataPortBackupPrintTests(SalesSideDb db)
     }
 
     [Fact]
+    public async Task A_data_source_password_with_a_semicolon_reads_back_whole_in_the_edit_form()
+    {
+        var sources = DataSources();
+        var id = await sources.SaveAsync(new SaveDataSourceParam { DataSourceName = "旧版 ERP", DbType = DataSourceDbType.MySql,
+            Fields = new DataSourceConnectionFields { Host = "127.0.0.1", UserId = "erp", Password = "pw;x=1", Database = "old_erp" } });
+
+        var fields = (await sources.GetForEditAsync(id))!.Fields;
+        Assert.Equal(("erp", "pw;x=1", "old_erp"), (fields.UserId, fields.Password, fields.Database));
+    }
+
+    [Fact]
     public async Task A_backup_restored_takes_back_a_change_made_after_it()
     {
         var backupDal = new DbBackupDal();
@@ -287,6 +298,10 @@ public class DataPortBackupPrintTests(SalesSideDb db)
         Assert.Equal(bytes, read.ToArray());
         Assert.IsType<NotFoundObjectResult>(files.Download("attachments/none.txt"));
     }
+
+    private DataSourceManagerService DataSources() =>
+        new(new DataImportDataSourceDal(new RepositoryBase<DataImportDataSourceEntity>(fsql, new JalvanorUnitOfWork(fsql)), db.User),
+            new DataPortCryptoService(DataProtectionProvider.Create("tests")), new DataSourceDbReader());
 
     private TradePurchaseDal PurchaseDal()
     {
