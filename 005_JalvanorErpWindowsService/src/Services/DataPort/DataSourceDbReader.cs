@@ -387,8 +387,9 @@ public class DataSourceDbReader
     };
 
     /// <summary>
-    /// Checks only the first word and a list of ';KEYWORD' sequences. Whitespace after the semicolon
-    /// is ignored, so "; DELETE" also matches a banned sequence.
+    /// Checks the first word, a list of ';KEYWORD' sequences, the word INTO, and after WITH the
+    /// data-modifying words. Whitespace after the semicolon is ignored, so "; DELETE" also matches a
+    /// banned sequence.
     /// </summary>
     private static void ValidateSelectOnly(string sql)
     {
@@ -414,6 +415,12 @@ public class DataSourceDbReader
             if (upper.Contains(b))
                 throw new InvalidOperationException("SQL 中禁止包含语句分隔后的写操作: " + b.TrimStart(';').Trim());
         }
+
+        // INTO writes the result to a table, file or variable, and WITH can lead an INSERT, UPDATE,
+        // DELETE or MERGE, so either would write despite a read-only first word.
+        var write = Regex.Match(upper, firstWord == "WITH" ? @"\b(INTO|INSERT|UPDATE|DELETE|MERGE)\b" : @"\bINTO\b");
+        if (write.Success)
+            throw new InvalidOperationException("只允许只读查询，SQL 中禁止包含写操作: " + write.Value);
     }
 
     /// <summary>

@@ -165,6 +165,21 @@ public class DataPortBackupPrintTests(SalesSideDb db)
     }
 
     [Fact]
+    public async Task A_data_source_query_runs_a_select_and_refuses_one_that_writes_into()
+    {
+        var sources = DataSources();
+        var id = await sources.SaveAsync(new SaveDataSourceParam { DataSourceName = "本库", DbType = DataSourceDbType.MySql,
+            Fields = new DataSourceConnectionFields { Host = "127.0.0.1", Port = 3306, UserId = "root", Password = SalesSideDb.Password, Database = db.DbName } });
+
+        var read = await sources.RunQueryAsync(new RunDataSourceQueryParam { Id = id, Sql = "SELECT COUNT(*) AS n FROM qwx_goods_baseinfo" });
+        Assert.Equal("n", Assert.Single(read.Headers));
+        var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
+        await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            sources.RunQueryAsync(new RunDataSourceQueryParam { Id = id, Sql = $"SELECT GoodCode FROM qwx_goods_baseinfo INTO OUTFILE '{file}'" }));
+        Assert.False(File.Exists(file));
+    }
+
+    [Fact]
     public async Task A_backup_restored_takes_back_a_change_made_after_it()
     {
         var backupDal = new DbBackupDal();
