@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Linq.Expressions;
-using System.Runtime.InteropServices;
 
 namespace Jalvanor.Erp.Dals
 {
@@ -55,29 +54,16 @@ namespace Jalvanor.Erp.Dals
         public static string CurrentDbConnection => DbConnection;
 
         public static string Password => "CHANGE_ME_DB_PASSWORD";
-        private static readonly bool IsWindowsPlatform = RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
 
         /// <summary>
-        /// Windows always connects as root with the built-in password and SslMode=Disabled, ignoring
-        /// the setting. Elsewhere each blank field falls back to the same default.
+        /// Uses the setting's account, password and SslMode; each blank field falls back to root,
+        /// the built-in password and SslMode=Disabled.
         /// </summary>
         private static string BuildConnectionString(DbConnectionSettingDto setting)
         {
-            string user;
-            string password;
-            string SslMode;
-            if (IsWindowsPlatform)
-            {
-                user = "root";
-                password = Password;
-                SslMode = "Disabled";
-            }
-            else
-            {
-                user = string.IsNullOrWhiteSpace(setting.User) ? "root" : setting.User;
-                password = string.IsNullOrEmpty(setting.Password) ? Password : setting.Password;
-                SslMode = string.IsNullOrWhiteSpace(setting.SslMode) ? "Disabled" : setting.SslMode;
-            }
+            string user = string.IsNullOrWhiteSpace(setting.User) ? "root" : setting.User;
+            string password = string.IsNullOrEmpty(setting.Password) ? Password : setting.Password;
+            string SslMode = string.IsNullOrWhiteSpace(setting.SslMode) ? "Disabled" : setting.SslMode;
 
             // Allow User Variables=True lets SQL containing @variables run through MySql.Data
             // without being treated as missing parameters.
@@ -92,7 +78,7 @@ namespace Jalvanor.Erp.Dals
         /// </summary>
         private static string GetConnectionUser(DbConnectionSettingDto setting)
         {
-            if (!IsWindowsPlatform && !string.IsNullOrWhiteSpace(setting.User))
+            if (!string.IsNullOrWhiteSpace(setting.User))
             {
                 return setting.User;
             }
