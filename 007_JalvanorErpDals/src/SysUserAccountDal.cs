@@ -111,6 +111,15 @@ namespace Jalvanor.Erp.Dals
             {
                 select = select.Where(it => it.Id.ToString() == input.UserId);
                 }
+            if (input.RoleId.HasValue)
+            {
+                var roleId = input.RoleId.Value.ToString();
+                select = select.Where(it => it.RoleIds.Contains(roleId));
+            }
+            if (input.State.HasValue)
+            {
+                select = select.Where(it => it.State == input.State.Value);
+            }
             var dataList = select.UsePage(input, out total).ToList<UserAccountDto>();
             return new PageList<UserAccountDto>(dataList, input) { TotalCount = total };
             }

@@ -29,5 +29,13 @@ namespace Jalvanor.Erp.Models.Params
         /// 密码
         /// </summary>
         public string Password { get; set; }
+        /// <summary>
+        /// 角色（为空不筛选）
+        /// </summary>
+        public Guid? RoleId { get; set; }
+        /// <summary>
+        /// 启用状态（为空不筛选）
+        /// </summary>
+        public bool? State { get; set; }
     }
 }

@@ -84,6 +84,25 @@ public class UsersRolesSettingsTests(SalesSideDb db)
         Assert.Contains(ConstDefinitionPermission.GetIdByCode(MenuPermissionCatalog.ActionCode("Settings.User", MenuAction.Edit)), saved);
     }
 
+    /// <summary>用户管理: 状态「禁用」 then 查 询 counts the disabled accounts, not every account.</summary>
+    [Fact]
+    public async Task StatusFilter_CountsTheDisabledUsersOnly()
+    {
+        var (_, user) = RoleAndUser("qian");
+        Users().ToggleUserState(new ToggleUserStateParam { TenantId = db.TenantId, Id = user.Id, State = false });
+        var disabled = OrmDb.Instance.Fsql.Select<UserAccountEntity>().Where(u => u.TenantId == db.TenantId && !u.State).Count();
+        await using var ctx = new Page(db);
+        ctx.JSInterop.Setup<AntDesign.JsInterop.DomRect>(_ => true).SetResult(new()); // the role select measures itself
+        var page = ctx.Render<UserList>();
+        page.WaitForAssertion(() => page.Find(".stat-num"));
+
+        page.FindAll(".audit-status-radio label").Single(l => l.TextContent.Trim() == "禁用").Click();
+        await page.FindAll("button").Single(b => b.TextContent.Trim() == "查 询").ClickAsync(new());
+
+        page.WaitForAssertion(() => Assert.Equal(disabled.ToString(), page.Find(".stat-num").TextContent.Trim()));
+        Assert.Contains("李收银", page.Markup);
+    }
+
     [Fact]
     public void ResetPasswordIs123456_AndARemovedUserCannotLogIn()
     {

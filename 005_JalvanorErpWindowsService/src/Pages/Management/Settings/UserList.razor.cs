@@ -650,6 +650,8 @@ public class UserList : ComponentBase
             var param = ModelCreator.Create<GetUserAccountParam>();
             param.KeyWord = vKeyword?.Trim().ToUpper();
             param.PagerInfo = vPagerInfo;
+            param.RoleId = vRoleFilter;
+            param.State = vStatusFilter == "1" ? true : vStatusFilter == "0" ? false : null;
 
             var result = await Task.Run(() => SysUserAccountDal.GetUserAccountList(param));
             if (result != null)
@@ -671,23 +673,6 @@ public class UserList : ComponentBase
                     {
                         item.RoleNames = "";
                     }
-                }
-
-                if (vRoleFilter.HasValue)
-                {
-                    var filterRoleId = vRoleFilter.Value.ToString().ToLower();
-                    rows = rows.Where(u => !string.IsNullOrWhiteSpace(u.RoleIds) &&
-                        u.RoleIds.ToLower().Split(',', StringSplitOptions.RemoveEmptyEntries)
-                            .Any(id => id.Trim() == filterRoleId)).ToList();
-                }
-
-                if (vStatusFilter == "1")
-                {
-                    rows = rows.Where(u => u.State).ToList();
-                }
-                else if (vStatusFilter == "0")
-                {
-                    rows = rows.Where(u => !u.State).ToList();
                 }
 
                 TableData = rows;
