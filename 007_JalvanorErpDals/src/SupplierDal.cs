@@ -346,6 +346,15 @@ namespace Jalvanor.Erp.Dals
 				|| it.SupplierDoCode.Contains(input.Keyword));
 			}
 
+			if (input.IsSynced == true)
+			{
+				baseSQL = baseSQL.Where(it => !string.IsNullOrWhiteSpace(it.RefEntId));
+			}
+			else if (input.IsSynced == false)
+			{
+				baseSQL = baseSQL.Where(it => string.IsNullOrWhiteSpace(it.RefEntId));
+			}
+
 			return new PageList<SupplierDto>(baseSQL
 				.OrderBy(it => it.SupplierCode)
 				.UsePage(input, out count).ToList<SupplierDto>(), input)

@@ -8,5 +8,10 @@ namespace Jalvanor.Erp.Models.Params
     public class GetSupplierParam : BaseGetParam
     {
         public string? SupplierId { get; set; }
+
+        /// <summary>
+        /// 是否已同步 RefEntId（为空不筛选）
+        /// </summary>
+        public bool? IsSynced { get; set; }
     }
 }

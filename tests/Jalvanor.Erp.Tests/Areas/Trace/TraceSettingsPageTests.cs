@@ -4,7 +4,9 @@ using Jalvanor.Erp.Dals.Audit;
 using Jalvanor.Erp.Dals.Repository;
 using Jalvanor.Erp.Dals.Repository.Trade;
 using Jalvanor.Erp.Models.Common.Enums;
+using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Windows.Service.Pages.Management.Trace;
 using Jalvanor.Erp.Windows.Service.Quartz;
@@ -56,5 +58,25 @@ public sealed class TraceSettingsPageTests : NormalModePageContext, IClassFixtur
 
         var queued = Assert.Single(scope.ServiceProvider.GetRequiredService<TraceUploadQueueDal>().GetBillEntities(orderNo, db.TenantId));
         Assert.Equal(("success", "ENT-PAGE"), (queued.UploadStatus, queued.FromUserId));
+    }
+
+    /// <summary>往来单位查询: 「已同步」 then 查询 counts the suppliers bound to the platform (RefEntId), not every supplier.</summary>
+    [Fact]
+    public async Task SupplierQuery_SyncedFilter_CountsTheSyncedSuppliersOnly()
+    {
+        var suppliers = Services.GetRequiredService<SupplierDal>();
+        var (bound, unbound) = (Guid.NewGuid(), Guid.NewGuid());
+        suppliers.SaveSupplier(new CreateSupplierParam { TenantId = db.TenantId, Supplier = new SupplierDto { Id = bound, TenantId = db.TenantId, SupplierCode = "TS9001", SupplierName = "渝北医药" } });
+        suppliers.SaveSupplier(new CreateSupplierParam { TenantId = db.TenantId, Supplier = new SupplierDto { Id = unbound, TenantId = db.TenantId, SupplierCode = "TS9002", SupplierName = "江北医药" } });
+        suppliers.UpdateSupplierRefEntId(new UpdateSupplierEntIdParam { TenantId = db.TenantId, Id = bound.ToString(), RefEntId = "REF-TS9001", EntId = "ENT-TS9001" });
+        var synced = OrmDb.Instance.Fsql.Select<SupplierEntity>().Where(x => x.TenantId == db.TenantId && x.RefEntId != null && x.RefEntId != "").Count();
+        JSInterop.Setup<AntDesign.JsInterop.DomRect>(_ => true).SetResult(new()); // the sync select measures itself
+        var page = Render<TraceSupplierQuery>();
+        page.WaitForAssertion(() => Assert.Contains("总计", page.Markup));
+
+        await page.InvokeAsync(() => page.FindComponent<AntDesign.Select<string, string>>().Instance.ValueChanged.InvokeAsync("synced"));
+        await page.FindAll("button").Single(b => b.TextContent.Trim() == "查询").ClickAsync(new());
+
+        page.WaitForAssertion(() => Assert.Contains($"总计{synced}条记录", page.Markup));
     }
 }

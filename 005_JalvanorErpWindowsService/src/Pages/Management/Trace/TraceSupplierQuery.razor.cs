@@ -84,7 +84,8 @@ public partial class TraceSupplierQuery : ComponentBase
             GetSupplierParam param = new GetSupplierParam
             {
                 Keyword = vKeyword?.Trim() ?? "",
-                PagerInfo = vPagerInfo
+                PagerInfo = vPagerInfo,
+                IsSynced = vSyncFilter == "synced" ? true : vSyncFilter == "not_synced" ? false : null
             };
 
             PageList<SupplierDto>? pageList = await Task.Run(() => { return SupplierDal.GetSupplierList(param); });
@@ -93,23 +94,9 @@ public partial class TraceSupplierQuery : ComponentBase
             // results stay on screen.
             if (pageList != null)
             {
-                var items = pageList.Values ?? [];
-                // The sync filter runs on the page the DAL already returned, so a page can show
-                // fewer rows than PageSize and TotalCount still counts every keyword match. A
-                // "synced" view can therefore come back empty on page 1 while later pages still
-                // hold synced suppliers.
-                if (vSyncFilter == "synced")
-                {
-                    items = items.Where(x => !string.IsNullOrWhiteSpace(x.RefEntId)).ToList();
-                }
-                else if (vSyncFilter == "not_synced")
-                {
-                    items = items.Where(x => string.IsNullOrWhiteSpace(x.RefEntId)).ToList();
-                }
-
-                TableData = items;
-                // TotalCount is kept from the unfiltered query so the pager keeps the same page
-                // count whichever sync filter is chosen.
+                TableData = pageList.Values ?? [];
+                // TotalCount counts the keyword and sync filter matches, as the DAL applies both
+                // before paging.
                 vPagerInfo.TotalCount = pageList.TotalCount;
             }
         }
