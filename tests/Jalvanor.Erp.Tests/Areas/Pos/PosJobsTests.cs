@@ -272,6 +272,20 @@ public sealed class PosJobsTests : IDisposable
         Assert.Equal(record.EndDate!.Value, shiftDal.GetLastShiftTime(db.User.Id!.Value)!.Value, TimeSpan.FromSeconds(1));
     }
 
+    /// <summary>The shift's 面额清点, result visible: a new system amount from the shift page redraws the difference.</summary>
+    [Fact]
+    public async Task CashCounter_GivenANewExpectedAmount_ShowsTheNewDifference()
+    {
+        await using var pages = new BunitContext();
+        var counter = pages.Render<Jalvanor.Erp.Windows.Service.Pages.Pos.Components.PosCashCounter>(ps => ps.Add(p => p.ExpectedAmount, 100m));
+        counter.Find(".cc-blind-toggle").Click();
+        counter.FindAll(".cc-count-input")[0].Input("1"); // one ¥100 note
+
+        counter.Render(ps => ps.Add(p => p.ExpectedAmount, 150m));
+
+        Assert.Equal("¥-50.00", counter.Find(".cc-diff-result .cc-diff-value").TextContent.Trim());
+    }
+
     [Fact]
     public async Task SuspendedSale_IsKeptWhileAnotherIsSold_ThenResumedAndSaved()
     {

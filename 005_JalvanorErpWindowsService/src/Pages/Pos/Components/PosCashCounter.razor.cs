@@ -155,11 +155,10 @@ public partial class PosCashCounter : ComponentBase
     protected override bool ShouldRender()
     {
         // 仅在关键状态变化时重新渲染，避免每次按键重建 DOM
-        if (TotalCounted != _prevTotal || BlindMode != _prevBlindMode || Revealed != _prevRevealed)
+        if (TotalCounted != _prevTotal || ExpectedAmount != _prevExpected || BlindMode != _prevBlindMode || Revealed != _prevRevealed)
             return true;
-        // Skipping render when nothing tracked changed means a new ExpectedAmount alone does not
-        // redraw, nor does typing a count that leaves the total unchanged (e.g. 10 one-yuan
-        // replaced by 1 ten).
+        // Skipping render when nothing tracked changed means typing a count that leaves the total
+        // unchanged (e.g. 10 one-yuan replaced by 1 ten) does not redraw.
         return false;
     }
 
@@ -170,11 +169,13 @@ public partial class PosCashCounter : ComponentBase
     protected override void OnAfterRender(bool firstRender)
     {
         _prevTotal = TotalCounted;
+        _prevExpected = ExpectedAmount;
         _prevBlindMode = BlindMode;
         _prevRevealed = Revealed;
     }
 
     private decimal _prevTotal = 0;
+    private decimal _prevExpected = 0;
     private bool _prevBlindMode = true;
     private bool _prevRevealed = false;
 }
