@@ -1,7 +1,10 @@
 using Bunit;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Models.Common.Definitions;
+using Jalvanor.Erp.Models.Common.Enums;
+using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Models.Params;
 using Jalvanor.Erp.Models.Params.Common;
 using Jalvanor.Erp.Models.WebBridge;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
@@ -89,6 +92,34 @@ public sealed class QualityExtendedEditPageTests : NormalModePageContext
         page.FindAll("button").Single(b => b.TextContent.Trim() == "查询").Click();
         page.WaitForAssertion(() => Assert.DoesNotContain("李" + tag, page.Markup));
         Assert.Contains("张" + tag, page.Markup);
+    }
+
+    /// <summary>收货及验收记录's 查询 with a supplier chosen lists only the approved lines bought in from that supplier.</summary>
+    [Fact]
+    public void The_receiving_list_is_filtered_by_the_chosen_supplier()
+    {
+        var tag = Guid.NewGuid().ToString("N")[..6];
+        var fsql = OrmDb.Instance.Fsql;
+        foreach (var name in new[] { "甲", "乙" })
+        {
+            var supplier = Services.GetRequiredService<SupplierDal>().SaveSupplier(new CreateSupplierParam { TenantId = db.TenantId,
+                Supplier = new SupplierDto { Id = Guid.NewGuid(), TenantId = db.TenantId, SupplierCode = name + tag, SupplierName = name + tag } });
+            var orderNo = "RK" + name + tag;
+            fsql.Insert(new TradeBuyinMainEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = orderNo, SupplierId = supplier.Id.ToString(), AuditStatus = AuditStatus.Approved, OrderTime = DateTime.Now }).ExecuteAffrows();
+            fsql.Insert(new TradeBuyinListEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = orderNo, GoodCode = "G" + tag, BatchNo = "批" + name + tag, Quantity = 1 }).ExecuteAffrows();
+        }
+
+        // The supplier select measures itself after rendering and places its dropdown when opened.
+        JSInterop.Setup<AntDesign.JsInterop.DomRect>(_ => true).SetResult(new());
+        JSInterop.Setup<AntDesign.Core.JsInterop.Modules.Components.OverlayPosition>(_ => true).SetResult(new());
+        var page = Render<QualityReceivingList>();
+        page.WaitForAssertion(() => Assert.Contains("批乙" + tag, page.Markup));
+        page.Find(".ant-select-arrow").Click();
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".ant-select-item-option"), o => o.TextContent.Trim() == "甲" + tag));
+        page.FindAll(".ant-select-item-option").Single(o => o.TextContent.Trim() == "甲" + tag).Click();
+        page.FindAll("button").Single(b => b.TextContent.Trim() == "查 询").Click();
+        page.WaitForAssertion(() => Assert.DoesNotContain("批乙" + tag, page.Markup));
+        Assert.Contains("批甲" + tag, page.Markup);
     }
 
     /// <summary>批次启禁售 loads and saves nothing, so its page offers no 保存.</summary>

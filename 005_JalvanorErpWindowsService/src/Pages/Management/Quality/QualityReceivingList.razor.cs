@@ -357,6 +357,7 @@ public class QualityReceivingList : ComponentBase
             param.AuditStatus = AuditStatus.Approved;
             // A blank or whitespace-only keyword is sent as null, so it does not act as a filter.
             param.Keyword = string.IsNullOrWhiteSpace(vKeyword) ? null : vKeyword;
+            param.SupplierId = string.IsNullOrWhiteSpace(vSupplierId) ? null : vSupplierId;
             param.StartTime = vStartTime;
             // The end date is made an exclusive bound at the next midnight, so the whole end day
             // is included. An end of 14:30 on the 15th becomes 00:00 on the 16th, and receipts
