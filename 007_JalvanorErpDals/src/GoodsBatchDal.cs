@@ -39,6 +39,7 @@ namespace Jalvanor.Erp.Dals
                 .WhereIf(codes != null && !string.IsNullOrWhiteSpace(input.Keyword), x => codes.Contains(x.GoodCode) || x.BatchNo.Contains(input.Keyword))
                 .WhereIf(!input.ContainsZeroAndNegative, x => x.StockQuantity > 0)
                 .WhereIf(!input.ContainsChailing, x => x.IsChaiLing == false)
+                .WhereIf(!string.IsNullOrWhiteSpace(input.SupplierId), x => x.SupplierId == input.SupplierId)
                 .WhereIf(input.StartTime.HasValue, x => x.CreationTime >= input.StartTime.Value)
                 .WhereIf(input.EndTime.HasValue, x => x.CreationTime < input.EndTime.Value);
             return ToBatchPage(query.OrderBy(x => x.GoodCode).OrderBy(x => x.UsefulDate), input);

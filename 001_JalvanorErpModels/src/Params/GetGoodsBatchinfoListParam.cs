@@ -26,6 +26,11 @@ namespace Jalvanor.Erp.Models.Params
         public string Factory { get; set; }
 
         /// <summary>
+        /// 供货商Id（为空不筛选）
+        /// </summary>
+        public string SupplierId { get; set; }
+
+        /// <summary>
         /// 批准文号
         /// </summary>
         public string Aprvno { get; set; }

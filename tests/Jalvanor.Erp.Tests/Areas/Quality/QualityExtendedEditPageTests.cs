@@ -94,9 +94,9 @@ public sealed class QualityExtendedEditPageTests : NormalModePageContext
         Assert.Contains("张" + tag, page.Markup);
     }
 
-    /// <summary>收货及验收记录's 查询 with a supplier chosen lists only the approved lines bought in from that supplier.</summary>
+    /// <summary>收货及验收记录 and 批次启禁售's list: 查询 with a supplier chosen lists only that supplier's approved lines, or batches.</summary>
     [Fact]
-    public void The_receiving_list_is_filtered_by_the_chosen_supplier()
+    public void The_receiving_and_batch_status_lists_are_filtered_by_the_chosen_supplier()
     {
         var tag = Guid.NewGuid().ToString("N")[..6];
         var fsql = OrmDb.Instance.Fsql;
@@ -107,19 +107,25 @@ public sealed class QualityExtendedEditPageTests : NormalModePageContext
             var orderNo = "RK" + name + tag;
             fsql.Insert(new TradeBuyinMainEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = orderNo, SupplierId = supplier.Id.ToString(), AuditStatus = AuditStatus.Approved, OrderTime = DateTime.Now }).ExecuteAffrows();
             fsql.Insert(new TradeBuyinListEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = orderNo, GoodCode = "G" + tag, BatchNo = "批" + name + tag, Quantity = 1 }).ExecuteAffrows();
+            fsql.Insert(new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = "G" + tag, BatchNo = "批" + name + tag, SupplierId = supplier.Id.ToString(), StockQuantity = 1 }).ExecuteAffrows();
         }
 
         // The supplier select measures itself after rendering and places its dropdown when opened.
         JSInterop.Setup<AntDesign.JsInterop.DomRect>(_ => true).SetResult(new());
         JSInterop.Setup<AntDesign.Core.JsInterop.Modules.Components.OverlayPosition>(_ => true).SetResult(new());
-        var page = Render<QualityReceivingList>();
-        page.WaitForAssertion(() => Assert.Contains("批乙" + tag, page.Markup));
-        page.Find(".ant-select-arrow").Click();
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".ant-select-item-option"), o => o.TextContent.Trim() == "甲" + tag));
-        page.FindAll(".ant-select-item-option").Single(o => o.TextContent.Trim() == "甲" + tag).Click();
-        page.FindAll("button").Single(b => b.TextContent.Trim() == "查 询").Click();
-        page.WaitForAssertion(() => Assert.DoesNotContain("批乙" + tag, page.Markup));
-        Assert.Contains("批甲" + tag, page.Markup);
+        void ChooseSupplierAndSearch<TPage>() where TPage : IComponent
+        {
+            var page = Render<TPage>();
+            page.WaitForAssertion(() => Assert.Contains("批乙" + tag, page.Markup));
+            page.Find(".ant-select-arrow").Click();
+            page.WaitForAssertion(() => Assert.Contains(page.FindAll(".ant-select-item-option"), o => o.TextContent.Trim() == "甲" + tag));
+            page.FindAll(".ant-select-item-option").Single(o => o.TextContent.Trim() == "甲" + tag).Click();
+            page.FindAll("button").Single(b => b.TextContent.Trim() == "查 询").Click();
+            page.WaitForAssertion(() => Assert.DoesNotContain("批乙" + tag, page.Markup));
+            Assert.Contains("批甲" + tag, page.Markup);
+        }
+        ChooseSupplierAndSearch<QualityReceivingList>();
+        ChooseSupplierAndSearch<QualityBatchStatusList>();
     }
 
     /// <summary>批次启禁售 loads and saves nothing, so its page offers no 保存.</summary>

@@ -83,6 +83,7 @@ public partial class QualityBatchStatusList : ComponentBase
 
             var param = ModelCreator.Create<GetGoodsBatchinfoListParam>();
             param.Keyword = string.IsNullOrWhiteSpace(vKeyword) ? null : vKeyword;
+            param.SupplierId = string.IsNullOrWhiteSpace(vSupplierId) ? null : vSupplierId;
             param.StartTime = vStartTime;
             // The end date is pushed to the next midnight so the whole chosen end day is included;
             // picking 2024-03-10 sends 2024-03-11 00:00. A null end date stays null.
