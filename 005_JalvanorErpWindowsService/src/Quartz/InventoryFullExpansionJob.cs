@@ -99,8 +99,8 @@ public class InventoryFullExpansionJob : IJob
 				}).ToList();
 
 				// Each chunk of 500 has its own unit of work; a failed chunk is rolled back and
-				// logged, and the job carries on with the next one, so the final state can be
-				// Completed with fewer rows inserted than goods.
+				// logged, and the job carries on with the next one. The final state is Completed
+				// only when every goods item got its row, Failed otherwise.
 				using var uow = OrmDb.Instance.Fsql.CreateUnitOfWork();
 				try
 				{
@@ -125,9 +125,10 @@ public class InventoryFullExpansionJob : IJob
 					.ExecuteAffrowsAsync();
 			}
 
+			// A failed chunk leaves the count Failed at the progress its inserted rows reached.
 			await OrmDb.Instance.Fsql.Update<TradeInventoryMainEntity>()
-				.Set(m => m.ExpansionStatus, "Completed")
-				.Set(m => m.ExpansionProgress, 100)
+				.Set(m => m.ExpansionStatus, inserted == total ? "Completed" : "Failed")
+				.SetIf(inserted == total, m => m.ExpansionProgress, 100)
 				.Where(m => m.Id.ToString() == mainIdStr)
 				.ExecuteAffrowsAsync();
 

@@ -255,6 +255,31 @@ public sealed class StockAndStocktakeTests : IDisposable
         }
     }
 
+    /// <summary>全盘展开 (InventoryFullExpansionJob) where the database refuses one chunk of rows: the sheet ends Failed, not Completed with goods missing.</summary>
+    [Fact]
+    public async Task Stocktake_ExpansionWithAChunkRefused_EndsFailed()
+    {
+        var code = AddGoods("盘点拒收", 0);
+        var main = new TradeInventoryMainEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = "PD" + Guid.NewGuid().ToString("N")[..10], OrderTime = DateTime.Now, ExpansionStatus = "Pending" };
+        fsql.Insert(main).ExecuteAffrows();
+        // The database error: this goods item's row is refused, and with it the chunk it is in.
+        fsql.Ado.ExecuteNonQuery($"ALTER TABLE qwx_trd_inventorylist ADD CONSTRAINT refuse_{code} CHECK (GoodCode <> '{code}')");
+        try
+        {
+            var job = new InventoryFullExpansionJob(scope.ServiceProvider, Microsoft.Extensions.Logging.Abstractions.NullLogger<InventoryFullExpansionJob>.Instance);
+            var trigger = (Quartz.Spi.IOperableTrigger)TriggerBuilder.Create().UsingJobData(InventoryFullExpansionJob.KeyMainId, main.Id.ToString())
+                .UsingJobData(InventoryFullExpansionJob.KeyTenantId, db.TenantId).UsingJobData(InventoryFullExpansionJob.KeyOrderNo, main.OrderNo).Build();
+            await job.Execute(new Quartz.Impl.JobExecutionContextImpl(null!, new Quartz.Spi.TriggerFiredBundle(JobBuilder.Create<InventoryFullExpansionJob>().Build(), trigger, null, false,
+                DateTimeOffset.Now, null, null, null), job));
+        }
+        finally
+        {
+            fsql.Ado.ExecuteNonQuery($"ALTER TABLE qwx_trd_inventorylist DROP CONSTRAINT refuse_{code}");
+        }
+
+        Assert.Equal("Failed", fsql.Select<TradeInventoryMainEntity>().Where(m => m.Id == main.Id).First().ExpansionStatus);
+    }
+
     /// <summary>A sheet waiting for two recounts: both finish at the same time (the second while the first is still being written); the sheet completes.</summary>
     [Fact]
     public async Task Recount_TwoChildrenFinishingTogether_CompleteTheParent()
