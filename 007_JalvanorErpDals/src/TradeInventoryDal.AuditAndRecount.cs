@@ -232,12 +232,12 @@ public partial class TradeInventoryDal : BaseDal<TradeInventoryMainEntity>
                             .Select(batch =>
                             {
                                 var calQty = batch.StockQuantity;
-                                // When updatevalue is non-negative the batch is zeroed by writing
-                                // minus its own quantity; when negative the written value also
-                                // subtracts updatevalue. Example: calQty 5, updatevalue 3 writes
-                                // -5 and leaves updatevalue -2; calQty 5, updatevalue -2 writes -3
-                                // and leaves 0.
-                                batch.StockQuantity = updatevalue >= 0 ?  -1* calQty : -1 * calQty - updatevalue;
+                                // StockQuantity is written as the batch's stock, not a change to
+                                // it: when updatevalue is non-negative the batch is zeroed; when
+                                // negative it is left with minus updatevalue. Example: calQty 5,
+                                // updatevalue 3 writes 0 and leaves updatevalue -2; calQty 5,
+                                // updatevalue -2 writes 2 and leaves 0.
+                                batch.StockQuantity = updatevalue >= 0 ?  0 : -1 * updatevalue;
                                 // Only the first batch from the list is taken by FirstOrDefault,
                                 // so this runs at most once per batch number and updatevalue
                                 // carries over to the next batch number.

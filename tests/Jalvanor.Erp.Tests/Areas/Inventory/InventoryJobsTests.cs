@@ -119,4 +119,23 @@ public class InventoryJobsTests(SalesSideDb db)
         Assert.Equal(AuditStatus.Approved, fsql.Select<TradeInventoryMainEntity>().Where(x => x.OrderNo == main.OrderNo).First().AuditStatus);
         Assert.Equal(7, Stock(code, "C1"));
     }
+
+    /// <summary>复核重算 (RecountActual) of a counted line whose batch number the goods keep on two rows (整件 and 拆零): no row is left below zero.</summary>
+    [Fact]
+    public async Task Recount_CountedLine_LeavesNoBatchBelowZero()
+    {
+        var code = AddGoods("布洛芬缓释胶囊", ("R1", 5));
+        fsql.Insert(new GoodsBatchEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = code, BatchNo = "R1", IsChaiLing = true, StockQuantity = 2, CostPrice = 6m, Status = true }).ExecuteAffrows();
+        fsql.Insert(new GoodsDictEntity { TenantId = db.TenantId, Code = code }).ExecuteAffrows();
+        var main = new TradeInventoryMainEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = "PD" + Guid.NewGuid().ToString("N")[..10], OrderTime = DateTime.Now };
+        fsql.Insert(main).ExecuteAffrows();
+        fsql.Insert(new TradeInventoryDetailEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, OrderNo = main.OrderNo, GoodCode = code, BatchNo = "R1", PreQuantity = 7, AfterQuantity = 3,
+            CountStatus = CountStatus.已盘 }).ExecuteAffrows();
+        var dal = new TradeInventoryDal(new RepositoryBase<TradeInventoryMainEntity>(fsql, uow), new GoodsBatchRepositoryService(uow), new AuditLogRepository(),
+            new InventorySnapshotRepository(uow, new RepositoryBase<TradeInventorySnapshotEntity>(fsql, uow)), new InventorySuspectQuery(), new RepositoryBase<TradeInventorySignatureEntity>(fsql, uow), uow);
+
+        await dal.RecountActual(new RecountOptions { TenantId = db.TenantId, Id = main.Id, UserId = db.User.Id });
+
+        Assert.All(fsql.Select<GoodsBatchEntity>().Where(b => b.GoodCode == code).ToList(), b => Assert.True(b.StockQuantity >= 0, $"{b.BatchNo} {b.StockQuantity}"));
+    }
 }
