@@ -39,7 +39,7 @@ namespace Jalvanor.Erp.Dals
                 // means t1.TenantId cannot be written directly in source.
                 ParameterExpression param1 = Expression.Parameter(typeof(T1), "t1");
                 // Casting t1 to ITenant lets the getter be taken from the interface, so it works
-                // for any implementing type. Wrapping the tenant in an object's field gives the
+                // for any implementing type. Wrapping the tenant in an object's property gives the
                 // expression the same shape as a captured local in t1 => t1.TenantId == tenant.
                 BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param1, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Property(Expression.Constant(new
                 {
@@ -75,7 +75,7 @@ namespace Jalvanor.Erp.Dals
             {
                 IUpdate<T1> @delete = update;
                 ParameterExpression param1 = Expression.Parameter(typeof(T1), "t1");
-                // The interface cast makes TenantId reachable on a generic T1. The field access
+                // The interface cast makes TenantId reachable on a generic T1. The property access
                 // stands in for a captured variable.
                 BinaryExpression body = Expression.Equal(Expression.Property(Expression.Convert(param1, typeof(ITenant)), typeof(ITenant).GetMethod("get_TenantId")), Expression.Property(Expression.Constant(new
                 {
