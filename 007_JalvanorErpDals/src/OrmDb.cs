@@ -497,9 +497,9 @@ namespace Jalvanor.Erp.Dals
                             e.Value = DateTime.Now;
                             break;
                         case nameof(ITenant.TenantId):
-                            // Unlike Insert, this check does not exclude Guid.Empty, so a
-                            // Guid.Empty context tenant overwrites the entity's TenantId.
-                            if (context != null && !string.IsNullOrEmpty(context.TenantId))
+                            // As on Insert, a Guid.Empty context tenant counts as none and keeps
+                            // the entity's TenantId.
+                            if (context != null && !string.IsNullOrEmpty(context.TenantId) && context.TenantId != Guid.Empty.ToString())
                             {
                                 e.Value = context.TenantId;
                             }

@@ -106,6 +106,19 @@ public class CoreDalTests(SalesSideDb db)
     }
 
     [Fact]
+    public void Update_UnderTheAllZeroTenant_KeepsTheRowsTenant()
+    {
+        var goods = new GoodsBaseinfoEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, GoodCode = "Z" + Guid.NewGuid().ToString("N")[..7], GoodName = "阿莫西林胶囊", Unit = "盒" };
+        fsql.Insert(goods).ExecuteAffrows();
+        goods.GoodName = "阿莫西林胶囊(0.25g)";
+        // A job pushes SystemContext.TenantId, which is the all-zero id while no tenant is known.
+        using (AmbientAuditContext.Push(new AuditContext(Guid.Empty.ToString(), "System", Guid.Empty.ToString())))
+            fsql.Update<GoodsBaseinfoEntity>().SetSource(goods).ExecuteAffrows();
+
+        Assert.Equal(db.TenantId, fsql.Select<GoodsBaseinfoEntity>().Where(x => x.Id == goods.Id).First()?.TenantId);
+    }
+
+    [Fact]
     public void ReadOnlyLicence_RefusesBusinessWrites_UntilLifted()
     {
         var dal = GoodsDal();
