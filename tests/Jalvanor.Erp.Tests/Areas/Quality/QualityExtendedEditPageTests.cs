@@ -9,6 +9,7 @@ using Jalvanor.Erp.Models.Params.Common;
 using Jalvanor.Erp.Models.WebBridge;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Windows.Service.Pages.Management.Quality;
+using Jalvanor.Erp.Windows.Service.Shared.Components;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
@@ -126,6 +127,30 @@ public sealed class QualityExtendedEditPageTests : NormalModePageContext
         }
         ChooseSupplierAndSearch<QualityReceivingList>();
         ChooseSupplierAndSearch<QualityBatchStatusList>();
+    }
+
+    /// <summary>售后服务记录's 质量负责人: the picked user is saved as the record's PersonCharge and shows again when it is opened.</summary>
+    [Fact]
+    public async Task The_after_service_quality_person_picked_is_saved_and_shown_again()
+    {
+        var tag = Guid.NewGuid().ToString("N")[..6];
+        var user = new UserAccountEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, UserCode = "Q" + tag, UserName = "质管员" + tag, LoginName = "q" + tag, State = true };
+        OrmDb.Instance.Fsql.Insert(user).ExecuteAffrows();
+        var record = new GspAfterserviceEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, ServiceID = tag, GoodCode = "G" + tag, PurchaserName = "张" + tag };
+        Services.GetRequiredService<QualityViewDal>().SaveEntity(record, false);
+        Services.GetRequiredService<NavigationManager>().NavigateTo($"/management/quality/after-service/edit/{record.Id}");
+        // The form's AntDesign parts measure themselves after rendering; the text area's JS answer is a type of its own: stubbed.
+        JSInterop.Setup<AntDesign.JsInterop.DomRect>(_ => true).SetResult(new());
+        ComponentFactories.AddStub<AntDesign.TextArea>();
+
+        var page = Render<QualityAfterServiceEdit>(p => p.Add(e => e.Id, record.Id.ToString()));
+        page.WaitForAssertion(() => Assert.Contains("张" + tag, page.Markup));
+        await page.InvokeAsync(() => page.FindComponent<UserDropListSelector>().Instance.EditValueChanged.InvokeAsync(user.Id.ToString()));
+        await page.FindAll("button").Single(b => b.TextContent.Trim() == "保存").ClickAsync(new());
+        Assert.Equal(user.UserName, OrmDb.Instance.Fsql.Select<GspAfterserviceEntity>().Where(x => x.Id == record.Id).First().PersonCharge);
+
+        var again = Render<QualityAfterServiceEdit>(p => p.Add(e => e.Id, record.Id.ToString()));
+        again.WaitForAssertion(() => Assert.Equal(user.Id.ToString(), again.FindComponent<UserDropListSelector>().Instance.EditValue));
     }
 
     /// <summary>批次启禁售 loads and saves nothing, so its page offers no 保存.</summary>

@@ -3,6 +3,7 @@ using AntDesign;
 using Jalvanor.Erp.Dals;
 using Jalvanor.Erp.Models.Dtos;
 using Jalvanor.Erp.Models.Entites;
+using Jalvanor.Erp.Models.Params.Common;
 using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Shared.Components;
 using Mapster;
@@ -18,6 +19,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
     {
         [Inject] private ModelCreatorService ModelCreator { get; set; } = null!;
         [Inject] private QualityViewDal QualityViewDal { get; set; } = null!;
+        [Inject] private SysUserAccountDal SysUserAccountDal { get; set; } = null!;
         [Inject] private AppMessageService Message { get; set; } = null!;
         [Inject] private NavigationManager Navigation { get; set; } = null!;
 
@@ -25,6 +27,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
 
         private GspAfterserviceDto model = new GspAfterserviceDto();
         private string? vPersonChargeId;
+        private List<UserAccountDto> vUsers = new List<UserAccountDto>();
         private string vSelectedGoodsName = "";
 
         /// <summary>
@@ -175,7 +178,9 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
             builder.OpenComponent<UserDropListSelector>(18);
             builder.AddAttribute(19, "Placeholder", "请选择质量负责人");
             builder.AddAttribute(20, "EditValue", vPersonChargeId);
-            builder.AddAttribute(21, "EditValueChanged", EventCallback.Factory.Create<string>(this, value => { vPersonChargeId = value; }));
+            // The record keeps the person's name in PersonCharge, so the picked id is turned into
+            // that user's name.
+            builder.AddAttribute(21, "EditValueChanged", EventCallback.Factory.Create<string>(this, value => { vPersonChargeId = value; model.PersonCharge = vUsers.FirstOrDefault(u => u.Id.ToString() == value)?.UserName; }));
             builder.CloseComponent();
             builder.CloseElement();
 
@@ -263,6 +268,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
 
         protected override async Task OnInitializedAsync()
         {
+            vUsers = await Task.Run(() => SysUserAccountDal.GetUserCacheList(ModelCreator.Create<BaseParam>())) ?? new List<UserAccountDto>();
             // An Id that is not a Guid also falls to the else branch. isEdit is still true in that
             // case, because it only tests that Id is non-empty.
             if (isEdit && Guid.TryParse(Id!, out var id))
@@ -278,6 +284,8 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
                         // keeps the empty initializer instance, not a ModelCreator one, and
                         // ServiceID and EnterTime stay unset.
                         model = entity.Adapt<GspAfterserviceDto>();
+                        // The picker shows the user whose name the record holds.
+                        vPersonChargeId = vUsers.FirstOrDefault(u => u.UserName == model.PersonCharge)?.Id.ToString();
                     }
                 }
                 catch (Exception ex)
@@ -319,9 +327,9 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Management.Quality
                     model.Id = Guid.NewGuid();
                 }
 
-                // Mapping happens after the Id is set so the entity carries it. vPersonChargeId
-                // and vSelectedGoodsName live outside the model, so they are not part of this
-                // mapping.
+                // Mapping happens after the Id is set so the entity carries it. The picked person
+                // is already in PersonCharge; vSelectedGoodsName lives outside the model, so it is
+                // not part of this mapping.
                 var entity = model.Adapt<GspAfterserviceEntity>();
                 // Same thread-pool wrapping as the load. The success message and navigation run
                 // only if this call does not throw.
