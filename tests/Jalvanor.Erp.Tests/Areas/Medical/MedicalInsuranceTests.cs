@@ -636,6 +636,19 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
     }
 
     [Fact]
+    public void Manual_patient_entry_asks_1101_for_the_person_of_the_id_number_typed()
+    {
+        SaveSettings(new() { ["YbAreaName"] = "重庆", ["MedicalInstitutionID"] = "H50010500001", ["CountryMdtrtareaAdmvs"] = "500105" });
+        // PosYbSettlementHandler's 无卡身份证 read: the number typed at the till in INumber.
+        var para = new SiInterfaceParameter { IsUseFrmYBOP = true, OpCardType = OperType.NoCardInputIDCard, INumber = "500105199001011234" };
+        shell.Answer = (infno, answer) => { var j = JObject.Parse(answer); j["output"] = new JObject { ["baseinfo"] = new JObject(), ["insuinfo"] = new JArray() }; return j.ToString(); }; // no such person
+        Get<IMedicalSiServiceFactory>().Create().GetRemainAmount(ref para);
+
+        var sent = platform.Received("1101").Last()["input"]!["data"]!;
+        Assert.Equal(("02", "500105199001011234", "500105199001011234"), ((string)sent["mdtrt_cert_type"]!, (string)sent["mdtrt_cert_no"]!, (string)sent["certno"]!));
+    }
+
+    [Fact]
     public void The_Chongqing_dictionary_query_1901_sends_the_area_code_of_the_settings()
     {
         SaveSettings(new() { ["YbAreaName"] = "重庆", ["MedicalInstitutionID"] = "H50010500001", ["CountryMdtrtareaAdmvs"] = "500105" });

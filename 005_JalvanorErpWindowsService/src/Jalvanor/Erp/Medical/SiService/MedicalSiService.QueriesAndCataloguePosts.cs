@@ -556,8 +556,8 @@ namespace Jalvanor.Erp.Medical.SiService
             }
 
             OperType operType = OperType.身份证;
-            var ibCardCodeTemp = "";
-            var nameTemp = "";
+            var ibCardCodeTemp = para.INumber ?? "";
+            var nameTemp = para.Name ?? "";
 
             var _cardInfo1101 = new DtoParam_1101();
 
@@ -696,9 +696,8 @@ namespace Jalvanor.Erp.Medical.SiService
             }
             else if (operType == OperType.手动输入患者)
             {
-                // In manual mode the certificate number and name come from locals that are still
-                // empty at this point, so 1101 is posted with empty identity fields and INumber is
-                // cleared.
+                // In manual mode the certificate number typed at the till (para.INumber) and the
+                // name the caller keeps in para.Name are posted, with no card serial.
                 _cardInfo1101.mdtrt_cert_type = "02";
                 _cardInfo1101.mdtrt_cert_no = ibCardCodeTemp;
                 _cardInfo1101.psn_cert_type = "1";
