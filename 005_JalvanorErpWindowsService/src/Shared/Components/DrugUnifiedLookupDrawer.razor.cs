@@ -731,8 +731,9 @@ public class DrugUnifiedLookupDrawer : ComponentBase
     private YaojianInfoDto? PickedVariety;
 
     /// <summary>
-    /// Clears the previous package list and error before any early return, so step 2 never shows
-    /// packages left over from another variety.
+    /// Clears the previous package list, error and loading flag before any early return, so step 2
+    /// never shows packages left over from another variety. A reply that arrives after the user
+    /// went back and picked another variety is dropped.
     /// </summary>
     private async Task OnVarietyPickedAsync(YaojianInfoDto variety)
     {
@@ -740,6 +741,7 @@ public class DrugUnifiedLookupDrawer : ComponentBase
         Step = 2;
         Packages = new List<MedicalInsuranceLookupResult>();
         vPackageError = "";
+        LoadingPackage = false;
 
         // 药监行本身没有批准文号就没法往医保库定位，别发一条必然查不到的请求
         if (string.IsNullOrWhiteSpace(variety.ApprovalNumber))
@@ -765,6 +767,11 @@ public class DrugUnifiedLookupDrawer : ComponentBase
                     PageNo = 1,
                     PageSize = 100
                 });
+                // 用户已返回另选品种：这条回复属于原品种，丢弃。
+                if (PickedVariety != variety)
+                {
+                    return;
+                }
 
                 // 医保侧是模糊匹配，再在客户端按规范化后的批准文号精确比对一次。
                 var target = Normalize(variety.ApprovalNumber);
@@ -779,6 +786,10 @@ public class DrugUnifiedLookupDrawer : ComponentBase
                     .ThenBy(x => x.PackageQty)
                     .ToList();
             }
+            catch (Exception) when (PickedVariety != variety)
+            {
+                // 原品种的查询失败，同样不写到当前品种上。
+            }
             catch (TimeoutException)
             {
                 // 医保库超时单独给一个可重试的提示，品种列表不受影响。
@@ -791,7 +802,11 @@ public class DrugUnifiedLookupDrawer : ComponentBase
         }
         finally
         {
-            LoadingPackage = false;
+            // 加载状态归当前品种的查询所有，原品种的迟到回复不清除它。
+            if (PickedVariety == variety)
+            {
+                LoadingPackage = false;
+            }
             StateHasChanged();
         }
     }

@@ -648,6 +648,75 @@ public sealed class MedicalInsuranceTests : IClassFixture<YbPlatformStandIn>, ID
         Assert.Equal(("02", "500105199001011234", "500105199001011234"), ((string)sent["mdtrt_cert_type"]!, (string)sent["mdtrt_cert_no"]!, (string)sent["certno"]!));
     }
 
+    /// <summary>
+    /// The services RunNormalMode registers, rendered as NormalModePageContext does, their outside calls through one handler:
+    /// the admin server's go to its stand-in, and an insurance lookup naming the held approval number waits for Release.
+    /// </summary>
+    private sealed class HeldLookupHost : BunitContext
+    {
+        public TaskCompletionSource Release { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
+
+        public HeldLookupHost(SalesSideDb db, int adminPort, string held)
+        {
+            JSInterop.Mode = JSRuntimeMode.Loose;
+            Program.AddNormalModeServices(Services, new ConfigurationBuilder().Build());
+            Services.AddHttpClient(Microsoft.Extensions.Options.Options.DefaultName).ConfigurePrimaryHttpMessageHandler(() => new Relay(Release, adminPort, held));
+            Services.AddSingleton<Microsoft.AspNetCore.Components.NavigationManager>(new Bunit.TestDoubles.BunitNavigationManager(this)).AddSingleton(JSInterop.JSRuntime)
+                .AddSingleton(Microsoft.AspNetCore.Builder.WebApplication.CreateBuilder().Environment).AddSingleton<ICurrentUser>(db.User);
+            ((HostedSystemContext)Services.GetRequiredService<ISystemContext>()).Refresh();
+        }
+
+        private sealed class Relay(TaskCompletionSource release, int adminPort, string held) : DelegatingHandler(new SocketsHttpHandler())
+        {
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
+            {
+                if (request.RequestUri!.AbsolutePath.StartsWith("/api/drug/"))
+                    request.RequestUri = new Uri($"http://127.0.0.1:{adminPort}{request.RequestUri.PathAndQuery}");
+                else if (request.Content != null && (await request.Content.ReadAsStringAsync(ct)).Contains(held))
+                    await release.Task.WaitAsync(ct);
+                return await base.SendAsync(request, ct);
+            }
+        }
+    }
+
+    [Fact]
+    public async Task A_late_insurance_reply_for_the_variety_left_does_not_replace_the_packages_of_the_one_picked_next()
+    {
+        var tag = Random.Shared.Next(1000, 9999).ToString();
+        var (first, second) = ($"国药准字H{tag}0001", $"国药准字H{tag}0002");
+        var adminPort = ChildProgram.FreePort();
+        using var admin = new ChildProgram("stubs/AdminCloud", "AdminCloud", new Dictionary<string, string>(), $"--port={adminPort}");
+        await admin.WaitForHttpAsync($"http://127.0.0.1:{adminPort}/api/drug/search-yaojian", TimeSpan.FromSeconds(30));
+        using (var http = new HttpClient())
+        {
+            foreach (var aprv in new[] { first, second }) // two varieties of one name at the regulator, each listed in the insurance catalogue
+                (await http.PostAsJsonAsync($"http://127.0.0.1:{adminPort}/drug", new { productName = "竞速片" + tag, approvalNumber = aprv })).EnsureSuccessStatusCode();
+            (await http.PostAsJsonAsync($"http://127.0.0.1:{platform.Port}/catalogue", new[] { first, second }.Select(a => new MedicalInsuranceLookupResult
+                { MedicalInsuranceCode = "C" + a, MedicalInsuranceName = "竞速片" + tag, Aprvno = a, GoodType = "XiYao" }))).EnsureSuccessStatusCode();
+        }
+        Environment.SetEnvironmentVariable("QWX_NHSA_URL", $"http://127.0.0.1:{platform.Port}");
+
+        // GoodsEdit's 新增标准药品信息 opens the drawer with the name; 选择 the first variety (its lookup held), 重选品种, 选择 the second.
+        using var host = new HeldLookupHost(db, adminPort, first[^9..]); // the body escapes the Chinese part
+        var drawer = host.Render<Jalvanor.Erp.Windows.Service.Shared.Components.DrugUnifiedLookupDrawer>();
+        await drawer.InvokeAsync(() => drawer.Instance.OpenAsync("竞速片" + tag));
+        // Each element is found and clicked in one renderer turn; the click's task ends with its handler.
+        Task<Task> Pick(string aprv)
+        {
+            drawer.WaitForState(() => drawer.FindAll("tr").Any(r => r.TextContent.Contains(aprv)));
+            return host.Renderer.Dispatcher.InvokeAsync<Task>(() => drawer.FindAll("tr").First(r => r.TextContent.Contains(aprv)).QuerySelector("a")!.ClickAsync(new()));
+        }
+        var firstLookup = await Pick(first);
+        await drawer.InvokeAsync(() => drawer.FindAll("button").Single(b => b.TextContent.Contains("重选品种")).ClickAsync(new()));
+        await await Pick(second);
+        drawer.WaitForState(() => drawer.Markup.Contains("C" + second));
+
+        host.Release.SetResult(); // the first variety's reply comes late
+        await firstLookup;
+        Assert.Contains("C" + second, drawer.Markup);
+        Assert.DoesNotContain("C" + first, drawer.Markup);
+    }
+
     [Fact]
     public void The_Chongqing_dictionary_query_1901_sends_the_area_code_of_the_settings()
     {
