@@ -160,7 +160,7 @@ public class AiSettings
         {
             if (!string.IsNullOrWhiteSpace(KnowledgeBase.EmbeddingModel))
                 return KnowledgeBase.EmbeddingModel;
-            return GetActiveProviderSettings().EffectiveModel;
+            return GetActiveProviderSettings().GetDefaultEmbeddingModel();
         }
     }
 
@@ -264,6 +264,11 @@ public class ProviderSettingsBase
     public virtual string GetDefaultModel() => "";
 
     /// <summary>
+    /// 获取默认嵌入模型（子类覆盖）
+    /// </summary>
+    public virtual string GetDefaultEmbeddingModel() => "";
+
+    /// <summary>
     /// 获取有效端点（优先使用配置，否则使用默认）
     /// </summary>
     [JsonIgnore]
@@ -315,8 +320,14 @@ public class BailianSettings : ProviderSettingsBase
 
     public static readonly bool AllowCustomModel = true;
 
+    /// <summary>
+    /// 内置嵌入模型名称（知识库未配置嵌入模型时使用）
+    /// </summary>
+    public const string BuiltInEmbeddingModel = "text-embedding-v4";
+
     public override string GetDefaultEndpoint() => BuiltInEndpoint;
     public override string GetDefaultModel() => BuiltInModel;
+    public override string GetDefaultEmbeddingModel() => BuiltInEmbeddingModel;
 
     /// <summary>
     /// 是否启用 enable_search
@@ -367,8 +378,14 @@ public class HunyuanSettings : ProviderSettingsBase
 
     public static readonly bool AllowCustomModel = true;
 
+    /// <summary>
+    /// 内置嵌入模型名称（知识库未配置嵌入模型时使用）
+    /// </summary>
+    public const string BuiltInEmbeddingModel = "hunyuan-embedding";
+
     public override string GetDefaultEndpoint() => BuiltInEndpoint;
     public override string GetDefaultModel() => BuiltInModel;
+    public override string GetDefaultEmbeddingModel() => BuiltInEmbeddingModel;
 
     /// <summary>
     /// 是否启用增强（Enhancement）联网搜索

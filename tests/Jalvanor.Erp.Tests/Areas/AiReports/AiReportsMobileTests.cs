@@ -51,6 +51,7 @@ public sealed class AiReportsMobileTests : IClassFixture<AiServiceStandIn>, IDis
     private readonly ServiceProvider root;
     private readonly IServiceScope scope;
     private readonly IDisposable audit;
+    private readonly List<string> embeddingModels = new();
 
     public AiReportsMobileTests(SalesSideDb db, AiServiceStandIn ai)
     {
@@ -63,6 +64,7 @@ public sealed class AiReportsMobileTests : IClassFixture<AiServiceStandIn>, IDis
         }).Build();
         var services = new ServiceCollection().AddLogging();
         Program.AddNormalModeServices(services, config);
+        services.AddHttpClient("Embedding").AddHttpMessageHandler(() => new ModelRecorder(embeddingModels));
         services.AddSingleton<ISystemContext>(new SalesSideDb.TestSystemContext(db.TenantId)).AddSingleton<ICurrentUser>(db.User);
         root = services.BuildServiceProvider();
         scope = root.CreateScope();
@@ -78,6 +80,16 @@ public sealed class AiReportsMobileTests : IClassFixture<AiServiceStandIn>, IDis
     }
 
     private T Get<T>() where T : notnull => scope.ServiceProvider.GetRequiredService<T>();
+
+    /// <summary>Notes the model each embeddings request names on its way to the AI service.</summary>
+    private sealed class ModelRecorder(List<string> models) : DelegatingHandler
+    {
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
+        {
+            models.Add(System.Text.Json.JsonDocument.Parse(await request.Content!.ReadAsStringAsync(ct)).RootElement.GetProperty("model").GetString()!);
+            return await base.SendAsync(request, ct);
+        }
+    }
 
     [Fact]
     public async Task Chat_RoundTrip_AgainstTheAiService_IsStoredInItsSession()
@@ -126,6 +138,25 @@ public sealed class AiReportsMobileTests : IClassFixture<AiServiceStandIn>, IDis
             kb.DeleteDocument(storage.Id);
             kb.DeleteDocument(returns.Id);
         }
+    }
+
+    [Fact]
+    public async Task KnowledgeDocument_IsIndexed_WithTheProvidersEmbeddingModel_WhenNoneIsSet()
+    {
+        // No embedding model on the AI settings page (the default): the document goes to 百炼's embeddings endpoint, which takes
+        // only its embedding models, not the chat model qwen3.7-plus.
+        var kb = Get<KnowledgeBaseService>();
+        var path = Path.Combine(kb.UploadDirectory, Guid.NewGuid().ToString("N") + ".md");
+        await File.WriteAllTextAsync(path, "# 养护\n在库药品每月养护检查一次。");
+        var doc = Get<ModelCreatorService>().Create<AiKnowledgeDocEntity>();
+        (doc.FileName, doc.FileType, doc.FileSize, doc.StoragePath, doc.DocumentId, doc.Status) = ("养护制度.md", "md", 20, path, doc.Id.ToString(), 0);
+        Get<AiKnowledgeDocDal>().AddDoc(doc);
+        try
+        {
+            await kb.ImportDocumentAsync(doc.Id, path, doc.FileName);
+            Assert.Equal(new[] { "text-embedding-v4" }, embeddingModels.Distinct());
+        }
+        finally { kb.DeleteDocument(doc.Id); }
     }
 
     [Fact]
