@@ -19,6 +19,7 @@ using Jalvanor.Erp.Models.WebBridge;
 using Jalvanor.Erp.Tests.Dals.SalesSide;
 using Jalvanor.Erp.Windows.Service.Controllers;
 using Jalvanor.Erp.Windows.Service.Pages.Pos;
+using Jalvanor.Erp.Windows.Service.Pages.Pos.Components;
 using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Services.Medical;
 using Jalvanor.Erp.Windows.Service.Services.Payment;
@@ -284,6 +285,19 @@ public sealed class PosJobsTests : IDisposable
         counter.Render(ps => ps.Add(p => p.ExpectedAmount, 150m));
 
         Assert.Equal("¥-50.00", counter.Find(".cc-diff-result .cc-diff-value").TextContent.Trim());
+    }
+
+    /// <summary>PosMain's 配伍禁忌 dialog, open: a new list of as many warnings shows its own drug pairs.</summary>
+    [Fact]
+    public async Task DrugInteractionAlert_GivenANewListOfTheSameLength_ShowsItsDrugs()
+    {
+        await using var pages = new BunitContext();
+        var alert = pages.Render<PosDrugInteractionAlert>();
+        alert.Render(ps => ps.Add(p => p.Visible, true).Add(p => p.Warnings, new List<DrugInteractionWarning> { new() { DrugA = "阿司匹林", DrugB = "华法林" } }));
+
+        alert.Render(ps => ps.Add(p => p.Warnings, new List<DrugInteractionWarning> { new() { DrugA = "甲硝唑", DrugB = "头孢曲松" } }));
+
+        Assert.Contains("甲硝唑", alert.Find(".dia-drugs").TextContent);
     }
 
     [Fact]

@@ -34,9 +34,10 @@ public class PosDrugInteractionAlert : ComponentBase
     // 渲染快照（参数变化才重渲，避免父组件高频刷新导致阻塞）
     private bool _snapVisible;
     /// <summary>
-    /// Only the count is kept, not the warnings themselves.
+    /// The count and the list passed in are kept, not copies of the warnings.
     /// </summary>
     private int _snapCount;
+    private List<DrugInteractionWarning>? _snapWarnings;
 
     // 样式隔离作用域属性
     private const string ScopeId = "b-fjhzfmwt90";
@@ -156,18 +157,19 @@ public class PosDrugInteractionAlert : ComponentBase
     }
 
     /// <summary>
-    /// 参数快照。只有影响输出的参数（Visible、警告条数）变化才重渲；
+    /// 参数快照。只有影响输出的参数（Visible、警告条数、警告列表）变化才重渲；
     /// 已显示时 OnConfirm/OnCancel 的新回调引用因不在比较里，不触发重渲或 JS Interop。
     /// </summary>
     protected override bool ShouldRender()
     {
-        // A new list with the same number of warnings does not re-render. The old contents stay on
-        // screen until visibility or the count changes.
-        var changed = _snapVisible != Visible || _snapCount != Warnings.Count;
+        // A new list re-renders even with the same number of warnings, so the drug pairs on screen
+        // are the ones passed in.
+        var changed = _snapVisible != Visible || _snapCount != Warnings.Count || _snapWarnings != Warnings;
         if (changed)
         {
             _snapVisible = Visible;
             _snapCount = Warnings.Count;
+            _snapWarnings = Warnings;
         }
         return changed;
     }
