@@ -5,6 +5,7 @@ using Jalvanor.Erp.Dals.Audit;
 using Jalvanor.Erp.Dals.Repository;
 using Jalvanor.Erp.Dals.Repository.Goods;
 using Jalvanor.Erp.Dals.Repository.Member;
+using Jalvanor.Erp.Dals.Repository.SysUser;
 using Jalvanor.Erp.Dals.Repository.Trade;
 using Jalvanor.Erp.Dals.Tenant;
 using Jalvanor.Erp.Medical.Abstractions.SDK;
@@ -27,6 +28,7 @@ using Jalvanor.Erp.Windows.Service.Services.Print;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 using Microsoft.JSInterop.Infrastructure;
+using System.Text.Json;
 using Xunit;
 
 namespace Jalvanor.Erp.Tests.Areas.Pos;
@@ -59,6 +61,7 @@ public sealed class PosJobsTests : IDisposable
             .AddScoped<BaseDal>().AddScoped<TradeSaleDal>().AddScoped<GoodsBatchDal>().AddScoped<GoodsBaseinfoDal>().AddScoped<MemberDal>()
             .AddScoped<GoodsTraceCodeMappingDal>().AddScoped<TradeMoncodeDal>().AddScoped<Jalvanor.Erp.Dals.Medical.YbBillLogDal>()
             .AddScoped<TradeHomeDal>().AddScoped<TraceUploadQueueDal>().AddScoped<AccountChangeshiftRecordDal>()
+            .AddScoped<ISysUserAccountRepository, SysUserAccountRepository>().AddScoped<SysUserAccountDal>()
             .AddScoped<PayMerchantConfigDal>().AddScoped<PayTransactionDal>().AddSingleton<HuifuApiClient>().AddScoped<HuifuPayService>()
             .AddScoped<SaleBll>().AddScoped<TradeSaleBll>().AddScoped<IMedicalSiService, NotConfiguredMedicalSiService>()
             .AddScoped<ModelCreatorService>().AddSingleton<PosDrugInteractionService>().AddScoped<PosCartService>().AddScoped<PosPromotionService>()
@@ -298,6 +301,28 @@ public sealed class PosJobsTests : IDisposable
         alert.Render(ps => ps.Add(p => p.Warnings, new List<DrugInteractionWarning> { new() { DrugA = "甲硝唑", DrugB = "头孢曲松" } }));
 
         Assert.Contains("甲硝唑", alert.Find(".dia-drugs").TextContent);
+    }
+
+    /// <summary>PosMain's 快速切换收银员: the right password signs the other cashier in through the browser's /api/auth/login, then the switch is reported.</summary>
+    [Fact]
+    public async Task CashierSwitch_WithTheRightPassword_SignsInThroughTheBrowser_AndReportsTheSwitch()
+    {
+        var loginName = "zhang-" + PosId;
+        fsql.Insert(new UserAccountEntity { Id = Guid.NewGuid(), TenantId = db.TenantId, LoginName = loginName, UserCode = PosId, UserName = "张三",
+            Password = "E10ADC3949BA59ABBE56E057F20F883E", State = true, IsSaler = true }).ExecuteAffrows();
+        await using var pages = new BunitContext();
+        pages.JSInterop.Mode = JSRuntimeMode.Loose;
+        pages.JSInterop.SetupModule(i => i.Identifier == "fetch").Setup<JsonElement>("json").SetResult(JsonDocument.Parse("{\"success\":true}").RootElement);
+        pages.Services.AddSingleton(Get<ISystemContext>()).AddSingleton(Get<ICurrentUser>()).AddSingleton(Get<ModelCreatorService>()).AddSingleton(Get<SysUserAccountDal>());
+        UserAccountDto? switched = null;
+        var panel = pages.Render<PosCashierSwitch>(ps => ps.Add(p => p.Visible, true).Add(p => p.OnSwitched, (UserAccountDto u) => switched = u));
+
+        panel.Find("#switch-username").Input(loginName);
+        panel.Find("#switch-password").Input("123456");
+        await panel.Find(".switch-confirm-btn").ClickAsync(new());
+
+        Assert.Equal("/api/auth/login", Assert.Single(pages.JSInterop.Invocations["fetch"]).Arguments[0]);
+        Assert.Equal(loginName, switched?.LoginName);
     }
 
     [Fact]

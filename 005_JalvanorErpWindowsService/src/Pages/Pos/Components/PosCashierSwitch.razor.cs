@@ -6,10 +6,12 @@ using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Http;
+using Microsoft.JSInterop;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Claims;
+using System.Text.Json;
 using System.Threading.Tasks;
 
 namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
@@ -26,7 +28,7 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
         public EventCallback OnClose { get; set; }
 
         [Inject]
-        private IHttpContextAccessor HttpContextAccessor { get; set; }
+        private IJSRuntime JS { get; set; }
 
         [Inject]
         private ISystemContext SystemContext { get; set; }
@@ -183,29 +185,20 @@ namespace Jalvanor.Erp.Windows.Service.Pages.Pos.Components
                     return;
                 }
 
-                var httpContext = HttpContextAccessor.HttpContext;
-                if (httpContext != null)
+                // The circuit's response has long started, so the cookie cannot be written here; the browser
+                // posts to /api/auth/login, as the sign-in page does, and that request sets it.
+                await using var response = await JS.InvokeAsync<IJSObjectReference>("fetch", "/api/auth/login", new
                 {
-                    var claims = new List<Claim>
-                    {
-                        new Claim("userId", user.Id.ToString()),
-                        new Claim("loginName", user.LoginName ?? ""),
-                        new Claim("userName", user.UserName ?? ""),
-                        new Claim("tenantId", SystemContext.TenantId ?? ""),
-                        new Claim("isSystemUser", user.IsSystemUser.ToString()),
-                        new Claim("isManagement", user.IsManagement.ToString()),
-                        new Claim("isSaler", user.IsSaler.ToString()),
-                    };
-
-                    var claimsIdentity = new ClaimsIdentity(claims, "Cookies");
-                    var claimsPrincipal = new ClaimsPrincipal(claimsIdentity);
-                    var authProperties = new AuthenticationProperties
-                    {
-                        IsPersistent = true,
-                        ExpiresUtc = DateTimeOffset.UtcNow.AddDays(30)
-                    };
-
-                    await httpContext.SignInAsync(claimsPrincipal, authProperties);
+                    method = "POST",
+                    credentials = "same-origin",
+                    headers = new Dictionary<string, string> { ["Content-Type"] = "application/json" },
+                    body = JsonSerializer.Serialize(new { loginName = switchLoginName, password = param.Password })
+                });
+                var result = await response.InvokeAsync<JsonElement>("json");
+                if (!result.GetProperty("success").GetBoolean())
+                {
+                    ErrorMessage = result.GetProperty("message").GetString();
+                    return;
                 }
 
                 if (OnSwitched.HasDelegate)
