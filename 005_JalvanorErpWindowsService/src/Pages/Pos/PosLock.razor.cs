@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
 using Jalvanor.Erp.Models.Common.Interfaces;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Authentication;
@@ -20,7 +21,7 @@ public class PosLock : ComponentBase, IDisposable
     [Inject] private NavigationManager Navigation { get; set; } = default!;
     [Inject] private ICurrentUser CurrentUser { get; set; } = default!;
     [Inject] private ISystemContext SystemContext { get; set; } = default!;
-    [Inject] private IHttpContextAccessor HttpContextAccessor { get; set; } = default!;
+    [Inject] private IJSRuntime JS { get; set; } = default!;
 
     // ===== State =====
     private string StoreName = "演示门店";
@@ -119,12 +120,9 @@ public class PosLock : ComponentBase, IDisposable
             var remaining = MaxAttempts - _failedAttempts;
             if (remaining <= 0)
             {
-                // Sign out and go to login
-                var httpContext = HttpContextAccessor.HttpContext;
-                if (httpContext != null)
-                {
-                    await httpContext.SignOutAsync();
-                }
+                // Sign out and go to login. The circuit's response has long started, so the cookie is
+                // cleared by the browser posting to /api/auth/logout, as the header's logout does.
+                await JS.InvokeVoidAsync("fetch", "/api/auth/logout", new { method = "POST", credentials = "same-origin" });
                 Navigation.NavigateTo("/pos/login", forceLoad: true);
             }
             else

@@ -25,6 +25,7 @@ using Jalvanor.Erp.Windows.Service.Services;
 using Jalvanor.Erp.Windows.Service.Services.Medical;
 using Jalvanor.Erp.Windows.Service.Services.Payment;
 using Jalvanor.Erp.Windows.Service.Services.Print;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 using Microsoft.JSInterop.Infrastructure;
@@ -323,6 +324,25 @@ public sealed class PosJobsTests : IDisposable
 
         Assert.Equal("/api/auth/login", Assert.Single(pages.JSInterop.Invocations["fetch"]).Arguments[0]);
         Assert.Equal(loginName, switched?.LoginName);
+    }
+
+    /// <summary>PosLock: the fifth wrong password signs out through the browser's /api/auth/logout, then goes to the sign-in.</summary>
+    [Fact]
+    public async Task Lock_FifthWrongPassword_SignsOutThroughTheBrowser_ThenGoesToSignIn()
+    {
+        await using var pages = new BunitContext();
+        pages.JSInterop.Mode = JSRuntimeMode.Loose;
+        pages.Services.AddSingleton(Get<ISystemContext>()).AddSingleton(Get<ICurrentUser>());
+        var page = pages.Render<PosLock>();
+
+        for (var i = 0; i < 5; i++)
+        {
+            page.Find(".lock-password-input").Input("wrong");
+            await page.Find(".lock-unlock-btn").ClickAsync(new());
+        }
+
+        Assert.Equal("/api/auth/logout", Assert.Single(pages.JSInterop.Invocations["fetch"]).Arguments[0]);
+        Assert.EndsWith("/pos/login", pages.Services.GetRequiredService<NavigationManager>().Uri);
     }
 
     [Fact]
