@@ -240,4 +240,21 @@ public sealed class PosCheckoutTests : IClassFixture<StandIns>, IClassFixture<Yb
         // The stand-in shell has no card reader: the read fails and the panel offers a retry from there.
         Assert.Equal((PosMedicalInsurancePanel.YbStep.ReadCard, true), (yb.FailedStep, yb.CanRetryFromFailed));
     }
+
+    /// <summary>订单摘要's 追溯码 strip: a code on goods that need none does not stand in for a missing one, and a code scanned later shows.</summary>
+    [Fact]
+    public async Task OrderSummary_CountsOnlyCodesOnGoodsThatNeedOne_AndShowsACodeScannedLater()
+    {
+        var drug = new SaleListDto { GoodName = "维生素C片", GoodType = GoodsType.XiYao, Quantity = 1 };
+        var details = new List<SaleListDto> { drug, new() { GoodName = "体温计", GoodType = GoodsType.YiLiaoQiXie, Quantity = 1, Remark = "[追溯码] 81000000000000000001" } };
+        await using var pages = new BunitContext();
+        var summary = pages.Render<PosOrderSummary>(ps => ps.Add(p => p.Details, details));
+        summary.Render(ps => ps.Add(p => p.Details, details)); // PosCheckout redraws, e.g. as a tender tab is picked
+        Assert.Equal("追溯码 0/1（缺 1 件）", summary.Find(".checkout-trace-strip span").TextContent);
+
+        drug.Remark = "[追溯码] 81000000000000000002";
+        summary.Render(ps => ps.Add(p => p.Details, details));
+
+        Assert.Empty(summary.FindAll(".ci-trace-missing"));
+    }
 }

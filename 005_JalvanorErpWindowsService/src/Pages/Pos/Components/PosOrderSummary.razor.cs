@@ -25,6 +25,7 @@ public class PosOrderSummary : ComponentBase
     private decimal PrevTotalDiscountAmount = -1;
     private decimal PrevTotalDueAmount  = -1;
     private string  PrevOrderNo         = string.Empty;
+    private int     PrevTracedCount     = -1;
     /// <summary>销售单号（订单摘要头部右侧展示）</summary>
     [Parameter] public string OrderNo { get; set; } = string.Empty;
 
@@ -97,7 +98,7 @@ public class PosOrderSummary : ComponentBase
             // and the totals disagree.
             var traceCode     = PosSaleSessionService.ExtractTraceCode(item.Remark);
             // These four goods types are the ones that need a trace code. The same list is
-            // repeated for traceRequiredCount, so change both together.
+            // repeated for traceRequired, so change both together.
             var requiresTrace = item.GoodType.GetValueOrDefault() is GoodsType.WesternMedicine
                                                                   or GoodsType.ChinesePatentMedicine
                                                                   or GoodsType.ChineseHerbalMedicine
@@ -185,13 +186,14 @@ public class PosOrderSummary : ComponentBase
 
         // 追溯码合规状态
         var tracedCount        = Details.Count(d => PosSaleSessionService.HasTraceCode(d.Remark));
-        var traceRequiredCount = Details.Count(d => d.GoodType.GetValueOrDefault() is GoodsType.WesternMedicine
+        var traceRequired      = Details.Where(d => d.GoodType.GetValueOrDefault() is GoodsType.WesternMedicine
                                                                                     or GoodsType.ChinesePatentMedicine
                                                                                     or GoodsType.ChineseHerbalMedicine
-                                                                                    or GoodsType.BiologicalProduct);
+                                                                                    or GoodsType.BiologicalProduct).ToList();
+        var traceRequiredCount = traceRequired.Count;
         // For example, 3 required lines with 2 scanned gives "追溯码 2/3（缺 1 件）". This is a count of
-        // lines, not of units.
-        var missingCount       = traceRequiredCount - tracedCount;
+        // lines, not of units, and codes scanned on goods that do not require one are not counted.
+        var missingCount       = traceRequired.Count(d => !PosSaleSessionService.HasTraceCode(d.Remark));
         // The strip appears only when some line needs a code. The else branch covers carts where
         // codes were scanned only on goods that do not require them.
         if (traceRequiredCount > 0)
@@ -209,7 +211,7 @@ public class PosOrderSummary : ComponentBase
                 builder.OpenElement(71, "span");
                 builder.AddAttribute(72, "b-4zlj4mi4k1");
                 builder.AddMarkupContent(73, "追溯码 ");
-                builder.AddContent(74, tracedCount);
+                builder.AddContent(74, traceRequiredCount - missingCount);
                 builder.AddContent(75, "/");
                 builder.AddContent(76, traceRequiredCount);
                 builder.AddMarkupContent(77, "（缺 ");
@@ -290,10 +292,10 @@ public class PosOrderSummary : ComponentBase
     }
 
     /// <summary>
-    /// The panel re-renders only when the line count, a listed total or the order number differs
-    /// from the last rendered values. Editing a line's price, quantity or trace code with the count
-    /// and these totals unchanged does not refresh the rows. Any new parameter that affects the
-    /// markup must be added both to this check and to the snapshot below.
+    /// The panel re-renders only when the line count, a listed total, the order number or the number
+    /// of lines with a trace code differs from the last rendered values. Editing a line's price or
+    /// quantity with the count and these totals unchanged does not refresh the rows. Any new
+    /// parameter that affects the markup must be added both to this check and to the snapshot below.
     /// </summary>
     protected override bool ShouldRender()
     {
@@ -306,7 +308,8 @@ public class PosOrderSummary : ComponentBase
             TotalSaleAmount    != PrevTotalSaleAmount ||
             TotalDiscountAmount != PrevTotalDiscountAmount ||
             TotalDueAmount != PrevTotalDueAmount ||
-            OrderNo            != PrevOrderNo)
+            OrderNo            != PrevOrderNo ||
+            Details.Count(d => PosSaleSessionService.HasTraceCode(d.Remark)) != PrevTracedCount)
         {
             // The snapshot is taken only when a render is about to happen, so every comparison is
             // against what is currently on screen.
@@ -318,6 +321,7 @@ public class PosOrderSummary : ComponentBase
             PrevTotalDiscountAmount = TotalDiscountAmount;
             PrevTotalDueAmount     = TotalDueAmount;
             PrevOrderNo            = OrderNo;
+            PrevTracedCount        = Details.Count(d => PosSaleSessionService.HasTraceCode(d.Remark));
             return true;
         }
         return false;
